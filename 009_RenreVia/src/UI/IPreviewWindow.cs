@@ -1,0 +1,17 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace RenreVia.UI
+{
+    /// <summary>
+    /// Gives access to the native video surface and its drawing area.
+    /// </summary>
+    public interface IPreviewWindow
+    {
+        IWin32Window VideoHWND { get; }
+
+        void Initialize(MultiCaptureProvider captureProvider);
+
+        Rectangle GetVideoRectangle();
+    }
+}

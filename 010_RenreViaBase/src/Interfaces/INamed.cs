@@ -1,0 +1,10 @@
+namespace RenreVia.Base.Interfaces
+{
+    public interface INamed
+    {
+        /// <summary>
+        /// Name is read-only.
+        /// </summary>
+        string Name { get; }
+    }
+}

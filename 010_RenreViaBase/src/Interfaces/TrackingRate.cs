@@ -1,0 +1,15 @@
+namespace RenreVia.Base.Interfaces
+{
+    public enum TrackingRate
+    {
+        /// <summary>
+        /// None is 0, so a TrackingRate that has not been assigned reads as None.
+        /// </summary>
+        None = 0,
+        Sidereal = 1,
+        Lunar = 2,
+        Solar = 3,
+        King = 4,
+        Custom = 5,
+    }
+}

@@ -1,0 +1,36 @@
+using RenreVia.Translation;
+
+namespace RenreVia.Base.PropertyControls
+{
+    /// <summary>
+    /// Name of a property, holding both the canonical name used as a key and the name shown to the
+    /// user.
+    /// </summary>
+    public class PropertyName
+    {
+        public static PropertyName CreateFallback(string name, bool translate)
+        {
+            return new PropertyName(name, translate);
+        }
+        internal static PropertyName Create(string canonicalName, CommonPropertyIDs id = CommonPropertyIDs.Other)
+        {
+            return new PropertyName(canonicalName, true, id);
+        }
+
+        private PropertyName(string canonicalName, bool translate, CommonPropertyIDs id = CommonPropertyIDs.Other)
+        {
+            // Only translated names go through the translation provider; fallback names may keep
+            // the raw text.
+            DisplayName = translate
+                              ? TranslationProvider.Instance.Translate(canonicalName, TranslationCategory.Controls)
+                              : canonicalName;
+            Id = id;
+            CanonicalName = canonicalName;
+        }
+
+        public string DisplayName { get; }
+        public CommonPropertyIDs Id { get; }
+        public string CanonicalName { get; }
+        public bool Fallback { get; set; }
+    }
+}

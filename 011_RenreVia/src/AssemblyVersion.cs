@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion(AssemblyVersionGit.VersionString)]
+[assembly: AssemblyFileVersion(AssemblyVersionGit.VersionString)]

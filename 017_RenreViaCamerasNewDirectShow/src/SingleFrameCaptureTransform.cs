@@ -1,0 +1,98 @@
+using DirectShowLib;
+
+using RenreVia.Base;
+using RenreVia.Base.FileWriters;
+using RenreVia.Base.Interfaces;
+
+namespace RenreVia.Cameras.NewDirectShow
+{
+    using System.Drawing;
+    using System.Drawing.Imaging;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// Saves the first frame it gets as a PNG, then declines every later frame.
+    /// </summary>
+    public class SingleFrameCaptureTransform : IFrameTransform, IWithROIRect
+    {
+        private readonly IFileNameProvider _fnp;
+        private volatile bool _hasCaptured = false;
+
+        public bool RequiresLiveMode => true;
+
+        public UserControl GetControl()
+        {
+            return null;
+        }
+
+        public string Status { get; }
+
+        public SingleFrameCaptureTransform(IFileNameProvider fnp)
+        {
+            _fnp = fnp;
+            // The file name provider is set to single-file mode with a .png extension before any
+            // frame comes in.
+            fnp.Initialize(FileNameProviderModes.SINGLE_FILE, ".png");
+        }
+
+        public bool HasCaptured => _hasCaptured;
+
+        public bool CaptureSuccess { get; private set; }
+
+        public bool TransformFrame(ICapturedFrame frame, bool upsideDown)
+        {
+            if (_hasCaptured)
+                return false;
+
+            try
+            {
+                using (var bmp = frame.GetFrameBitmap())
+                {
+                    // The frame arrives bottom-up, and this rotate-and-flip turns it the right way
+                    // up before saving.
+                    bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
+                    bmp.Save(_fnp.GetFilename(null, true), ImageFormat.Png);
+                }
+                CaptureSuccess = true;
+            }
+            finally
+            {
+                // Set in finally, so a failed save still counts as captured. CaptureSuccess then
+                // stays false and no retry happens.
+                _hasCaptured = true;
+            }
+            return true;
+        }
+
+        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        {
+            return true;
+        }
+
+        public void SetROIRect(Rectangle value)
+        {
+            // Ignored
+        }
+
+        public bool SupportsROI => false;
+
+        public bool AltersImage => true;
+
+        public bool RequiresROI => false;
+
+        public void SetActive(bool isActive)
+        {
+        }
+
+        public bool IsFocusScore => false;
+
+        public bool AcceptsRawFrame()
+        {
+            return true;
+        }
+
+        public bool WantsFrame => !_hasCaptured;
+
+        public bool IsEndOfChainTransform => false;
+    }
+}
