@@ -1,4 +1,3 @@
-using log4net;
 using RenreVia.Base;
 using RenreVia.Base.Utilities;
 
@@ -17,11 +16,11 @@ namespace RenreVia.ImageProcessing
 		/// </summary>
 		protected LoggingBase(string logName) => _logName = logName;
 
-		private ILog Logger
+		private TracerLog Logger
 		{
 			get
 			{
-				return LogManager.GetLogger(_logName);
+				return new TracerLog(_logName);
 			}
 		}
 

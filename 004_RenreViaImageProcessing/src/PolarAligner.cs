@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using AForge.Math;
-using MoreLinq;
 using RenreVia.ImageProcessing.QuadAlignment;
 
 namespace RenreVia.ImageProcessing
@@ -315,7 +314,7 @@ namespace RenreVia.ImageProcessing
             using (var pen = new Pen(Color.Yellow))
             {
                 // The brightest catalogue star for the hemisphere is labelled as the pole star.
-                var polaris = PlateSolverBase.LoadStars(_southernHemisphere).MaxBy(x => x.Brightness);
+                var polaris = PlateSolverBase.LoadStars(_southernHemisphere).OrderByDescending(x => x.Brightness).First();
                 var inverted = transform.Inverse();
                 var pol = polaris.Position;
                 var polSky = inverted * new Vector3(pol.X, pol.Y, 1);

@@ -714,7 +714,7 @@ namespace RenreVia.Base
                 return frame;
             }
             var sw = Stopwatch.StartNew();
-            frame = processor.ProcessFrame(frame);
+            frame = (BufferFrame)processor.ProcessFrame(frame);
             var elapsed = sw.ElapsedMilliseconds;
             // Only about one frame in 200 is logged. This reads the FrameCount property, which
             // clears the end-of-capture total.

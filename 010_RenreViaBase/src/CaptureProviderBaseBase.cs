@@ -63,7 +63,7 @@ namespace RenreVia.Base
             try
             {
                 // Any support level other than NotSupported counts as compatible.
-                if (fileWriter.CanSupportFormat(colourSpace.ColourSpaceId, colourSpace.BytesPerPixelElement, colourSpace.BitDepth, colourSpace.ColorPlanes) != FormatSupportLevel.NotSupported)
+                if (fileWriter.CanSupportFormat(colourSpace.ColourSpaceId, colourSpace.BytesPerPixelElement, colourSpace.BitDepth, colourSpace.ColorPlanes) != ColourSpaceSupportLevel.NotSupported)
                 {
                     return true;
                 }

@@ -65,6 +65,9 @@ namespace RenreVia.Base
 
         public IWin32Window Window => _frameDisplay?.Window;
 
+        public Point Location { get; set; }
+        public Size Size { get; set; }
+
         public ICapturedFrame GetDisplayedFrame()
         {
             var f = GetDisplayedFrameImpl();

@@ -247,9 +247,10 @@ namespace RenreVia.Base
 
         }
 
-        public static void SetSubCategory(this Exception e, string subCategory)
+        public static Exception SetSubCategory(this Exception e, string subCategory)
         {
             e.Data["SubCategory"] = subCategory;
+            return e;
         }
 
         public static void SetDevice(this Exception e, string device)

@@ -6,6 +6,7 @@ namespace RenreVia.Base
     public enum FilterState
     {
         KeepFrame,
+        CaptureFrame = KeepFrame,
         DiscardFrame,
         AsPrevious,
         Pending,

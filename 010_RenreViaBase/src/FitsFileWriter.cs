@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using nom.tam.fits;
 using nom.tam.util;
 using RenreVia.Base;
+using RenreVia.Base.FileWriters;
+using RenreVia.Base.Interfaces;
 
 namespace RenreVia.Base
 {
@@ -13,24 +15,20 @@ namespace RenreVia.Base
     /// </summary>
     public class FitsFileWriter : FileWriterBase
     {
+        public FitsFileWriter() : base(new FitsFileWriterInfo())
+        {
+        }
+
         public override int WrittenFrameCount { get; protected set; }
 
-        public override string Description
-        {
-            get { return Resource.FitsFileWriter_Description_Fits_files____fits_; }
-        }
-
-        public override string Extension
-        {
-            get { return "fits"; }
-        }
+        public override CaptureFormat CaptureFormat => CaptureFormat.Fits;
 
         /// <summary>
         /// The nested usings let the file stream be disposed both through the buffered stream and
         /// by the outer using.
         /// </summary>
         [SuppressMessage("Microsoft.Usage", "CA2202:Do not dispose objects multiple times")]
-        public override void WriteFrame(IntPtr intPtr, int p)
+        private void WriteFrame(IntPtr intPtr, int p, string fileName)
         {
             // Pixels are copied into managed arrays first, because the FITS HDU is built from CLR
             // arrays, not native memory.
@@ -40,22 +38,22 @@ namespace RenreVia.Base
             f.AddHDU(hdu);
 
             // Each call takes the next sequence name, so every frame lands in a new file.
-            using (FileStream fs = File.Create(_fnp.GetFilename()))
+            using (FileStream fs = File.Create(fileName))
             {
                 using (BufferedDataStream bds = new BufferedDataStream(fs))
                 {
                     f.Write(bds);
                 }
             }
-            WrittenFrameCount++;
         }
 
-        public override void WriteFrame(Interfaces.IRawFrame frame)
+        protected override void WriteFrameImpl(FrameReference frame)
         {
             // The frame is disposed once written, even if writing throws.
             using (frame)
+            using (var lease = frame.Frame.GetBufferLease())
             {
-                WriteFrame(frame.Buffer, frame.BuffSize);
+                WriteFrame(lease.Buffer, frame.Frame.Info.Stride * frame.Frame.Info.Height, FileNameProvider.GetFilename(frame.Frame.Info, true));
             }
         }
 
@@ -68,7 +66,7 @@ namespace RenreVia.Base
         {
             // The element type follows _bytesPerPixel. iLen counts bytes, so a 2,000-byte 16-bit
             // buffer gives 1,000 elements.
-            switch (_bytesPerPixel)
+            switch (_bytesPerPixelElement)
             {
                 case 1:
                     var managedData8 = new byte[iLen];
@@ -92,9 +90,9 @@ namespace RenreVia.Base
             // Samples move up so their significant bits sit at the top of a signed 32-bit value:
             // 12-bit data shifts by 19. A depth of 31 or more is left unshifted.
             int leftShift = 0;
-            if (_significantBitDepth < 31)
+            if (SignificantBitDepth < 31)
             {
-                leftShift = 31 - _significantBitDepth;
+                leftShift = 31 - SignificantBitDepth;
             }
             if (_colourSpaceId == ColourSpaceId.RGB)
             {
@@ -139,7 +137,7 @@ namespace RenreVia.Base
         {
             // 8-bit samples move up into the signed 16-bit range: 8 significant bits shift by 7,
             // so 255 becomes 32640.
-            var leftShift = 15 - _significantBitDepth;
+            var leftShift = 15 - SignificantBitDepth;
             if (_colourSpaceId == ColourSpaceId.RGB)
             {
                 var result = new Int16[3][][];
@@ -179,11 +177,11 @@ namespace RenreVia.Base
             var leftShift = 0;
             // Full 16-bit data cannot fit a signed Int16 without flipping sign, so it goes to
             // Int32 instead.
-            if (_significantBitDepth == 16) return ReshapeToInt32(rawData);
+            if (SignificantBitDepth == 16) return ReshapeToInt32(rawData);
             // 15-bit data is left unshifted. 12-bit data shifts by 3, so 4095 becomes 32760.
-            if (_significantBitDepth < 15)
+            if (SignificantBitDepth < 15)
             {
-                leftShift = 15 - _significantBitDepth;
+                leftShift = 15 - SignificantBitDepth;
             }
             if (_colourSpaceId == ColourSpaceId.RGB)
             {
@@ -223,7 +221,7 @@ namespace RenreVia.Base
         {
             // For 16-bit depth the shift is 15, so 65535 becomes 2147450880, just under the Int32
             // maximum.
-            var leftShift = 31 - _significantBitDepth;
+            var leftShift = 31 - SignificantBitDepth;
             if (_colourSpaceId == ColourSpaceId.RGB)
             {
                 var result = new Int32[3][][];
@@ -258,43 +256,30 @@ namespace RenreVia.Base
             return output;
         }
 
-        public override void Finish()
+        protected override void FinishImpl()
         {
+        }
+
+        protected override void BeforeWriteFirstFrame(FrameInfo frameInfo)
+        {
+        }
+
+        /// <summary>
+        /// FITS files are written only.
+        /// </summary>
+        protected override BufferFrame LoadFrameImpl(string filePath, int targetColorPlanes, int targetBitDepth)
+        {
+            throw new NotSupportedException("FITS files cannot be loaded");
         }
 
         protected override void Initialize()
         {
             // Sequence mode puts each frame in a numbered .fits file inside a timestamped folder.
-            _fnp.Initialize(FileNameProviderModes.Sequence, ".fits");
+            FileNameProvider.Initialize(FileNameProviderModes.Sequence, ".fits");
         }
 
         protected override void Dispose(bool disposing)
         {
-        }
-
-        /// <summary>
-        /// Accepts mono, RGB and the four Bayer layouts with 1, 2 or 4 planes. Bytes per pixel and
-        /// bit depth are not consulted here.
-        /// </summary>
-        public override ColourSpaceSupportLevel CanSupportFormat(ColourSpaceId colourSpaceId, int bytesPerPixel, int significantBitDepth, int colourPlanes)
-        {
-            switch (colourSpaceId)
-            {
-                case ColourSpaceId.Mono:
-                case ColourSpaceId.RGB:
-                case ColourSpaceId.Bayer_RGGB:
-                case ColourSpaceId.Bayer_GRBG:
-                case ColourSpaceId.Bayer_GBRG:
-                case ColourSpaceId.Bayer_BGGR:
-                    switch (colourPlanes)
-                    {
-                        case 1:
-                        case 2:
-                        case 4: return ColourSpaceSupportLevel.Optimal;
-                        default: return ColourSpaceSupportLevel.NotSupported;
-                    }
-                default: return ColourSpaceSupportLevel.NotSupported;
-            }
         }
     }
 }

@@ -161,7 +161,7 @@ namespace RenreVia.Base
             int iFirstSignificantPixel = l.Length / 255;
             // Counts bins from the top while the outlier budget lasts, then adds the bins that
             // were skipped unconditionally.
-            var lowerBound = l.Reverse().Skip(iFirstSignificantPixel).TakeWhile(x => (allowed -= x) >= 0).Count() + iFirstSignificantPixel;
+            var lowerBound = Enumerable.Reverse(l).Skip(iFirstSignificantPixel).TakeWhile(x => (allowed -= x) >= 0).Count() + iFirstSignificantPixel;
             return l.Length - Math.Max(lowerBound, 1);
         }
 

@@ -16,6 +16,11 @@ namespace RenreVia.Base
 
         public ExtendedFrameData ExtendedFrameData { get; set; } = new ExtendedFrameData();
 
+        /// <summary>
+        /// Extra FITS header cards from the camera (keyword to value), kept with the extended data.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, object> FitsHeaders => ExtendedFrameData.AdditionalInfo;
+
         public FrameInfo(int width, int height, RenreVia.Base.Interfaces.ColourSpaceId colourSpace, int planes, int bitDepth, int bytesPerPixel,
             int effectiveBitDepth, bool isPacked, string cameraName, string colourSpaceName)
         {

@@ -278,7 +278,7 @@ namespace RenreVia.Base
             }
         }
 
-        public Action<BufferFrame> CaptureNextFrame { get; set; }
+        public Action<ICapturedFrame> CaptureNextFrame { get; set; }
 
         public void DisplayFrame([NotNull] FrameReference frameToDisplay)
         {

@@ -7,6 +7,11 @@ namespace RenreVia.Base
     {
         OK,
         Warning,
-        Error
+        Error,
+        // Other names callers use for the same three levels
+        Good = OK,
+        Info = OK,
+        Information = OK,
+        DoubleExclamation = Error
     }
 }

@@ -4,7 +4,6 @@ using RenreVia.Base.PropertyControls;
 using System.Windows.Threading;
 using System.Drawing.Imaging;
 using RenreVia.Base.Utilities;
-using RenreVia.Base.ViewModel.Graph;
 
 namespace RenreVia.Base
 {

@@ -4,7 +4,7 @@ using RenreVia.Base.PropertyControls;
 
 namespace RenreVia.Base.Features
 {
-    public class FeatureBase
+    public class FeatureBase : IFeatureBase
     {
         protected FeatureBase(PropertyName name)
         {

@@ -132,6 +132,8 @@ namespace RenreVia.Base.FileWriters
 
         public override CaptureFormat CaptureFormat => Base.Interfaces.CaptureFormat.Avi;
 
+        protected override BufferFrame LoadFrameImpl(string filePath, int targetColorPlanes, int targetBitDepth) => throw new NotSupportedException("AVI files cannot be loaded");
+
         private void SetupGraph()
         {
             _filterGraph = new FilterGraph() as IFilterGraph2;

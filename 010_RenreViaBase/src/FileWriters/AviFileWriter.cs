@@ -4,6 +4,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
+using RenreVia.Base.Interfaces;
 
 namespace RenreVia.Base.FileWriters
 {
@@ -21,11 +22,11 @@ namespace RenreVia.Base.FileWriters
         private object _lock = new object();
         private VideoStream _video;
 
-        public AviFileWriter() { }
+        public AviFileWriter() : base(new AviFileWriterInfo()) { }
 
         #region ICaptureFileWriter Members
 
-        public override void WriteFrame(IntPtr pFrameData, int iDataSize)
+        private void WriteFrame(IntPtr pFrameData, int iDataSize)
         {
             //We are just writing single frames so we don't need to use update to add complete frames
             //Use a threading lock to avoid simultaneous writing
@@ -41,17 +42,29 @@ namespace RenreVia.Base.FileWriters
             }
         }
 
-        public override void WriteFrame(IRawFrame frame)
+        protected override void WriteFrameImpl(FrameReference frame)
         {
             // The frame is disposed after writing, even when it was dropped or the write threw, so
             // callers must not use it afterwards.
             using (frame)
+            using (var lease = frame.Frame.GetBufferLease())
             {
-                WriteFrame(frame.Buffer, frame.BuffSize);
+                WriteFrame(lease.Buffer, frame.Frame.Info.Stride * frame.Frame.Info.Height);
             }
         }
 
-        public override void Finish()
+        protected override void BeforeWriteFirstFrame(FrameInfo frameInfo)
+        {
+        }
+
+        protected override BufferFrame LoadFrameImpl(string filePath, int targetColorPlanes, int targetBitDepth)
+        {
+            throw new NotSupportedException("AVI files cannot be loaded");
+        }
+
+        public override CaptureFormat CaptureFormat => CaptureFormat.Avi;
+
+        protected override void FinishImpl()
         {
             lock (_lock)
             {
@@ -71,7 +84,7 @@ namespace RenreVia.Base.FileWriters
         /// significant bits per channel. Any other colour space throws instead of returning
         /// NotSupported.
         /// </summary>
-        public override ColourSpaceSupportLevel CanSupportFormat(ColourSpaceId colourSpaceId, int bytesPerPixel, int significantBitDepth, int colourPlanes)
+        private static ColourSpaceSupportLevel CanWriteFormat(ColourSpaceId colourSpaceId, int bytesPerPixel, int significantBitDepth, int colourPlanes)
         {
             switch (colourSpaceId)
             {
@@ -122,29 +135,15 @@ namespace RenreVia.Base.FileWriters
 			}
 		}
 
-		public override string Description
-		{
-			get
-			{
-				return "AVI files (*.avi)";
-			}
-		}
-
-		public override string Extension
-		{
-			get
-			{
-				return "avi";
-			}
-		}
-
 		public override int WrittenFrameCount { get; protected set; }
 
 		protected override void Initialize()
 		{
 			// All frames go into one file with the .avi extension.
-			_fnp.Initialize(FileNameProviderModes.SingleFile, Extension);
-			_avi = new AviManager(_fnp.GetFilename(), false);
+			if (CanWriteFormat(_colourSpaceId, _bytesPerPixelElement, SignificantBitDepth, _colourPlanes) == ColourSpaceSupportLevel.NotSupported)
+				throw new InvalidOperationException("Cannot write this colour space to Avi");
+			FileNameProvider.Initialize(FileNameProviderModes.SingleFile, Extension);
+			_avi = new AviManager(FileNameProvider.GetFilename(), false);
 
             // The bitmap exists only to read the padded row stride for this pixel format. For
             // example, an 8bpp bitmap 641 pixels wide has a stride of 644, because rows are padded
@@ -170,7 +169,7 @@ namespace RenreVia.Base.FileWriters
 
                 // need to add stride because otherwise you have to use a multiple of 4 for width and height or corrupt image
                 // need to multiple by _colourPlanes and bytesPerPixel to get the stride right
-                _video = _avi.AddVideoStream(options, 30, (testData.Stride * _height * _colourPlanes * _bytesPerPixel), _width, _height, SampleBitmap.PixelFormat);
+                _video = _avi.AddVideoStream(options, 30, (testData.Stride * _height * _colourPlanes * _bytesPerPixelElement), _width, _height, SampleBitmap.PixelFormat);
 
                 SampleBitmap.UnlockBits(testData);
             }
@@ -190,7 +189,7 @@ namespace RenreVia.Base.FileWriters
 		{
 			if (_colourPlanes == 1)
 			{
-				if (_bytesPerPixel != 1)
+				if (_bytesPerPixelElement != 1)
 				{
 					return PixelFormat.Format16bppGrayScale;
 				}
@@ -202,7 +201,7 @@ namespace RenreVia.Base.FileWriters
 
 			if (_colourPlanes == 3)
 			{
-				if (_bytesPerPixel != 1)
+				if (_bytesPerPixelElement != 1)
 				{
 					return PixelFormat.Format48bppRgb;
 				}
@@ -214,7 +213,7 @@ namespace RenreVia.Base.FileWriters
 
             if (_colourPlanes == 4)
             {
-                if (_bytesPerPixel != 1)
+                if (_bytesPerPixelElement != 1)
                 {
                     return PixelFormat.Format64bppArgb;
                 }

@@ -33,9 +33,8 @@ namespace RenreVia.Base.FileWriters
 
         public ColourSpaceSupportLevel CanSupportFormat(ColourSpaceId colourSpaceId, int bytesPerPixelElement, int significantBitDepth, int colourPlanes)
         {
-            if (colourSpaceId is not (ColourSpaceId.Mono or ColourSpaceId.Bayer or
-                ColourSpaceId.Gain or ColourSpaceId.Offset or ColourSpaceId.ExposureTimeMs or
-                ColourSpaceId.GainAndOffset or ColourSpaceId.Histogram))
+            if (colourSpaceId is not (ColourSpaceId.Mono or ColourSpaceId.RGB or ColourSpaceId.Bayer_RGGB or
+                ColourSpaceId.Bayer_GRBG or ColourSpaceId.Bayer_GBRG or ColourSpaceId.Bayer_BGGR))
                 return ColourSpaceSupportLevel.NotSupported;
             // Anything above 8 bits, or more than one byte per element, is refused.
             if (bytesPerPixelElement > 1 || significantBitDepth > 8)

@@ -112,7 +112,7 @@ namespace RenreVia.Base.FileWriters
 
             }
             dlg.Filter = Resource.FrameLoader_BrowseForFrame_Image_Files____png____fits_+ "|*.png;*.fits;*.fit;*.jpg;*.jpeg;*.tif;*.tiff|All Files|*.*";
-            var dlgw = new FileDialogAutoRestore(dlg, FileDialogType.TestImages);
+            var dlgw = new FileDialogAutoRestore(dlg, FileDialogType.TestImages, null);
 
             // Called before the modal dialog is shown.
             UIBase.AssertDispatcherNotDisabled();

@@ -307,7 +307,7 @@ namespace RenreVia.Base.FileWriters
                     DeleteCaptureSettingsAndHisto();
                     break;
 
-                case FileNameProviderModes.Null:
+                case FileNameProviderModes.Unset:
                     break;
             }
         }

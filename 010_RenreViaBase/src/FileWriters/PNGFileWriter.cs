@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using RenreVia.Base.Interfaces;
-using RenreVia.Software;
 
 namespace RenreVia.Base.FileWriters
 {
@@ -33,7 +32,7 @@ namespace RenreVia.Base.FileWriters
             switch (colourSpaceId)
             {
                 case ColourSpaceId.Mono: return ColourSpaceSupportLevel.Optimal;
-                case ColourSpaceId.Bgr: return ColourSpaceSupportLevel.Optimal;
+                case ColourSpaceId.BGR: return ColourSpaceSupportLevel.Optimal;
                 default: return ColourSpaceSupportLevel.Inefficient;
             }
         }

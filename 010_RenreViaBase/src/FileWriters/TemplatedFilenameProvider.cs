@@ -65,7 +65,7 @@ namespace RenreVia.Base.FileWriters
                 return;
             }
             
-            if (_mode != FileNameProviderModes.Unknown)
+            if (_mode != FileNameProviderModes.Unset)
             {
                 throw new InvalidOperationException(
                     $"Filename provider has already been initialized to {_mode}, trying to re-initialize to {mode}");
@@ -88,7 +88,7 @@ namespace RenreVia.Base.FileWriters
 
         protected override string GetFilenameImpl(FrameInfo frameInfo = null, bool createDir = true)
         {
-            if (_mode == FileNameProviderModes.Unknown)
+            if (_mode == FileNameProviderModes.Unset)
             {
                 throw new InvalidOperationException("Filename provider has not been initialized");
             }
@@ -108,8 +108,8 @@ namespace RenreVia.Base.FileWriters
             {
                 // Whole seconds, not milliseconds, so 2500 ms is stored as 2 or 2.5 depending on
                 // the numeric type of ExposureMs.
-                ParameterSet[TemplateParameter.ExposureTime] = frameInfo.ExposureMs / 1000;
-                ParameterSet[TemplateParameter.Gain] = frameInfo.Gain ?? frameInfo.ExtendedFrameData?.GainValue;
+                ParameterSet[TemplateParameter.Exposure] = frameInfo.ExposureMs / 1000;
+                ParameterSet[TemplateParameter.Gain] = (object)frameInfo.Gain ?? frameInfo.ExtendedFrameData?.GainValue;
                 ParameterSet[TemplateParameter.BlackLevel] = frameInfo.BlackLevel;
                 ParameterSet[TemplateParameter.Temperature] = frameInfo.SensorTemp;
             }

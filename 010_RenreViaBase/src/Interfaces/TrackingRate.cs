@@ -3,9 +3,9 @@ namespace RenreVia.Base.Interfaces
     public enum TrackingRate
     {
         /// <summary>
-        /// None is 0, so a TrackingRate that has not been assigned reads as None.
+        /// Off (not tracking) is 0, so a TrackingRate that has not been assigned reads as Off.
         /// </summary>
-        None = 0,
+        Off = 0,
         Sidereal = 1,
         Lunar = 2,
         Solar = 3,

@@ -10,6 +10,9 @@ namespace RenreVia.Base.Memory
         External,
         Bitmap,
         Managed,
-        Unknown
+        Unknown,
+        // Frame data comes from the pool; everything else is unpooled.
+        FrameData = Pooled,
+        Other = Unpooled
     }
 }

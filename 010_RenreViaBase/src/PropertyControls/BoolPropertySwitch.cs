@@ -11,7 +11,7 @@ namespace RenreVia.Base.PropertyControls
         private readonly IBoolFeature _feature;
         private readonly bool _invert;
 
-        public BoolPropertySwitch(global::RenreVia.Base.Features.IBoolFeature feature, bool invert)
+        public BoolPropertySwitch(IBoolFeature feature, bool invert)
         {
             _invert = invert;
             _feature = feature;

@@ -62,7 +62,7 @@ namespace RenreVia.Base.PropertyControls
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
-        public void WriteState(TextWriter tw, bool includDeviceIndependent)
+        public void WriteState(TextWriter tw, bool includDeviceIndependent = false)
         {
             lock (_lock)
             {
@@ -186,6 +186,53 @@ namespace RenreVia.Base.PropertyControls
                         if (control.Available)
                             control.WriteValue(tw);
             }
+        }
+
+        /// <summary>
+        /// Writes every available control to the named capture profile, one "name=value" line each.
+        /// </summary>
+        public void SaveCaptureProfile(string profileName)
+        {
+            var fileName = CaptureProfilesModel.MakeProfileFileName(profileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+            using (var sw = new StreamWriter(fileName))
+            {
+                SaveState(sw);
+            }
+            Logger.Info($"Saved capture profile '{profileName}' to {fileName}");
+        }
+
+        /// <summary>
+        /// Applies the named capture profile: first the settings that need the preview stopped,
+        /// then the others. Returns false if the profile is missing or a setting failed to load.
+        /// </summary>
+        public bool LoadCaptureProfile(string profileName)
+        {
+            var fileName = CaptureProfilesModel.MakeProfileFileName(profileName);
+            if (!File.Exists(fileName))
+            {
+                Logger.Warn($"Capture profile '{profileName}' not found at {fileName}");
+                return false;
+            }
+
+            var values = new Dictionary<string, string>();
+            foreach (var line in File.ReadAllLines(fileName))
+            {
+                // Blank lines, comments and "[section]" headers carry no setting.
+                var trimmed = line.Trim();
+                if (trimmed.Length == 0 || trimmed.StartsWith(";") || trimmed.StartsWith("["))
+                    continue;
+                var eq = line.IndexOf('=');
+                if (eq <= 0)
+                    continue;
+                // A later line for the same setting wins.
+                values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
+            }
+
+            Logger.Info($"Loading capture profile '{profileName}' ({values.Count} settings)");
+            var ok = SetStopPreviewProperties(values);
+            ok &= SetNotStopPreviewProperties(values);
+            return ok;
         }
 
         private IBasePropertyControl Find(string key)

@@ -14,13 +14,13 @@ namespace RenreVia.Base.PropertyControls
     {
         private readonly IBoolSwitch _autoSwitch;
 
-        public DiscreteValuePropertyControl(IEnumFeature mainFeature, IBoolSwitch autoSwitch, Interfaces.IPreviewControl previewControl, bool stopPreviewWhenChanging)
+        public DiscreteValuePropertyControl(IEnumFeature mainFeature, IBoolSwitch autoSwitch, Interfaces.IPreviewControl previewControl, bool stopPreviewWhenChanging = false)
             : this(mainFeature, previewControl, stopPreviewWhenChanging)
         {
             _autoSwitch = autoSwitch;
         }
 
-        public DiscreteValuePropertyControl(IEnumFeature mainFeature, Interfaces.IPreviewControl previewControl, bool stopPreviewWhenChanging)
+        public DiscreteValuePropertyControl(IEnumFeature mainFeature, Interfaces.IPreviewControl previewControl, bool stopPreviewWhenChanging = false)
             : base(mainFeature.Name, mainFeature, previewControl)
         {
             StopPreviewWhenChanging = stopPreviewWhenChanging;

@@ -1,7 +1,6 @@
 using System;
 using RenreVia.Base.Features;
 using RenreVia.Base.Interfaces;
-using RenreVia.Features;
 
 namespace RenreVia.Base.PropertyControls
 {

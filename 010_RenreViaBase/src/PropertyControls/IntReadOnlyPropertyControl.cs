@@ -1,6 +1,5 @@
 using RenreVia.Base.Features;
 using RenreVia.Base.Interfaces;
-using RenreVia.Features;
 
 namespace RenreVia.Base.PropertyControls
 {

@@ -67,7 +67,7 @@ namespace RenreVia.Base.Utilities
         /// <param name="target">The target object to wrap</param>
         /// <param name="type">the VerboseType of method calls to log</param>
         /// <returns>The wrapped object</returns>
-        public static T WrapForLoggingIfVerbose<T>(T target, VerboseType type) where T : MarshalByRefObject
+        public static T WrapForLoggingIfVerbose<T>(this T target, VerboseType type) where T : MarshalByRefObject
         {
             // Through the transparent proxy, each call on the target can be logged, which is why T
             // must derive from MarshalByRefObject.
@@ -304,6 +304,54 @@ namespace RenreVia.Base.Utilities
         }
 
         /// <summary>
+        /// Logs a warning for the exception like Warn above and, when showMsgBox is true, also tells
+        /// the user in a message box.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Warn(Exception e, string action, bool showMsgBox)
+        {
+            using (new TemporaryInvariantCulture())
+            {
+                LogWithException(e, action, null, true, LogLevel.Warning, 1);
+                Flush();
+            }
+
+            if (showMsgBox)
+            {
+                MessageBoxHub.Instance.Show(action + " : " + e.Message, System.Windows.Forms.MessageBoxButtons.OK,
+                    System.Windows.Forms.MessageBoxIcon.Warning);
+            }
+        }
+
+        /// <summary>
+        /// For Tracer: logs msg with the location taken frameOffset frames above the method that
+        /// calls this one.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void LogFromCaller(LogLevel level, string msg, int frameOffset)
+        {
+            LogOffset(level, msg, frameOffset + 1);
+        }
+
+        /// <summary>
+        /// For Tracer: logs an exception (and its inner exceptions) like Error does, with the
+        /// location taken frameOffset frames above the method that calls this one.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ExceptionFromCaller(LogLevel level, Exception e, string action, int frameOffset)
+        {
+            using (new TemporaryInvariantCulture())
+            {
+                LogWithException(e, action, null, true, level, 1 + frameOffset);
+                for (var inner = e.InnerException; inner != null; inner = inner.InnerException)
+                {
+                    LogOffset(level, "Inner Exception : " + inner, 1 + frameOffset);
+                }
+                Flush();
+            }
+        }
+
+        /// <summary>
         /// Adds a log entry with the supplied level and message, including the current stack trace
         /// </summary>
         /// <param name="level">The log level</param>
@@ -416,7 +464,7 @@ namespace RenreVia.Base.Utilities
             var fmt = now.TimeOfDay.ToString("c", CultureInfo.InvariantCulture) + "00000000"; 
             tstamp = fmt.Substring(0, 15);
 
-            msg = $"{level,-7}\t{tstamp}\t#{Thread.CurrentThread.ManagedThreadId,-2}\t{msg}";
+            msg = $"{LevelName(level),-7}\t{tstamp}\t#{Thread.CurrentThread.ManagedThreadId,-2}\t{msg}";
                    
             // Write to the log file.
             _writer.WriteToLogFile(msg);
@@ -446,6 +494,22 @@ namespace RenreVia.Base.Utilities
             if (level == LogLevel.Error)
             {
                 _writer.FlushLog();
+            }
+        }
+
+        /// <summary>
+        /// LogLevel has several names for some values, so the name written is chosen here rather
+        /// than by ToString.
+        /// </summary>
+        private static string LevelName(LogLevel level)
+        {
+            switch (level)
+            {
+                case LogLevel.Verbose: return "Verbose";
+                case LogLevel.Info: return "Info";
+                case LogLevel.Warning: return "Warning";
+                case LogLevel.Error: return "Error";
+                default: return level.ToString();
             }
         }
 

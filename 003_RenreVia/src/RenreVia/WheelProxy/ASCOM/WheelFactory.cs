@@ -38,7 +38,7 @@ namespace RenreVia.WheelProxy.ASCOM
             return _wheels.Keys.ToArray();
         }
 
-        public IWheelProxy OpenDevice(string deviceName)
+        public IWheelProxy OpenDevice(string deviceName, IUIDisableSource disableSource)
         {
             // Throws KeyNotFoundException if the name was not returned by GetAvailableDevices
             // first.

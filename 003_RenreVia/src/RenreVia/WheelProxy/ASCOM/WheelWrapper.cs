@@ -74,6 +74,7 @@ namespace RenreVia.WheelProxy.ASCOM
         }
 
         public string DeviceName { get; }
+        public object AscomWheel => _wheel;
         public void Configure(System.Windows.Forms.IWin32Window parentWindow)
         {
             var prev = _wheel.Connected;

@@ -33,7 +33,7 @@ namespace RenreVia.MountProxy.ASCOM
             return _mounts.Keys.ToArray();
         }
 
-        public IMountProxy OpenDevice(string deviceName)
+        public IMountProxy OpenDevice(string deviceName, IUIDisableSource disableSource)
         {
             // Throws KeyNotFoundException unless GetAvailableDevices has already listed this name.
             return new MountWrapper(deviceName, _mounts[deviceName]);

@@ -185,6 +185,30 @@ namespace RenreVia.MountProxy.ASCOM
 
         public bool Slewing => ConnectedMount.Slewing;
 
+        public SideOfPier SideOfPier
+        {
+            get
+            {
+                try
+                {
+                    switch (ConnectedMount.SideOfPier)
+                    {
+                        case PierSide.pierEast:
+                            return SideOfPier.EastSideLookingWest;
+                        case PierSide.pierWest:
+                            return SideOfPier.WestSideLookingEast;
+                        default:
+                            return SideOfPier.Unknown;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Warn(e, "Error from asking the mount for its side of pier");
+                    return SideOfPier.Unknown;
+                }
+            }
+        }
+
         /// <summary>
         /// Counts as equatorial if any RA/Dec slew is supported. A mount can be both this and
         /// alt/az.
@@ -192,6 +216,11 @@ namespace RenreVia.MountProxy.ASCOM
         public bool IsEQ => ConnectedMount.CanSlew || ConnectedMount.CanSlewAsync;
 
         public bool IsAltAz => ConnectedMount.CanSlewAltAz || ConnectedMount.CanSlewAltAzAsync;
+
+        // SlewTo and SlewToAltAz slew asynchronously, so these ask for the async slews.
+        public bool CanSlewToRaDec => ConnectedMount.CanSlewAsync;
+
+        public bool CanSlewToAltAz => ConnectedMount.CanSlewAltAzAsync;
 
         public IEnumerable<double> GetSlewRates()
         {
@@ -542,6 +571,46 @@ namespace RenreVia.MountProxy.ASCOM
         public double? Longitude => ConnectedMount.SiteLongitude;
         public double? Latitude => ConnectedMount.SiteLatitude;
 
+        public bool CanReportLocation
+        {
+            get
+            {
+                try
+                {
+                    return !double.IsNaN(ConnectedMount.SiteLatitude + ConnectedMount.SiteLongitude);
+                }
+                catch (Exception e)
+                {
+                    Logger.Warn(e, "Error from asking the mount for its site");
+                    return false;
+                }
+            }
+        }
+
+        public double SiderealTime => ConnectedMount.SiderealTime;
+
+        /// <summary>
+        /// ASCOM gives the focal length in metres; null when the mount does not know it.
+        /// </summary>
+        public double? FocalLengthMM
+        {
+            get
+            {
+                try
+                {
+                    var metres = ConnectedMount.FocalLength;
+                    return metres > 0 ? metres * 1000 : (double?)null;
+                }
+                catch (Exception e)
+                {
+                    Logger.Warn(e, "Error from asking the mount for its focal length");
+                    return null;
+                }
+            }
+        }
+
+        public object AscomMount => _mount;
+
         public bool IsJNow
         {
             get
@@ -602,6 +671,12 @@ namespace RenreVia.MountProxy.ASCOM
             ConnectedMount.SlewToCoordinatesAsync(targetPositionRightAscension, targetPositionDeclination);
         }
 
+        public void SlewToAltAz(double alt, double az)
+        {
+            // Returns straight away, like SlewTo; ASCOM takes azimuth first.
+            ConnectedMount.SlewToAltAzAsync(az, alt);
+        }
+
         public (double ra, double dec) J2000ToJNow(double ra, double dec)
         {
             // Uses a fresh Transform with no site set, and converts J2000 input to apparent
@@ -609,6 +684,14 @@ namespace RenreVia.MountProxy.ASCOM
             var transform = new Transform();
             transform.SetJ2000(ra, dec);
             return (transform.RAApparent, transform.DECApparent);
+        }
+
+        public (double ra, double dec) JNowToJ2000(double ra, double dec)
+        {
+            // The reverse of J2000ToJNow: apparent coordinates back to J2000.
+            var transform = new Transform();
+            transform.SetApparent(ra, dec);
+            return (transform.RAJ2000, transform.DecJ2000);
         }
 
         public bool CanPulseGuide => ConnectedMount.CanPulseGuide;

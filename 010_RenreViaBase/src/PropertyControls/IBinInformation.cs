@@ -1,6 +1,6 @@
-using RenreVia.Base.PropertyControls;
+using System;
 
-namespace RenreVia.Cameras.ASI
+namespace RenreVia.Base.PropertyControls
 {
     /// <summary>
     /// Binning factors that size-dependent controls read from the bin setting.
@@ -11,5 +11,10 @@ namespace RenreVia.Cameras.ASI
         int BinX { get; }
         int BinY { get; }
         int Bin { get; }
+
+        /// <summary>
+        /// Raised after the binning changes, so sizes derived from it can be recalculated.
+        /// </summary>
+        event EventHandler<EventArgs> BinningChanged;
     }
 }

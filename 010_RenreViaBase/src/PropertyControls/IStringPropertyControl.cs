@@ -1,0 +1,10 @@
+namespace RenreVia.Base.PropertyControls
+{
+    /// <summary>
+    /// Free-text setting.
+    /// </summary>
+    public interface IStringPropertyControl : IBasePropertyControl
+    {
+        string Value { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+// Stands in for DirectShowLib (DirectShow for .NET), a wrapper of Windows' DirectShow, which this
+// platform has not: a camera's pan/tilt/exposure controls.
+using System;
+using System.Drawing;
+
+namespace DirectShowLib
+{
+    public interface IAMCameraControl
+    {
+        int GetRange(CameraControlProperty Property, out int pMin, out int pMax, out int pSteppingDelta, out int pDefault, out CameraControlFlags pCapsFlags);
+        int Set(CameraControlProperty Property, int lValue, CameraControlFlags Flags);
+        int Get(CameraControlProperty Property, out int lValue, out CameraControlFlags Flags);
+    }
+}

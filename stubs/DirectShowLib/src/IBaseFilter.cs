@@ -1,0 +1,12 @@
+// Stands in for DirectShowLib (DirectShow for .NET), a wrapper of Windows' DirectShow, which this
+// platform has not: a filter.
+using System;
+using System.Drawing;
+
+namespace DirectShowLib
+{
+    public interface IBaseFilter
+    {
+        int EnumPins(out IEnumPins ppEnum);
+    }
+}

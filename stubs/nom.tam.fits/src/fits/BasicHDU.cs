@@ -1,0 +1,12 @@
+// Stands in for CSharpFITS (nom.tam.fits), not served on NuGet: nom.tam.fits.BasicHDU, one header-and-data unit of a FITS file.
+
+using nom.tam.util;
+
+namespace nom.tam.fits
+{
+    public abstract class BasicHDU
+    {
+        /// <summary>Writes the header and data, each padded to whole 2880-byte blocks.</summary>
+        internal abstract void Write(BufferedDataStream stream, bool primary);
+    }
+}
