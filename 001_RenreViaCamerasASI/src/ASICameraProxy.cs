@@ -85,7 +85,7 @@ namespace RenreVia.Cameras.ASI
             _camera = ASICameras.GetCamera((int)dtd.DeviceTag);
             if (_camera == null)
             {
-                throw new CameraException("Camera not found - has it been disconnected?", null);
+                throw new CameraException("Camera not found - has it been disconnected?");
             }
             _camera.OpenCamera();
             _pixSize = (float)_camera.PixelSize;
@@ -156,7 +156,7 @@ namespace RenreVia.Cameras.ASI
 
             _bin = new BinPropertyControl(new BinFeature(_camera), previewControl);
             _panFeature = new PanFeature(_bin, _flipFeature, _camera);
-            _panControl = new IntPropertyControl(_panFeature, null, previewControl) { Id = CommonPropertyIDs.XPanningCtrl };
+            _panControl = new IntPropertyControl(_panFeature, null, previewControl) { Id = CommonPropertyIDs.Pan };
             _panFeature.ValueChangedInternally += (sender, args) =>
             {
                 _panControl.Refresh();
@@ -164,7 +164,7 @@ namespace RenreVia.Cameras.ASI
             controls.Add(_panControl);
 
             _tiltFeature = new TiltFeature(_bin, _flipFeature, _camera);
-            _tiltControl = new IntPropertyControl(_tiltFeature, null, previewControl) { Id = CommonPropertyIDs.YPanningCtrl };
+            _tiltControl = new IntPropertyControl(_tiltFeature, null, previewControl) { Id = CommonPropertyIDs.Tilt };
             _tiltFeature.ValueChangedInternally += (sender, args) =>
             {
                 _tiltControl.Refresh();
@@ -226,11 +226,11 @@ namespace RenreVia.Cameras.ASI
                 controls.Add(_wbb = new IntPropertyControl(
                                  new IntFeature(ControlNames.WBBlue, _camera.GetControl(ASICameraDll.ControlType.WhiteBalanceBlue)),
                                  previewControl)
-                             { Id = CommonPropertyIDs.WBBrightness });
+                             { Id = CommonPropertyIDs.WhiteBalanceBlue });
                 controls.Add(_wbr = new IntPropertyControl(
                                  new IntFeature(ControlNames.WBRed, _camera.GetControl(ASICameraDll.ControlType.WhiteBalanceRed)),
                                  previewControl)
-                             { Id = CommonPropertyIDs.WBContrast });
+                             { Id = CommonPropertyIDs.WhiteBalanceRed });
             }
 
             controls.Add(new IntPropertyControl(
@@ -438,17 +438,17 @@ namespace RenreVia.Cameras.ASI
             if (_camera.SupportedImageTypes.Contains(ASICameraDll.ImageType.IMG_RAW8))
             {
                 res.Add(isColour
-                            ? new ColourSpace(GetRawColorSpace(), "RAW8", 1, 1)
-                            : new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1));
+                            ? new ColourSpace(GetRawColorSpace(), "RAW8", 1, 1, false, 8)
+                            : new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8));
             }
             if (_camera.SupportedImageTypes.Contains(ASICameraDll.ImageType.IMG_RGB24) && isColour)
             {
-                res.Add(new ColourSpace(ColourSpaceId.RGB24, "RGB24", 1, 3));
+                res.Add(new ColourSpace(ColourSpaceId.RGB, "RGB24", 1, 3, false, 8));
             }
 
             if (_camera.SupportedImageTypes.Contains(ASICameraDll.ImageType.IMG_Y8))
             {
-                res.Add(new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1));
+                res.Add(new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8));
             }
 
             if (_camera.SupportedImageTypes.Contains(ASICameraDll.ImageType.IMG_RAW16))
@@ -471,13 +471,13 @@ namespace RenreVia.Cameras.ASI
             switch (_camera.BayerPattern)
             {
                 case ASICameraDll.BayerPattern.BayerRG:
-                    return ColourSpaceId.RAW8ColorRGGB;
+                    return ColourSpaceId.Bayer_RGGB;
                 case ASICameraDll.BayerPattern.BayerBG:
-                    return ColourSpaceId.RAW8ColorBGGR;
+                    return ColourSpaceId.Bayer_BGGR;
                 case ASICameraDll.BayerPattern.BayerGR:
-                    return ColourSpaceId.RAW8ColorGRBG;
+                    return ColourSpaceId.Bayer_GRBG;
                 case ASICameraDll.BayerPattern.BayerGB:
-                    return ColourSpaceId.RAW8ColorGBRG;
+                    return ColourSpaceId.Bayer_GBRG;
                 default:
                     // Only the four 2x2 Bayer layouts are handled; any other pattern on a colour
                     // camera throws.
@@ -639,7 +639,7 @@ namespace RenreVia.Cameras.ASI
             if (_frame != null)
             {
                 _droppedFrames++;
-                DroppedFrameLogger.Count(DroppedFrameType.Dropped);
+                DroppedFrameLogger.Count(DroppedFrameType.ZWOCaptureThread);
                 _frame.Release();
             }
 
@@ -705,7 +705,7 @@ namespace RenreVia.Cameras.ASI
                     {
                         Logger.Warn(string.Format("ZWO cam gave error code {0}, raising disconnected event",
                                                   ex.ErrorCode));
-                        RaiseDisconnectedEvent();
+                        RaiseDisconnectedEvent(ex.ErrorCode.ToString());
                         break;
                     }
                     throw;
@@ -813,7 +813,7 @@ namespace RenreVia.Cameras.ASI
                 bool success = GetFrameData(n, frame);
                 if (!success)
                 {
-                    DroppedFrameLogger.Count(DroppedFrameType.Bad);
+                    DroppedFrameLogger.Count(DroppedFrameType.ZWOTimeout);
                     _droppedFrames++;
                     SetFrameStartTime();
                     frame.Release();
@@ -828,7 +828,7 @@ namespace RenreVia.Cameras.ASI
                 {
                     Logger.Warn(string.Format("ZWO cam gave error code {0}, raising disconnected event",
                                               ex.ErrorCode));
-                    RaiseDisconnectedEvent();
+                    RaiseDisconnectedEvent(ex.ErrorCode.ToString());
                     frame?.Release();
                     return null;
                 }
@@ -973,7 +973,7 @@ namespace RenreVia.Cameras.ASI
                 return;
             }
 
-            frame.Info.Binning = _bin.Bin;
+            frame.Info.XBinning = frame.Info.YBinning = _bin.Bin;
             frame.Info.PixelSize = new SizeF(_pixSize, _pixSize);
             frame.Info.CameraName = _camName;
             if (_tempControl.Available)

@@ -73,7 +73,7 @@ namespace RenreVia.Cameras.BriroBex
             TemperatureFeature tempFeature = new TemperatureFeature(_camera);
             _tempControl = new DoubleReadOnlyPropertyControl(tempFeature, previewControl)
             {
-                Id = CommonPropertyIDs.SensorTemp
+                Id = CommonPropertyIDs.Temperature
             };
 
             cmap.Add(CategoryNames.CaptureFormatAndArea, new List<IBasePropertyControl>
@@ -121,29 +121,29 @@ namespace RenreVia.Cameras.BriroBex
             {
                 if (shift)
                 {
-                    yield return new ColourSpace(ColourSpaceId.RAW_BAYER_RGGB, "RAW16", 2, 1, false, 16);
+                    yield return new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW16", 2, 1, false, 16);
                 }
-                yield return new ColourSpace(ColourSpaceId.RAW_BAYER_RGGB, "RAW8", 1, 1, false, 8);
+                yield return new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW8", 1, 1, false, 8);
                 if (!shift)
                 {
-                    yield return new ColourSpace(ColourSpaceId.RAW_BAYER_RGGB, "RAW16 ", 2, 1, false, 16);
+                    yield return new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW16 ", 2, 1, false, 16);
                 }
                 // The "LX" in these names is matched by GetFrameSpeed to pick the low-bandwidth
                 // DIV_10 speed.
-                yield return new ColourSpace(ColourSpaceId.RAW_BAYER_RGGB, "RAW16 (LX)", 2, 1, false, 16);
+                yield return new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW16 (LX)", 2, 1, false, 16);
             }
             else
             {
                 if (shift)
                 {
-                    yield return new ColourSpace(ColourSpaceId.MONO, "MONO16", 2, 1, false, 16);
+                    yield return new ColourSpace(ColourSpaceId.Mono, "MONO16", 2, 1, false, 16);
                 }
-                yield return new ColourSpace(ColourSpaceId.MONO, "MONO8", 1, 1, false, 8);
+                yield return new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8);
                 if (!shift)
                 {
-                    yield return new ColourSpace(ColourSpaceId.MONO, "MONO16", 2, 1, false, 16);
+                    yield return new ColourSpace(ColourSpaceId.Mono, "MONO16", 2, 1, false, 16);
                 }
-                yield return new ColourSpace(ColourSpaceId.MONO, "MONO16 (LX)", 2, 1, false, 16);
+                yield return new ColourSpace(ColourSpaceId.Mono, "MONO16 (LX)", 2, 1, false, 16);
             }
         }
 

@@ -106,9 +106,9 @@ namespace RenreVia.Cameras.BriroBex
             _binning = binning;
             _camera = camera;
             _pan = new PanFeature(this);
-            PanControl = new IntPropertyControl(_pan, previewControl) { Id = CommonPropertyIDs.PanPropertyId };
+            PanControl = new IntPropertyControl(_pan, previewControl) { Id = CommonPropertyIDs.Pan };
             _tilt = new TiltFeature(this);
-            TiltControl = new IntPropertyControl(_tilt, previewControl) { Id = CommonPropertyIDs.TiltPropertyId };
+            TiltControl = new IntPropertyControl(_tilt, previewControl) { Id = CommonPropertyIDs.Tilt };
             Changed += OnChanged;
             PanControl.Changed += PanControl_Changed;
             TiltControl.Changed += TiltControl_Changed;
@@ -129,7 +129,7 @@ namespace RenreVia.Cameras.BriroBex
                 ((IntFeatureBase)(object)_featHeight).Enable();
                 ((IntFeatureBase)(object)_featWidth).Enable();
             }
-            CalculateChoices();
+            ReCalculateChoices(GetSensorSize());
         }
 
         private void TiltControl_Changed(object sender, EventArgs e)

@@ -1,3 +1,4 @@
+using log4net;
 using RenreVia.Base;
 using RenreVia.Base.Utilities;
 
@@ -16,11 +17,11 @@ namespace RenreVia.ImageProcessing
 		/// </summary>
 		protected LoggingBase(string logName) => _logName = logName;
 
-		private TracerLog Logger
+		private ILog Logger
 		{
 			get
 			{
-				return new TracerLog(_logName);
+				return LogManager.GetLogger(_logName);
 			}
 		}
 

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using AForge.Math;
+using MoreLinq;
 using RenreVia.ImageProcessing.QuadAlignment;
 
 namespace RenreVia.ImageProcessing
@@ -314,7 +315,7 @@ namespace RenreVia.ImageProcessing
             using (var pen = new Pen(Color.Yellow))
             {
                 // The brightest catalogue star for the hemisphere is labelled as the pole star.
-                var polaris = PlateSolverBase.LoadStars(_southernHemisphere).OrderByDescending(x => x.Brightness).First();
+                var polaris = PlateSolverBase.LoadStars(_southernHemisphere).MaxBy(x => x.Brightness).First();
                 var inverted = transform.Inverse();
                 var pol = polaris.Position;
                 var polSky = inverted * new Vector3(pol.X, pol.Y, 1);

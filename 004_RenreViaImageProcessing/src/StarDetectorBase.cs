@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using AForge.Imaging;
 using AForge.Imaging.Filters;
 using RenreVia.Base;
+using RenreVia.Base.Memory;
 using RenreVia.Base.Utilities;
 
 

@@ -27,7 +27,7 @@ namespace RenreVia.Cameras.PointGrey
         {
             switch (colourSpace.ColourSpaceId)
             {
-                case ColourSpaceId.MONO:
+                case ColourSpaceId.Mono:
                     switch (colourSpace.BitDepth)
                     {
                         case 8:
@@ -51,10 +51,10 @@ namespace RenreVia.Cameras.PointGrey
                 
                 // All raw variants map by bit depth alone, so the Bayer layout is not carried into
                 // the pixel format.
-                case ColourSpaceId.RAW_8:
-                case ColourSpaceId.RAW_16BIT:
-                case ColourSpaceId.RAW_12BIT:
-                case ColourSpaceId.RAW_RGB32:
+                case ColourSpaceId.Bayer_RGGB:
+                case ColourSpaceId.Bayer_GRBG:
+                case ColourSpaceId.Bayer_GBRG:
+                case ColourSpaceId.Bayer_BGGR:
                     switch (colourSpace.BitDepth)
                     {
                         case 8:
@@ -85,11 +85,11 @@ namespace RenreVia.Cameras.PointGrey
                 yield return new ColourSpace(GetBayerPattern(), "RAW16", 2, 1, false, 16);
 
             if (IsPixelFormatMatch(pixelFormatsBitField, PixelFormat.PixelFormatMono8))
-                yield return new ColourSpace(ColourSpaceId.MONO, "MONO8", 1, 1, false, 8);
+                yield return new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8);
             if (IsPixelFormatMatch(pixelFormatsBitField, PixelFormat.PixelFormatMono12))
-                yield return new ColourSpace(ColourSpaceId.MONO, "MONO12", 2, 1, false, 12);
+                yield return new ColourSpace(ColourSpaceId.Mono, "MONO12", 2, 1, false, 12);
             if (IsPixelFormatMatch(pixelFormatsBitField, PixelFormat.PixelFormatMono16))
-                yield return new ColourSpace(ColourSpaceId.MONO, "MONO16", 2, 1, false, 16);
+                yield return new ColourSpace(ColourSpaceId.Mono, "MONO16", 2, 1, false, 16);
 
             if (IsPixelFormatMatch(pixelFormatsBitField, PixelFormat.PixelFormatRgb8))
                 yield return new ColourSpace(ColourSpaceId.RGB, "RGB24", 1, 3, false, 8);
@@ -102,7 +102,7 @@ namespace RenreVia.Cameras.PointGrey
         /// </summary>
         private ColourSpaceId GetBayerPattern()
         {
-            return ColourSpaceId.RAW_8;
+            return ColourSpaceId.Bayer_RGGB;
         }
 
         private bool IsPixelFormatMatch(uint pixelFormatBitField, PixelFormat checkFormat)

@@ -18,7 +18,7 @@ namespace FlyCapture2Managed
       {
          // Maps to the native format first; the managed and native enum values are not used
          // interchangeably.
-         return FlyCapture2.Image.DetermineBitsPerPixel( Translate.translate( format ) );
+         return FlyCapture2.Image.DetermineBitsPerPixel( (FlyCapture2.PixelFormat)format );
       }
 
 
@@ -30,7 +30,7 @@ namespace FlyCapture2Managed
       {
          get
          {
-            return Translate.translate( FlyCapture2.Image.GetDefaultColorProcessing() );
+            return (ColorProcessingAlgorithm)FlyCapture2.Image.GetDefaultColorProcessing();
          }
       }
 
@@ -39,7 +39,7 @@ namespace FlyCapture2Managed
       {
          get
          {
-            return Translate.translate( FlyCapture2.Image.GetDefaultOutputFormat() );
+            return (PixelFormat)FlyCapture2.Image.GetDefaultOutputFormat();
          }
       }
 

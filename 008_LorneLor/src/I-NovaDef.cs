@@ -15,7 +15,12 @@ namespace LorneLor {
     {
         RESOLUTION_FULL = 0,
         RESOLUTION_ROI = 1,
-        RESOLUTION_BIN = 2
+        RESOLUTION_BIN = 2,
+        // The names RenreVia.Cameras.BriroBex uses for the same modes.
+        ENUM_RESOLUTION_MAX = RESOLUTION_FULL,
+        ENUM_RESOLUTION_ROI = RESOLUTION_ROI,
+        ENUM_RESOLUTION_2 = RESOLUTION_BIN,
+        Ultra_High = RESOLUTION_ROI
     }
     
     public enum ENUM_FRAME_SPEED : byte
@@ -26,7 +31,13 @@ namespace LorneLor {
         /// <summary>
         /// Value 5 is intentionally not contiguous with the other speeds.
         /// </summary>
-        FRAME_SPEED_TEST = 5
+        FRAME_SPEED_TEST = 5,
+        // The names RenreVia.Cameras.BriroBex uses: the pixel clock divider; the high speed
+        // (no divider) is the one whose frames come as 8-bit data.
+        DIV_1 = FRAME_SPEED_HIGH,
+        V2 = FRAME_SPEED_HIGH,
+        DIV_2 = FRAME_SPEED_NORMAL,
+        DIV_10 = FRAME_SPEED_LOW
     }
     
     /// <summary>
@@ -76,6 +87,8 @@ namespace LorneLor {
     public enum  ENUM_DATA_WIDTH
     {
         DATA_WIDTH_8,//8bits/pixel
-        DATA_WIDTH_12//12bits/pixel
+        DATA_WIDTH_12,//12bits/pixel
+        ENUM_DATA_WIDTH_8 = DATA_WIDTH_8,
+        ENUM_DATA_WIDTH_12 = DATA_WIDTH_12
     }
 }

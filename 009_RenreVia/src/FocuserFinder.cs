@@ -14,9 +14,8 @@ namespace RenreVia
         public FocuserFinder()
         {
             _allFocusers = new Dictionary<string, IFocuserFactory>();
-            // Drops the first 8 characters of the file URI scheme prefix to get a local path;
-            // assumes a local file location.
-            var mainExe = new FileInfo(Assembly.GetExecutingAssembly().CodeBase.Substring(8));
+            // The code base is a file URI; its local path works on Windows and Unix alike.
+            var mainExe = new FileInfo(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
             if (mainExe.Directory != null)
                 foreach (
                     FileInfo fi in

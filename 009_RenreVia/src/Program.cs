@@ -20,6 +20,7 @@ using Thread = System.Threading.Thread;
 using Application = System.Windows.Forms.Application;
 using Handler = NBug.Handler;
 using RenreVia.Base;
+using RenreVia.Base.Memory;
 using RenreVia.Base.Utilities;
 using RenreVia.UI;
 
@@ -139,27 +140,7 @@ namespace RenreVia
 
             LogSystemInfo.Run();
 
-            bool showSplash = false;
-            if (Settings.Default.UpgradeSettings)
-            {
-                try
-                {
-                    Settings.Default.Upgrade();
-                }
-                catch (Exception ex)
-                {
-                    Tracer.TraceException("Upgrading settings", ex); //We don't want this to be a problem
-                }
-                Settings.Default.UpgradeSettings = false;
-                Settings.Default.Save();
-                showSplash = true;
-            }
-
-            if (string.IsNullOrEmpty(Settings.Default.InstallationID))
-            {
-                Settings.Default.InstallationID = Guid.NewGuid().ToString();
-                Settings.Default.Save();
-            }
+            bool showSplash = UpgradeSettings();
 
             if (File.Exists("nonags.txt"))
             {
@@ -204,6 +185,36 @@ namespace RenreVia
                     throw;
                 }
             }
+        }
+
+        /// <summary>
+        /// Carries the settings of the previous version over once after an update (true: show
+        /// the What's New splash) and gives the installation its ID.
+        /// </summary>
+        internal static bool UpgradeSettings()
+        {
+            bool showSplash = false;
+            if (Settings.Default.UpgradeSettings)
+            {
+                try
+                {
+                    Settings.Default.Upgrade();
+                }
+                catch (Exception ex)
+                {
+                    Tracer.TraceException("Upgrading settings", ex); //We don't want this to be a problem
+                }
+                Settings.Default.UpgradeSettings = false;
+                Settings.Default.Save();
+                showSplash = true;
+            }
+
+            if (string.IsNullOrEmpty(Settings.Default.InstallationID))
+            {
+                Settings.Default.InstallationID = Guid.NewGuid().ToString();
+                Settings.Default.Save();
+            }
+            return showSplash;
         }
 
         private static void SettingsOnProcessingException(Exception arg1, Report report)

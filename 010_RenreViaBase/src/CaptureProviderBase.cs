@@ -212,6 +212,10 @@ namespace RenreVia.Base
             var all = captureControl.GetControls().ToList();
             _outputFormatChooser = all.OfType<OutputFormatChooser>().FirstOrDefault();
             _colourSpaceControl = all.OfType<IColourSpaceControl>().FirstOrDefault();
+            // The formats that can be written follow the colour space (e.g. SER takes mono and
+            // Bayer frames, not RGB32).
+            if (_colourSpaceControl != null)
+                _colourSpaceControl.Changed += (sender, args) => InitializeOutputFormats();
             _captureControl = captureControl;
 
             if (PersistCaptureControls)

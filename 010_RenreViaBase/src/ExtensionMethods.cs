@@ -1039,5 +1039,18 @@ namespace RenreVia.Base
             return new GraphicsRestoreState(target);
         }
 
+        /// <summary>
+        /// Runs the action on the dispatcher's thread and waits for it; directly when already there.
+        /// </summary>
+        public static void RunSyncInUIThread(this Dispatcher dispatcher, Action action)
+        {
+            if (dispatcher.CheckAccess()) action(); else dispatcher.Invoke(action);
+        }
+
+        public static T RunSyncInUIThread<T>(this Dispatcher dispatcher, Func<T> func)
+        {
+            return dispatcher.CheckAccess() ? func() : dispatcher.Invoke(func);
+        }
+
     }
 }

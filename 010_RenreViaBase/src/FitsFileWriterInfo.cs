@@ -29,7 +29,7 @@ namespace RenreVia.Base
                     switch (colourPlanes)
                     {
                         case 1:
-                        case 2:
+                        case 3:
                         case 4: return ColourSpaceSupportLevel.Optimal;
                         default: return ColourSpaceSupportLevel.NotSupported;
                     }

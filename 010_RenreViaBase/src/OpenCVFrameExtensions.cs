@@ -108,7 +108,9 @@ namespace RenreVia.Base
         {
             // LoadImageFile returns a pointer result that FrameDataPtrParser turns into a managed
             // frame, which also frees the native memory.
-            return ActionRunner<BufferFrame, IntPtr, FrameDataPtrParser>.Run(LoadImageFile, filePath);
+            // The native side takes the path as it is: the program's backslash paths are given in
+            // this system's separators (a no-op on Windows).
+            return ActionRunner<BufferFrame, IntPtr, FrameDataPtrParser>.Run(LoadImageFile, filePath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

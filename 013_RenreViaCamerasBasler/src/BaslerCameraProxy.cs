@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PylonC.NETSupportLibrary.DeviceEnumerator;
-using PylonC.NETSupportLibrary.Grabbing;
+using static PylonC.NETSupportLibrary.DeviceEnumerator;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
@@ -172,7 +171,7 @@ namespace RenreVia.Cameras.Basler
                 _previewControl);
             controls.Add(fs);
 
-            _colourSpaceControl = new ColourSpaceControlPropertyControl(ff.BuildEnumFeature(ColourSpace, PixelFormat), _previewControl);
+            _colourSpaceControl = new ColourSpaceControlPropertyControl(ff.BuildEnumFeature(ControlNames.ColourSpace, PixelFormat), _previewControl);
             controls.Add(_colourSpaceControl);
 
             return controls;
@@ -224,7 +223,7 @@ namespace RenreVia.Cameras.Basler
         /// Only integer and float features are supported; any other feature type throws
         /// ArgumentException.
         /// </summary>
-        private IValuePropertyControl BuildPropertyControl(FeatureBase mainFeature, BoolSwitchFromEnumFeature autoSwitch, CommonPropertyIDs propertyID = CommonPropertyIDs.NotSet)
+        private IValuePropertyControl BuildPropertyControl(FeatureBase mainFeature, BoolSwitchFromEnumFeature autoSwitch, CommonPropertyIDs propertyID = CommonPropertyIDs.Other)
         {
             if (mainFeature is IntFeature mainIntFeature)
             {
@@ -248,7 +247,7 @@ namespace RenreVia.Cameras.Basler
             // The provider uses the hybrid control for manual frame control, so it must be
             // assigned before capture starts.
             ImageProvider.ManualFrameControl = _hybridExposureControl;
-            return new ExposureDoublePropertyControl(_hybridExposureControl, RawExposureValueType.ExposureTimeMs);
+            return new ExposureDoublePropertyControl(_hybridExposureControl, RawExposureValueType.MicroSeconds, 0.001);
         }
 
 

@@ -1,4 +1,4 @@
-using PylonC.NETSupportLibrary.DeviceEnumerator;
+using static PylonC.NETSupportLibrary.DeviceEnumerator;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using PylonC.NET;
 using PylonC.NETSupportLibrary;
-using PylonC.NETSupportLibrary.DeviceEnumerator;
+using static PylonC.NETSupportLibrary.DeviceEnumerator;
 using RenreVia.Base;
 using RenreVia.Base.FileWriters;
 using RenreVia.Base.Interfaces;
@@ -335,7 +335,7 @@ namespace RenreVia.Cameras.Basler
         /// Accepts only IntFeature or FloatFeature; any other feature type throws
         /// ArgumentException.
         /// </summary>
-        private IValuePropertyControl BuildPropertyControl(FeatureBase mainFeature, BoolSwitchFromEnumFeature autoSwitch, CommonPropertyIDs propertyID = CommonPropertyIDs.Unknown)
+        private IValuePropertyControl BuildPropertyControl(FeatureBase mainFeature, BoolSwitchFromEnumFeature autoSwitch, CommonPropertyIDs propertyID = CommonPropertyIDs.Other)
         {
             if (mainFeature is IntFeature)
                 return new IntPropertyControl((IIntFeature)mainFeature, autoSwitch, this) { Id = propertyID };

@@ -241,7 +241,7 @@ namespace RenreVia.Cameras.Basler
                 case EPylonPixelType.PixelType_Mono12p:
                     // Every mono variant, including signed and packed ones, maps to a single
                     // luminance layout.
-                    return ColourSpaceId.FormatY;
+                    return ColourSpaceId.Mono;
 
                 case EPylonPixelType.PixelType_BayerBG8:
                 case EPylonPixelType.PixelType_BayerBG10:
@@ -250,7 +250,7 @@ namespace RenreVia.Cameras.Basler
                 case EPylonPixelType.PixelType_BayerBG10p:
                 case EPylonPixelType.PixelType_BayerBG12Packed:
                 case EPylonPixelType.PixelType_BayerBG12p:
-                    return ColourSpaceId.FormatBayerBGGR;
+                    return ColourSpaceId.Bayer_BGGR;
                 case EPylonPixelType.PixelType_BayerGB8:
                 case EPylonPixelType.PixelType_BayerGB10:
                 case EPylonPixelType.PixelType_BayerGB12:
@@ -258,7 +258,7 @@ namespace RenreVia.Cameras.Basler
                 case EPylonPixelType.PixelType_BayerGB10p:
                 case EPylonPixelType.PixelType_BayerGB12Packed:
                 case EPylonPixelType.PixelType_BayerGB12p:
-                    return ColourSpaceId.FormatBayerGBRG;
+                    return ColourSpaceId.Bayer_GBRG;
                 case EPylonPixelType.PixelType_BayerGR8:
                 case EPylonPixelType.PixelType_BayerGR10:
                 case EPylonPixelType.PixelType_BayerGR12:
@@ -266,7 +266,7 @@ namespace RenreVia.Cameras.Basler
                 case EPylonPixelType.PixelType_BayerGR10p:
                 case EPylonPixelType.PixelType_BayerGR12Packed:
                 case EPylonPixelType.PixelType_BayerGR12p:
-                    return ColourSpaceId.FormatBayerGRBG;
+                    return ColourSpaceId.Bayer_GRBG;
                 case EPylonPixelType.PixelType_BayerRG8:
                 case EPylonPixelType.PixelType_BayerRG10:
                 case EPylonPixelType.PixelType_BayerRG12:
@@ -274,7 +274,7 @@ namespace RenreVia.Cameras.Basler
                 case EPylonPixelType.PixelType_BayerRG10p:
                 case EPylonPixelType.PixelType_BayerRG12Packed:
                 case EPylonPixelType.PixelType_BayerRG12p:
-                    return ColourSpaceId.FormatBayerRGGB;
+                    return ColourSpaceId.Bayer_RGGB;
 
                 case EPylonPixelType.PixelType_RGBA8packed:
                 case EPylonPixelType.PixelType_BGRA8packed:
@@ -287,7 +287,7 @@ namespace RenreVia.Cameras.Basler
                 case EPylonPixelType.PixelType_RGB16packed:
                     // BGR and BGRA formats also map to FormatRGB, so the channel order is not
                     // carried by this value.
-                    return ColourSpaceId.FormatRGB;
+                    return ColourSpaceId.RGB;
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(pixelType), pixelType, null);

@@ -57,10 +57,10 @@ namespace RenreVia.Cameras.Basler
             return res;
         }
 
-        public override void StopPreview()
+        public override void StopPreview(string reason)
         {
             ImageProvider.ManualFrameControl.StopFrames();
-            base.StopPreview();
+            base.StopPreview(reason);
         }
 
         public override void StartPreview()
@@ -78,11 +78,11 @@ namespace RenreVia.Cameras.Basler
             return res;
         }
 
-        public override bool RunCapture()
+        public override bool RunCapture(int? frameCountLimit)
         {
             // A new frame starts before capture so the first captured frame has a full exposure.
             ImageProvider.ManualFrameControl.StartNewFrameNow();
-            return base.RunCapture();
+            return base.RunCapture(frameCountLimit);
         }
 
 

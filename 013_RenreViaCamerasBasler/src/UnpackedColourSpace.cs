@@ -33,5 +33,7 @@ namespace RenreVia.Cameras.Basler
         public bool Debayer => true;
 
         public int EffectiveBitDepth { get; set; }
+
+        public string ColourSpaceName => ColourSpaceId + " " + BitDepth + " bit";
     }
 }

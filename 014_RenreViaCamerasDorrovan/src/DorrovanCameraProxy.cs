@@ -99,7 +99,7 @@ namespace RenreVia.Cameras.Dorrovan
                 foreach (VCDPropertyElement element in wb.Elements)
                 {
                     var control = CreateControl(Utils.GetPropertyName(element), element, previewControl, null,
-                        () => _colorSpace.ColourSpaceId == ColourSpaceId.Colour, VCDGUIDs.VCDID_WhiteBalance);
+                        () => _colorSpace.ColourSpaceId == ColourSpaceId.RGB, VCDGUIDs.VCDID_WhiteBalance);
                     if (control != null) result.Add(control);
                 }
             }
@@ -194,7 +194,7 @@ namespace RenreVia.Cameras.Dorrovan
             }
 
             // Otherwise show only if in colour
-            return ColourSpaceId == ColourSpaceId.Colour;
+            return ColourSpaceId == ColourSpaceId.RGB;
         }
 
         private List<IBasePropertyControl> GetCameraControls(IPreviewControl previewControl)
@@ -233,7 +233,7 @@ namespace RenreVia.Cameras.Dorrovan
                         new DoubleFeature(exposureProperty, null), 
                         new AutoSwitch(exposureProperty), 
                         previewControl), 
-                    RawExposureValueType.Value, 
+                    RawExposureValueType.Seconds, 
                     0d));
             }
             return result;
@@ -280,7 +280,7 @@ namespace RenreVia.Cameras.Dorrovan
                     lst.Add(
                         new IntPropertyControl(new PanFeature(panX, resolution, _binning), previewControl)
                         {
-                            Id = CommonPropertyIDs.StreamROIX
+                            Id = CommonPropertyIDs.Pan
                         });
                 }
                 if (panY != null)
@@ -288,7 +288,7 @@ namespace RenreVia.Cameras.Dorrovan
                     lst.Add(
                         new IntPropertyControl(new TiltFeature(panY, resolution, _binning), previewControl)
                         {
-                            Id = CommonPropertyIDs.StreamROIY
+                            Id = CommonPropertyIDs.Tilt
                         });
                 }
 
@@ -425,11 +425,11 @@ namespace RenreVia.Cameras.Dorrovan
             {
                 case "RGB24":
                     {
-                        return new ColourSpace(ColourSpaceId.Colour, fourcc, 1, 3, false, 8);
+                        return new ColourSpace(ColourSpaceId.RGB, fourcc, 1, 3, false, 8);
                     }
                 case "RGB32":
                     {
-                        return new ColourSpace(ColourSpaceId.Colour, fourcc, 1, 4, false, 8);
+                        return new ColourSpace(ColourSpaceId.RGB, fourcc, 1, 4, false, 8);
                     }
                 case "Y800":
                     {
@@ -469,19 +469,19 @@ namespace RenreVia.Cameras.Dorrovan
             {
                 case DeBayerStartPatterns.BayerGBRG:
                     {
-                        return ColourSpaceId.BayerRGGB;
+                        return ColourSpaceId.Bayer_RGGB;
                     }
                 case DeBayerStartPatterns.BayerBGGR:
                     {
-                        return ColourSpaceId.BayerGRBG;
+                        return ColourSpaceId.Bayer_GRBG;
                     }
                 case DeBayerStartPatterns.BayerRGGB:
                     {
-                        return ColourSpaceId.BayerGBRG;
+                        return ColourSpaceId.Bayer_GBRG;
                     }
                 case DeBayerStartPatterns.BayerGRBG:
                     {
-                        return ColourSpaceId.BayerBGGR;
+                        return ColourSpaceId.Bayer_BGGR;
                     }
             }
             throw new ArgumentOutOfRangeException();
@@ -516,7 +516,7 @@ namespace RenreVia.Cameras.Dorrovan
                         _frame = null;
                     }
 
-                    if (res != null && _colourSpaceInfo.ColourSpaceId == ColourSpaceId.Colour)
+                    if (res != null && _colourSpaceInfo.ColourSpaceId == ColourSpaceId.RGB)
                     {
                         // Dorrovan cameras save from the bottom up we have to flip them vertical
                         res.FlipVertical();

@@ -1,4 +1,5 @@
 using RenreVia.Base.PropertyControls;
+using RenreVia.Base;
 using TIS.Imaging;
 
 namespace RenreVia.Cameras.Dorrovan

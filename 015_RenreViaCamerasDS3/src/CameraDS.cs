@@ -80,6 +80,10 @@ namespace RenreVia.Cameras.DS3
         /// members.
         /// </summary>
         public int LoadOrder { get { return _impl.LoadOrder; } }
+
+        public bool IsFromCamera { get { return _impl.IsFromCamera; } set { _impl.IsFromCamera = value; } }
+
+        public string BlocksProfileSaving() { return _dispatcher.RunSyncInUIThread(() => _impl.BlocksProfileSaving()); }
     }
 
     /// <summary>
@@ -404,5 +408,9 @@ namespace RenreVia.Cameras.DS3
         /// Formats the cached value, not a fresh read from the device.
         /// </summary>
         public string ValueAsString { get { return Value.ToString(); } }
+
+        public bool IsFromCamera { get { return _impl.IsFromCamera; } set { _impl.IsFromCamera = value; } }
+
+        public string BlocksProfileSaving() { return _impl.BlocksProfileSaving(); }
     }
 }

@@ -22,7 +22,7 @@ namespace RenreVia.Cameras.DS3
     /// receives each grabbed frame, so frames arrive through TransformFrame rather than being
     /// pulled from the device.
     /// </summary>
-    class DS3CameraProxy : CameraProxyBase, IFrameTransform, IWithROIRect
+    class DS3CameraProxy : CameraProxyBase, IFrameTransform, IWithROIRect, IFrameTransformCapabilities
     {
         private readonly DeviceTagData _dtd;
         private CaptureGraphBuilder _previewGraph;
@@ -155,6 +155,38 @@ namespace RenreVia.Cameras.DS3
         }
 
         /// <summary>
+        /// Wraps a factory control so that the UI reaches the DirectShow objects only on the
+        /// thread that made them; the colour space control is kept, as the sample grabber's media
+        /// type follows it, and is also shown as the proxy's colour space.
+        /// </summary>
+        private IBasePropertyControl ProxyControl(IBasePropertyControl control)
+        {
+            if (control.Id == CommonPropertyIDs.ColourSpace && control is IDiscreteValuePropertyControl colour)
+            {
+                _rawColourControl = colour;
+                return _proxyColourSpaceControl = new ProxyColourSpaceControl(colour);
+            }
+
+            switch (control)
+            {
+                case IResolution resolution:
+                    return new ResolutionProxy(resolution);
+                case IIntExposureProperty intExposure:
+                    return new ExposureIntThreadProxy(intExposure);
+                case IDoubleExposureProperty doubleExposure:
+                    return new ExposureDoubleThreadProxy(doubleExposure);
+                case IIntPropertyControl intControl:
+                    return new IntPropertyControlThreadProxy(intControl);
+                case IDoublePropertyControl doubleControl:
+                    return new DoublePropertyControlThreadProxy(doubleControl);
+                case IDiscreteValuePropertyControl discrete:
+                    return new DiscretePropertyControlThreadProxy(discrete);
+                default:
+                    return control;
+            }
+        }
+
+        /// <summary>
         /// Returns true for a null or empty list, a missing colour space control, or a colour space
         /// control with no available values.
         /// </summary>
@@ -231,7 +263,7 @@ namespace RenreVia.Cameras.DS3
                 ex.Data["Category"] = "Camera";
                 ex.Data["SubCategory"] = this.DeviceTagData.DeviceEnumerator.ProviderDescription;
                 ex.Data["Device"] = this.DeviceTagData.DeviceName;
-                Logger.Error(ex, "Starting DirectShow backend", persist:true);
+                Logger.Error(ex, "Starting DirectShow backend");
                 throw;
             }
         }
@@ -251,7 +283,7 @@ namespace RenreVia.Cameras.DS3
             }
             catch (Exception ex)
             {
-                Logger.Error(ex, $"Rendering preview graph in mode {targetMode}", persist: true);
+                Logger.Error(ex, $"Rendering preview graph in mode {targetMode}");
                 OnNotificationMessage(new NotificationEventArgs(new NotificationMessage($"Camera failed to start in {targetMode}, trying alternate modes.")));
                 // Both the partial graph and the grabber are removed before each retry, because
                 // every attempt builds a fresh grabber.
@@ -272,7 +304,7 @@ namespace RenreVia.Cameras.DS3
                     }
                     catch (Exception ex2)
                     {
-                        Logger.Error(ex2, $"Re-rendering preview graph in mode {targetMode}", persist: true);
+                        Logger.Error(ex2, $"Re-rendering preview graph in mode {targetMode}");
                         _previewGraph.TearDown();
                         ReleaseSampleGrabber();
                     }
@@ -416,7 +448,7 @@ namespace RenreVia.Cameras.DS3
                 // repeated queries do not count the same drops twice.
                 if (ret > lastDroppedFrames)
                 {
-                    DroppedFrameLogger.Count(DroppedFrameType.CameraDropped, ret - lastDroppedFrames);
+                    DroppedFrameLogger.Count(DroppedFrameType.DirectShow, ret - lastDroppedFrames);
                 }
 
                 _lastDroppedFrames = ret;
@@ -453,6 +485,10 @@ namespace RenreVia.Cameras.DS3
 
         public bool IsEndOfChainTransform => false;
 
+        public IFrameTransformCapabilities Capabilities => this;
+
+        public bool TransformFrame(ICapturedFrame frame) => TransformFrame(frame, true);
+
         public bool TransformFrame(ICapturedFrame frame, bool upsideDown)
         {
             // The frame is cloned before flipping so the caller's buffer is not changed and the
@@ -466,7 +502,7 @@ namespace RenreVia.Cameras.DS3
                 if (_lastFrame != null)
                 {
                     _framesDroppedInTransform++;
-                    DroppedFrameLogger.Count(DroppedFrameType.FrameTransform, 1);
+                    DroppedFrameLogger.Count(DroppedFrameType.DS3TransformFrame, 1);
                 }
 
                 _lastFrame?.Release();
@@ -492,8 +528,9 @@ namespace RenreVia.Cameras.DS3
         public bool RequiresLiveMode => true;
 
         public bool WantsFrame => true;
-        public void SetROIRect(Rectangle value)
+        public bool SetROIRect(Rectangle value)
         {
+            return false;
         }
 
         /// <summary>
@@ -552,7 +589,7 @@ namespace RenreVia.Cameras.DS3
             var ret = new List<ToolStripItem>();
             // The menu items are built when this is called, so the property pages open owned by
             // the current host window.
-            var props = new PropertyPageSource(ControlNames.VideoCaptureFilter.DisplayName, _previewGraph.Source, _previewControl, parentWindow.Handle, false);
+            var props = new PropertyPageSource(ControlNames.VideoCaptureFilter.DisplayName, _previewGraph.Source, _previewControl, parentWindow.Window.Handle, false);
             if (props.HasProperties)
             {
                 ret.Add(props.MakeMenuItem());
@@ -562,7 +599,7 @@ namespace RenreVia.Cameras.DS3
             var streamConfig = _previewGraph.FindInterface<IAMStreamConfig>();
             if (streamConfig != null)
             {
-                props = new PropertyPageSource(ControlNames.VideoCapturePin.DisplayName, streamConfig, _previewControl, parentWindow.Handle, true);
+                props = new PropertyPageSource(ControlNames.VideoCapturePin.DisplayName, streamConfig, _previewControl, parentWindow.Window.Handle, true);
                 if (props.HasProperties)
                 {
                     ret.Add(props.MakeMenuItem());

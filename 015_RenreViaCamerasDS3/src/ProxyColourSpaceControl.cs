@@ -101,7 +101,7 @@ namespace RenreVia.Cameras.DS3
         /// One plane is reported as RawBayer and anything else as RGB. "MONO8" and "Y800" therefore
         /// count as RawBayer here.
         /// </summary>
-        public ColourSpaceId ColourSpaceId => ColorPlanes == 1 ? ColourSpaceId.RawBayer : ColourSpaceId.RGB;
+        public ColourSpaceId ColourSpaceId => ColorPlanes == 1 ? ColourSpaceId.Bayer_Unknown : ColourSpaceId.RGB;
         /// <summary>
         /// Each element is one byte, so bytes per pixel equals the plane count: 1 for "MONO8", 3
         /// for "RGB24".
@@ -152,16 +152,19 @@ namespace RenreVia.Cameras.DS3
             {
                 case "MONO8":
                 case "Y800":
-                    return new ColourSpace(ColourSpaceId.RawBayer, "MONO8", 1, 1, false, 8);
+                    return new ColourSpace(ColourSpaceId.Bayer_Unknown, "MONO8", 1, 1, false, 8);
                 case "RGB24":
-                    return new ColourSpace(ColourSpaceId.RawBayer, "RGB24", 3, 3, false, 8);
+                    return new ColourSpace(ColourSpaceId.Bayer_Unknown, "RGB24", 3, 3, false, 8);
                 default:
-                    return new ColourSpace(ColourSpaceId.RawBayer, "RGB24", 3, 3, false, 8);
+                    return new ColourSpace(ColourSpaceId.Bayer_Unknown, "RGB24", 3, 3, false, 8);
             }
         }
 
         public bool DeviceIndependent => false;
         public int LoadOrder => _impl.LoadOrder;
         public string ValueAsString => Value;
+        public string ColourSpaceName => ColorPlanes == 1 ? "MONO8" : "RGB24";
+        public bool IsFromCamera { get => _impl.IsFromCamera; set => _impl.IsFromCamera = value; }
+        public string BlocksProfileSaving() => _impl.BlocksProfileSaving();
     }
 }

@@ -167,5 +167,7 @@ namespace RenreVia.Cameras.DS3
         public int LoadOrder => _impl.LoadOrder;
 
         public string ValueAsString => Value;
+        public bool IsFromCamera { get => _impl.IsFromCamera; set => _impl.IsFromCamera = value; }
+        public string BlocksProfileSaving() => _impl.BlocksProfileSaving();
     }
 }

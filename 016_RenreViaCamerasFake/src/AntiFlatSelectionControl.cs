@@ -16,7 +16,7 @@ namespace RenreVia.Cameras.Fake
 
         public AntiFlatSelectionControl(IPreviewControl previewControl, string cameraName,
             IResolution resolutionControl, IColourSpace colourSpace,
-            string initalNoiseFrame) 
+            string initalNoiseFrame = null) 
             : base(new PropertyName("Add Dust and Vignetting"), previewControl, cameraName, resolutionControl, 
                   new List<string> { initalNoiseFrame})
         {

@@ -4,7 +4,7 @@ namespace RenreVia.Cameras.Fake
     /// Bool feature that always reports itself enabled; passed as the second feature for the gain
     /// and gamma controls.
     /// </summary>
-    public class FakeBoolFeature : FeatureBase, Base.PropertyControls.IBoolFeature
+    public class FakeBoolFeature : FeatureBase, Base.PropertyControls.IBoolFeature, Base.PropertyControls.IBoolSwitch
     {
         public FakeBoolFeature():base(Base.ControlNames.Dummy)
         {

@@ -149,8 +149,8 @@ namespace RenreVia.Cameras.Fake
                 new ColourSpace(ColourSpaceId.RGB, "RGB32", 1, 4, false, 8),
                 new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8),
                 new ColourSpace(ColourSpaceId.Mono, "MONO16", 2, 1, false, 16),
-                new ColourSpace(ColourSpaceId.Raw, "RAW16", 2, 1, false, 16),
-                new ColourSpace(ColourSpaceId.Raw, "RAW8", 1, 1, false, 8)
+                new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW16", 2, 1, false, 16),
+                new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW8", 1, 1, false, 8)
             };
         }
 

@@ -54,13 +54,13 @@ namespace RenreVia.Cameras.Fake
             _colourPropertyControl = CreateColourSpaceControl(previewControl);
             _resolutionPropertyControl = CreateResolutionPropertyControl(previewControl);
 
-            _fakeExposureControl = new ExposureDoublePropertyControl(new DoublePropertyControl(new MockFloatFeature(RenreVia.Base.ControlNames.Exposure), null, previewControl) { Id = CommonPropertyIDs.Exposure, Logarithmic = true, DisplayScaling = 0.001 });
+            _fakeExposureControl = new ExposureDoublePropertyControl(new DoublePropertyControl(new MockFloatFeature(RenreVia.Base.ControlNames.Exposure), null, previewControl) { Id = CommonPropertyIDs.Exposure, Logarithmic = true, DisplayScaling = 0.001 }, RawExposureValueType.MilliSeconds, 0.001);
 
             // Range 0..500. The default of 100 is the unity point in GrabFrame's exposure factor.
-            _gain = new IntPropertyControl(new FakeIntFeature(0, 500) { Name = RenreVia.Base.ControlNames.Gain }, new FakeBoolFeature()) { Id = CommonPropertyIDs.Gain, Value = 100 };
+            _gain = new IntPropertyControl(new FakeIntFeature(0, 500) { Name = RenreVia.Base.ControlNames.Gain }, new FakeBoolFeature(), previewControl) { Id = CommonPropertyIDs.Gain, Value = 100 };
 
             // Range 0.1..2.0, with a default of 1, which GrabFrame treats as "no gamma".
-            _gamma = new DoublePropertyControl(new MockFloatFeature(RenreVia.Base.ControlNames.Gamma) { Minimum = 0.1, Maximum = 2.0, Value = 1 }, new FakeBoolFeature()) { Id = CommonPropertyIDs.Gamma, Logarithmic = true };
+            _gamma = new DoublePropertyControl(new MockFloatFeature(RenreVia.Base.ControlNames.Gamma) { Minimum = 0.1, Maximum = 2.0, Value = 1 }, new FakeBoolFeature(), previewControl) { Id = CommonPropertyIDs.Gamma, Logarithmic = true };
 
             var captureControls = new List<IBasePropertyControl>()
             {

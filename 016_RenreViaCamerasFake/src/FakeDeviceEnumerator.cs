@@ -24,7 +24,7 @@ namespace RenreVia.Cameras.Fake
         /// <inheritdoc />
         public override IEnumerable<DeviceTagData> GetDevices()
         {
-            // Only tags 1 and 2 are listed here. Their tags must match the switch in
+            // Tags 1, 2 and 3 are listed here. Their tags must match the switch in
             // FakeCaptureProvider.BuildCameraProxy.
             Logger.LogStart();
             var result = new List<DeviceTagData>();
@@ -41,6 +41,12 @@ namespace RenreVia.Cameras.Fake
                     DeviceEnumerator = this,
                     DeviceName = "Test Camera 2 (High Speed)",
                     DeviceTag = 2,
+                });
+                result.Add(new DeviceTagData
+                {
+                    DeviceEnumerator = this,
+                    DeviceName = "Test Camera 3 (Resolution Test)",
+                    DeviceTag = 3,
                 });
                 // LogEnd is skipped on failure. Any devices added before an exception are still
                 // returned.

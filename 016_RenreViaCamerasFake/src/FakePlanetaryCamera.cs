@@ -58,12 +58,10 @@ namespace RenreVia.Cameras.Fake
         protected override BufferFrame GrabFrame(CancellationToken token)
         {
             // Wait for exposure to complete
-            while (_sw.ElapsedMilliseconds < _exposureControl.ExposureMs)
-            {
-                // Sleep(0) only yields, so this loop spins a core until the exposure time has
-                // passed.
-                Thread.Sleep(0);
-            }
+            var wait = (int)(_exposureControl.ExposureMs - _sw.ElapsedMilliseconds);
+            // Waits out the rest of the exposure without spinning; stop or cancel ends it early.
+            if (wait > 0 && WaitHandle.WaitAny(new[] { _stopEvent, token.WaitHandle }, wait) != WaitHandle.WaitTimeout)
+                return null;
             // The restart comes after the wait and before rendering, so rendering and processing
             // time counts toward the next frame's exposure wait.
             _sw.Restart();
@@ -198,7 +196,7 @@ namespace RenreVia.Cameras.Fake
             return new List<ColourSpace>
             {
                 new ColourSpace(ColourSpaceId.RGB, "RGB32", 1, 4, false, 8),
-                new ColourSpace(ColourSpaceId.MONO, "MONO8", 1, 1, false, 8)
+                new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8)
             };
         }
 

@@ -21,10 +21,10 @@ namespace RenreVia.Cameras.Fake
 
         public override bool HasProperties => true;
 
-        public override void ShowProperties()
+        public override void ShowProperties(System.Windows.Forms.IWin32Window parentWindow)
         {
             // Browsing starts from the last successfully loaded file.
-            var selectedFile = FrameLoader.BrowseForFrame(_filePath);
+            var selectedFile = FrameLoader.BrowseForFrame(parentWindow, _filePath, "Frame", false);
             if (!string.IsNullOrEmpty(selectedFile))
             {
                 LoadFrame(selectedFile);

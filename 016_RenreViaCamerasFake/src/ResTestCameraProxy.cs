@@ -31,10 +31,10 @@ namespace RenreVia.Cameras.Fake
             {
                 new ColourSpace(ColourSpaceId.RGB, "RGB24", 1, 3, false, 8),
                 new ColourSpace(ColourSpaceId.RGB, "RGB32", 1, 4, false, 8),
-                new ColourSpace(ColourSpaceId.MONO, "MONO8", 1, 1, false, 8),
-                new ColourSpace(ColourSpaceId.MONO, "MONO16", 2, 1, false, 16),
-                new ColourSpace(ColourSpaceId.RAW, "RAW16", 2, 1, false, 16),
-                new ColourSpace(ColourSpaceId.RAW, "RAW8", 1, 1, false, 8)
+                new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8),
+                new ColourSpace(ColourSpaceId.Mono, "MONO16", 2, 1, false, 16),
+                new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW16", 2, 1, false, 16),
+                new ColourSpace(ColourSpaceId.Bayer_RGGB, "RAW8", 1, 1, false, 8)
             };
         }
 

@@ -1,4 +1,4 @@
-using RenreVia.Base.ExtensionMethods;
+using static RenreVia.Base.ExtensionMethods;
 using RenreVia.Base.PropertyControls;
 
 namespace RenreVia.Cameras.NewDirectShow

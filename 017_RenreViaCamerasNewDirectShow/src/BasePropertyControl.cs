@@ -108,7 +108,7 @@ namespace RenreVia.Cameras.NewDirectShow
 
         public virtual CommonPropertyIDs Id
         {
-            get { return CommonPropertyIDs.None; }
+            get { return CommonPropertyIDs.Other; }
         }
 
         public virtual void Initialize()
@@ -168,6 +168,10 @@ namespace RenreVia.Cameras.NewDirectShow
                 return true;
             }
         }
+
+        public bool IsFromCamera { get; set; }
+
+        public virtual string BlocksProfileSaving() => null;
 
         public abstract void Refresh();
         protected abstract void RetrieveValue();

@@ -53,7 +53,7 @@ namespace RenreVia.Cameras.NewDirectShow
                     case CameraControlProperty.Roll:
                     case CameraControlProperty.Iris:
                     case CameraControlProperty.Focus:
-                        return new PropertyName(_property.ToString());
+                        return PropertyName.CreateFallback(_property.ToString(), true);
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
@@ -102,7 +102,7 @@ namespace RenreVia.Cameras.NewDirectShow
                     case CameraControlProperty.Exposure: return CommonPropertyIDs.Exposure;
                     case CameraControlProperty.Pan: return CommonPropertyIDs.Pan;
                     case CameraControlProperty.Tilt: return CommonPropertyIDs.Tilt;
-                    default: return CommonPropertyIDs.None;
+                    default: return CommonPropertyIDs.Other;
                 }
             }
 

@@ -60,7 +60,7 @@ namespace RenreVia.Cameras.NewDirectShow
         {
             // A fresh CaptureControl is built for each call, so each map gets its own control
             // instances grouped by category.
-            var cc = new CaptureControl();
+            var cc = new CaptureControl(_deviceName, null);
             this.BuildControls(cc);
             foreach (var cat in cc.ControlCategories)
             {
@@ -238,7 +238,7 @@ namespace RenreVia.Cameras.NewDirectShow
                         : new CameraPropertyControl(cameraControl, property);
                     // On these cameras the exposure control is wrapped even when manual mode is
                     // not reported, because the ManualAvailable filter is skipped on this branch.
-                    if (control.Id == CommonPropertyIDs.EXPOSURE && IsASISpecialCamera())
+                    if (control.Id == CommonPropertyIDs.Exposure && IsASISpecialCamera())
                     {
                         // The limits are read as base-2 exponents and turned into integer
                         // millionths. For example, a Minimum of -13 gives 2^-13 * 1e6, which is

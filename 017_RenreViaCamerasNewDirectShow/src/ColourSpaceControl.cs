@@ -5,7 +5,6 @@ using DirectShowLib;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
-using RenreVia.Base.RenreViaSettings.Interfaces;
 
 namespace RenreVia.Cameras.NewDirectShow
 {

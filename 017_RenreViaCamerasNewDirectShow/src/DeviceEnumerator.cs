@@ -97,5 +97,9 @@ namespace RenreVia.Cameras.NewDirectShow
         {
             return new T();
         }
+
+        public void Dispose()
+        {
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace RenreVia.Cameras.NewDirectShow
 
         public override CommonPropertyIDs Id
         {
-            get { return CommonPropertyIDs.FrameDivisor; }
+            get { return CommonPropertyIDs.FrameFilter; }
         }
 
         public override PropertyName Name

@@ -8,7 +8,6 @@ using DirectShowLib;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
-using RenreVia.Base.RenreViaSettings.Interfaces;
 using RenreVia.Base.Utilities;
 using Logger = RenreVia.Base.Utilities.Logger;
 
@@ -93,7 +92,7 @@ namespace RenreVia.Cameras.NewDirectShow
 
         public override CommonPropertyIDs Id
         {
-            get { return CommonPropertyIDs.FPS; }
+            get { return CommonPropertyIDs.FrameRate; }
         }
 
         protected override void PopulateValueList()

@@ -19,7 +19,7 @@ namespace RenreVia.Cameras.NewDirectShow
         {
             // The class is created while the manifest's activation context is active, so COM
             // resolves the CLSID through that manifest.
-            using (new ActivationContext("GMFBridge.dll.manifest"))
+            using (new RenreVia.Base.ActivationContext("GMFBridge.dll.manifest"))
             {
                 _bridge = (GMFBridgeController)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("08E3287F-3A5C-47E9-8179-A9E9221A5CDE")));
             }

@@ -1,5 +1,4 @@
 using DirectShowLib;
-using RenreVia.Cameras.NewDirectShow.IxraNex.Enums;
 
 namespace RenreVia.Cameras.NewDirectShow
 {

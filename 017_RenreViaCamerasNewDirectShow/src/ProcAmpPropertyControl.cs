@@ -27,7 +27,7 @@ namespace RenreVia.Cameras.NewDirectShow
 
         public override CommonPropertyIDs Id
         {
-            get { return _property == VideoProcAmpProperty.Gain ? CommonPropertyIDs.Gain : CommonPropertyIDs.None; }
+            get { return _property == VideoProcAmpProperty.Gain ? CommonPropertyIDs.Gain : CommonPropertyIDs.Other; }
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace RenreVia.Cameras.NewDirectShow
             // When _stopWhenShowing is set, preview is stopped before the modal frame is shown and
             // restarted after it closes. An exception from the frame skips the restart.
             if (this._stopWhenShowing)
-                _previewControl.StopPreview();
+                _previewControl.StopPreview("showing filter property pages");
 
             if (so != null)
             {

@@ -8,7 +8,6 @@ using RenreVia.Base;
 using RenreVia.Base.Features;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
-using RenreVia.Base.RenreViaSettings.Interfaces;
 
 namespace RenreVia.Cameras.NewDirectShow
 {

@@ -56,9 +56,9 @@ namespace RenreVia.Cameras.NewDirectShow
             // must be set by Initialize first, or this divides by zero.
             int bpp = _videoStride / _videoWidth;
             var fInfo = new FrameInfo(_videoWidth, _videoHeight,
-                bpp == 1 ? ColourSpaceId.MONO8 : ColourSpaceId.RGB,
-                bpp, 8, bpp, 8, false)
-            { Binning = 1 };
+                bpp == 1 ? ColourSpaceId.Mono : ColourSpaceId.RGB,
+                bpp, 8, bpp, 8, false, null, null)
+            { XBinning = 1, YBinning = 1 };
 
             // Zero means no exposure value is known, so FrameInfo keeps its default.
             if (_exposure != 0)
@@ -71,9 +71,9 @@ namespace RenreVia.Cameras.NewDirectShow
                 var transform = _transform;
                 // The ordinary preview transform runs before the timestamp and capture.
                 // End-of-chain transforms run last, after capture has seen the frame.
-                if (transform != null && !transform.IsEndOfChainTransform)
+                if (transform != null && !IsEndOfChain(transform))
                 {
-                    transform.TransformFrame(cf, true);
+                    transform.TransformFrame(cf);
                 }
 
                 if (TimestampFrames)
@@ -83,21 +83,27 @@ namespace RenreVia.Cameras.NewDirectShow
                 transform = CaptureTransform;
                 if (transform != null)
                 {
-                    transform.TransformFrame(cf, true);
+                    transform.TransformFrame(cf);
                 }
 
                 // transform ('manipulate')                    
                 transform = _transform;
-                if (transform != null && transform.IsEndOfChainTransform)
+                if (transform != null && IsEndOfChain(transform))
                 {
                     // The duplicate check runs only here, before the end-of-chain transform.
                     fInfo.IsDuplicate = FrameIsDuplicate(pBuffer, bufferLen);
-                    transform.TransformFrame(cf, true);
+                    transform.TransformFrame(cf);
                 }
             }
 
             return 0;
         }
+
+        /// <summary>
+        /// IsEndOfChainTransform is a member of the transform classes, not of IFrameTransform.
+        /// </summary>
+        private static bool IsEndOfChain(IFrameTransform transform) =>
+            transform.GetType().GetProperty("IsEndOfChainTransform")?.GetValue(transform) is bool b && b;
 
         private bool FrameIsDuplicate(IntPtr pBuffer, int bufferLen)
         {

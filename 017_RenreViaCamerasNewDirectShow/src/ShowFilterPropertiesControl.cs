@@ -19,10 +19,12 @@ namespace RenreVia.Cameras.NewDirectShow
 
         public override PropertyName Name => RenreVia.Base.ControlNames.FilterOptions;
 
-        public override void Execute()
+        public override void Execute(System.IntPtr parentWindowHandle)
         {
             _pps.ShowPage();
         }
+
+        public override bool IsFromCamera { get; set; }
 
         public override bool Available => _pps.HasProperties;
 

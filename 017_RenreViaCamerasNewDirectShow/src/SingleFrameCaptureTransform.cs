@@ -13,7 +13,7 @@ namespace RenreVia.Cameras.NewDirectShow
     /// <summary>
     /// Saves the first frame it gets as a PNG, then declines every later frame.
     /// </summary>
-    public class SingleFrameCaptureTransform : IFrameTransform, IWithROIRect
+    public class SingleFrameCaptureTransform : IFrameTransform, IWithROIRect, IFrameTransformCapabilities
     {
         private readonly IFileNameProvider _fnp;
         private volatile bool _hasCaptured = false;
@@ -32,12 +32,18 @@ namespace RenreVia.Cameras.NewDirectShow
             _fnp = fnp;
             // The file name provider is set to single-file mode with a .png extension before any
             // frame comes in.
-            fnp.Initialize(FileNameProviderModes.SINGLE_FILE, ".png");
+            fnp.Initialize(FileNameProviderModes.SingleFile, ".png");
         }
 
         public bool HasCaptured => _hasCaptured;
 
         public bool CaptureSuccess { get; private set; }
+
+        public IFrameTransformCapabilities Capabilities => this;
+
+        public string Name => nameof(SingleFrameCaptureTransform);
+
+        public bool TransformFrame(ICapturedFrame frame) => TransformFrame(frame, true);
 
         public bool TransformFrame(ICapturedFrame frame, bool upsideDown)
         {
@@ -69,9 +75,10 @@ namespace RenreVia.Cameras.NewDirectShow
             return true;
         }
 
-        public void SetROIRect(Rectangle value)
+        public bool SetROIRect(Rectangle value)
         {
             // Ignored
+            return false;
         }
 
         public bool SupportsROI => false;

@@ -138,7 +138,8 @@ namespace RenreVia.Cameras.NewDirectShow
         {
             AMMediaType mt;
             var ptr = Marshal.AllocCoTaskMem(this._bufSize);
-            var hr = Logger.LogIfFailed(this._streamConfig.GetStreamCaps(index, out mt, ptr));
+            var hr = this._streamConfig.GetStreamCaps(index, out mt, ptr);
+            Logger.LogIfFailed(hr);
             Marshal.FreeCoTaskMem(ptr);
             return mt;
         }

@@ -331,7 +331,7 @@ namespace RenreVia.Cameras.NewDirectShow
 
                 bool isPreviewing = _previewControl.Previewing;
                 if (isPreviewing)
-                    _previewControl.StopPreview();
+                    _previewControl.StopPreview("changing " + Name.DisplayName);
 
                 //8/8/12 changed to use GetMediaType() to fetch proper version with
                 //pbFormat array allocated
@@ -411,5 +411,9 @@ namespace RenreVia.Cameras.NewDirectShow
         public abstract string Value { get; set; }
 
         public abstract CommonPropertyIDs Id { get; }
+
+        public bool IsFromCamera { get; set; }
+
+        public virtual string BlocksProfileSaving() => null;
     }
 }

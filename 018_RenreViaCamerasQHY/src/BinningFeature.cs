@@ -31,7 +31,7 @@ namespace RenreVia.Cameras.QHY
             _availableValues = new List<string>();
             _availableValues.Add("1x1");
             // In RAW16 only 1x1 is offered, and the current value is left untouched.
-            if (_colourPropertyControl.ColourSpaceId != Base.Interfaces.ColourSpaceId.RAW16)
+            if (_colourPropertyControl.Value != "RAW16")
             {
                 if (_camera.IsControlAvailable(QHYSDK.CONTROL_ID.CAM_BIN2X2MODE))
                 {

@@ -12,7 +12,7 @@ namespace RenreVia.Cameras.QHY
         public FilterWheelPropertyControl(FilterWheelFeature mainFeature, Base.Interfaces.IPreviewControl previewControl) :
             base(mainFeature, null, previewControl, false)
         {
-            Id = CommonPropertyIDs.ASIAirCfw;
+            Id = CommonPropertyIDs.FilterWheel;
             PropertiesButtonText = "Setup...";
         }
 

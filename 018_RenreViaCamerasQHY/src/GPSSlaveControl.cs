@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base;
 using RenreVia.Base.PropertyControls;
 
@@ -95,5 +95,7 @@ namespace RenreVia.Cameras.QHY
         }
         public int LoadOrder => 0;
         public string ValueAsString => "N/A";
+        public bool IsFromCamera { get; set; }
+        public string BlocksProfileSaving() => null;
     }
 }

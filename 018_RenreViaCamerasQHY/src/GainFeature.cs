@@ -1,5 +1,5 @@
 using System;
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base;
 using RenreVia.Base.PropertyControls;
 using RenreVia.Base.Utilities;

@@ -1,5 +1,5 @@
 using System.Threading;
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base;
 using RenreVia.Base.Features;
 using RenreVia.Base.PropertyControls;
@@ -41,7 +41,7 @@ namespace RenreVia.Cameras.QHY
         {
             if (!IsAvailable) return false;
 
-            var (minimum, maximum, step) = _camera.GetControlMinMaxStep(_id);
+            var mms = _camera.GetControlMinMaxStep(_id); double minimum = mms.Item1, maximum = mms.Item2, step = mms.Item3;
             Minimum = (long)minimum;
             Maximum = (long)maximum;
             Step = (long)step;
@@ -60,7 +60,7 @@ namespace RenreVia.Cameras.QHY
                 }
             }
 
-            Logger.Verbose(() =>
+            Logger.Verbose(VerboseType.General, () =>
             {
                 return ($"Refresh Property {Name.DisplayName}: {_value} ({Minimum}-{Maximum}:{Step})");
             });
@@ -103,7 +103,7 @@ namespace RenreVia.Cameras.QHY
         protected virtual void SetValue(long value)
         {
             _camera.SetControl(_id, value);
-            Logger.Verbose(() => ($"Set value of QHY camera parameter {Name.DisplayName} to {value}"));
+            Logger.Verbose(VerboseType.General, () => ($"Set value of QHY camera parameter {Name.DisplayName} to {value}"));
             // Each set is followed by a 50 ms pause before further camera calls.
             Thread.Sleep(50);
         }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base;
 using RenreVia.Base.Features;
 using RenreVia.Base.PropertyControls;

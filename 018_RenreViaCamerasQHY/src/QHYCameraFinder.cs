@@ -1,4 +1,4 @@
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -8,14 +8,13 @@ using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base;
 using RenreVia.Base.FileWriters;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
 using RenreVia.Base.Utilities;
-using RenreVia.Cameras.QHY.FilterWheel;
-using Camera = QHYSDK.Camera;
+using Camera = RenreVia.Cameras.QHY.QHYSDK.Camera;
 
 namespace RenreVia.Cameras.QHY
 {
@@ -83,9 +82,9 @@ namespace RenreVia.Cameras.QHY
         /// <param name="previewTargetWindow"><see cref="PreviewForm"/> that the camera will be controlled from</param>
         public QHYCameraProxy(DeviceTagData dtd, IPreviewHost previewTargetWindow) : base(dtd)
         {
-            _limiter = new RateLimitedAction();
+            _limiter = new RateLimitedAction(TimeSpan.Zero);
             var id = (string) dtd.DeviceTag;
-            _camera = Camera.OpenCamera(id);
+            _camera = QHYSDK.OpenCamera(id);
             _name = dtd.DeviceName;
             _form = new GPSInfoForm(previewTargetWindow.Window);
             // Reading Handle forces the form's window handle to be created now, on the
@@ -200,16 +199,16 @@ namespace RenreVia.Cameras.QHY
                 new IntPropertyControl(new ColorBalanceIntFeature(ControlNames.WBBlue, _camera,
                     CONTROL_ID.CONTROL_WBB), null, previewControl)
                 {
-                    Id = CommonPropertyIDs.WB_B
+                    Id = CommonPropertyIDs.WhiteBalanceBlue
                 },
                 new IntPropertyControl(new ColorBalanceIntFeature(ControlNames.WBGreen, _camera,
                     CONTROL_ID.CONTROL_WBG), null, previewControl)
                 {
-                    Id = CommonPropertyIDs.WB_G
+                    Id = CommonPropertyIDs.WhiteBalanceGreen
                 },
                 new IntPropertyControl(new ColorBalanceIntFeature(ControlNames.WBRed, _camera, CONTROL_ID.CONTROL_WBR), null, previewControl)
                 {
-                    Id = CommonPropertyIDs.WB_R
+                    Id = CommonPropertyIDs.WhiteBalanceRed
                 },
                 new DoublePropertyControl(new DoubleFeature(ControlNames.Contrast, _camera, CONTROL_ID.CONTROL_CONTRAST), null, previewControl)
                 {
@@ -298,9 +297,9 @@ namespace RenreVia.Cameras.QHY
             ret.Add(_colourPropertyControl);
 
             _pan = new IntPropertyControl(new PanFeature(_res, _bin), null, previewControl)
-                {Id = CommonPropertyIDs.PanX};
+                {Id = CommonPropertyIDs.Pan};
             _tilt = new IntPropertyControl(new TiltFeature(_res, _bin), null, previewControl)
-                {Id = CommonPropertyIDs.PanY};
+                {Id = CommonPropertyIDs.Tilt};
             _pan.Changed += PanTiltOnChanged;
             _tilt.Changed += PanTiltOnChanged;
             ret.Add(_pan);
@@ -401,7 +400,7 @@ namespace RenreVia.Cameras.QHY
                 ret.Add(new DiscreteValuePropertyControl(new CalibrationLightFeature(_camera), null, previewControl, false));
 
                 _gpsFeature =
-                    new OnOffFeature(_camera, CONTROL_ID.CAM_GPS, new PropertyName("GPS", "GPS", CommonPropertyIDs.None), "Off", "On");
+                    new OnOffFeature(_camera, CONTROL_ID.CAM_GPS, new PropertyName("GPS"), "Off", "On");
                 ret.Add(new GPSOnOffControl(() =>
                 {
                     _form.Show();
@@ -459,7 +458,7 @@ namespace RenreVia.Cameras.QHY
             ret.Add(new IntPropertyControl(new OffsetFeature(() => _colourPropertyControl.BitDepth > 8,
                 ControlNames.Offset, _camera, CONTROL_ID.CONTROL_OFFSET), null, previewControl)
             {
-                Id = CommonPropertyIDs.Offset
+                Id = CommonPropertyIDs.BlackLevel
             });
 
             ret.Add(new IntPropertyControl(new IntFeature(ControlNames.RowNoiseRed, _camera, CONTROL_ID.CONTROL_ROWNOISERE),
@@ -474,14 +473,14 @@ namespace RenreVia.Cameras.QHY
             var ampV = new AmpVFeature(_camera);
 
             ret.Add(new DiscreteValuePropertyControl(ampV, ampV, previewControl, false)
-                {Id = CommonPropertyIDs.None});
+                {Id = CommonPropertyIDs.Other});
 
             ret.Add(new IntPropertyControl(new GainFeature(ControlNames.Gain, _camera, CONTROL_ID.CONTROL_GAIN),
                 null, previewControl) {Id = CommonPropertyIDs.Gain});
 
             var exposureControl = new ExposureDoublePropertyControl(new DoublePropertyControl(new DoubleFeature(
-                ControlNames.Exposure, _camera, CONTROL_ID.CONTROL_EXPOSURE), null, previewControl) {Logarithmic = true, Id = CommonPropertyIDs.ExposureTime}, 
-                RawExposureValueType.Microseconds, 0.001);
+                ControlNames.Exposure, _camera, CONTROL_ID.CONTROL_EXPOSURE), null, previewControl) {Logarithmic = true, Id = CommonPropertyIDs.Exposure}, 
+                RawExposureValueType.MilliSeconds, 0.001);
             ret.Add(exposureControl);
             exposureControl.Changed += ExposureOnChanged;
             
@@ -578,13 +577,13 @@ namespace RenreVia.Cameras.QHY
             switch (bayerID)
             {
                 case BAYER_ID.BAYER_GB:
-                    return ColourSpaceId.GBRG;
+                    return ColourSpaceId.Bayer_GBRG;
                 case BAYER_ID.BAYER_GR:
-                    return ColourSpaceId.GRBG;
+                    return ColourSpaceId.Bayer_GRBG;
                 case BAYER_ID.BAYER_BG:
-                    return ColourSpaceId.BGGR;
+                    return ColourSpaceId.Bayer_BGGR;
                 case BAYER_ID.BAYER_RG:
-                    return ColourSpaceId.RGGB;
+                    return ColourSpaceId.Bayer_RGGB;
                 default:
                     // Reached only if BayerID is outside the four patterns that passed the
                     // _isColor range check.
@@ -654,7 +653,7 @@ namespace RenreVia.Cameras.QHY
                 // Pixel size and binning are the values captured in SetupGrabThread, not live
                 // control values.
                 frame.Info.PixelSize = new SizeF(_pixelSize.Width, _pixelSize.Height);
-                frame.Info.Binning = _binning;
+                frame.Info.XBinning = frame.Info.YBinning = _binning;
                 frame.Info.ExposureMs = _exposureControl.ExposureMs;
                 frame.Info.CameraName = _name;
                 frame.Info.SensorTemp = _temperatureControl.Value;
@@ -684,7 +683,7 @@ namespace RenreVia.Cameras.QHY
             // does not drop this one.
             _cancelled = false;
             _camera.BeginExposure();
-            Logger.Verbose(() => "Still exposure started");
+            Logger.Verbose(VerboseType.General, () => "Still exposure started");
             var sw = Stopwatch.StartNew();
             var estEx = _exposureControl.ExposureMs;
             while (true)
@@ -717,9 +716,9 @@ namespace RenreVia.Cameras.QHY
 
                             try
                             {
-                                Logger.Verbose(() => $"Before StillReadout");
+                                Logger.Verbose(VerboseType.General, () => $"Before StillReadout");
                                 _camera.StillReadout(ref width, ref height, ref bits, ref planes, intPtr);
-                                Logger.Verbose(() => $"After StillReadout");
+                                Logger.Verbose(VerboseType.General, () => $"After StillReadout");
                                 PopulateFrameInfo(frame, intPtr);
                                 break;
                             }

@@ -554,7 +554,10 @@ namespace RenreVia.Cameras.QHY
             QHY814G = 9010,
             QHY45GX = 9011,
             QHY10_FOCUS = 9012,
-            QHY50GX = 9013
+            QHY50GX = 9013,
+            // The USB3 (QHY5III-generation) range, which can stream live at more than 8 bits
+            CAMERA_PRO_SERIES = QHY5III174,
+            UNKNOWN_TYPE = QHY5IIIEND
         }
 
         public class Camera : IDisposable

@@ -1,4 +1,4 @@
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base.PropertyControls;
 using System;
 using RenreVia.Base.Interfaces;
@@ -33,13 +33,13 @@ namespace RenreVia.Cameras.QHY
         {
             switch (direction)
             {
-                case GuideDirection.Down:
+                case GuideDirection.South:
                     return 2;
-                case GuideDirection.Left:
+                case GuideDirection.East:
                     return 0;
-                case GuideDirection.Right:
+                case GuideDirection.West:
                     return 3;
-                case GuideDirection.Up:
+                case GuideDirection.North:
                     return 1;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(direction), direction, null);

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;

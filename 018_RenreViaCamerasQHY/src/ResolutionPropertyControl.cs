@@ -1,4 +1,4 @@
-using QHYSDK;
+using static RenreVia.Cameras.QHY.QHYSDK;
 using RenreVia.Base;
 using RenreVia.Base.PropertyControls;
 using System;

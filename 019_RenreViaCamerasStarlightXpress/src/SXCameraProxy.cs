@@ -170,12 +170,12 @@ namespace RenreVia.Cameras.StarlightXpress
             // the selected size.
             _panControl =new IntPropertyControl(
                 new PanFeature(_camera, resolutionControl, binningControl),
-                _previewControl) { Id = CommonPropertyIDs.StartX};
+                _previewControl) { Id = CommonPropertyIDs.Pan};
             toReturn.Add(_panControl);
 
             _tiltControl = new IntPropertyControl(
                 new TiltFeature(_camera, resolutionControl, binningControl),
-                _previewControl) { Id = CommonPropertyIDs.StartY };
+                _previewControl) { Id = CommonPropertyIDs.Tilt };
             toReturn.Add(_tiltControl);
 
 
@@ -221,19 +221,19 @@ namespace RenreVia.Cameras.StarlightXpress
                 // one.
                 if (_camera.BitDepth > 8)
                 {
-                    yield return new ColourSpace(ColourSpaceId.RAW, 
+                    yield return new ColourSpace(ColourSpaceId.Bayer_RGGB, 
                         "RAW16", 2, 1, false, 16);
                 }
-                yield return new ColourSpace(ColourSpaceId.RAW,
+                yield return new ColourSpace(ColourSpaceId.Bayer_RGGB,
                     "RAW8", 1, 1, false, 8);
             } else 
             {
                 if (_camera.BitDepth > 8)
                 {
-                    yield return new ColourSpace(ColourSpaceId.MONO,
+                    yield return new ColourSpace(ColourSpaceId.Mono,
                         "MONO16", 2, 1, false, 16);
                 }
-                yield return new ColourSpace(ColourSpaceId.MONO,
+                yield return new ColourSpace(ColourSpaceId.Mono,
                     "MONO8", 1, 1, false, 8);                
             }
         }
@@ -258,9 +258,9 @@ namespace RenreVia.Cameras.StarlightXpress
             ushort[] frameData = null;
             try
             {
-                Logger.Verbose(()=> "Before TakeImage");
+                Logger.Verbose(VerboseType.General, ()=> "Before TakeImage");
                 frameData = _camera.TakeImage((int)_exposureControl.ExposureMs);
-                Logger.Verbose(()=> "After TakeImage");
+                Logger.Verbose(VerboseType.General, ()=> "After TakeImage");
             } catch (Exception e)
             {
                 Logger.Warn(e, "Lost frame from SX Camera", null, true);
@@ -276,9 +276,9 @@ namespace RenreVia.Cameras.StarlightXpress
             // returned.
             if (frameData == null)
             {
-                Logger.Verbose(()=> "null data from TakeImage");
+                Logger.Verbose(VerboseType.General, ()=> "null data from TakeImage");
                 _droppedFrameCount++;                
-                DroppedFrameLogger.Count(DroppedFrameType.CameraDiddledFrames);
+                DroppedFrameLogger.Count(DroppedFrameType.SXNoFrameData);
                 return null;
             }
 
@@ -293,7 +293,7 @@ namespace RenreVia.Cameras.StarlightXpress
                 toReturn.Info.PixelSize =
                     new System.Drawing.SizeF(toReturn.Info.PixelSize.Value.Width, toReturn.Info.PixelSize.Value.Height/2f);
             }
-            Logger.Verbose(()=> "returning frame");
+            Logger.Verbose(VerboseType.General, ()=> "returning frame");
             return toReturn;
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RenreVia.Base;
 using RenreVia.Base.FileWriters;
 using RenreVia.Base.PropertyControls;
-using RenreVia.Base.PropertyControls.CommonPropertyControls;
 using RenreVia.Base.Utilities;
 using RenreVia.Base.Interfaces;
 using System.Drawing.Imaging;
@@ -81,11 +80,11 @@ namespace RenreVia.Cameras.Ximea
 
       DoublePropertyControl tmp = new DoublePropertyControl(exposureFeature, null, previewControl)
       {
-        Id = CommonPropertyIDs.ExposureTime,
+        Id = CommonPropertyIDs.Exposure,
         Logarithmic = true,
         DisplayScaling = 1e-3
       };
-      controls.Add(new ExposureDoublePropertyControl(tmp, RawExposureValueType.RawMicroSeconds));
+      controls.Add(new ExposureDoublePropertyControl(tmp, RawExposureValueType.RawMicroSeconds, 0.001));
 
       controls.Add(new DoublePropertyControl(gainFeature, null, previewControl) { Id = CommonPropertyIDs.Gain });
 
@@ -108,8 +107,8 @@ namespace RenreVia.Cameras.Ximea
     {
       return new List<ColourSpace>
       {
-        new ColourSpace(ColourSpaceId.Rgb32, "RGB32", 1, 4, false, 8),
-        new ColourSpace(ColourSpaceId.Monochrome, "MONO8", 1, 1, false, 8),
+        new ColourSpace(ColourSpaceId.RGB, "RGB32", 1, 4, false, 8),
+        new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8),
       };
     }
 
@@ -118,7 +117,7 @@ namespace RenreVia.Cameras.Ximea
       _camera.StopAcquisition();
     }
 
-    protected override ICapturedFrame GrabFrame()
+    protected override BufferFrame GrabFrame(System.Threading.CancellationToken token)
     {
       // The buffer is sized from the current region each frame, so a region change takes effect on
       // the next grab.

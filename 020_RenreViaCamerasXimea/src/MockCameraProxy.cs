@@ -9,7 +9,6 @@ using AForge.Imaging.Filters;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
-using RenreVia.Base.PropertyControls.CommonPropertyControls;
 using RenreVia.Base.FileWriters;
 using RenreVia.Base.Utilities;
 
@@ -41,8 +40,8 @@ namespace RenreVia.Cameras.Ximea
       var colourSpaces = CameraProxy.GetColourSpaces();
       // These extra colour spaces exist only on the mock. They are added to a fresh copy of the
       // real camera's list.
-      colourSpaces.Add(new ColourSpace(ColourSpaceId.Monochrome, "MONO16", 2, 1, false,16));
-      colourSpaces.Add(new ColourSpace(ColourSpaceId.ColorBayerGBGB, "RAW16", 2, 1, false, 16));
+      colourSpaces.Add(new ColourSpace(ColourSpaceId.Mono, "MONO16", 2, 1, false,16));
+      colourSpaces.Add(new ColourSpace(ColourSpaceId.Bayer_GBRG, "RAW16", 2, 1, false, 16));
 
       _colourPropertyControl = new ColourSpacePropertyControl(new EnumFeature(ControlNames.ColourSpace, colourSpaces.Select(x => x.Name).ToList()), colourSpaces,
         previewControl)
@@ -62,10 +61,10 @@ namespace RenreVia.Cameras.Ximea
 
       _exposureControl = new ExposureDoublePropertyControl(new DoublePropertyControl(new MockFloatFeature(ControlNames.Exposure), null, previewControl)
       {
-        Id = CommonPropertyIDs.ExposureTime,
+        Id = CommonPropertyIDs.Exposure,
         Logarithmic = true,
         DisplayScaling = 1e-3
-      }, RawExposureValueType.RawMicroSeconds);
+      }, RawExposureValueType.RawMicroSeconds, 0.001);
       var gainControl = new IntPropertyControl(new MockIntFeature(0, 100) { Name = ControlNames.Gain }, new MockBoolFeature(), null)
       {
         Id = CommonPropertyIDs.Gain
@@ -97,7 +96,7 @@ namespace RenreVia.Cameras.Ximea
     {
     }
 
-    protected override ICapturedFrame GrabFrame()
+    protected override BufferFrame GrabFrame(System.Threading.CancellationToken token)
     {
       // The sleep stands in for the exposure. The int cast drops any fractional milliseconds.
       Thread.Sleep((int)_exposureControl.ExposureMs);
@@ -181,7 +180,7 @@ namespace RenreVia.Cameras.Ximea
     public long Step { get; }
   }
 
-  public class MockBoolFeature : FeatureBase, IBoolFeature
+  public class MockBoolFeature : FeatureBase, IBoolFeature, IBoolSwitch
   {
     public MockBoolFeature() : base(ControlNames.Dummy)
     {

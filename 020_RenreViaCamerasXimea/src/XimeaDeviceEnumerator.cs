@@ -5,6 +5,8 @@ using RenreVia.Base.Interfaces;
 using RenreVia.Base.Utilities;
 using xiApi.NET;
 
+[assembly: DeviceEnumeratorClass("RenreVia.Cameras.Ximea.XimeaDeviceEnumerator")]
+
 namespace RenreVia.Cameras.Ximea
 {
  internal class XimeaDeviceEnumerator : SimpleDeviceEnumerator

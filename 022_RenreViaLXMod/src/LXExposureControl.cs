@@ -5,7 +5,7 @@ using RenreVia.Base;
 using RenreVia.Base.PropertyControls;
 namespace RenreVia.LXMod
 {
-	public class LXExposureControl : IDoubleExposureProperty, IDoublePropertyControl, IValuePropertyControlT<double>, IValuePropertyControl, IPropertyControlWithValueText, IBasePropertyControl, IAutoCapable, IExposurePropertyControl, IExposureProperty
+	public class LXExposureControl : IDoubleExposureProperty, IDoublePropertyControl, IValuePropertyControlT<double>, IValuePropertyControl, IBasePropertyControl, IAutoCapable, IExposurePropertyControl, IExposureProperty
 	{
 		private double _value;
 
@@ -240,5 +240,17 @@ namespace RenreVia.LXMod
 		public void SetEnabled(bool value)
 		{
 		}
+
+		public bool DeviceIndependent => false;
+
+		public int LoadOrder => 0;
+
+		public string ValueAsString => ValueText;
+
+		public bool IsFromCamera { get; set; }
+
+		public string BlocksProfileSaving() => null;
+
+		public double ResolutionMs => 1.0;
 	}
 }

@@ -120,7 +120,7 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 
 		public LorneLor.ENUM_SENDOR_ID SensorID()
 		{
-			return _camera.SensorID();
+			return (LorneLor.ENUM_SENDOR_ID)_camera.SensorID();
 		}
 
 		public int GetArraySize()
@@ -252,7 +252,7 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 						// HandleProcessCorruptedStateExceptions. They are logged and the loop
 						// continues with the next grab.
 						if(ex is AccessViolationException)
-							ex.LogInfo();
+							((AccessViolationException)ex).LogInfo();
 						Console.WriteLine(ex.Message + Environment.NewLine + ex.StackTrace);
 					}
 				}
@@ -331,7 +331,7 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 
 		public LorneLor.ENUM_FRAME_SPEED GetFrameSpeed()
 		{
-			return _camera.GetFrameSpeed();
+			return (LorneLor.ENUM_FRAME_SPEED)_camera.GetFrameSpeed();
 		}
 
 		public void SetFrameSpeed(LorneLor.ENUM_FRAME_SPEED speed)
@@ -351,7 +351,7 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 
 		public LorneLor.ENUM_DATA_WIDTH GetDataWide()
 		{
-			return _camera.GetDataWide();
+			return (LorneLor.ENUM_DATA_WIDTH)_camera.GetDataWide();
 		}
 
 		public void SetDataWide(LorneLor.ENUM_DATA_WIDTH bWordWidth)

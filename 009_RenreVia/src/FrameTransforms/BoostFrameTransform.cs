@@ -10,7 +10,7 @@ namespace RenreVia.FrameTransforms
     /// Stretches contrast through a lookup table built from the brightest byte of the previous
     /// frame, so each frame is scaled by the peak seen one frame earlier.
     /// </summary>
-    class BoostFrameTransform : IFrameTransform
+    class BoostFrameTransform : FrameTransformBase
     {
         private readonly int _power;
 
@@ -23,7 +23,7 @@ namespace RenreVia.FrameTransforms
             _power = power;
         }
 
-        public void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
+        public override void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
             int width, int height, int bytesPerPixel, bool upsideDown)
         {
             // Row stride in pixels is the full frame width, captured before width is narrowed to
@@ -123,7 +123,7 @@ namespace RenreVia.FrameTransforms
             lastMax = iMaxb;
         }
 
-        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        public override bool SupportsPixelFormat(PixelFormat pixelFormat)
         {
             return (pixelFormat == PixelFormat.Format32bppArgb
                     || pixelFormat == PixelFormat.Format32bppRgb
@@ -132,12 +132,12 @@ namespace RenreVia.FrameTransforms
         }
 
 
-        public void SetROIRect(Rectangle value)
+        public override void SetROIRect(Rectangle value)
         {
             _rect = value;
         }
 
-        public bool IsEndOfChainTransform => true;
+        public override bool IsEndOfChainTransform => true;
 
         byte[] BuildLookup()
         {
@@ -169,17 +169,17 @@ namespace RenreVia.FrameTransforms
         }
 
         #region Unused exports
-        public bool SupportsROI => true;
+        public override bool SupportsROI => true;
 
-        public bool AltersImage => true;
+        public override bool AltersImage => true;
 
-        public bool RequiresROI => false;
+        public override bool RequiresROI => false;
 
-        public void SetActive(bool isActive)
+        public override void SetActive(bool isActive)
         {
         }
 
-        public bool IsFocusScore => false;
+        public override bool IsFocusScore => false;
         #endregion
     }
 }

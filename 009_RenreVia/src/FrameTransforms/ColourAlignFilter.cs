@@ -4,13 +4,14 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
+using RenreVia.Base.Memory;
 
 namespace RenreVia.FrameTransforms
 {
     /// <summary>
     /// Applies an X and Y offset to the red or blue channel to shift it relative to other channels
     /// </summary>
-    internal class ColourAlignFilter : IFrameTransform, IDisposable
+    internal class ColourAlignFilter : FrameTransformBase, IDisposable
     {
         public int RedXOffset { get; set; }
         public int RedYOffset { get; set; }
@@ -20,7 +21,7 @@ namespace RenreVia.FrameTransforms
         int _allocLen;
 
         [SuppressMessage("Microsoft.Reliability", "CA2006:UseSafeHandleToEncapsulateNativeResources")]
-        private IBufferLease _copyBuffer;
+        private IBufferAccessLease _copyBuffer;
 
         public void Dispose()
         {
@@ -30,14 +31,14 @@ namespace RenreVia.FrameTransforms
             GC.SuppressFinalize(this);
         }
 
-        unsafe public void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
+        unsafe public override void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
             int width, int height, int bytesPerPixel, bool upsideDown)
         {
             // Pixels are read from a copy, because shifted reads from the buffer being written
             // would pick up values already moved.
             EnsureBuffer(bufferLen);
             // Copy our buffer into the copy buffer
-            NativeMethods.RtlMoveMemory(_copyBuffer.Buffer, pBuffer, (uint)bufferLen);
+            Buffer.MemoryCopy((void*)pBuffer, (void*)_copyBuffer.Buffer, bufferLen, bufferLen);
 
             // Offsets are in pixels along the whole buffer. Width 640 with RedYOffset 1 and
             // RedXOffset 2 gives −642, so each pixel takes red from 642 pixels earlier, and a
@@ -82,13 +83,30 @@ namespace RenreVia.FrameTransforms
             }
         }
 
-        private static class NativeMethods
+        /// <summary>
+        /// Holds the copy buffer's access lease and frees the buffer with it.
+        /// </summary>
+        private sealed class PooledCopy : IBufferAccessLease
         {
-            [DllImport("kernel32.dll")]
-            public static extern void RtlMoveMemory(IntPtr dest, IntPtr src, uint len);
+            private readonly IMemoryBuffer _memory;
+            private readonly IBufferAccessLease _lease;
+
+            public PooledCopy(IMemoryBuffer memory)
+            {
+                _memory = memory;
+                _lease = memory.GetAccessLease();
+            }
+
+            public IntPtr Buffer => _lease.Buffer;
+
+            public void Dispose()
+            {
+                _lease.Dispose();
+                _memory.Dispose();
+            }
         }
 
-        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        public override bool SupportsPixelFormat(PixelFormat pixelFormat)
         {
             return pixelFormat == PixelFormat.Format32bppArgb
                    || pixelFormat == PixelFormat.Format24bppRgb
@@ -99,12 +117,12 @@ namespace RenreVia.FrameTransforms
         /// ROI not supported
         /// </summary>
         /// <param name="value"></param>
-        public void SetROIRect(System.Drawing.Rectangle value)
+        public override void SetROIRect(System.Drawing.Rectangle value)
         {
             // not supported
         }
 
-        public bool IsEndOfChainTransform => false;
+        public override bool IsEndOfChainTransform => false;
 
         /// <summary>
         /// A new lease is taken only when the frame size changes.
@@ -117,7 +135,7 @@ namespace RenreVia.FrameTransforms
             // Clear old buffers
             _copyBuffer?.Dispose();
 
-            _copyBuffer = BufferPool.Get(bufferLen);
+            _copyBuffer = new PooledCopy(BufferPool.Get(bufferLen));
             _allocLen = bufferLen;
         }
 
@@ -127,13 +145,13 @@ namespace RenreVia.FrameTransforms
         }
 
         #region Unsupported and unused methods
-        public bool SupportsROI => false;
+        public override bool SupportsROI => false;
 
-        public bool AltersImage => true;
+        public override bool AltersImage => true;
 
-        public bool RequiresROI => false;
+        public override bool RequiresROI => false;
 
-        public void SetActive(bool isActive)
+        public override void SetActive(bool isActive)
         {
             // Resetting _allocLen forces a fresh lease on the next frame.
             if (!isActive)
@@ -144,7 +162,7 @@ namespace RenreVia.FrameTransforms
             }
         }
 
-        public bool IsFocusScore => false;
+        public override bool IsFocusScore => false;
         #endregion
     }
 }

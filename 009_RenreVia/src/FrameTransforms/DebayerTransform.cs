@@ -4,9 +4,9 @@ using System.Drawing.Imaging;
 
 namespace RenreVia.FrameTransforms
 {
-    internal class DebayerTransform : IFrameTransform
+    internal class DebayerTransform : FrameTransformBase
     {
-        public unsafe void TransformFrame(RenreVia.Base.FrameInfo frameInfo, IntPtr pBuffer, int bufferLen, int width, int height, int bytesPerPixel, bool upsideDown)
+        public unsafe override void TransformFrame(RenreVia.Base.FrameInfo frameInfo, IntPtr pBuffer, int bufferLen, int width, int height, int bytesPerPixel, bool upsideDown)
         {
             // Only 4-byte pixels are handled; anything else throws.
             if (bytesPerPixel != 4)
@@ -40,30 +40,30 @@ namespace RenreVia.FrameTransforms
             }
         }
 
-        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        public override bool SupportsPixelFormat(PixelFormat pixelFormat)
         {
             return pixelFormat == PixelFormat.Format32bppArgb;
         }
 
         #region Unused inputs
-        public void SetROIRect(System.Drawing.Rectangle value)
+        public override void SetROIRect(System.Drawing.Rectangle value)
         { 
             // Not supported    
         }
 
-        public bool IsEndOfChainTransform => true;
+        public override bool IsEndOfChainTransform => true;
 
-        public bool SupportsROI => false;
+        public override bool SupportsROI => false;
 
-        public bool AltersImage => true;
+        public override bool AltersImage => true;
 
-        public bool RequiresROI => false;
+        public override bool RequiresROI => false;
 
-        public void SetActive(bool isActive)
+        public override void SetActive(bool isActive)
         {
         }
 
-        public bool IsFocusScore => false;
+        public override bool IsFocusScore => false;
         #endregion
     }
 }

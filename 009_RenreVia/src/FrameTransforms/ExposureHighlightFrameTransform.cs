@@ -6,7 +6,7 @@ using RenreVia.Base.Interfaces;
 
 namespace RenreVia.FrameTransforms
 {
-    internal class ExposureHighlightFrameTransform : IFrameTransform
+    internal class ExposureHighlightFrameTransform : FrameTransformBase
     {
         /// <summary>
         /// A channel at or above this value counts as over-exposed.
@@ -26,7 +26,7 @@ namespace RenreVia.FrameTransforms
             iFrameCount = 0;
         }
 
-        public void TransformFrame(RenreVia.Base.FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
+        public override void TransformFrame(RenreVia.Base.FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
             int width, int height, int bytesPerPixel, bool upsideDown)
         {
             // Stride stays the full frame width, and an upside-down buffer mirrors the ROI top
@@ -122,7 +122,7 @@ namespace RenreVia.FrameTransforms
             }
         }
 
-        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        public override bool SupportsPixelFormat(PixelFormat pixelFormat)
         {
             switch (pixelFormat)
             {
@@ -137,24 +137,24 @@ namespace RenreVia.FrameTransforms
         }
 
         #region Not supported
-        public void SetROIRect(Rectangle value)
+        public override void SetROIRect(Rectangle value)
         {
             _rect = value;
         }
 
-        public bool IsEndOfChainTransform => true;
+        public override bool IsEndOfChainTransform => true;
 
-        public bool SupportsROI => true;
+        public override bool SupportsROI => true;
 
-        public bool AltersImage => true;
+        public override bool AltersImage => true;
 
-        public bool RequiresROI => false;
+        public override bool RequiresROI => false;
 
-        public void SetActive(bool isActive)
+        public override void SetActive(bool isActive)
         {
         }
 
-        public bool IsFocusScore => false;
+        public override bool IsFocusScore => false;
         #endregion
     }
 }

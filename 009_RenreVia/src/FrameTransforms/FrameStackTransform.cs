@@ -7,7 +7,7 @@ using RenreVia.Base.Interfaces;
 namespace RenreVia.FrameTransforms
 {
     // Stacks frames to increase the brightness of the preview and so reveal fainter detail
-    class FrameStackTransform : IFrameTransform
+    class FrameStackTransform : FrameTransformBase
     {
         /// <summary>
         /// Frames summed per stack; the finished stack is shown while the next batch accumulates.
@@ -29,7 +29,7 @@ namespace RenreVia.FrameTransforms
             _iFrameCount = iFrameCount;
         }
 
-        unsafe public void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
+        unsafe public override void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen,
             int width, int height, int bytesPerPixel, bool upsideDown)
         {
             int byteCount = width * height * bytesPerPixel;
@@ -75,7 +75,7 @@ namespace RenreVia.FrameTransforms
             }
         }
 
-        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        public override bool SupportsPixelFormat(PixelFormat pixelFormat)
         {
             switch (pixelFormat)
             {
@@ -89,21 +89,21 @@ namespace RenreVia.FrameTransforms
             }
         }
 
-        public void SetROIRect(Rectangle value)
+        public override void SetROIRect(Rectangle value)
         {
             _rect = value;
         }
 
 
-        public bool IsEndOfChainTransform => true;
+        public override bool IsEndOfChainTransform => true;
 
-        public bool SupportsROI => true;
+        public override bool SupportsROI => true;
 
-        public bool AltersImage => true;
+        public override bool AltersImage => true;
 
-        public bool RequiresROI => false;
+        public override bool RequiresROI => false;
 
-        public void SetActive(bool isActive)
+        public override void SetActive(bool isActive)
         {
         }
 
@@ -148,6 +148,6 @@ namespace RenreVia.FrameTransforms
             }
         }
 
-        public bool IsFocusScore => false;
+        public override bool IsFocusScore => false;
     }
 }

@@ -423,7 +423,7 @@ namespace RenreVia.Models
             // its naming state.
             if (_lastSingleFrameProvider != null)
             {
-                if (_lastSingleFrameProvider.TargetObjectName == (targetName ?? FileNameProvider.DefaultObjectName))
+                if (_lastSingleFrameProvider.TargetObjectName == (targetName ?? OldFileNameProvider.DefaultObjectName))
                     return _lastSingleFrameProvider;
             }
             return _lastSingleFrameProvider = CreateFileNameProvider(targetName);
@@ -673,17 +673,7 @@ namespace RenreVia.Models
 
         public static IFileNameProvider CreateFileNameProvider(string captureFolder, string objectName)
         {
-             return new FileNameProvider(captureFolder,
-                                        objectName,
-                                        Settings.Default.UseUTCInCaptureFileNames,
-                                        Settings.Default.UseSubFolders
-                                            ? Settings.Default.TopLevelOrganization
-                                            : FolderOrganization.None,
-                                        Settings.Default.UseSubFolders
-                                            ? Settings.Default.SecondLevelOrganization
-                                            : FolderOrganization.None,
-                                        Settings.Default.UseSortableDates,
-                                        Settings.Default.WinJUPOSNaming);
+             return new FileNameProvider(captureFolder, objectName, new FileNameSettings(Settings.Default));
         }
 
         private void CreateCaptureSettingsFileIfWanted(IFileNameProvider currentFileNameProvider)
@@ -817,9 +807,9 @@ namespace RenreVia.Models
             var exp = Controls.Exposure;
             var gain = Controls.Gain;
             return DarkFileNameProvider.GetDarkBrowseFolder(_parent.Settings.CaptureFolder, DeviceName,
-                                                            Controls.ColourSpace.Value, Controls.Resolution.Value,
-                                                            (double?) exp?.Value,
-                                                            (double?) gain?.Value);
+                                                            Controls.ColourSpace.Value?.ToString(), Controls.Resolution.Value?.ToString(),
+                                                            Controls.Binning?.Value?.ToString(), exp?.ExposureMs,
+                                                            gain?.Value?.ToString());
         }
     }
 }

@@ -1,7 +1,6 @@
 #region
 
 using System;
-using RenreVia.LXMod;
 using RenreVia.Properties;
 using RenreVia.UI;
 

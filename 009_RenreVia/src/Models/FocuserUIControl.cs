@@ -1,6 +1,7 @@
 #region
 
 using System;
+using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
 using System.IO;
@@ -28,7 +29,7 @@ namespace RenreVia.Models
 
         public bool Available => true;
 
-        public event EventHandler<EventArgs> Changed;
+        public event EventHandler<CameraPropertyChangedEventArgs> Changed;
 		public void Initialize()
 		{
 			// Raised with null event args, so handlers must not rely on them.
@@ -57,7 +58,7 @@ namespace RenreVia.Models
 
         public string ToolTip { get; set; }
 
-        public UserControl GetUserControl()
+        public UserControl GetUserControl(IUIProvider uiProvider)
         {
             return _proxy.GetUserControl();
         }
@@ -69,5 +70,12 @@ namespace RenreVia.Models
 		}
 
         public bool Enabled => true;
+        public void ApplyValue() { }
+        public void SetEnabled(bool value) { }
+        public bool DeviceIndependent => true;
+        public int LoadOrder => 0;
+        public string ValueAsString => Value?.ToString();
+        public bool IsFromCamera { get; set; }
+        public string BlocksProfileSaving() => null;
 	}
 }

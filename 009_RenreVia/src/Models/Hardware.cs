@@ -6,18 +6,14 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using RenreVia.Base;
 using RenreVia.UI;
-using RenreVia.Base.Eventing;
 using RenreVia.Base.Interfaces;
-using RenreVia.Base.ImageProcessing;
 using RenreVia.Base.PropertyControls;
-using RenreVia.Base.Scripting;
 using RenreVia.Base.Utilities;
 using RenreVia.UI.Hardware;
 using Grid = System.Windows.Controls.Grid;
 using UserControl = System.Windows.Controls.UserControl;
 using IWin32Window = System.Windows.Forms.IWin32Window;
 using MessageBox = System.Windows.Forms.MessageBox;
-using RenreVia.Focusers;
 using System.Windows.Forms;
 using RenreVia.Properties;
 
@@ -198,7 +194,7 @@ namespace RenreVia.Models
         {
             try
             {
-                return FocuserFinder.GetFocuser(ID);
+                return Focusers.FocuserFinder.GetFocuser(ID);
             }
             catch (Exception ex)
             {
@@ -403,8 +399,8 @@ namespace RenreVia.Models
 
         public bool Tracking
         {
-            get => _proxy.Tracking;
-            set => _proxy.Tracking = value;
+            get => _proxy.Tracking != TrackingRate.Off;
+            set => _proxy.Tracking = value ? TrackingRate.Sidereal : TrackingRate.Off;
         }
 
         public Application Application { get; }
@@ -422,7 +418,7 @@ namespace RenreVia.Models
         {
             // The MountControl is built by the factory each time it is invoked, not when
             // GetControl is called.
-            return new WPFPropertyControl(new PropertyName("Mount"),() => new MountControl(this), this);
+            return new WPFPropertyControl(new PropertyName("Mount"), _ => new MountControl(this), this);
         }
 
 

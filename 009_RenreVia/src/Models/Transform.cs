@@ -33,6 +33,12 @@ namespace RenreVia.Models
             _uiControl = control;
         }
 
+        public Transform(string name, IFrameProcessor transform, Func<UserControl> controlFactory, bool visible = true)
+            : this(name, transform, visible)
+        {
+            _controlFactory = controlFactory;
+        }
+
         public Transform(string name)
         {
             Name = name;
@@ -75,7 +81,7 @@ namespace RenreVia.Models
 
         public bool Visible { get; protected set; }
 
-        public bool IsFocusScore => FrameTransform?.IsFocusScore ?? false;
+        public bool IsFocusScore => (FrameTransform as FrameTransforms.FrameTransformBase)?.IsFocusScore ?? false;
 
         public IFrameTransform FrameTransform { get; }
 

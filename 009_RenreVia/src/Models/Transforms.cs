@@ -59,7 +59,7 @@ namespace RenreVia.Models
             _transforms.Add(new Transform(LiveStackTransform.TransformName, slt, slt.GetControl(), false));
 
             var pat = new PolarAlignTransform();
-            _transforms.Add(new Transform(PolarAlignTransform.TransformName, pat, pat.GetControl(), false));
+            _transforms.Add(new Transform(PolarAlignTransform.TransformName, (IFrameProcessor)pat, () => pat.GetControl(), false));
 
             var caControl = new ColourAlignControl();
             _transforms.Add(new Transform("RGB Align", caControl.Transform, caControl));
@@ -243,7 +243,7 @@ namespace RenreVia.Models
             if (x.FrameProcessor == null && x.FrameTransform == null) return true;
             // Checking both formats admits transforms that only handle the reduced format. For
             // example, a 16bpp grayscale preview also matches 8bpp indexed.
-            if (x.FrameTransform != null) return x.FrameTransform.SupportsPixelFormat(PreviewPixelFormat) || x.FrameTransform.SupportsPixelFormat(reducedPixelFormat);
+            if (x.FrameTransform != null) return x.FrameTransform.Capabilities.SupportsPixelFormat(PreviewPixelFormat) || x.FrameTransform.Capabilities.SupportsPixelFormat(reducedPixelFormat);
             // A processor-only entry requires a selected camera that can do frame processing.
             return x.FrameProcessor != null && _app.SelectedCamera != null && _app.SelectedCamera.CanDoFrameProcessing;
         }

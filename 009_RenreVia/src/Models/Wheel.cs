@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.Utilities;
-using RenreVia.Wheels;
 
 namespace RenreVia.Models
 {
@@ -73,12 +72,14 @@ namespace RenreVia.Models
                 {
                     _proxy = CreateProxy();
                     _proxy.Connected = true;
+                    ConnectedChanged?.Invoke(this, EventArgs.Empty);
                 }
                 else if (!value && _proxy != null)
                 {
                     _proxy.Connected = false;
                     _proxy.Dispose();
                     _proxy = null;
+                    ConnectedChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
@@ -100,16 +101,28 @@ namespace RenreVia.Models
             }
             set
             {
-                if (Connected) _proxy.Position = value - 1;
+                if (!Connected) return;
+                _proxy.Position = value - 1;
+                PositionChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        /// <summary>
+        /// Name of the filter at the current position, or null when not connected.
+        /// </summary>
+        public string CurrentFilter => Connected ? FilterNames.ElementAtOrDefault(Position - 1) : null;
+
+        public object AscomWheel => _proxy?.AscomWheel;
+
+        public event EventHandler<EventArgs> ConnectedChanged;
+        public event EventHandler<EventArgs> PositionChanged;
 
         private IWheelProxy CreateProxy()
         {
             if (_proxy != null) return _proxy;
             try
             {
-                return WheelFinder.OpenDevice(Name);
+                return Wheels.WheelFinder.OpenDevice(Name);
             }
             catch (Exception ex)
             {

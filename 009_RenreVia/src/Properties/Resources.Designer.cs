@@ -283,6 +283,12 @@ namespace RenreVia.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Capture complete..
         /// </summary>
+        internal static string RenreViaModel_OnTimer_Unable_to_get_frame_info_from_camera__The_capture_will_run_in_unlimited_mode_ {
+            get {
+                return ResourceManager.GetString("RenreViaModel_OnTimer_Unable_to_get_frame_info_from_camera__The_capture_will_run_in_unlimited_mode_", resourceCulture);
+            }
+        }
+
         internal static string RenreViaModel_OnTimer_Capture_complete_ {
             get {
                 return ResourceManager.GetString("RenreViaModel_OnTimer_Capture_complete_", resourceCulture);

@@ -145,21 +145,16 @@ namespace RenreVia.UI
         protected virtual string GetDarkFileName(double? exposureMs, double? gain, double? temperature, string deviceName, string colourSpace, string resolution, int stackedFrames, string extension, bool saveToCaptureFolder)
         {
             string darkFileName = DarkFileNameProvider.GetBaseFilenameFor(stackedFrames, _application.CaptureFolder, deviceName, colourSpace, resolution,
-                exposureMs == null || exposureMs == 0 ? null : exposureMs, gain, temperature);
+                null, exposureMs == null || exposureMs == 0 ? null : exposureMs, gain?.ToString(System.Globalization.CultureInfo.InvariantCulture), temperature);
             darkFileName = darkFileName + "." + extension;
             if (saveToCaptureFolder)
             {
                 // Initialise the global file name provider's folder names etc.
-                var globalFileNameProvider =
-                    new FileNameProvider(_application.CaptureFolder, _application.TargetName,
-                        Settings.Default.UseUTCInCaptureFileNames,
-                        Settings.Default.UseSubFolders ? Settings.Default.TopLevelOrganization : FolderOrganization.None,
-                        Settings.Default.UseSubFolders ? Settings.Default.SecondLevelOrganization : FolderOrganization.None,
-                        Settings.Default.UseSortableDates, Settings.Default.WinJUPOSNaming);
-                globalFileNameProvider.Initialize(FileNameProviderModes.Capture, extension);
+                var globalFileNameProvider = Camera.CreateFileNameProvider(_application.CaptureFolder, _application.TargetName);
+                globalFileNameProvider.Initialize(FileNameProviderModes.SingleFile, extension);
                 // This takes the folder layout of a normal capture, so the dark goes under the
                 // current target's folders and not into the capture root.
-                darkFileName = globalFileNameProvider.GetFilename(true);
+                darkFileName = globalFileNameProvider.GetFilename(null, true);
                 // Now construct a 'darks' folder in the current target folder
                 FileInfo frameFileInfo = new FileInfo(darkFileName);
                 string consolidatedDarkFolder = Path.Combine(frameFileInfo.Directory.FullName, "darks");

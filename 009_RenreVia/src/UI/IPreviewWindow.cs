@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
+using RenreVia.Models;
 
 namespace RenreVia.UI
 {

@@ -104,7 +104,7 @@ namespace RenreVia.UI
         {
             // Loads the bundled release notes as an application resource; if the resource is not
             // found, the browser is left empty.
-            StreamResourceInfo resource = Application.GetResourceStream(new Uri("WhatsNew.html", UriKind.Relative));
+            StreamResourceInfo resource = System.Windows.Application.GetResourceStream(new Uri("WhatsNew.html", UriKind.Relative));
 			if (resource?.Stream != null)
             {
                 Browser.NavigateToStream(resource.Stream);

@@ -316,7 +316,7 @@ namespace RenreVia.UI
                 return;
             }
             Camera.CaptureConfig = new CaptureLimitConfiguration();
-            Camera.CaptureConfig.CaptureLimitType = isFrames ? CaptureLimitType.FrameCount : CaptureLimitType.TimeLimit;
+            Camera.CaptureConfig.CaptureLimitType = isFrames ? CaptureLimitType.FrameLimited : CaptureLimitType.TimeLimited;
             Camera.CaptureConfig.CaptureLimitValue = value;
             Camera.RunCapture();
             var unit = isFrames ? "frames" : "seconds";
@@ -2328,7 +2328,7 @@ namespace RenreVia.UI
             dockPaneStripToolWindowGradient1.InactiveTabGradient = tabGradient7;
             dockPaneStripSkin1.ToolWindowGradient = dockPaneStripToolWindowGradient1;
             dockPanelSkin1.DockPaneStripSkin = dockPaneStripSkin1;
-            this.dockPanel1.Skin = dockPanelSkin1;
+            this.dockPanel1.Theme = new PlainDockTheme(dockPanelSkin1);
             this.dockPanel1.ActiveAutoHideContentChanged += new System.EventHandler(this.dockPanel1_ActiveAutoHideContentChanged);
             // 
             // wpfHostControl1

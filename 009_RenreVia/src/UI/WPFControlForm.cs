@@ -81,7 +81,7 @@ namespace RenreVia.UI {
             set { DockState = value; }
         }
 
-        void IControlForm.Show(DockPanel dockPanel1) {
+        void IControlForm.Show(WeifenLuo.WinFormsUI.Docking.DockPanel dockPanel1) {
             Show(dockPanel1);
         }
     }

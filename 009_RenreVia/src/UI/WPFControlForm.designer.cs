@@ -1,6 +1,5 @@
 using System.Drawing;
 using RenreVia.Base;
-using RenreVia.Cameras;
 using RenreVia.Models;
 
 namespace RenreVia.UI

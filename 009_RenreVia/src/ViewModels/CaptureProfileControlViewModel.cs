@@ -123,7 +123,7 @@ namespace RenreVia.ViewModels
             // This runs from the constructor and after every save. Clearing first stops entries
             // from being duplicated.
             AvailableProfiles.Clear();
-            CollectionUtils.AddRange(AvailableProfiles, CaptureProfiles.GetCaptureProfileList());
+            CollectionUtils.AddRange(AvailableProfiles, CaptureProfilesModel.GetCaptureProfileList());
         }  
 
         public LambdaCommand LoadCommand { get; set; }

@@ -19,7 +19,7 @@ namespace RenreVia.ViewModels
             _property = property;
             Name = _property.Name.DisplayName;
             ButtonText = _property.ButtonText;
-            Command = new LambdaCommand((o) => _property.Enabled, (o) => _property.Execute() );
+            Command = new LambdaCommand((o) => _property.Enabled, (o) => _property.Execute(IntPtr.Zero) );
         }
 
         public LambdaCommand Command { get; private set; }

@@ -146,10 +146,10 @@ namespace RenreVia.ViewModels
             return posDict;
         }
 
-        private ControlGroupViewModel BuildGroup(string category)
+        private ControlGroupViewModel BuildGroup(CategoryName category)
             {
                 Tracer.TraceStart(LogLevel.VERBOSE);
-                var viewModel = new ControlGroupViewModel { Title = category };
+                var viewModel = new ControlGroupViewModel { Title = category.DisplayName };
 
                 var allControls = _captureControl.GetControls(category).ToList();
                 allControls.Reverse();

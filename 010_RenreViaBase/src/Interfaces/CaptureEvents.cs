@@ -24,6 +24,20 @@ namespace RenreVia.Base.Interfaces
         LiveViewChanged,
         StatusBarUpdate,
         CameraListUpdated,
-        DeviceClosing
+        DeviceClosing,
+        // Raised by the main program's capture flow (MultiCaptureProvider, Camera)
+        CaptureStarting,
+        CaptureStarted,
+        CaptureStopped,
+        CaptureCancelled,
+        CaptureFinished,
+        CaptureAborted,
+        BufferedWritePending,
+        CapturePaused,
+        CaptureResumed,
+        Snapshot,
+        SnapshotFinished,
+        FocusCaptureStarted,
+        DataProgress
     }
 }

@@ -7,6 +7,17 @@ namespace RenreVia.Base.Interfaces
         /// </summary>
         SupportsLiveMode,
         SupportsNonLiveMode,
-        NeedsRestartToChangeStillMode
+        NeedsRestartToChangeStillMode,
+        // Asked by the main program's Camera
+        Pausable,
+        Still,
+        Transform,
+        FrameProcessor,
+        CanCountFrames,
+        // Asked of the LX-modified webcams (022)
+        CanDisableHardwareBinning,
+        HasVariableBayerPattern,
+        SupportsLUTs,
+        CanBinARGB
     }
 }

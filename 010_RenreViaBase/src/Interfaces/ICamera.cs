@@ -98,6 +98,16 @@ namespace RenreVia.Base.Interfaces
         public bool Exposing { get; set; }
 
         public string AdditionalInfo { get; set; }
+
+        /// <summary>
+        /// The full status-bar line, built by the main program from the members above.
+        /// </summary>
+        public string StatusText { get; set; }
+
+        /// <summary>
+        /// Extra text from the provider appended to the status line, or null.
+        /// </summary>
+        public string Message { get; set; }
     }
 
     public class AdditionalStatus

@@ -34,6 +34,9 @@ namespace RenreVia.Base.Interfaces
         /// </summary>
         FocusTravelDirection AvailableScanDirections { get; }
         bool IsBacklashCompensated { get; }
+        // The focuser's panel in the camera settings, and its value there (009 FocuserUIControl)
+        System.Windows.Controls.UserControl GetUserControl();
+        object Value { get; set; }
     }
 
 }

@@ -13,6 +13,8 @@ namespace RenreVia.Base.Memory
 		/// </summary>
 		static bool _checking;
 
+		public static void Dump(string reason) => Dump(BufferCategory.Unknown, reason);
+
 		/// <summary>
 		/// Dump debug information about the current state of memory
 		/// </summary>

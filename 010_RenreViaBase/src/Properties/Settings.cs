@@ -559,5 +559,17 @@ namespace RenreVia.Properties {
                 this["LXControlConfig"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string LXEnabledCameras {
+            get {
+                return ((string)(this["LXEnabledCameras"]));
+            }
+            set {
+                this["LXEnabledCameras"] = value;
+            }
+        }
     }
 }

@@ -47,6 +47,10 @@ namespace RenreVia.Base.PropertyControls
         DisplayWhitePoint,
         BackgroundSubtraction,
         Saturation,
-        Sharpness
+        Sharpness,
+        GUIDER_ENABLEGUIDER,
+        ROIX,
+        ROIY,
+        PanTiltReset
     }
 }

@@ -21,7 +21,7 @@ namespace RenreVia.Base.PropertyControls
         /// The feature itself serves as the auto switch if it implements IBoolSwitch; otherwise
         /// there is none.
         /// </summary>
-        public IntAsDoublePropertyControl(IIntFeature mainFeature, IPreviewControl previewControl, double scaleFactor) : base(mainFeature.Name, mainFeature, mainFeature as IBoolSwitch, previewControl)
+        public IntAsDoublePropertyControl(IIntFeature mainFeature, IPreviewControl previewControl, double scaleFactor = 1) : base(mainFeature.Name, mainFeature, mainFeature as IBoolSwitch, previewControl)
         {
             DisplayScaling = 1;
             _factor = scaleFactor;

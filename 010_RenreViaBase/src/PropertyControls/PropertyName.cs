@@ -17,6 +17,13 @@ namespace RenreVia.Base.PropertyControls
             return new PropertyName(canonicalName, true, id);
         }
 
+        /// <summary>
+        /// A translated name, as the camera plug-ins create their own controls' names.
+        /// </summary>
+        public PropertyName(string canonicalName) : this(canonicalName, true)
+        {
+        }
+
         private PropertyName(string canonicalName, bool translate, CommonPropertyIDs id = CommonPropertyIDs.Other)
         {
             // Only translated names go through the translation provider; fallback names may keep

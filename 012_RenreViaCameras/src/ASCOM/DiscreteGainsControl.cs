@@ -2,7 +2,7 @@ namespace RenreVia.Cameras.ASCOM
 {
     #region Using Directives
 
-    using ASCOM.DeviceInterface;
+    using global::ASCOM.DeviceInterface;
 
     using RenreVia.Base;
     using RenreVia.Base.PropertyControls;
@@ -157,5 +157,9 @@ namespace RenreVia.Cameras.ASCOM
         public virtual int LoadOrder => default(int);
 
         public virtual string ValueAsString => Value;
+
+        public bool IsFromCamera { get; set; }
+
+        public string BlocksProfileSaving() => null;
     }
 }

@@ -125,5 +125,9 @@ namespace RenreVia.Cameras.ASCOM
         public virtual int LoadOrder => default(int);
 
         public string ValueAsString => Value.ToString();
+
+        public bool IsFromCamera { get; set; }
+
+        public string BlocksProfileSaving() => null;
     }
 }

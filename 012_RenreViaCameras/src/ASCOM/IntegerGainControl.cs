@@ -2,7 +2,7 @@ namespace RenreVia.Cameras.ASCOM
 {
     #region Using Directives
 
-    using ASCOM.DeviceInterface;
+    using global::ASCOM.DeviceInterface;
 
     using RenreVia.Base;
     using RenreVia.Base.PropertyControls;
@@ -141,6 +141,10 @@ namespace RenreVia.Cameras.ASCOM
         public int LoadOrder => default(int);
 
         public string ValueAsString => Value.ToString();
+
+        public bool IsFromCamera { get; set; }
+
+        public string BlocksProfileSaving() => null;
 
         public bool Logarithmic { get; set; }
 

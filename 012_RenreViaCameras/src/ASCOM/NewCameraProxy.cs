@@ -32,7 +32,7 @@ namespace RenreVia.Cameras.ASCOM
         private int _bitShift = 0;
         private DiscreteValuePropertyControl _coolerControl ;
         private DoubleReadOnlyPropertyControl _tempControl;
-        private DoublePropertyControl _targetTempControl;
+        private RenreVia.Base.PropertyControls.DoublePropertyControl _targetTempControl;
         private DoubleReadOnlyPropertyControl _coolerPower;
         private bool _forceDebayerOptionAvailable;
         private ResolutionPropertyControl _resolutionPropertyControl;
@@ -139,7 +139,7 @@ namespace RenreVia.Cameras.ASCOM
         {
             var result = new List<IBasePropertyControl>();
 
-            _binControl = CanAsymmetricBin() ? (IBinInformation) new AsymmetricBinPropertyControl(new BinningFeature(_camera), _previewControl) : new BinPropertyControl(new BinningFeature(_camera), _previewControl);
+            _binControl = CanAsymmetricBin() ? (IBinInformation) new AsymmetricBinPropertyControl(new BinningFeature(new AscomCameraBinning(_camera)), _previewControl) : new BinPropertyControl(new BinningFeature(new AscomCameraBinning(_camera)), _previewControl);
             result.Add((IBasePropertyControl)_binControl);
 
             _resolutionPropertyControl = new ResolutionPropertyControl(_previewControl, _binControl, _camera);
@@ -150,13 +150,13 @@ namespace RenreVia.Cameras.ASCOM
 
             _panControl = new IntPropertyControl(new PanFeature(_camera, _resolutionPropertyControl, _binControl), _previewControl)
             {
-                Id = CommonPropertyIDs.ImagePan,
+                Id = CommonPropertyIDs.Pan,
             };
             result.Add(_panControl);
 
             _tiltControl = new IntPropertyControl(new TiltFeature(_camera, _resolutionPropertyControl, _binControl), _previewControl)
             {
-                Id = CommonPropertyIDs.ImageTilt,
+                Id = CommonPropertyIDs.Tilt,
             };
             result.Add(_tiltControl);
 
@@ -192,7 +192,7 @@ namespace RenreVia.Cameras.ASCOM
 
             if (_camera.CanSetCCDTemperature)
             {
-                _targetTempControl = new DoublePropertyControl(
+                _targetTempControl = new RenreVia.Base.PropertyControls.DoublePropertyControl(
                     new LambdaDoubleFeature(ControlNames.TargetTemperature, d => _camera.SetCCDTemperature = d, ()
                         => _camera.SetCCDTemperature, -50, 50.0), null, _previewControl);
                 result.Add(_targetTempControl);
@@ -201,10 +201,10 @@ namespace RenreVia.Cameras.ASCOM
             if (NoExceptionFrom(() => _camera.CCDTemperature))
             {
                 _tempControl = new DoubleReadOnlyPropertyControl(
-                    new LambdaDoubleFeature(ControlNames.ActualTemperature, d => { }, () => _camera.CCDTemperature,
+                    new LambdaDoubleFeature(ControlNames.Temperature, d => { }, () => _camera.CCDTemperature,
                         -50, 50.0), _previewControl)
                 {
-                    Id = CommonPropertyIDs.ActualSensorTemp
+                    Id = CommonPropertyIDs.Temperature
                 };
                 result.Add(_tempControl);
             }
@@ -365,7 +365,7 @@ namespace RenreVia.Cameras.ASCOM
 
         private ColourSpace GetColourSpace()
         {
-            ColourSpaceId colourSpace = ColourSpaceId.MONO;
+            ColourSpaceId colourSpace = ColourSpaceId.Mono;
             var sensorType = GetSensorType();
             if (sensorType != null)
             {
@@ -415,7 +415,7 @@ namespace RenreVia.Cameras.ASCOM
 
             // Only mono output may be force-debayered, because the real layout of a colour sensor
             // is already known here.
-            _forceDebayerOptionAvailable = (colourSpace == ColourSpaceId.MONO);
+            _forceDebayerOptionAvailable = (colourSpace == ColourSpaceId.Mono);
 
             return new ColourSpace(colourSpace,
                 GetName(colourSpace, outputBitDepth), _bytesPerPixel,
@@ -425,7 +425,7 @@ namespace RenreVia.Cameras.ASCOM
         private ColourSpaceId DetermineColourSpaceFromExposure()
         {
             ColourSpaceId colourSpace;
-            colourSpace = ColourSpaceId.MONO;
+            colourSpace = ColourSpaceId.Mono;
             try
             {
                 // This takes a short test frame at ten times the minimum exposure. It runs on the
@@ -444,7 +444,7 @@ namespace RenreVia.Cameras.ASCOM
 
                 // Only a 3-dimensional array counts as RGB. A 2-D or 1-D array counts as mono, so
                 // a Bayer sensor found this way is reported as MONO.
-                colourSpace = _camera.ImageArray is int[,,] ? ColourSpaceId.RGB : ColourSpaceId.MONO;
+                colourSpace = _camera.ImageArray is int[,,] ? ColourSpaceId.RGB : ColourSpaceId.Mono;
             }
             catch (Exception ex)
             {
@@ -460,7 +460,7 @@ namespace RenreVia.Cameras.ASCOM
             switch (sensorType)
             {
                 case SensorType.Monochrome:
-                    colourSpace = ColourSpaceId.MONO;
+                    colourSpace = ColourSpaceId.Mono;
                     break;
                 case SensorType.Color:
                     colourSpace = ColourSpaceId.RGB;
@@ -475,30 +475,30 @@ namespace RenreVia.Cameras.ASCOM
                         switch (offset)
                         {
                             case 0:
-                                colourSpace = ColourSpaceId.RGGB;
+                                colourSpace = ColourSpaceId.Bayer_RGGB;
                                 break;
                             case 1:
-                                colourSpace = ColourSpaceId.GRBG;
+                                colourSpace = ColourSpaceId.Bayer_GRBG;
                                 break;
                             case 2:
-                                colourSpace = ColourSpaceId.GBRG;
+                                colourSpace = ColourSpaceId.Bayer_GBRG;
                                 break;
                             case 3:
-                                colourSpace = ColourSpaceId.BGGR;
+                                colourSpace = ColourSpaceId.Bayer_BGGR;
                                 break;
                         }
                     }
                     else
                     {
                         // Assume a guess
-                        colourSpace = ColourSpaceId.RGGB;
+                        colourSpace = ColourSpaceId.Bayer_RGGB;
                     }
                     break;
                 case SensorType.CMYG:
                 case SensorType.CMYG2:
                 case SensorType.LRGB:
                     // Unsupported colour spaces
-                    colourSpace = ColourSpaceId.MONO;
+                    colourSpace = ColourSpaceId.Mono;
                     break;
                 default:
                     // A SensorType value not listed here makes colour space detection throw.
@@ -512,14 +512,14 @@ namespace RenreVia.Cameras.ASCOM
         {
             switch (colourSpace)
             {
-                case ColourSpaceId.MONO:
+                case ColourSpaceId.Mono:
                     return $"MONO{bitDepth}";
                 case ColourSpaceId.RGB:
                     return $"RGB{bitDepth * 3}";
-                case ColourSpaceId.RGGB:
-                case ColourSpaceId.BGGR:
-                case ColourSpaceId.GRBG:
-                case ColourSpaceId.GBRG:
+                case ColourSpaceId.Bayer_RGGB:
+                case ColourSpaceId.Bayer_BGGR:
+                case ColourSpaceId.Bayer_GRBG:
+                case ColourSpaceId.Bayer_GBRG:
                     return $"RAW{bitDepth}";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(colourSpace));
@@ -614,7 +614,7 @@ namespace RenreVia.Cameras.ASCOM
 
         private void cc_Executed(object sender, EventArgs e)
         {
-            _previewControl.StopPreview();
+            _previewControl.StopPreview("ASCOM setup dialog");
             try
             {
                 _camera.SetupDialog();
@@ -771,7 +771,8 @@ namespace RenreVia.Cameras.ASCOM
                         frame.Info.ExposureMs = _duration * 1000.0;
                         frame.Info.PixelSize = _pixelSize;
                         frame.Info.SensorTemp = _tempControl?.Value;
-                        frame.Info.Binning = _binControl.BinX;
+                        frame.Info.XBinning = _binControl.BinX;
+                        frame.Info.YBinning = _binControl.BinY;
                         frame.Info.Gain = GetGainValue();
                     }
                     return frame;
@@ -789,7 +790,7 @@ namespace RenreVia.Cameras.ASCOM
         {
             if (_intGainControl != null)
             {
-                return _intGainControl.Value;
+                return (float)_intGainControl.Value;
             }
 
             if (_discreteGainControl != null && Single.TryParse(_discreteGainControl.Value, out float rv))

@@ -3,7 +3,6 @@ using ASCOM.DeviceInterface;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
-using RenreVia.Helpers;
 
 namespace RenreVia.Cameras.ASCOM
 {

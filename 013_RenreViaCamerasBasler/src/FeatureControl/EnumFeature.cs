@@ -45,7 +45,7 @@ namespace RenreVia.Cameras.Basler.FeatureControl
                                  "Display name: " + displayName + ", \n" +
                                  "Available:    " + (avail ? "yes" : "no") + ", \n" +
                                  "--------------");
-                    Logger.Verbose(() => "Node name:    " + fname + ", \n" +
+                    Logger.Verbose(VerboseType.Controls, () => "Node name:    " + fname + ", \n" +
                                          "Display name: " + displayName + ", \n" +
                                          "Description:  " + description + ", \n" +
                                          "Available:    " + (avail ? "yes" : "no") + ", \n" +

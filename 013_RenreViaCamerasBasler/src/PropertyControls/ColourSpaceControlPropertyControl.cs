@@ -18,7 +18,7 @@ namespace RenreVia.Cameras.Basler.PropertyControls
         public ColourSpaceControlPropertyControl(EnumFeature mainFeature, IPreviewControl previewControl)
             : base(mainFeature, previewControl, true)
         {
-            Id = CommonPropertyIDs.ColourSpaceControl;
+            Id = CommonPropertyIDs.ColourSpace;
         }
 
         /// <summary>
@@ -117,25 +117,25 @@ namespace RenreVia.Cameras.Basler.PropertyControls
                 case "BayerGR10":
                 case "BayerGR16":
                 case "BayerGR12Packed":
-                    return ColourSpaceId.BayerGr;
+                    return ColourSpaceId.Bayer_GRBG;
                 case "BayerRG8":
                 case "BayerRG12":
                 case "BayerRG10":
                 case "BayerRG16":
                 case "BayerRG12Packed":
-                    return ColourSpaceId.BayerRg;
+                    return ColourSpaceId.Bayer_RGGB;
                 case "BayerGB8":
                 case "BayerGB12":
                 case "BayerGB10":
                 case "BayerGB16":
                 case "BayerGB12Packed":
-                    return ColourSpaceId.BayerGb;
+                    return ColourSpaceId.Bayer_GBRG;
                 case "BayerBG8":
                 case "BayerBG12":
                 case "BayerBG10":
                 case "BayerBG16":
                 case "BayerBG12Packed":
-                    return ColourSpaceId.BayerBg;
+                    return ColourSpaceId.Bayer_BGGR;
                 default:
                     // Only names that GetBitsPerPixel accepts can get here from the filtered list;
                     // any other name throws.
@@ -144,6 +144,8 @@ namespace RenreVia.Cameras.Basler.PropertyControls
         }
 
         public bool IsPacked => GetIsPacked(Value);
+
+        public string ColourSpaceName => Value;
 
         private static bool GetIsPacked(string value)
         {

@@ -91,6 +91,10 @@ namespace RenreVia.Cameras.Basler.PropertyControls
 
         public bool Available => true;
 
+        public bool IsFromCamera { get; set; }
+
+        public string BlocksProfileSaving() => null;
+
         public event EventHandler<CameraPropertyChangedEventArgs> Changed;
 
         #endregion

@@ -114,7 +114,7 @@ namespace RenreVia.Cameras.Basler.PropertyControls
 
         public PropertyName Name => ControlNames.Exposure;
 
-        public CommonPropertyIDs Id => CommonPropertyIDs.CameraExposure;
+        public CommonPropertyIDs Id => CommonPropertyIDs.Exposure;
 
         public void Initialize()
         {
@@ -122,12 +122,12 @@ namespace RenreVia.Cameras.Basler.PropertyControls
 
         public void WriteValue(TextWriter tw)
         {
-            this.WriteValue<double>(tw);
+            PropertyUtils.WriteValue<double>(this, tw);
         }
 
         public void ReadValue(string value)
         {
-            this.ReadValue<double>(value);
+            PropertyUtils.ReadValue<double>(this, value);
         }
 
         public void Refresh()
@@ -141,6 +141,10 @@ namespace RenreVia.Cameras.Basler.PropertyControls
         public bool StopPreviewWhenChanging => false;
 
         public bool Available { get; } = true;
+
+        public bool IsFromCamera { get; set; }
+
+        public string BlocksProfileSaving() => null;
 
         public void Dispose()
         {

@@ -39,7 +39,9 @@ namespace RenreVia.Cameras.Basler.PropertyControls
         public override string ButtonText => "Adjust";
 
 
-        public override void Execute()
+        public override bool IsFromCamera { get; set; }
+
+        public override void Execute(System.IntPtr parentWindowHandle)
         {
             _mainFeature.Value = "Once";
             while (_mainFeature.Value == "Once") Thread.Sleep(1);

@@ -12,7 +12,7 @@ namespace RenreVia.Cameras.NewDirectShow.PropertyControls
 		public TimestampFramesControl(IPreviewControl previewControl, FrameFilter.IFrameFlt frameFlt, SampleGrabberCallback sampleGrabber)
 			: base(new TimestampFramesFeature(frameFlt, sampleGrabber), previewControl, false)
 		{
-			Id = CommonPropertyIDs.TimestampFrames;
+			Id = CommonPropertyIDs.Timestamp;
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using RenreVia.Base;
+using Utilities = RenreVia.Base.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

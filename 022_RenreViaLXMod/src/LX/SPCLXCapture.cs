@@ -161,7 +161,7 @@ namespace RenreVia.LXMod.LX
             Logger.LogStart();
 
             // Sequence captures are named as video captures but written as separate PNG files.
-            fnp.Initialize(FileNameProviderModes.Video, ".png");
+            fnp.Initialize(FileNameProviderModes.Sequence, ".png");
             _fnp = fnp;
 
             Logger.LogEnd();
@@ -174,7 +174,7 @@ namespace RenreVia.LXMod.LX
 
             var cc = _captureControl;
             // Remove the exposure control, recreate it
-            var c = cc.Find(CommonPropertyIDs.ExposureTime);
+            var c = cc.Find(CommonPropertyIDs.Exposure);
             // The standard exposure control is dropped so the long-exposure control below can take
             // its place.
             cc.RemoveControl(c);

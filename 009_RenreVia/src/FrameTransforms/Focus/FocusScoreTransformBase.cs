@@ -13,7 +13,7 @@ namespace RenreVia.FrameTransforms.Focus
     /// black-level-corrected brightness values, stripes the excluded pixels in place and reports a
     /// score with the focuser position.
     /// </summary>
-    public abstract class FocusScoreTransformBase : IFrameTransform
+    public abstract class FocusScoreTransformBase : FrameTransformBase
     {
         private readonly Application _application;
         private readonly object _lock = new object();
@@ -44,12 +44,12 @@ namespace RenreVia.FrameTransforms.Focus
             return new MaximumScoreBest();
         }
 
-        public bool IsEndOfChainTransform { get { return true; } }
-        public abstract bool RequiresROI { get; }
+        public override bool IsEndOfChainTransform { get { return true; } }
+        public abstract override bool RequiresROI { get; }
         public abstract string TransformName { get; }
-        public virtual bool SupportsROI { get { return true; } }
-        public bool AltersImage { get { return true; } }
-        public void SetActive(bool isActive)
+        public override bool SupportsROI { get { return true; } }
+        public override bool AltersImage { get { return true; } }
+        public override void SetActive(bool isActive)
         {
             // Setting the last check to the minimum value makes the next frame refresh the focuser
             // position straight away.
@@ -64,7 +64,7 @@ namespace RenreVia.FrameTransforms.Focus
 
         public bool ApplyNoiseReduction { get; set; }
 
-        public void TransformFrame(FrameInfo frameInfo,
+        public override void TransformFrame(FrameInfo frameInfo,
           IntPtr pBuffer, int bufferLen,
           int width, int height, int bytesPerPixel,
           bool upsideDown)
@@ -178,10 +178,11 @@ namespace RenreVia.FrameTransforms.Focus
         {
             // The focuser position is refreshed at most about once a second. Between refreshes the
             // result keeps whatever FocusPosition it already carried.
-            if ((DateTime.Now - _lastFocusCheck).TotalSeconds > 1)
+            if ((DateTime.UtcNow - _lastFocusCheck).TotalSeconds > 1 && _application?.SelectedCamera != null)
             {
+                _lastFocusCheck = DateTime.UtcNow;
                 // Update the focus position
-                var focusPos = _application.SelectedCamera.Controls.Find(x => x.Id == PropertyControls.CommonPropertyIDs.FocusPosition);
+                var focusPos = _application.SelectedCamera.Controls.Find(x => x.Id == Base.PropertyControls.CommonPropertyIDs.Focus);
                 focusParam.FocusPosition = focusPos != null ? focusPos.Value as int? : null;
             }
             var handlers = OnFocusScore;
@@ -366,7 +367,7 @@ namespace RenreVia.FrameTransforms.Focus
                 throw new ArgumentOutOfRangeException("bytesPerPixel");
         }
 
-        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        public override bool SupportsPixelFormat(PixelFormat pixelFormat)
         {
             switch (pixelFormat)
             {
@@ -383,7 +384,7 @@ namespace RenreVia.FrameTransforms.Focus
             }
         }
 
-        public void SetROIRect(Rectangle value)
+        public override void SetROIRect(Rectangle value)
         {
             lock (_lock)
             {
@@ -431,7 +432,7 @@ namespace RenreVia.FrameTransforms.Focus
         }
 
         public abstract string GetHelpText();
-        public bool IsFocusScore { get { return true; } }
+        public override bool IsFocusScore { get { return true; } }
         public FocusScoreModel FocusModel { get; set; }
 
     }

@@ -485,7 +485,7 @@ namespace RenreVia.FrameTransforms.Focus
             var smooth = _model.History.GetSmoothedScoreHistory();
             var averLine = new LineSeries
             {
-                Smooth = true,
+                InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline,
                 Color = Colors.Blue.ToOxyColor(),
                 Title = "Average", 
                 TrackerFormatString= "Average over preceding 10 samples\r\nSample # : {2}\r\n Score : {4:0.000}"

@@ -39,7 +39,7 @@ namespace RenreVia.FrameTransforms.Focus
             sum = 0;
             var right =
                 1000 -
-                (h.Reverse().TakeWhile(x =>
+                (Enumerable.Reverse(h).TakeWhile(x =>
                 {
                     sum += x;
                     return sum < count / 20;

@@ -9,20 +9,6 @@ using RenreVia.UI;
 
 namespace RenreVia.FrameTransforms.PolarAlignment
 {
-    internal enum AlignmentStage
-    {
-        None,
-        First,
-        Second,
-        Adjust
-    }
-
-    internal enum Hemisphere
-    {
-        Northern,
-        Southern
-    }
-    
     /// <summary>
     /// Holds persisted polar-align settings and the current stage, and feeds camera frames to a
     /// PolarAligner it rebuilds when the hemisphere changes or on Reset.
@@ -134,7 +120,7 @@ namespace RenreVia.FrameTransforms.PolarAlignment
         /// True only once an adjustment frame has been solved; until then the polar and alt/az
         /// offsets come from an earlier or incomplete solve.
         /// </summary>
-        public bool OffsetCalculated => _polarAligner.State == AlignState.AdjustmentFrameSolved;
+        public bool OffsetCalculated => _polarAligner.State == AlignState.Adjusting;
 
         private AlignmentStage _stage;
         public AlignmentStage Stage
@@ -211,19 +197,15 @@ namespace RenreVia.FrameTransforms.PolarAlignment
         }
     }
     
-    internal class PolarAlignTransform : IFrameTransform, IDisposable, IFrameProcessor
+    internal class PolarAlignTransform : FrameTransformBase, IDisposable, IFrameProcessor
     {
-        private readonly System.Windows.Forms.UserControl _wpfHost;
-        private PolarAlignControl _control;
-        public bool AltersImage { get; } = true;
+        private System.Windows.Forms.UserControl _wpfHost;
+        public override bool AltersImage { get; } = true;
 
         private PolarAlignmentModel _model;
         public PolarAlignTransform()
         {
-            _control = new PolarAlignControl();
             _model = new PolarAlignmentModel();
-            _control.DataContext = new PolarAlignViewModel(_model);
-            _wpfHost = new WPFHostControl(_control, "Polar Align", false);
         }
 
         //--This method handles non RGB frames (bayerized CFA etc)
@@ -257,7 +239,7 @@ namespace RenreVia.FrameTransforms.PolarAlignment
 
         public event EventHandler<EventArgs> ImageUpdateRequest;
     
-        public void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen, int width, int height, int bytesPerPixel, bool upsideDown)
+        public override void TransformFrame(FrameInfo frameInfo, IntPtr pBuffer, int bufferLen, int width, int height, int bytesPerPixel, bool upsideDown)
         {
             // The wrapper is disposed once handling ends, so nothing may keep a reference to this
             // frame after HandleFrame returns.
@@ -272,7 +254,7 @@ namespace RenreVia.FrameTransforms.PolarAlignment
             _model.HandleFrame(bufferFrame);  
         }
 
-        public bool SupportsPixelFormat(PixelFormat pixelFormat)
+        public override bool SupportsPixelFormat(PixelFormat pixelFormat)
         {
             switch (pixelFormat)
             {
@@ -290,15 +272,15 @@ namespace RenreVia.FrameTransforms.PolarAlignment
         }
 
         //--ROI methods are not used in this transform
-        public void SetROIRect(Rectangle value)
+        public override void SetROIRect(Rectangle value)
         {
 
         }
 
-        public bool SupportsROI { get; }
-        public bool RequiresROI { get; }
+        public override bool SupportsROI { get; }
+        public override bool RequiresROI { get; }
 
-        public bool IsEndOfChainTransform
+        public override bool IsEndOfChainTransform
         {
             get { return true; }
         }
@@ -308,7 +290,7 @@ namespace RenreVia.FrameTransforms.PolarAlignment
             get { return "Polar Align"; }
         }
 
-        public void SetActive(bool isActive)
+        public override void SetActive(bool isActive)
         {         
         }
 
@@ -316,12 +298,13 @@ namespace RenreVia.FrameTransforms.PolarAlignment
         {
             // Disposing the host releases the hosted WPF control; the model holds no disposable
             // state.
-            _wpfHost.Dispose();
+            _wpfHost?.Dispose();
         }
 
-        public System.Windows.Forms.UserControl GetControl()
+        public override System.Windows.Forms.UserControl GetControl()
         {
-            return _wpfHost;
+            // The WPF panel is made on first use, so the transform itself loads without WPF.
+            return _wpfHost ?? (_wpfHost = new WPFHostControl(new PolarAlignControl { DataContext = new PolarAlignViewModel(_model) }, "Polar Align", false));
         }
     
         protected virtual void OnImageUpdateRequest()
@@ -329,7 +312,7 @@ namespace RenreVia.FrameTransforms.PolarAlignment
             ImageUpdateRequest?.Invoke(this, EventArgs.Empty);
         }
 
-        public bool IsFocusScore => false;
+        public override bool IsFocusScore => false;
     }
 
 

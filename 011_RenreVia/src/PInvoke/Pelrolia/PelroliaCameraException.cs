@@ -7,7 +7,7 @@ namespace PInvoke.Pelrolia
     using System.Linq;
 
     [Serializable]
-    public class PelroliaCameraException : Exception
+    public class PelroliaCameraException : RenreVia.Base.CameraException
     {
         public int ErrorCode { get; set; }
 

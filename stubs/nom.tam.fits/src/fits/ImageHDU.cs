@@ -122,10 +122,10 @@ namespace nom.tam.fits
                     break;
                 // The unsigned cases come first: the runtime lets a ushort[] pass as a short[] (and
                 // uint[] as int[]), so the signed cases would catch them.
-                case ushort[] us:
+                case ushort[] us when array.GetType() == typeof(ushort[]):
                     foreach (var v in us) stream.WriteInt16((short)(v ^ 0x8000));
                     break;
-                case uint[] ui:
+                case uint[] ui when array.GetType() == typeof(uint[]):
                     foreach (var v in ui) stream.WriteInt32((int)(v ^ 0x80000000));
                     break;
                 case short[] s:

@@ -24,7 +24,7 @@ namespace RenreVia.Cameras.Pelrolia
 
         private static IEnumerable<string> GetOptions(int maxFanSpeed)
         {
-            var options = SimpleOnOffFeature.GetAvailableValues().ToList();
+            var options = new SimpleOnOffFeature(ControlNames.Fan).GetAvailableValues().ToList();
             //Insert a slow setting if the cam supports more than just an on/off
             if (maxFanSpeed > 1)
                 options.Insert(1, "Slow");

@@ -7,7 +7,7 @@ namespace RenreVia.Cameras.Pelrolia
     /// <summary>
     /// Boolean feature that calls a setter; the getter is read once when it is built.
     /// </summary>
-    class LambdaBoolFeature : FeatureBase, IBoolFeature
+    class LambdaBoolFeature : FeatureBase, IBoolFeature, IBoolSwitch
     {
         private readonly Action<bool> _setter;
         private bool _value;

@@ -184,8 +184,8 @@ namespace RenreVia.Cameras.Pelrolia
                     _altiarBinFeature.BinningChanged += (sender, args) => res.Refresh();
                     result.Add(new BinPropertyControl(_altiarBinFeature, previewControl));
                 }
-                result.Add(new IntPropertyControl(new PelroliaPanFeature(_PelroliaResolutionPanTiltControl), previewControl){Id = CommonPropertyIDs.PanHorizontal});
-                result.Add(new IntPropertyControl(new PelroliaTiltFeature(_PelroliaResolutionPanTiltControl), previewControl){Id = CommonPropertyIDs.TiltVertical});
+                result.Add(new IntPropertyControl(new PelroliaPanFeature(_PelroliaResolutionPanTiltControl), previewControl){Id = CommonPropertyIDs.Pan});
+                result.Add(new IntPropertyControl(new PelroliaTiltFeature(_PelroliaResolutionPanTiltControl), previewControl){Id = CommonPropertyIDs.Tilt});
             }
             else
             {
@@ -383,7 +383,7 @@ namespace RenreVia.Cameras.Pelrolia
         }
 
         private static IntPropertyControl CreateIntProperty(PropertyName name, Action<int> setter, Func<int> getter, int min, int max, int def,
-            Func<bool> availableCondition, IPreviewControl previewControl, string tooltip = null, CommonPropertyIDs id = CommonPropertyIDs.Unknown)
+            Func<bool> availableCondition, IPreviewControl previewControl, string tooltip = null, CommonPropertyIDs id = CommonPropertyIDs.Other)
         {
             return new IntPropertyControl(new LambdaIntFeature(name, setter, getter, min, max, def, availableCondition), null, previewControl)
             {
@@ -398,12 +398,12 @@ namespace RenreVia.Cameras.Pelrolia
             var max = (int)_cam.MaxBitDepth;
             if (_cam.MonoMode)
             {
-                yield return new ColourSpace(ColourSpaceId.Raw8, "MONO8", 1, 1, false, 8);
+                yield return new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8);
                 if (max > 8)
                 {
                     // Above 8 bits a mono sample takes 2 bytes, e.g. (12 + 7) / 8 = 2. The true
                     // depth is kept so the values can be shifted later.
-                    yield return new ColourSpace(ColourSpaceId.Raw8, $"MONO{max}", (max + 7) / 8, 1, false, max > 8 ? 16 : 8) {EffectiveBitDepth = max};
+                    yield return new ColourSpace(ColourSpaceId.Mono, $"MONO{max}", (max + 7) / 8, 1, false, max > 8 ? 16 : 8) {EffectiveBitDepth = max};
                 }
             }
             else
@@ -412,8 +412,8 @@ namespace RenreVia.Cameras.Pelrolia
                 if (max > 8) {
                     yield return CreateRawColourSpace(FromFourCC(raw.FourCC), max);
                 }
-                yield return new ColourSpace(ColourSpaceId.Rgb, "RGB24", 1, 3, false);
-                yield return new ColourSpace(ColourSpaceId.Raw8, "MONO8", 1, 1, false);
+                yield return new ColourSpace(ColourSpaceId.RGB, "RGB24", 1, 3, false, 8);
+                yield return new ColourSpace(ColourSpaceId.Mono, "MONO8", 1, 1, false, 8);
             }
         }
 
@@ -440,11 +440,11 @@ namespace RenreVia.Cameras.Pelrolia
                 case "GPCAMAR0130C":
                 case "GCMOS01200KPB":
                 case "Pelrolia-GP120C":
-                    return ColourSpaceId.BayerGR;
+                    return ColourSpaceId.Bayer_GRBG;
 
                 case "ALTAIRGP224C":
                 case "ALTAIRGP290C":
-                    return ColourSpaceId.BayerRGGB;
+                    return ColourSpaceId.Bayer_RGGB;
 
                 case "ALTAIRH178C":
                 case "ALTAIRH174C":
@@ -457,28 +457,28 @@ namespace RenreVia.Cameras.Pelrolia
                 case "PELROLIA224C3":
                 case "PELROLIA385C3":
                 case "ALTAIRH294C":
-                    return ColourSpaceId.BayerRGGB;
+                    return ColourSpaceId.Bayer_RGGB;
 
                 case "AA1600C":
                 case "AA1600C(USB2.0)":
-                    return ColourSpaceId.BayerBGGR;
+                    return ColourSpaceId.Bayer_BGGR;
 
                 default:
                     // Unlisted names starting "ALTAIRH" or ending "C3" are treated as RGGB.
                     if (name.StartsWith("ALTAIRH") || name.EndsWith("C3"))
                     {
-                        return ColourSpaceId.BayerRGGB;
+                        return ColourSpaceId.Bayer_RGGB;
                     }
                     switch (fourCC)
                     {
                         case "RGGB":
-                            return ColourSpaceId.BayerRGGB;
+                            return ColourSpaceId.Bayer_RGGB;
                         case "GBRG":
-                            return ColourSpaceId.BayerGB;
+                            return ColourSpaceId.Bayer_GBRG;
                         case "BGGR":
-                            return ColourSpaceId.BayerBGGR;
+                            return ColourSpaceId.Bayer_BGGR;
                         case "GRBG":
-                            return ColourSpaceId.BayerGR;
+                            return ColourSpaceId.Bayer_GRBG;
                         default:
                             throw new ArgumentException("fourCC");
                     }
@@ -613,7 +613,7 @@ namespace RenreVia.Cameras.Pelrolia
                 result.Info.ExposureMs = exposure;
                 result.Info.PixelSize = new SizeF(_pixelSize.Width, _pixelSize.Height);
                 result.Info.SensorTemp = _sensorTemp?.GetValue();
-                result.Info.Binning = _altiarBinFeature?.Bin ?? 1;
+                result.Info.XBinning = result.Info.YBinning = _altiarBinFeature?.Bin ?? 1;
             }
             return result;
         }
@@ -744,7 +744,7 @@ namespace RenreVia.Cameras.Pelrolia
             if (DateTime.UtcNow> _frameTimeout)
             {
                 ++_dropppedFrames;
-                DroppedFrameLogger.Count(DroppedFrameType.SdkStalled);
+                DroppedFrameLogger.Count(DroppedFrameType.PelroliaTimeout);
                 return true;
             }
             return false;
@@ -759,21 +759,21 @@ namespace RenreVia.Cameras.Pelrolia
             // output, and for mono output deeper than 8 bits.
             switch (cspace)
             {
-                case ColourSpaceId.Raw8:
+                case ColourSpaceId.Mono:
                     _raw = _colourControl.BitDepth > 8;
                     _cam.SetOption(PelroliaCam.eOPTION.OPTION_RAW, _raw ? 1 : 0);
                     if (!_cam.MonoMode) _cam.Chrome = true;
                     _colour = false;
                     break;
-                case ColourSpaceId.Rgb:
+                case ColourSpaceId.RGB:
                     _cam.SetOption(PelroliaCam.eOPTION.OPTION_RAW, 0);
                     _cam.Chrome = false;
                     _raw = false;
                     break;
-                case ColourSpaceId.BayerRGGB:
-                case ColourSpaceId.BayerGR:
-                case ColourSpaceId.BayerGB:
-                case ColourSpaceId.BayerBGGR:
+                case ColourSpaceId.Bayer_RGGB:
+                case ColourSpaceId.Bayer_GRBG:
+                case ColourSpaceId.Bayer_GBRG:
+                case ColourSpaceId.Bayer_BGGR:
                     // Return Raw when colour is selected
                     _cam.SetOption(PelroliaCam.eOPTION.OPTION_RAW, 1);
                     _raw = true;
@@ -824,7 +824,7 @@ namespace RenreVia.Cameras.Pelrolia
                 {
                     Logger.Error(e, "Camera Disconnected?");
                     OnNotificationMessage(new NotificationEventArgs(new NotificationMessage("Your camera seems to have stopped responding. Try re-selecting the camera, closing and then re-opening RenreVia or unplugging and re-plugging the camera.", NotificationStatus.DoubleExclamation, true)));
-                    RaiseDisconnectedEvent();
+                    RaiseDisconnectedEvent(e.Message);
                     throw;
                 }
             }
@@ -870,7 +870,7 @@ namespace RenreVia.Cameras.Pelrolia
                     break;
                 case PelroliaCam.eEVENT.EVENT_DISCONNECTED:
                     Logger.Warn("Received camera disconnected event from SDK");
-                    RaiseDisconnectedEvent();
+                    RaiseDisconnectedEvent("camera disconnected event from the SDK");
                     break;
                 case PelroliaCam.eEVENT.EVENT_EXPOSURE:
                 case PelroliaCam.eEVENT.EVENT_TEMPTINT:

@@ -36,13 +36,13 @@ namespace RenreVia.Cameras.Pelrolia
         {
             switch (direction)
             {
-                case GuideDirection.Left:
+                case GuideDirection.North:
                     return 0;
-                case GuideDirection.Right:
+                case GuideDirection.East:
                     return 2;
-                case GuideDirection.Down:
+                case GuideDirection.South:
                     return 1;
-                case GuideDirection.Up:
+                case GuideDirection.West:
                     return 3;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(direction), direction, null);

@@ -13,7 +13,7 @@ namespace RenreVia.Cameras.Pelrolia
     {
         private readonly IDoubleExposureProperty _doubleExposurePropertyImplementation;
         private double _value;
-        private RateLimitedAction _rlaAction = new RateLimitedAction();
+        private RateLimitedAction _rlaAction = new RateLimitedAction(TimeSpan.Zero);
 
         public QueuedExposurePropertyControl(IDoubleExposureProperty doubleExposurePropertyImplementation)
         {
@@ -84,6 +84,8 @@ namespace RenreVia.Cameras.Pelrolia
 
         public bool DeviceIndependent => _doubleExposurePropertyImplementation.DeviceIndependent;
         public int LoadOrder => _doubleExposurePropertyImplementation.LoadOrder;
+        public bool IsFromCamera { get => _doubleExposurePropertyImplementation.IsFromCamera; set => _doubleExposurePropertyImplementation.IsFromCamera = value; }
+        public string BlocksProfileSaving() => _doubleExposurePropertyImplementation.BlocksProfileSaving();
         public string ValueAsString => _doubleExposurePropertyImplementation.ValueAsString;
         public string ValueText => _doubleExposurePropertyImplementation.ValueText;
         public bool ManualAvailable => _doubleExposurePropertyImplementation.ManualAvailable;

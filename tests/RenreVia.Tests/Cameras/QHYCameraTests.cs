@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using RenreVia.Base;
+using RenreVia.Base.FileWriters;
+using RenreVia.Base.Interfaces;
+using RenreVia.Base.PropertyControls;
+using RenreVia.Cameras.QHY;
+using Xunit;
+
+namespace RenreVia.Tests.Cameras
+{
+    /// <summary>
+    /// The QHY plug-in (RenreVia.Cameras.QHY) joined as the program joins it: InterfaceFactory finds
+    /// QHYDeviceEnumerator by the assembly attribute, and its ICaptureProvider opens the camera that
+    /// the qhyccd stand-in simulates (QHY178M, 1280x960 mono, 5-slot filter wheel).
+    /// </summary>
+    [Collection("QHYCameras")]
+    public class QHYCameraTests
+    {
+        /// <summary>
+        /// Stands in for the preview window (display and host of the camera's own windows, here
+        /// with no parent window): keeps each frame's size, depth and mean.
+        /// </summary>
+        private class MeasuringDisplay : IImageDisplay, IPreviewHost
+        {
+            public System.Windows.Forms.IWin32Window Window => null;
+            private readonly List<Tuple<int, int, int, double>> _frames = new List<Tuple<int, int, int, double>>();
+            public System.Drawing.Point Location { get; set; }
+            public System.Drawing.Size Size { get; set; }
+
+            public unsafe void DisplayFrame(FrameReference frameToDisplay)
+            {
+                using (frameToDisplay)
+                {
+                    var f = frameToDisplay.Frame;
+                    long count = (long)f.Info.Width * f.Info.Height * f.Info.ColorPlanes;
+                    double sum = 0;
+                    using (var lease = f.GetBufferLease())
+                        for (long i = 0; i < count; i++)
+                            sum += f.Info.BitDepth > 8 ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
+                    lock (_frames)
+                    {
+                        _frames.Add(Tuple.Create(f.Info.Width, f.Info.Height, f.Info.BitDepth, sum / count));
+                        Monitor.PulseAll(_frames);
+                    }
+                }
+            }
+
+            /// <summary>A frame made after now (the ones already in the pipeline are skipped).</summary>
+            public Tuple<int, int, int, double> Next(int skip = 3)
+            {
+                lock (_frames)
+                {
+                    var target = _frames.Count + skip;
+                    var deadline = DateTime.UtcNow.AddSeconds(20);
+                    while (_frames.Count < target)
+                    {
+                        Assert.True(DateTime.UtcNow < deadline, "No frame arrived from the QHY camera");
+                        Monitor.Wait(_frames, TimeSpan.FromMilliseconds(200));
+                    }
+                    return _frames[_frames.Count - 1];
+                }
+            }
+        }
+
+        private static IDeviceEnumerator FindEnumerator()
+        {
+            return new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
+                .Single(e => e.ProviderDescription == "QHY Cameras");
+        }
+
+        /// <summary>
+        /// Opens the camera as the program does. The enumerator lists devices through the
+        /// out-of-process finder (Renrevia.CameraFinder.exe, not in the tree yet), so the device
+        /// comes from the same finder, QHYCameraFinder, run in-process.
+        /// </summary>
+        private static ICaptureProvider Open(MeasuringDisplay display)
+        {
+            var enumerator = FindEnumerator();
+            var id = new QHYCameraFinder().FindCameras().Single();
+            var dtd = new DeviceTagData { DeviceEnumerator = enumerator, DeviceName = id.Substring(0, id.LastIndexOf('-')), DeviceTag = id };
+            var provider = enumerator.CreateCaptureProvider();
+            provider.Initialize(display);
+            provider.OpenDevice(dtd);
+            Assert.True(provider.HasDevice());
+            return provider;
+        }
+
+        private static void Close(ICaptureProvider provider)
+        {
+            provider.StopPreview("test over");
+            provider.CloseDevice();
+            provider.Dispose();
+        }
+
+        private static IExposurePropertyControl Exposure(ICaptureProvider provider) =>
+            provider.CaptureControl.GetControls().OfType<IExposurePropertyControl>().First();
+
+        [Fact]
+        public void PreviewDeliversFramesOfTheChosenBitDepth()
+        {
+            var display = new MeasuringDisplay();
+            var provider = Open(display);
+            try
+            {
+                Exposure(provider).ExposureMs = 20;
+                provider.CaptureControl.GetControls().OfType<ColourSpacePropertyControl>().Single().Value = "MONO8";
+                provider.StartPreview();
+                var mono8 = display.Next();
+                Assert.Equal(Tuple.Create(1280, 960, 8), Tuple.Create(mono8.Item1, mono8.Item2, mono8.Item3));
+
+                provider.CaptureControl.GetControls().OfType<ColourSpacePropertyControl>().Single().Value = "MONO16";
+                var mono16 = display.Next();
+                Assert.Equal(Tuple.Create(1280, 960, 16), Tuple.Create(mono16.Item1, mono16.Item2, mono16.Item3));
+            }
+            finally { Close(provider); }
+        }
+
+        [Fact]
+        public void ExposureGainAndFilterWheelControlTheCamera()
+        {
+            var display = new MeasuringDisplay();
+            var provider = Open(display);
+            try
+            {
+                var gain = (IntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Gain);
+                gain.Value = 0;
+                Exposure(provider).ExposureMs = 40;
+                provider.StartPreview();
+                var longer = display.Next(6).Item4;
+                Exposure(provider).ExposureMs = 20;
+                var shorter = display.Next(6).Item4;
+                gain.Value = 20;
+                var gained = display.Next(6).Item4;
+
+                Assert.InRange(shorter / longer, 0.4, 0.65);
+                Assert.True(gained > shorter * 1.5, $"gain 20 gave {gained}, gain 0 gave {shorter}");
+
+                var wheel = (IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.FilterWheel);
+                Assert.Equal(5, wheel.AvailableValues.Count());
+                var third = wheel.AvailableValues.ElementAt(2);
+                wheel.Value = third;
+                wheel.Refresh();
+                Assert.Equal(third, wheel.Value);
+            }
+            finally { Close(provider); }
+        }
+
+        [Fact]
+        public void CaptureWritesTheFramesToAFile()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "rv-qhy-" + Guid.NewGuid().ToString("N"), "capture.ser");
+            var display = new MeasuringDisplay();
+            var provider = Open(display);
+            try
+            {
+                Exposure(provider).ExposureMs = 10;
+                provider.StartPreview();
+                display.Next(1);
+
+                Assert.True(provider.PrepareToCapture(new ExactFileNameProvider(path)));
+                Assert.True(provider.RunCapture(5));
+                var deadline = DateTime.UtcNow.AddSeconds(20);
+                while (provider.CapturedFrameCount < 5 && DateTime.UtcNow < deadline)
+                    Thread.Sleep(20);
+                Assert.True(provider.StopCapture() || !provider.Capturing);
+            }
+            finally { Close(provider); }
+
+            var written = Directory.GetFiles(Path.GetDirectoryName(path)).Single();
+            Assert.True(new FileInfo(written).Length >= 5L * 1280 * 960, $"{written} holds {new FileInfo(written).Length} bytes");
+        }
+    }
+}

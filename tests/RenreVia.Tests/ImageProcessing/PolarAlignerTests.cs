@@ -1,0 +1,59 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using RenreVia.ImageProcessing;
+using Xunit;
+
+namespace RenreVia.Tests.ImageProcessing
+{
+    public class PolarAlignerTests
+    {
+        /// <summary>
+        /// Draws the shipped northern catalogue as a camera would see it: map units (200 per
+        /// degree around the pole) shrunk by 4, turned, with the pole at the given pixel.
+        /// </summary>
+        private static Bitmap Frame(double turnDegrees, PointF pole)
+        {
+            var a = turnDegrees * Math.PI / 180;
+            var stars = PlateSolverBase.LoadStars(false).Select(s =>
+            {
+                double mx = s.Position.X / 4, my = s.Position.Y / 4;
+                return (X: pole.X + Math.Cos(a) * mx - Math.Sin(a) * my, Y: pole.Y + Math.Sin(a) * mx + Math.Cos(a) * my,
+                    Peak: 230 - 25 * (10 - 2.5 * Math.Log10(s.Brightness) - 2));
+            });
+            return StarField.Draw(800, 800, stars);
+        }
+
+        [Fact]
+        public void FirstFrameIsSolvedAgainstTheShippedPolarStars()
+        {
+            Assert.True(PlateSolverBase.LoadStars(false).Count >= 5);
+            Assert.True(PlateSolverBase.LoadStars(true).Count >= 5);
+
+            var aligner = new PolarAligner(new OpenCVStarDetector(3, 400, 50) { Threshold = 30, Gamma = 1, DigitalGain = 1 }, false, new DateTime(2026, 7, 1));
+            using (var bm = Frame(30, new PointF(380, 420)))
+                Assert.True(aligner.SolveFirstFrame(bm));
+            Assert.Equal(AlignState.FirstSolved, aligner.State);
+
+            var summary = aligner.GetFirstTransformSummary();
+            Assert.True(summary.Solved);
+            Assert.InRange(summary.DegreesPerPixel, 0.0195, 0.0205);
+            // The frame centre lies sqrt(20^2 + 20^2) pixels = 0.566 degrees from the J2000 pole.
+            Assert.InRange(summary.Dec, 89.40, 89.47);
+
+            // The mount turns the camera 45 degrees about its RA axis, which sits at pixel (420, 380).
+            var axis = new PointF(420, 380);
+            var t = 45 * Math.PI / 180;
+            var pole2 = new PointF((float)(axis.X + Math.Cos(t) * (380 - axis.X) - Math.Sin(t) * (420 - axis.Y)),
+                (float)(axis.Y + Math.Sin(t) * (380 - axis.X) + Math.Cos(t) * (420 - axis.Y)));
+            using (var bm = Frame(75, pole2))
+                Assert.True(aligner.SolveSecondFrame(bm));
+            Assert.Equal(AlignState.Calculated, aligner.State);
+            Assert.InRange(Math.Abs(aligner.RotationDegrees), 44, 46);
+            Assert.InRange(aligner.CenterOfRotation.X, axis.X - 1.5, axis.X + 1.5);
+            Assert.InRange(aligner.CenterOfRotation.Y, axis.Y - 1.5, axis.Y + 1.5);
+            // The axis is 56.6 pixels (1.13 degrees) from the J2000 pole; the pole of date is 0.15 degrees from that.
+            Assert.InRange(aligner.PolarError, 0.95, 1.31);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Linq;
+using RenreVia.LXMod.LX;
+using Xunit;
+
+namespace RenreVia.Tests.LX
+{
+    public class LXControlFactoryTests
+    {
+        [Fact]
+        public void ParallelAndSerialControlsAreFoundByTheirAssemblyAttributes()
+        {
+            var types = LXControlFactory.GetAvailableControls().Select(c => c.TypeID).ToList();
+
+            Assert.Contains("ParallelLXControl", types);
+            Assert.Contains("SerialLXControl", types);
+        }
+    }
+}
