@@ -497,7 +497,7 @@ namespace RenreVia.ImageProcessing
             {
                 azDiff += 360;
             }
-            azDiff = (float) (azDiff*Math.Sin(altAzPos.Altitude/180*Math.PI));
+            azDiff = (float) (azDiff*Math.Cos(altAzPos.Altitude/180*Math.PI));
             // X is the azimuth correction and Y the altitude correction, both in degrees.
             return new PointF(
                 azDiff, 

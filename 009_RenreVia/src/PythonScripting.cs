@@ -225,12 +225,12 @@ namespace RenreVia
 
         private static string DisplayPythonTab(string text)
         {
-            return string.Format("\tprint '{0}'", text);
+            return string.Format("\tprint('{0}')", text);
         }
 
         private static string DisplayPython(string text)
         {
-            return string.Format(@"print '{0}'", text.Replace(@"\", @"\\"));
+            return string.Format(@"print('{0}')", text.Replace(@"\", @"\\"));
         }
         #endregion
     }

@@ -33,7 +33,7 @@ namespace RenreVia
         public void CheckUpdatesNow(Form parent)
         {
             _parent = parent;
-            _sparkle.Dispose();
+            _sparkle?.Dispose();
             _sparkle = null;
             CreateSparkle();
             _sparkle.checkLoopFinished +=

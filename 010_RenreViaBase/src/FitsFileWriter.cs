@@ -13,7 +13,7 @@ namespace RenreVia.Base
     /// <summary>
     /// Writes each frame to its own FITS file, so a capture becomes a folder of numbered files.
     /// </summary>
-    public class FitsFileWriter : FileWriterBase
+    public class FitsFileWriter : FileWriterWithRichHeaders
     {
         public FitsFileWriter() : base(new FitsFileWriterInfo())
         {
@@ -28,7 +28,7 @@ namespace RenreVia.Base
         /// by the outer using.
         /// </summary>
         [SuppressMessage("Microsoft.Usage", "CA2202:Do not dispose objects multiple times")]
-        private void WriteFrame(IntPtr intPtr, int p, string fileName)
+        private void WriteFrame(IntPtr intPtr, int p, string fileName, FrameInfo info)
         {
             // Pixels are copied into managed arrays first, because the FITS HDU is built from CLR
             // arrays, not native memory.
@@ -36,6 +36,10 @@ namespace RenreVia.Base
             Fits f = new Fits();
             var hdu = FitsFactory.HDUFactory(pixelData);
             f.AddHDU(hdu);
+            // The frame's time and exposure, then the attributed extended data and the camera's own cards.
+            hdu.Header.AddValue("DATE-OBS", info.FrameStartTime ?? info.EndTimeStamp - TimeSpan.FromMilliseconds(info.ExposureMs ?? 0), "Start of exposure (UTC)");
+            if (info.ExposureMs.HasValue) hdu.Header.AddValue("EXPTIME", info.ExposureMs.Value / 1000, "Exposure (s)");
+            foreach (var header in ExtractHeadersFrom(info.ExtendedFrameData)) hdu.Header.AddValue(header.Key, header.Value.value, header.Value.comment);
 
             // Each call takes the next sequence name, so every frame lands in a new file.
             using (FileStream fs = File.Create(fileName))
@@ -53,7 +57,7 @@ namespace RenreVia.Base
             using (frame)
             using (var lease = frame.Frame.GetBufferLease())
             {
-                WriteFrame(lease.Buffer, frame.Frame.Info.Stride * frame.Frame.Info.Height, FileNameProvider.GetFilename(frame.Frame.Info, true));
+                WriteFrame(lease.Buffer, frame.Frame.Info.Stride * frame.Frame.Info.Height, FileNameProvider.GetFilename(frame.Frame.Info, true), frame.Frame.Info);
             }
         }
 

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.IO.Pipes;
+using System.Threading.Tasks;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 
@@ -23,35 +24,34 @@ namespace RenreVia.Base
             {
                 StartInfo =
                 {
-                    FileName = processName
+                    // Found beside this assembly, as Windows finds it beside the program.
+                    FileName = Path.Combine(Path.GetDirectoryName(typeof(PipeRemotingClient).Assembly.Location), processName)
                 }
             };
 
-            AnonymousPipeServerStream writePipe = null;
-            AnonymousPipeServerStream readPipe = null;
+            NamedPipeServerStream writePipe = null;
+            NamedPipeServerStream readPipe = null;
             try
             {
-                // The pipe handles must be inheritable so the child process can open them from the
-                // handle strings passed on its command line.
-                writePipe = new AnonymousPipeServerStream(PipeDirection.Out, HandleInheritability.Inheritable);
-                readPipe = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
+                // Named pipes, whose names the child opens from its command line (Mono does not
+                // pass inherited handles to a child process).
+                var writeName = "RenreVia-" + Guid.NewGuid().ToString("N");
+                var readName = "RenreVia-" + Guid.NewGuid().ToString("N");
+                writePipe = new NamedPipeServerStream(writeName, PipeDirection.Out, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                readPipe = new NamedPipeServerStream(readName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                 // The child receives our write pipe first and our read pipe second, so its read
                 // side comes first.
-                _pipeClient.StartInfo.Arguments =
-                    writePipe.GetClientHandleAsString() + " " +
-                    readPipe.GetClientHandleAsString();
+                _pipeClient.StartInfo.Arguments = writeName + " " + readName;
 
-                // UseShellExecute must be false for the child to inherit the pipe handles.
                 _pipeClient.StartInfo.UseShellExecute = false;
                 _pipeClient.StartInfo.CreateNoWindow = true;
                 _pipeClient.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
                 _pipeClient.Start();
 
-                // The parent's copies of the client handles are released after the start. Without
-                // this, the pipes would not report disconnection when the child exits.
-                writePipe.DisposeLocalCopyOfClientHandle();
-                readPipe.DisposeLocalCopyOfClientHandle();
+                // A child that does not connect within 30 s (it failed to start) ends in an error.
+                if (!Task.WaitAll(new[] { writePipe.WaitForConnectionAsync(), readPipe.WaitForConnectionAsync() }, 30000))
+                    throw new TimeoutException(processName + " did not connect");
 
                 _writePipe = writePipe;
                 _readPipe = readPipe;
@@ -69,7 +69,8 @@ namespace RenreVia.Base
             // The message format is "assembly:type:method". The full assembly display name is
             // used, and the server splits on ':' to read it.
             Write(Encoding.ASCII.GetBytes(string.Format("{0}:{1}:{2}", toType.Assembly.GetName(), toType.FullName, command)));
-            _writePipe.WaitForPipeDrain();
+            // Unix pipes cannot wait for the drain; the blocking read below waits for the reply.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) _writePipe.WaitForPipeDrain();
             // A reply that holds an exception is rethrown inside a TargetInvocationException.
             return ReadObject();
         }

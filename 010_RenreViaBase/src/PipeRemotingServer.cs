@@ -14,12 +14,16 @@ namespace RenreVia.Base
     public class PipeRemotingServer : PipeRemotingBase
     {
         /// <summary>
-        /// The parameter order matches the handle strings the client puts on the command line.
+        /// The parameter order matches the pipe names the client puts on the command line.
         /// </summary>
         public PipeRemotingServer(string readPipeName, string writePipeName)
         {
-            _readPipe = new AnonymousPipeClientStream(PipeDirection.In, readPipeName);
-            _writePipe = new AnonymousPipeClientStream(PipeDirection.Out,  writePipeName);
+            var readPipe = new NamedPipeClientStream(".", readPipeName, PipeDirection.In);
+            var writePipe = new NamedPipeClientStream(".", writePipeName, PipeDirection.Out);
+            readPipe.Connect(30000);
+            writePipe.Connect(30000);
+            _readPipe = readPipe;
+            _writePipe = writePipe;
         }
 
         public void ProcessMessages()

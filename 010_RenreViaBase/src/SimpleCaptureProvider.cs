@@ -97,6 +97,15 @@ namespace RenreVia.Base
                 case DeviceCapability.NeedsRestartToChangeStillMode:
                     result = ImageProvider.NeedsRestartToChangeStillMode;
                     break;
+                // BaseImageProvider drops frames while paused, runs the frame processor and counts
+                // written frames; snapshots come from the preview frame; UpdateFrame runs transforms.
+                case DeviceCapability.Pausable:
+                case DeviceCapability.Still:
+                case DeviceCapability.Transform:
+                case DeviceCapability.FrameProcessor:
+                case DeviceCapability.CanCountFrames:
+                    result = true;
+                    break;
                 // Capabilities not listed here are always reported as unsupported.
                 default:
                     result = false;

@@ -89,13 +89,13 @@ namespace RenreVia.Cameras.DS3
             _videoWindow = null;
             if (_mediaControl != null)
             {
-                Marshal.ReleaseComObject(_mediaControl);
+                if (Marshal.IsComObject(_mediaControl)) Marshal.ReleaseComObject(_mediaControl);
                 _mediaControl = null;
             }
 
             if (_mediaEventEx != null)
             {
-                Marshal.ReleaseComObject(_mediaEventEx);
+                if (Marshal.IsComObject(_mediaEventEx)) Marshal.ReleaseComObject(_mediaEventEx);
                 _mediaEventEx = null;
             }
 
@@ -404,7 +404,7 @@ namespace RenreVia.Cameras.DS3
             {
                 // The filter is taken out of the graph before its COM reference is released.
                 _previewGraph?.Remove(_sampleGrabber as IBaseFilter);
-                Marshal.ReleaseComObject(_sampleGrabber);
+                if (Marshal.IsComObject(_sampleGrabber)) Marshal.ReleaseComObject(_sampleGrabber);
             }
             _sampleGrabber = null;
             _grabberCallback = null;

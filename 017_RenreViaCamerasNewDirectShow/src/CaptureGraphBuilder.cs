@@ -52,17 +52,17 @@ namespace RenreVia.Cameras.NewDirectShow
             {
                 // The COM references are released and the fields set to null, so a second Dispose
                 // does nothing.
-                Marshal.ReleaseComObject(_captureGraphBuilder);
+                if (Marshal.IsComObject(_captureGraphBuilder)) Marshal.ReleaseComObject(_captureGraphBuilder);
                 _captureGraphBuilder = null;
             }
             if (Graph != null)
             {
-                Marshal.ReleaseComObject(Graph);
+                if (Marshal.IsComObject(Graph)) Marshal.ReleaseComObject(Graph);
                 Graph = null;
             }
             if (Source != null)
             {
-                Marshal.ReleaseComObject(Source);
+                if (Marshal.IsComObject(Source)) Marshal.ReleaseComObject(Source);
                 Source = null;
             }
         }

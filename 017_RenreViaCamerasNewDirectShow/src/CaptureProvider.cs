@@ -265,7 +265,7 @@ namespace RenreVia.Cameras.NewDirectShow
             _videoWindow = null;
             if (_mediaControl != null)
             {
-                Marshal.ReleaseComObject(_mediaControl);
+                if (Marshal.IsComObject(_mediaControl)) Marshal.ReleaseComObject(_mediaControl);
                 _mediaControl = null;
             }
             _graph?.Dispose();
@@ -400,7 +400,7 @@ namespace RenreVia.Cameras.NewDirectShow
             if (_sampleGrabber != null)
             {
                 _graph?.Remove((IBaseFilter)_sampleGrabber);
-                Marshal.ReleaseComObject(_sampleGrabber);
+                if (Marshal.IsComObject(_sampleGrabber)) Marshal.ReleaseComObject(_sampleGrabber);
                 _sampleGrabber = null;
             }
             _grabberCallback = null;

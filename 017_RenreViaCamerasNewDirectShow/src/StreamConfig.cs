@@ -25,7 +25,7 @@ namespace RenreVia.Cameras.NewDirectShow
         {
             if (this._streamConfig != null)
             {
-                Marshal.ReleaseComObject(this._streamConfig);
+                if (Marshal.IsComObject(this._streamConfig)) Marshal.ReleaseComObject(this._streamConfig);
             }
             this._streamConfig = null;
         }

@@ -30,7 +30,7 @@ namespace RenreVia.Cameras.NewDirectShow
 
             if (this._videoWindow != null)
             {
-                Marshal.ReleaseComObject(this._videoWindow);
+                if (Marshal.IsComObject(this._videoWindow)) Marshal.ReleaseComObject(this._videoWindow);
             }
             this._videoWindow = null;
         }

@@ -325,8 +325,7 @@ namespace RenreVia.Models
             if (IsST4())
             {
                 var guideControl =
-                    Application.SelectedCamera?.Controls?.FirstOrDefault(x =>
-                        x.Id == CommonPropertyIDs.GUIDER_ENABLEGUIDER)?.RawControl as IST4GuideControl;
+                    Application.SelectedCamera?.CaptureControl?.Find(CommonPropertyIDs.ST4) as IST4GuideControl;
 
                 if (guideControl != null)
                 {

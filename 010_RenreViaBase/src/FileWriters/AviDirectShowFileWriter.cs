@@ -148,14 +148,14 @@ namespace RenreVia.Base.FileWriters
                     {
                         ConfigurePusher((IGenericSampleConfig)pinOut);
                     }
-                    finally { Marshal.ReleaseComObject(pinOut); }
+                    finally { ReleaseCom(pinOut); }
                     Marshal.ThrowExceptionForHR(_filterGraph.AddFilter(source, "GenericSampleSourceFilter"));                    
                     RenderToFile(cgb2, source, FileNameProvider.GetFilename(createDir: true));
                 }
-                finally { Marshal.ReleaseComObject(source); }
+                finally { ReleaseCom(source); }
             }
             _mediaCtrl = _filterGraph as IMediaControl;
-            } finally { Marshal.ReleaseComObject(cgb2); }
+            } finally { ReleaseCom(cgb2); }
         }
 
         static IBaseFilter CreateGenericSampleSourceFilter()
@@ -168,9 +168,13 @@ namespace RenreVia.Base.FileWriters
         {
             DsError.ThrowExceptionForHR(cgb2.SetOutputFileName(MediaSubType.Avi, filename, out IBaseFilter muxr, out IFileSinkFilter sink));
             DsError.ThrowExceptionForHR(cgb2.RenderStream(null, MediaType.Video, source, null, muxr));
-            if (muxr != null) Marshal.ReleaseComObject(muxr);
-            if (sink != null) Marshal.ReleaseComObject(sink);
+            if (muxr != null) ReleaseCom(muxr);
+            if (sink != null) ReleaseCom(sink);
         }
+
+        // Only real COM objects are released: the stand-ins are plain objects, and their failure
+        // (not the release) is the error the capture reports.
+        private static void ReleaseCom(object o) { if (o != null && Marshal.IsComObject(o)) Marshal.ReleaseComObject(o); }
 
         private void ConfigurePusher(IGenericSampleConfig ips)
         {
@@ -256,7 +260,7 @@ namespace RenreVia.Base.FileWriters
             {
                 if (lease != null) lease.Dispose();
                 // Each sample reference is released here, on every path.
-                Marshal.ReleaseComObject(pSample);
+                ReleaseCom(pSample);
             }
 
             return hr;
@@ -339,7 +343,7 @@ namespace RenreVia.Base.FileWriters
 
                 if (_filterGraph != null)
                 {
-                    Marshal.ReleaseComObject(_filterGraph);
+                    ReleaseCom(_filterGraph);
                     _filterGraph = null;
                 }
             }

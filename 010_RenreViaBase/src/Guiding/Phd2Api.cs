@@ -492,6 +492,7 @@ namespace RenreVia.Base.Guiding
 
                             break;
                         case GuideState.Calibrating:
+                        case GuideState.Unknown: // until the guider's AppState arrives after connecting
                             break;
                         default:
                             // Any other GuideState value ends the loop with an exception, which

@@ -189,6 +189,18 @@ namespace RenreVia.Base.Utilities
         }
 
         /// <summary>
+        /// Add a verbose message of the General type to the log file if that type is turned on
+        /// </summary>
+        /// <param name="message">The message to add</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Verbose(Func<string> message)
+        {
+            if (!EnableVerboseLogging(VerboseType.General)) return;
+
+            LogOffset(LogLevel.Verbose, $"{VerboseType.General} : {message.Invoke()}", 1);
+        }
+
+        /// <summary>
         /// Add a verbose message to the log file if verbose logging of the given type is turned on
         /// </summary>
         /// <param name="messageType">The type of the verbose message</param>

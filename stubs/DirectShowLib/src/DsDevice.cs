@@ -1,5 +1,5 @@
 // Stands in for DirectShowLib (DirectShow for .NET), a wrapper of Windows' DirectShow, which this
-// platform has not: a system device; the enumeration reports no devices.
+// platform has not: a system device; the video input category holds one simulated webcam.
 
 using System;
 using System.Runtime.InteropServices.ComTypes;
@@ -21,10 +21,15 @@ namespace DirectShowLib
 
         public string DevicePath { get; }
 
-        /// <summary>There is no DirectShow device enumerator on this platform: no device of any category.</summary>
+        internal const string SimulatedWebcamPath = @"\\?\simulated#webcam#0";
+
+        /// <summary>There is no DirectShow device enumerator on this platform: the video input
+        /// category lists the one simulated webcam, any other category nothing.</summary>
         public static DsDevice[] GetDevicesOfCat(Guid category)
         {
-            return new DsDevice[0];
+            return category == FilterCategory.VideoInputDevice
+                ? new[] {new DsDevice(new SimulatedMoniker(), "Simulated Webcam", SimulatedWebcamPath)}
+                : new DsDevice[0];
         }
     }
 }

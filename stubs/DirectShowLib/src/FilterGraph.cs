@@ -1,8 +1,10 @@
 // Stands in for DirectShowLib (DirectShow for .NET), a wrapper of Windows' DirectShow, which this
-// platform has not: the Filter Graph Manager: keeps its filters and run state, renders nothing.
+// platform has not: the Filter Graph Manager: keeps its filters and run state, connects the
+// simulated webcam to a sample grabber and runs the webcam while the graph runs; renders nothing.
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DirectShowLib
 {
@@ -22,34 +24,51 @@ namespace DirectShowLib
 
         public int RemoveFilter(IBaseFilter pFilter)
         {
+            (pFilter as SimulatedCaptureFilter)?.Stop();
             return _filters.Remove(pFilter) ? HR.S_OK : HR.VFW_E_NOT_FOUND;
         }
 
         public int Disconnect(IPin ppin)
         {
-            return ppin == null ? HR.E_POINTER : HR.S_OK;
+            if (ppin == null)
+                return HR.E_POINTER;
+            (ppin as SimulatedCapturePin)?.Disconnect();
+            ((ppin as InputPin)?.Filter as SampleGrabber)?.Disconnect();
+            return HR.S_OK;
         }
 
+        /// <summary>The simulated webcam's pin connects for real; other pins are taken as connected.</summary>
         public int Connect(IPin ppinOut, IPin ppinIn)
         {
-            return ppinOut == null || ppinIn == null ? HR.E_POINTER : HR.S_OK;
+            if (ppinOut == null || ppinIn == null)
+                return HR.E_POINTER;
+            return ppinOut is SimulatedCapturePin source ? source.Connect(ppinIn) : HR.S_OK;
         }
 
+        /// <summary>Running starts the simulated webcams' frames; pausing or stopping ends them.</summary>
         public int Run()
         {
             _state = FilterState.Running;
+            foreach (var source in _filters.OfType<SimulatedCaptureFilter>())
+                source.Run();
             return HR.S_OK;
         }
 
         public int Pause()
         {
-            _state = FilterState.Paused;
-            return HR.S_OK;
+            return SetStopped(FilterState.Paused);
         }
 
         public int Stop()
         {
-            _state = FilterState.Stopped;
+            return SetStopped(FilterState.Stopped);
+        }
+
+        private int SetStopped(FilterState state)
+        {
+            _state = state;
+            foreach (var source in _filters.OfType<SimulatedCaptureFilter>())
+                source.Stop();
             return HR.S_OK;
         }
 
@@ -89,23 +108,23 @@ namespace DirectShowLib
             return HR.S_OK;
         }
 
-        // No renderer is ever connected, so there is no video size to report.
+        // No renderer is ever connected: the video size is that of a connected sample grabber.
         public int get_VideoWidth(out int pVideoWidth)
         {
-            pVideoWidth = 0;
-            return HR.VFW_E_NOT_CONNECTED;
+            return GetVideoSize(out pVideoWidth, out _);
         }
 
         public int get_VideoHeight(out int pVideoHeight)
         {
-            pVideoHeight = 0;
-            return HR.VFW_E_NOT_CONNECTED;
+            return GetVideoSize(out _, out pVideoHeight);
         }
 
         public int GetVideoSize(out int pWidth, out int pHeight)
         {
-            pWidth = pHeight = 0;
-            return HR.VFW_E_NOT_CONNECTED;
+            var header = _filters.OfType<SampleGrabber>().Select(g => g.ConnectedHeader).FirstOrDefault(h => h != null);
+            pWidth = header?.Width ?? 0;
+            pHeight = header?.Height ?? 0;
+            return header == null ? HR.VFW_E_NOT_CONNECTED : HR.S_OK;
         }
     }
 }

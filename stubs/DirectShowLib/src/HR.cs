@@ -9,6 +9,9 @@ namespace DirectShowLib
         public const int E_NOTIMPL = unchecked((int)0x80004001);
         public const int E_NOINTERFACE = unchecked((int)0x80004002);
         public const int E_POINTER = unchecked((int)0x80004003);
+        public const int E_INVALIDARG = unchecked((int)0x80070057);
+        public const int VFW_E_CANNOT_CONNECT = unchecked((int)0x80040217);
+        public const int VFW_E_ALREADY_CONNECTED = unchecked((int)0x80040204);
         public const int VFW_E_NOT_CONNECTED = unchecked((int)0x80040209);
         public const int VFW_E_NOT_FOUND = unchecked((int)0x80040216);
     }

@@ -5,6 +5,8 @@ using System.Drawing;
 
 namespace DirectShowLib
 {
+    // Windows' interface id, by which FindInterface and BindToObject look the interface up.
+    [System.Runtime.InteropServices.Guid("C6E13340-30AC-11d0-A18C-00A0C9118956")]
     public interface IAMStreamConfig
     {
         int SetFormat(AMMediaType pmt);

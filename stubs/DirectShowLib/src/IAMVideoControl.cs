@@ -5,6 +5,8 @@ using System.Drawing;
 
 namespace DirectShowLib
 {
+    // Windows' interface id, by which FindInterface and BindToObject look the interface up.
+    [System.Runtime.InteropServices.Guid("6a2e0670-28e4-11d0-a18c-00a0c9118956")]
     public interface IAMVideoControl
     {
         int GetMaxAvailableFrameRate(IPin pPin, int iIndex, Size Dimensions, out long MaxAvailableFrameRate);

@@ -5,6 +5,8 @@ using System.Drawing;
 
 namespace DirectShowLib
 {
+    // Windows' interface id, by which FindInterface and BindToObject look the interface up.
+    [System.Runtime.InteropServices.Guid("C6E13360-30AC-11d0-A18C-00A0C9118956")]
     public interface IAMVideoProcAmp
     {
         int GetRange(VideoProcAmpProperty Property, out int pMin, out int pMax, out int pSteppingDelta, out int pDefault, out VideoProcAmpFlags pCapsFlags);

@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Linq;
+using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using Xunit;
 
@@ -68,6 +70,27 @@ namespace RenreVia.Tests.Base
             Assert.Equal(new byte[] { 4, 5, 6, 1, 2, 3 }, frame.ToBytes());
             frame.MarkImmutable();
             Assert.Throws<InvalidOperationException>(() => frame.FlipVertical());
+        }
+
+        /// <summary>
+        /// Behind the licence gate: the dark comes off, then the sky level (the 1% point), once.
+        /// </summary>
+        [Fact]
+        public void ApplyProcessingSubtractsTheDarkThenTheSkyLevelOnce()
+        {
+            var pixels = new byte[100];
+            for (var i = 0; i < 100; i++) pixels[i] = 60;
+            pixels[55] = 200;
+            var frame = TestFrames.Make(10, 10, ColourSpaceId.Mono, 1, 8, pixels);
+            var dark = TestFrames.Make(10, 10, ColourSpaceId.Mono, 1, 8, Enumerable.Repeat((byte)10, 100).ToArray());
+            frame.AttachDark(dark);
+            frame.SetBackgroundSubtraction(BackgroundSubtractionMode.SimpleOffset);
+            frame.ApplyProcessing();
+            frame.ApplyProcessing();
+            var result = frame.ToBytes();
+            Assert.Equal(140, result[55]);
+            Assert.Equal(0, result[0]);
+            Assert.True(frame.Flags.HasFlag(FrameFlags.DarkSubtracted));
         }
     }
 }

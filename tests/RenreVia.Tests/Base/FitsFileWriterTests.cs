@@ -40,7 +40,12 @@ namespace RenreVia.Tests.Base
         [Fact]
         public void EightBitMonoIsWrittenAs16BitWithSamplesAtTheTop()
         {
-            var file = Write(TestFrames.Make(3, 2, ColourSpaceId.Mono, 1, 8, new byte[] { 0, 1, 2, 3, 4, 255 }));
+            var frame = TestFrames.Make(3, 2, ColourSpaceId.Mono, 1, 8, new byte[] { 0, 1, 2, 3, 4, 255 });
+            frame.Info.ExposureMs = 250;
+            frame.Info.ExtendedFrameData.Target = "Jupiter"; // [FitsHeader("OBJECT")]
+            var file = Write(frame);
+            Assert.Equal("0.25", Card(file, "EXPTIME"));
+            Assert.Equal("'Jupiter '", Card(file, "OBJECT"));
             Assert.Equal("16", Card(file, "BITPIX"));
             Assert.Equal("3", Card(file, "NAXIS1"));
             Assert.Equal("2", Card(file, "NAXIS2"));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -62,6 +63,32 @@ namespace RenreVia.Tests.Base
 
             Assert.Equal(path, control.Value);
             Assert.Null(control.GetFrameReference());
+        }
+
+        /// <summary>
+        /// Choosing a licensed processing step falls back to off when there is no licence.
+        /// </summary>
+        [Theory]
+        [InlineData("BackgroundSubtractionControl")]
+        [InlineData("LineSuppressionControl")]
+        [InlineData("PlanetaryStabilizationControl")]
+        public void AProcessingChoiceFallsBackToOffWithoutALicence(string controlName)
+        {
+            var preview = Double<RenreVia.Base.Interfaces.IPreviewControl>.Make(new Dictionary<string, object>());
+            var type = typeof(FileSelectionControlBase).Assembly.GetType("RenreVia.Base." + controlName);
+            if (controlName == "LineSuppressionControl")
+            {
+                double threshold = 35;
+                var thresholdControl = new DoublePropertyControl(new RenreVia.Base.Features.LambdaDoubleFeature(ControlNames.LineSuppressionThreshold, x => threshold = x, () => threshold, 0, 40), null, preview);
+                var line = (IntPropertyControl)Activator.CreateInstance(type, preview, thresholdControl);
+                line.Value = 50;
+                Assert.Equal(0, line.Value);
+                Assert.False(thresholdControl.Enabled);
+                return;
+            }
+            var control = (DiscreteValuePropertyControl)Activator.CreateInstance(type, preview);
+            control.Value = control.AvailableValues.Last();
+            Assert.Equal(control.AvailableValues.First(), control.Value);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace RenreVia.Tests.Cameras
     public class CameraFrameStats
     {
         public int Width, Height, Planes, BitDepth;
-        public double Mean;
+        public double Mean, CentroidX, CentroidY;
     }
 
     /// <summary>
@@ -25,6 +25,12 @@ namespace RenreVia.Tests.Cameras
         public Point Location { get; set; }
         public Size Size { get; set; }
 
+        /// <summary>
+        /// Time Next gives the camera to make frames with new settings before it counts frames
+        /// (a camera may show one frame more than once).
+        /// </summary>
+        public int SettleMs { get; set; }
+
         public unsafe void DisplayFrame(FrameReference frameToDisplay)
         {
             using (frameToDisplay)
@@ -35,10 +41,18 @@ namespace RenreVia.Tests.Cameras
                 {
                     var wide = f.Info.BytesPerPixel / Math.Max(1, s.Planes) > 1;
                     long count = (long)s.Width * s.Height * s.Planes;
-                    double sum = 0;
+                    double sum = 0, sx = 0, sy = 0;
                     for (long i = 0; i < count; i++)
-                        sum += wide ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
+                    {
+                        double v = wide ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
+                        long pixel = i / s.Planes;
+                        sum += v;
+                        sx += v * (pixel % s.Width);
+                        sy += v * (pixel / s.Width);
+                    }
                     s.Mean = sum / count;
+                    s.CentroidX = sum > 0 ? sx / sum : 0;
+                    s.CentroidY = sum > 0 ? sy / sum : 0;
                 }
                 lock (_frames)
                 {
@@ -53,6 +67,8 @@ namespace RenreVia.Tests.Cameras
         /// </summary>
         public CameraFrameStats Next(int skip = 2, int timeoutMs = 30000)
         {
+            if (SettleMs > 0)
+                Thread.Sleep(SettleMs);
             lock (_frames)
             {
                 var target = _frames.Count + skip;

@@ -13,7 +13,7 @@ namespace RenreVia.Tests.Cameras
 {
     /// <summary>
     /// The DirectShow camera plug-in (RenreVia.Cameras.DS3 over RenreVia.Cameras.NewDirectShow):
-    /// with no capture device here, its enumeration and the control code that reads a device's
+    /// its enumeration of the stand-in's simulated webcam, and the control code that reads a device's
     /// stream formats and camera controls, fed by a filter made in the test.
     /// </summary>
     public class DirectShowCameraTests
@@ -57,12 +57,12 @@ namespace RenreVia.Tests.Cameras
         }
 
         [Fact]
-        public void EnumeratorFoundByAttributeListsNoDeviceWithoutDirectShow()
+        public void EnumeratorFoundByAttributeListsTheSimulatedWebcam()
         {
             var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
                 .Single(e => e.ProviderDescription == "DirectShow Cameras");
 
-            Assert.Empty(enumerator.GetDevices());
+            Assert.Equal("Simulated Webcam", enumerator.GetDevices().Single().DeviceName);
             Assert.NotNull(enumerator.CreateCaptureProvider());
         }
 

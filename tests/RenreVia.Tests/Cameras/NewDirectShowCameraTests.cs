@@ -1,6 +1,7 @@
 using System.Linq;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
+using RenreVia.Base.PropertyControls;
 using RenreVia.Cameras.NewDirectShow;
 using Xunit;
 
@@ -8,21 +9,47 @@ namespace RenreVia.Tests.Cameras
 {
     /// <summary>
     /// The "DirectShow Cameras (New Code)" plug-in (RenreVia.Cameras.NewDirectShow): found as the
-    /// program finds it; with no DirectShow capture device here it lists none.
+    /// program finds it, it lists the DirectShowLib stand-in's simulated webcam, opens it and
+    /// previews it through the sample grabber in the chosen format, with its exposure and gain.
     /// </summary>
     public class NewDirectShowCameraTests
     {
         [Fact]
-        public void EnumeratorFoundByAttributeListsNoDeviceAndMakesTheDirectShowProvider()
+        public void SimulatedWebcamStreamsTheSetFormatAndFollowsExposureAndGain()
         {
             var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
                 .Single(e => e.ProviderDescription == "DirectShow Cameras (New Code)");
+            var dtd = enumerator.GetDevices().Single();
+            Assert.Equal("Simulated Webcam", dtd.DeviceName);
 
-            Assert.Empty(enumerator.GetDevices());
-            using (var provider = enumerator.CreateCaptureProvider())
+            var display = new CameraTestDisplay();
+            var provider = enumerator.CreateCaptureProvider();
+            Assert.IsType<CaptureProvider>(provider);
+            provider.Initialize(display);
+            provider.OpenDevice(dtd);
+            try
             {
-                Assert.IsType<CaptureProvider>(provider);
-                Assert.Equal("DirectShow Cameras (New Code)", provider.ProviderDescription);
+                var controls = provider.CaptureControl;
+                ((IDiscreteValuePropertyControl)controls.Find(CommonPropertyIDs.ColourSpace)).Value = "RGB24";
+                ((IDiscreteValuePropertyControl)controls.Find(CommonPropertyIDs.Resolution)).Value = "320x240";
+                var exposure = (IExposurePropertyControl)controls.Find(CommonPropertyIDs.Exposure);
+                exposure.ExposureMs = 8; // 2^-7 s
+                ((IIntPropertyControl)controls.Find(CommonPropertyIDs.Gain)).Value = 0;
+                provider.StartPreview();
+                var dim = display.Next();
+                Assert.Equal(320, dim.Width);
+                Assert.Equal(240, dim.Height);
+                Assert.Equal(3, dim.Planes);
+
+                exposure.ExposureMs = 31; // 2^-5 s: four times the light
+                var bright = display.Next();
+                Assert.True(bright.Mean > dim.Mean + 30, $"exposure 2^-5 s gave mean {bright.Mean}, 2^-7 s {dim.Mean}");
+            }
+            finally
+            {
+                provider.StopPreview("test over");
+                provider.CloseDevice();
+                provider.Dispose();
             }
         }
     }

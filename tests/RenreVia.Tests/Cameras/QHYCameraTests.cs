@@ -73,18 +73,15 @@ namespace RenreVia.Tests.Cameras
         }
 
         /// <summary>
-        /// Opens the camera as the program does. The enumerator lists devices through the
-        /// out-of-process finder (Renrevia.CameraFinder.exe, not in the tree yet), so the device
-        /// comes from the same finder, QHYCameraFinder, run in-process.
+        /// Opens the camera as the program does, with the device the enumerator lists through the
+        /// out-of-process finder (Renrevia.CameraFinder.exe running QHYCameraFinder).
         /// </summary>
         private static ICaptureProvider Open(MeasuringDisplay display)
         {
             var enumerator = FindEnumerator();
-            var id = new QHYCameraFinder().FindCameras().Single();
-            var dtd = new DeviceTagData { DeviceEnumerator = enumerator, DeviceName = id.Substring(0, id.LastIndexOf('-')), DeviceTag = id };
             var provider = enumerator.CreateCaptureProvider();
             provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            provider.OpenDevice(enumerator.GetDevices().Single());
             Assert.True(provider.HasDevice());
             return provider;
         }
@@ -98,6 +95,15 @@ namespace RenreVia.Tests.Cameras
 
         private static IExposurePropertyControl Exposure(ICaptureProvider provider) =>
             provider.CaptureControl.GetControls().OfType<IExposurePropertyControl>().First();
+
+        [Fact]
+        public void EnumeratorListsTheCameraThroughTheOutOfProcessFinder()
+        {
+            var device = FindEnumerator().GetDevices().Single();
+
+            Assert.Equal("QHY178M", device.DeviceName);
+            Assert.Equal("QHY178M-sim0001", device.DeviceTag);
+        }
 
         [Fact]
         public void PreviewDeliversFramesOfTheChosenBitDepth()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -9,6 +8,7 @@ using RenreVia.Base;
 using RenreVia.Base.FileWriters;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
+using RenreVia.Tests.Cameras;
 using Xunit;
 
 namespace RenreVia.Tests.Fake
@@ -22,74 +22,8 @@ namespace RenreVia.Tests.Fake
     [Collection("FakeCameras")]
     public class FakeCameraTests
     {
-        /// <summary>What one displayed frame looked like.</summary>
-        private class FrameStats
-        {
-            public int Width, Height, Planes, BitDepth;
-            public double Mean, CentroidX, CentroidY;
-        }
-
-        /// <summary>Stands in for the preview window: measures each frame and lets it go.</summary>
-        private class MeasuringDisplay : IImageDisplay
-        {
-            private readonly List<FrameStats> _frames = new List<FrameStats>();
-            public Point Location { get; set; }
-            public Size Size { get; set; }
-
-            public unsafe void DisplayFrame(FrameReference frameToDisplay)
-            {
-                using (frameToDisplay)
-                {
-                    var f = frameToDisplay.Frame;
-                    var s = new FrameStats { Width = f.Info.Width, Height = f.Info.Height, Planes = f.Info.ColorPlanes, BitDepth = f.Info.BitDepth };
-                    using (var lease = f.GetBufferLease())
-                    {
-                        var wide = f.Info.BitDepth > 8;
-                        long count = (long)s.Width * s.Height * s.Planes;
-                        double sum = 0, sx = 0, sy = 0;
-                        for (long i = 0; i < count; i++)
-                        {
-                            double v = wide ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
-                            long pixel = i / s.Planes;
-                            sum += v;
-                            sx += v * (pixel % s.Width);
-                            sy += v * (pixel / s.Width);
-                        }
-                        s.Mean = sum / count;
-                        s.CentroidX = sum > 0 ? sx / sum : 0;
-                        s.CentroidY = sum > 0 ? sy / sum : 0;
-                    }
-                    lock (_frames)
-                    {
-                        _frames.Add(s);
-                        Monitor.PulseAll(_frames);
-                    }
-                }
-            }
-
-            /// <summary>
-            /// Waits for frames made after now: the frame already in the camera's pipeline is
-            /// skipped, so the one returned was made with the current settings.
-            /// </summary>
-            public FrameStats Next(int skip = 2, int timeoutMs = 20000)
-            {
-                // A frame may be shown more than once (ready and update events), so the camera is
-                // given time to make frames with the new settings first.
-                Thread.Sleep(700);
-                lock (_frames)
-                {
-                    var target = _frames.Count + skip;
-                    var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-                    while (_frames.Count < target)
-                    {
-                        var left = deadline - DateTime.UtcNow;
-                        Assert.True(left > TimeSpan.Zero, "No frame arrived from the fake camera");
-                        Monitor.Wait(_frames, left);
-                    }
-                    return _frames[_frames.Count - 1];
-                }
-            }
-        }
+        /// <summary>The preview window's stand-in, waiting for frames made with new settings.</summary>
+        private static CameraTestDisplay NewDisplay() => new CameraTestDisplay { SettleMs = 700 };
 
         /// <summary>A grey 320x240 picture, with a white square at (x, y) when size is above 0.</summary>
         private static string WriteImage(int grey, int x = 0, int y = 0, int size = 0)
@@ -122,7 +56,7 @@ namespace RenreVia.Tests.Fake
         }
 
         /// <summary>Opens the device the way the program does, with a display, and starts preview.</summary>
-        private static ICaptureProvider Open(int tag, MeasuringDisplay display)
+        private static ICaptureProvider Open(int tag, CameraTestDisplay display)
         {
             var enumerator = FindFakeEnumerator();
             var dtd = enumerator.GetDevices().FirstOrDefault(d => (int)d.DeviceTag == tag)
@@ -177,7 +111,7 @@ namespace RenreVia.Tests.Fake
         [Fact]
         public void PreviewDeliversFramesOfTheSelectedColourSpace()
         {
-            var display = new MeasuringDisplay();
+            var display = NewDisplay();
             var provider = Open(1, display);
             try
             {
@@ -201,7 +135,7 @@ namespace RenreVia.Tests.Fake
         [Fact]
         public void PlanetaryCameraShowsThePlanet()
         {
-            var display = new MeasuringDisplay();
+            var display = NewDisplay();
             var provider = Open(2, display);
             try
             {
@@ -217,7 +151,7 @@ namespace RenreVia.Tests.Fake
         [Fact]
         public void ExposureAndGainScaleTheBrightness()
         {
-            var display = new MeasuringDisplay();
+            var display = NewDisplay();
             var provider = Open(1, display);
             try
             {
@@ -243,7 +177,7 @@ namespace RenreVia.Tests.Fake
         [Fact]
         public void NoiseAndDarkFrameControlsAddToTheFrame()
         {
-            var display = new MeasuringDisplay();
+            var display = NewDisplay();
             var provider = Open(1, display);
             try
             {
@@ -292,7 +226,7 @@ namespace RenreVia.Tests.Fake
                 bm.Save(flat, System.Drawing.Imaging.ImageFormat.Png);
             }
 
-            var display = new MeasuringDisplay();
+            var display = NewDisplay();
             var provider = Open(1, display);
             try
             {
@@ -317,7 +251,7 @@ namespace RenreVia.Tests.Fake
         [Fact]
         public void ST4PulsesMoveTheImage()
         {
-            var display = new MeasuringDisplay();
+            var display = NewDisplay();
             var provider = Open(1, display);
             try
             {
@@ -341,7 +275,7 @@ namespace RenreVia.Tests.Fake
         public void CaptureWritesASerFileThatReadsBack()
         {
             var path = Path.Combine(Path.GetTempPath(), "rv-fake-" + Guid.NewGuid().ToString("N"), "capture.ser");
-            var display = new MeasuringDisplay();
+            var display = NewDisplay();
             var provider = Open(1, display);
             try
             {
@@ -379,6 +313,61 @@ namespace RenreVia.Tests.Fake
                 // header, the frames, then one 8-byte time stamp per frame
                 Assert.Equal(178 + frames * 1280L * 960 + frames * 8L, r.BaseStream.Length);
             }
+        }
+
+        /// <summary>Captures three frames in the given colour space and still format, as the capture button does.</summary>
+        private static string CaptureStills(string colourSpace, string format, string extension)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "rv-fake-" + Guid.NewGuid().ToString("N"), "still." + extension);
+            var display = NewDisplay();
+            var provider = Open(1, display);
+            try
+            {
+                ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 20;
+                Control<ColourSpacePropertyControl>(provider, ControlNames.ColourSpace.CanonicalName).Value = colourSpace;
+                provider.StartPreview();
+                display.Next(1);
+                // Chosen once the frames are in the new colour space, which re-initialises the chooser.
+                var chooser = provider.CaptureControl.GetControls().OfType<OutputFormatChooser>().Single();
+                chooser.Automatic = false;
+                chooser.Value = chooser.AvailableValues.First(v => v.ToUpperInvariant().Contains(format));
+                string error = null;
+                provider.ErrorEvent += (sender, e) => error = e.Message + " " + e.Exception;
+                Assert.True(provider.PrepareToCapture(new ExactFileNameProvider(path)), error);
+                Assert.True(provider.RunCapture(3), error);
+                var deadline = DateTime.UtcNow.AddSeconds(20);
+                while (provider.CapturedFrameCount < 3 && DateTime.UtcNow < deadline)
+                    Thread.Sleep(20);
+                Assert.True(provider.StopCapture() || !provider.Capturing);
+            }
+            finally { Close(provider); }
+            return path;
+        }
+
+        [Fact]
+        public void StillCapturesWriteRawFitsWithHeadersAndColourTiffAndJpegThatLoadBack()
+        {
+            // Sixteen-bit raw Bayer to FITS (one sample per pixel): each frame rewrites the one named file.
+            var fits = File.ReadAllBytes(CaptureStills("RAW16", "FIT", "fits"));
+            var header = Encoding.ASCII.GetString(fits, 0, 2880);
+            string Card(string key) => Enumerable.Range(0, 36).Select(i => header.Substring(i * 80, 80)).First(c => c.StartsWith(key.PadRight(8))).Substring(10).Split('/')[0].Trim();
+            Assert.Equal("32", Card("BITPIX"));
+            Assert.Equal("1280", Card("NAXIS1"));
+            Assert.Equal("960", Card("NAXIS2"));
+            Assert.Equal(2880 + 2880 * (int)Math.Ceiling(1280 * 960 * 4 / 2880.0), fits.Length);
+            Assert.Equal("0.02", Card("EXPTIME"));
+
+            // Eight-bit mono to JPEG, read back through FrameLoader as darks are, widened to 16 bits.
+            var dark = FrameLoader.Load(CaptureStills("MONO8", "JP", "jpg"), 1, 16);
+            Assert.NotNull(dark);
+            Assert.Equal(new Size(1280, 960), new Size(dark.Info.Width, dark.Info.Height));
+            Assert.Equal(16, dark.Info.BitDepth);
+            dark.Release();
+
+            // Colour to TIFF, read back with its planes.
+            var colour = FrameLoader.Load(CaptureStills("RGB32", "TIF", "tif"));
+            Assert.True(colour.Info.ColorPlanes >= 3 && colour.Info.Width == 1280, colour.Info.ColorPlanes + " planes");
+            colour.Release();
         }
     }
 }

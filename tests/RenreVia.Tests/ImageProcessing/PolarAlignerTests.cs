@@ -54,6 +54,21 @@ namespace RenreVia.Tests.ImageProcessing
             Assert.InRange(aligner.CenterOfRotation.Y, axis.Y - 1.5, axis.Y + 1.5);
             // The axis is 56.6 pixels (1.13 degrees) from the J2000 pole; the pole of date is 0.15 degrees from that.
             Assert.InRange(aligner.PolarError, 0.95, 1.31);
+
+            // The alt/az move asked for spans the polar error (the pole stands 52 degrees up).
+            var when = new DateTime(2026, 7, 1, 22, 0, 0, DateTimeKind.Utc);
+            var move = aligner.CalcAltAzOffset(0, 52, when);
+            Assert.InRange(Math.Sqrt(move.X * move.X + move.Y * move.Y), aligner.PolarError - 0.05, aligner.PolarError + 0.05);
+
+            // Moving the mount by the required offset (to the nearest pixel) brings the pole of date onto the axis.
+            var offset = aligner.RequiredOffestPixels;
+            using (var bm = Frame(75, new PointF(pole2.X + (float)Math.Round(offset.X), pole2.Y + (float)Math.Round(offset.Y))))
+                Assert.True(aligner.SolveAdjustmentFrame(bm));
+            Assert.Equal(AlignState.Adjusting, aligner.State);
+            Assert.True(aligner.RequiredOffestPixels.Length < 1.5);
+            Assert.True(aligner.PolarError < 0.03);
+            move = aligner.CalcAltAzOffset(0, 52, when);
+            Assert.True(Math.Abs(move.X) < 0.05 && Math.Abs(move.Y) < 0.05);
         }
     }
 }

@@ -1,8 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using RenreVia.Base;
+using RenreVia.Base.Features;
+using RenreVia.Base.FileWriters;
+using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
 using RenreVia.Models;
 using RenreVia.UI;
@@ -15,6 +21,7 @@ namespace RenreVia.Tests.Main
     /// The program's model built as the main window builds it (RenreViaForm's constructor), with
     /// test doubles for the main window, the preview panel and the camera settings panel.
     /// </summary>
+    [Collection("FakeCameras")] // opens the fake cameras, whose saved state FakeCameraTests clears
     public class ApplicationTests
     {
         private class TestWindow : IEnablableWindow
@@ -96,6 +103,62 @@ namespace RenreVia.Tests.Main
                 model.SelectedCamera = null;
                 Assert.False(camera.IsOpen);
                 Assert.Null(controlForm.Shown);
+            }
+        }
+
+        [Fact]
+        public void FrameLimitedCaptureAtALimitedRateWritesASerFileAndCountsPausedFramesAsDropped()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"), "capture.ser");
+            var events = new List<CaptureEvents>();
+            using (var model = new RenreVia.Models.Application(new TestWindow()))
+            {
+                model.Initialize(new TestPreview(), new TestControlForm(), false);
+                model.OnCaptureEvent += (s, e) => { lock (events) events.Add(e.CaptureEvent); };
+                var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
+                model.SelectedCamera = camera;
+                camera.Controls.Exposure.ExposureMs = 10;
+                camera.Controls.ColourSpace.Value = "MONO8";
+                camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
+                camera.Controls.First(c => c.RawControl is FrameRateLimitControl).Value = "2 fps";
+
+                camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = 6 };
+                Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(path)));
+                camera.RunCapture();
+                camera.Paused = true; // frames made while paused are dropped, and counted
+                var pausedAt = camera.GetStatus(false);
+                System.Threading.Thread.Sleep(1600);
+                var paused = camera.GetStatus(false);
+                camera.Paused = false;
+                var resumed = DateTime.UtcNow;
+                var deadline = resumed.AddSeconds(30);
+                while (camera.Capturing && DateTime.UtcNow < deadline)
+                {
+                    ((ICamera)camera).GetProgressInfo(); // the main window's timer stops the capture at the limit
+                    System.Threading.Thread.Sleep(50);
+                }
+
+                Assert.False(camera.Capturing);
+                Assert.Equal(pausedAt.CapturedFrames, paused.CapturedFrames);
+                Assert.True(paused.DroppedFrames >= pausedAt.DroppedFrames + 2, $"dropped {pausedAt.DroppedFrames} -> {paused.DroppedFrames}");
+                // 10 ms exposures (unlimited, 6 frames take under 1 s here) limited to 2 frames a
+                // second: the 5 or 6 frames after resuming are at least 4 intervals of 0.5 s apart
+                Assert.True(DateTime.UtcNow - resumed > TimeSpan.FromSeconds(1.9), $"{DateTime.UtcNow - resumed}");
+                var flow = new[] { CaptureEvents.CaptureStarted, CaptureEvents.CapturePaused, CaptureEvents.CaptureResumed, CaptureEvents.CaptureStopped };
+                Assert.Equal(flow, events.Where(flow.Contains).ToArray());
+                model.SelectedCamera = null;
+                Assert.False(camera.IsOpen);
+            }
+
+            using (var r = new BinaryReader(File.OpenRead(path)))
+            {
+                Assert.Equal("LUCAM-RECORDER", Encoding.ASCII.GetString(r.ReadBytes(14)));
+                r.ReadBytes(12);
+                long width = r.ReadInt32(), height = r.ReadInt32();
+                Assert.Equal(8, r.ReadInt32());
+                var frames = r.ReadInt32();
+                Assert.InRange(frames, 6, 7);
+                Assert.Equal(178 + frames * width * height + frames * 8L, r.BaseStream.Length);
             }
         }
     }

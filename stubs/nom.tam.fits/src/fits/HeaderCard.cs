@@ -20,6 +20,17 @@ namespace nom.tam.fits
             return Card(keyword, value.ToString(CultureInfo.InvariantCulture).PadLeft(20), comment);
         }
 
+        public static string Real(string keyword, double value, string comment = null)
+        {
+            // Non-finite values have no FITS real form; they are written as text.
+            if (double.IsNaN(value) || double.IsInfinity(value))
+                return Text(keyword, value.ToString(CultureInfo.InvariantCulture), comment);
+            var text = value.ToString("R", CultureInfo.InvariantCulture);
+            if (text.IndexOf('.') < 0 && text.IndexOf('E') < 0)
+                text += ".0";
+            return Card(keyword, text.PadLeft(20), comment);
+        }
+
         public static string Text(string keyword, string value, string comment = null)
         {
             // Strings are quoted, quotes doubled, and padded to at least 8 characters inside the quotes.

@@ -99,6 +99,7 @@ namespace nom.tam.fits
                 cards.Add(HeaderCard.Integer("BZERO", 2147483648L, "Unsigned 32-bit data"));
             if (_elementType == typeof(ushort) || _elementType == typeof(uint))
                 cards.Add(HeaderCard.Integer("BSCALE", 1));
+            cards.AddRange(Header.Cards);
             cards.Add(HeaderCard.End());
 
             var bytes = Encoding.ASCII.GetBytes(string.Concat(cards));

@@ -1,0 +1,79 @@
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using RenreVia.Base;
+using RenreVia.Base.Interfaces;
+using Xunit;
+
+namespace RenreVia.Tests.Base
+{
+    /// <summary>
+    /// Frames shown with levels (black 0.2, white 0.6): samples at or below black go black, at or
+    /// above white go white.
+    /// </summary>
+    public class DisplayTests
+    {
+        private static readonly byte[] Samples = { 0, 51, 153, 255 };
+
+        /// <summary>
+        /// A bitmap display that keeps what it is shown.
+        /// </summary>
+        private class BitmapDisplay : IBitmapFrameDisplay
+        {
+            public readonly TaskCompletionSource<Bitmap> Shown = new TaskCompletionSource<Bitmap>();
+            public IWin32Window Window { get; set; }
+            public void Clear() { }
+            public event EventHandler<EventArgs> Invalidate { add { } remove { } }
+            public Task<Bitmap> DisplayBitmap(Bitmap image, Size imageSize, bool useBilinear)
+            {
+                Shown.TrySetResult(image);
+                return Task.FromResult<Bitmap>(null);
+            }
+            public LockedLease<Bitmap> GetBitmapLease() => null;
+            public bool UseBilinear => false;
+            public Size ImageSize => Size.Empty;
+        }
+
+        private static byte[] Row(Bitmap bitmap)
+        {
+            var row = new byte[bitmap.Width];
+            for (var x = 0; x < row.Length; x++)
+                row[x] = bitmap.GetPixel(x, 0).R;
+            return row;
+        }
+
+        [Fact]
+        public void GammaPictureBoxShowsTheFrameStretchedToItsLevels()
+        {
+            using (var box = new GammaPictureBox { Size = new Size(4, 1) })
+            {
+                box.BlackPoint = 0.2;
+                box.WhitePoint = 0.6;
+                box.DisplayFrame(FrameReference.Attach(TestFrames.Make(4, 1, ColourSpaceId.Mono, 1, 8, Samples)));
+                var row = Row((Bitmap)box.Image);
+                Assert.Equal(new byte[] { 0, 0, 255, 255 }, row);
+            }
+        }
+
+        [Fact]
+        public async Task DisplayFrameSinkSendsTheStretchedBitmapAndReadsBackTheRawPixel()
+        {
+            var display = new BitmapDisplay();
+            using (var sink = new DisplayFrameSink())
+            {
+                sink.AttachToUI(display);
+                sink.BlackPoint = 0.2;
+                sink.WhitePoint = 0.6;
+                var frame = TestFrames.Make(4, 1, ColourSpaceId.Mono, 1, 8, Samples);
+                sink.DisplayFrame(FrameReference.Attach(frame));
+                Assert.Same(display.Shown.Task, await Task.WhenAny(display.Shown.Task, Task.Delay(5000)));
+                Assert.Equal(new byte[] { 0, 0, 255, 255 }, Row(await display.Shown.Task));
+                IPixelValueProvider pixels = sink;
+                Assert.Contains("LUM: 153", pixels.GetPixelValue(2, 0).ToString());
+                Assert.Null(pixels.GetPixelValue(4, 0));
+            }
+        }
+    }
+}
