@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -19,55 +18,13 @@ namespace RenreVia.Tests.Cameras
     [Collection("ASICameras")]
     public class ASICameraTests
     {
-        /// <summary>Stands in for the preview window: keeps each frame's size, depth and mean.</summary>
-        private class MeasuringDisplay : IImageDisplay
-        {
-            private readonly List<Tuple<int, int, int, double>> _frames = new List<Tuple<int, int, int, double>>();
-            public System.Drawing.Point Location { get; set; }
-            public System.Drawing.Size Size { get; set; }
-
-            public unsafe void DisplayFrame(FrameReference frameToDisplay)
-            {
-                using (frameToDisplay)
-                {
-                    var f = frameToDisplay.Frame;
-                    long count = (long)f.Info.Width * f.Info.Height * f.Info.ColorPlanes;
-                    double sum = 0;
-                    using (var lease = f.GetBufferLease())
-                        for (long i = 0; i < count; i++)
-                            sum += f.Info.BitDepth > 8 ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
-                    lock (_frames)
-                    {
-                        _frames.Add(Tuple.Create(f.Info.Width, f.Info.Height, f.Info.BitDepth, sum / count));
-                        Monitor.PulseAll(_frames);
-                    }
-                }
-            }
-
-            /// <summary>A frame made after now (the ones already in the pipeline are skipped).</summary>
-            public Tuple<int, int, int, double> Next(int skip = 3)
-            {
-                lock (_frames)
-                {
-                    var target = _frames.Count + skip;
-                    var deadline = DateTime.UtcNow.AddSeconds(20);
-                    while (_frames.Count < target)
-                    {
-                        Assert.True(DateTime.UtcNow < deadline, "No frame arrived from the ASI camera");
-                        Monitor.Wait(_frames, TimeSpan.FromMilliseconds(200));
-                    }
-                    return _frames[_frames.Count - 1];
-                }
-            }
-        }
-
         private static IDeviceEnumerator FindEnumerator()
         {
             return new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
                 .Single(e => e.ProviderDescription == "ZWO ASI Cameras");
         }
 
-        private static ICaptureProvider Open(MeasuringDisplay display)
+        private static ICaptureProvider Open(CameraTestDisplay display)
         {
             var enumerator = FindEnumerator();
             var provider = enumerator.CreateCaptureProvider();
@@ -103,19 +60,19 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void PreviewDeliversFramesOfTheChosenColourSpace()
         {
-            var display = new MeasuringDisplay();
+            var display = new CameraTestDisplay();
             var provider = Open(display);
             try
             {
                 Exposure(provider).ExposureMs = 20;
                 ColourSpace(provider, "RAW8");
                 provider.StartPreview();
-                var raw8 = display.Next();
-                Assert.Equal(Tuple.Create(1280, 960, 8), Tuple.Create(raw8.Item1, raw8.Item2, raw8.Item3));
+                var raw8 = display.Next(3);
+                Assert.Equal(Tuple.Create(1280, 960, 8), Tuple.Create(raw8.Width, raw8.Height, raw8.BitDepth));
 
                 ColourSpace(provider, "RAW16");
-                var raw16 = display.Next();
-                Assert.Equal(Tuple.Create(1280, 960, 16), Tuple.Create(raw16.Item1, raw16.Item2, raw16.Item3));
+                var raw16 = display.Next(3);
+                Assert.Equal(Tuple.Create(1280, 960, 16), Tuple.Create(raw16.Width, raw16.Height, raw16.BitDepth));
             }
             finally { Close(provider); }
         }
@@ -123,7 +80,7 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void ExposureAndGainChangeTheBrightness()
         {
-            var display = new MeasuringDisplay();
+            var display = new CameraTestDisplay();
             var provider = Open(display);
             try
             {
@@ -132,11 +89,11 @@ namespace RenreVia.Tests.Cameras
                 ColourSpace(provider, "RAW8");
                 Exposure(provider).ExposureMs = 40;
                 provider.StartPreview();
-                var longer = display.Next(6).Item4;
+                var longer = display.Next(6).Mean;
                 Exposure(provider).ExposureMs = 20;
-                var shorter = display.Next(6).Item4;
+                var shorter = display.Next(6).Mean;
                 gain.Value = 200;
-                var gained = display.Next(6).Item4;
+                var gained = display.Next(6).Mean;
 
                 Assert.InRange(shorter / longer, 0.4, 0.65);
                 Assert.True(gained > shorter * 1.5, $"gain 200 gave {gained}, gain 0 gave {shorter}");
@@ -148,7 +105,7 @@ namespace RenreVia.Tests.Cameras
         public void CaptureWritesTheFramesToAFile()
         {
             var path = Path.Combine(Path.GetTempPath(), "rv-asi-" + Guid.NewGuid().ToString("N"), "capture.ser");
-            var display = new MeasuringDisplay();
+            var display = new CameraTestDisplay();
             var provider = Open(display);
             try
             {

@@ -18,17 +18,11 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void SimulatedCameraStreamsTheSetFormatAndFollowsItsControls()
         {
-            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
-                .Single(e => e.ProviderDescription == "Basler Cameras");
-            var dtd = enumerator.GetDevices().Single();
-            Assert.Equal("Basler acA1300-30gc (Simulated)", dtd.DeviceName);
-
             var display = new CameraTestDisplay();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            var provider = display.Open("Basler Cameras", out var dtd);
             try
             {
+                Assert.Equal("Basler acA1300-30gc (Simulated)", dtd.DeviceName);
                 var controls = provider.CaptureControl.GetControls().ToList();
                 var exposure = (IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure);
                 exposure.ExposureMs = 2;
@@ -75,17 +69,12 @@ namespace RenreVia.Tests.Cameras
                 Assert.True(max >= 300e6, "LX mode extends the exposure range to 300 s");
                 exposure.ExposureMs = 1500;
                 var start = System.DateTime.UtcNow;
-                var lx = display.Next(1);
+                var lx = display.Next(3);
                 Assert.True((System.DateTime.UtcNow - start).TotalSeconds >= 1.4, "an LX frame takes its full exposure");
                 Assert.True(lx.Mean > packed.Mean * 4, $"LX frame mean {lx.Mean}, 2 ms frame {packed.Mean}");
                 exposure.ExposureMs = 2;
             }
-            finally
-            {
-                provider.StopPreview("test over");
-                provider.CloseDevice();
-                provider.Dispose();
-            }
+            finally { CameraTestDisplay.Close(provider); }
         }
     }
 }

@@ -16,17 +16,11 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void SimulatedCameraStreamsTheSetFormatAndFollowsGainAndBinning()
         {
-            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
-                .Single(e => e.ProviderDescription == "briroBex Cameras");
-            var dtd = enumerator.GetDevices().Single();
-            Assert.Equal("i-Nova Simulated Camera (MT9M034M)", dtd.DeviceName);
-
             var display = new CameraTestDisplay();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            var provider = display.Open("briroBex Cameras", out var dtd);
             try
             {
+                Assert.Equal("i-Nova Simulated Camera (MT9M034M)", dtd.DeviceName);
                 // Control values are remembered between sessions, so the starting format is set.
                 var colourSpace = (IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.ColourSpace);
                 var binning = (IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning);
@@ -58,12 +52,7 @@ namespace RenreVia.Tests.Cameras
                 Assert.Equal(16, binned.BitDepth);
                 Assert.True(binned.Mean > bright.Mean * 100, $"16-bit mean {binned.Mean}, 8-bit {bright.Mean}");
             }
-            finally
-            {
-                provider.StopPreview("test over");
-                provider.CloseDevice();
-                provider.Dispose();
-            }
+            finally { CameraTestDisplay.Close(provider); }
         }
     }
 }

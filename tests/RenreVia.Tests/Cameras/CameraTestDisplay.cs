@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
@@ -16,11 +17,12 @@ namespace RenreVia.Tests.Cameras
     }
 
     /// <summary>
-    /// Stands in for the preview window of the camera plug-in tests: measures each frame shown and
-    /// lets it go.
+    /// Stands in for the preview window of the camera plug-in tests (display and host of the
+    /// camera's own windows, here with no parent window): measures each frame shown and lets it go.
     /// </summary>
-    public class CameraTestDisplay : IImageDisplay
+    public class CameraTestDisplay : IImageDisplay, IPreviewHost
     {
+        public System.Windows.Forms.IWin32Window Window => null;
         private readonly List<CameraFrameStats> _frames = new List<CameraFrameStats>();
         public Point Location { get; set; }
         public Size Size { get; set; }
@@ -60,6 +62,28 @@ namespace RenreVia.Tests.Cameras
                     Monitor.PulseAll(_frames);
                 }
             }
+        }
+
+        /// <summary>
+        /// Opens the one device the plug-in of that description lists, as the program does, with
+        /// this display as its preview window.
+        /// </summary>
+        public ICaptureProvider Open(string providerDescription, out DeviceTagData device)
+        {
+            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
+                .Single(e => e.ProviderDescription == providerDescription);
+            device = enumerator.GetDevices().Single();
+            var provider = enumerator.CreateCaptureProvider();
+            provider.Initialize(this);
+            provider.OpenDevice(device);
+            return provider;
+        }
+
+        public static void Close(ICaptureProvider provider)
+        {
+            provider.StopPreview("test over");
+            provider.CloseDevice();
+            provider.Dispose();
         }
 
         /// <summary>

@@ -16,17 +16,11 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void SimulatedCameraStreamsTheSetFormatAndFollowsGainAndBinning()
         {
-            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
-                .Single(e => e.ProviderDescription == "Dorrovan/Imaging Source Cameras");
-            var dtd = enumerator.GetDevices().Single();
-            Assert.Equal("TIS Simulated Camera", dtd.DeviceName);
-
             var display = new CameraTestDisplay();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            var provider = display.Open("Dorrovan/Imaging Source Cameras", out var dtd);
             try
             {
+                Assert.Equal("TIS Simulated Camera", dtd.DeviceName);
                 // The program reopens a camera with the settings it was closed with: start from bin 1.
                 ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "1";
                 ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 2;
@@ -49,12 +43,7 @@ namespace RenreVia.Tests.Cameras
                 Assert.Equal(640, binned.Width);
                 Assert.Equal(480, binned.Height);
             }
-            finally
-            {
-                provider.StopPreview("test over");
-                provider.CloseDevice();
-                provider.Dispose();
-            }
+            finally { CameraTestDisplay.Close(provider); }
         }
     }
 }

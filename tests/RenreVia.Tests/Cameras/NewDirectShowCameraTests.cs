@@ -17,18 +17,12 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void SimulatedWebcamStreamsTheSetFormatAndFollowsExposureAndGain()
         {
-            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
-                .Single(e => e.ProviderDescription == "DirectShow Cameras (New Code)");
-            var dtd = enumerator.GetDevices().Single();
-            Assert.Equal("Simulated Webcam", dtd.DeviceName);
-
             var display = new CameraTestDisplay();
-            var provider = enumerator.CreateCaptureProvider();
-            Assert.IsType<CaptureProvider>(provider);
-            provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            var provider = display.Open("DirectShow Cameras (New Code)", out var dtd);
             try
             {
+                Assert.Equal("Simulated Webcam", dtd.DeviceName);
+                Assert.IsType<CaptureProvider>(provider);
                 var controls = provider.CaptureControl;
                 ((IDiscreteValuePropertyControl)controls.Find(CommonPropertyIDs.ColourSpace)).Value = "RGB24";
                 ((IDiscreteValuePropertyControl)controls.Find(CommonPropertyIDs.Resolution)).Value = "320x240";
@@ -45,12 +39,7 @@ namespace RenreVia.Tests.Cameras
                 var bright = display.Next();
                 Assert.True(bright.Mean > dim.Mean + 30, $"exposure 2^-5 s gave mean {bright.Mean}, 2^-7 s {dim.Mean}");
             }
-            finally
-            {
-                provider.StopPreview("test over");
-                provider.CloseDevice();
-                provider.Dispose();
-            }
+            finally { CameraTestDisplay.Close(provider); }
         }
     }
 }

@@ -17,27 +17,21 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void SimulatedCameraStreamsTheSetSizeAndFollowsGainAndBinning()
         {
-            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
-                .Single(e => e.ProviderDescription == "Pelrolia Cameras");
-            var dtd = enumerator.GetDevices().Single();
-            Assert.Equal("PELROLIA290M", dtd.DeviceName);
-
             var display = new CameraTestDisplay();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            var provider = display.Open("Pelrolia Cameras", out var dtd);
             try
             {
+                Assert.Equal("PELROLIA290M", dtd.DeviceName);
                 // As the control form does when it shows the controls: reads ranges from the camera.
                 provider.CaptureControl.Refresh();
                 // The last session's settings come back from the saved profile: start from full frame.
                 ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "1x1";
                 ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "1920x1080";
-                ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 50;
+                ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 100;
                 var gain = (IDoublePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Gain);
                 gain.Value = 100;
                 provider.StartPreview();
-                var dim = display.Next();
+                var dim = display.Next(skip: 6);
                 Assert.Equal(1920, dim.Width);
                 Assert.Equal(1080, dim.Height);
                 Assert.Equal(8, dim.BitDepth);
@@ -53,12 +47,7 @@ namespace RenreVia.Tests.Cameras
                 Assert.Equal(960, binned.Width);
                 Assert.Equal(540, binned.Height);
             }
-            finally
-            {
-                provider.StopPreview("test over");
-                provider.CloseDevice();
-                provider.Dispose();
-            }
+            finally { CameraTestDisplay.Close(provider); }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -20,52 +19,6 @@ namespace RenreVia.Tests.Cameras
     [Collection("QHYCameras")]
     public class QHYCameraTests
     {
-        /// <summary>
-        /// Stands in for the preview window (display and host of the camera's own windows, here
-        /// with no parent window): keeps each frame's size, depth and mean.
-        /// </summary>
-        private class MeasuringDisplay : IImageDisplay, IPreviewHost
-        {
-            public System.Windows.Forms.IWin32Window Window => null;
-            private readonly List<Tuple<int, int, int, double>> _frames = new List<Tuple<int, int, int, double>>();
-            public System.Drawing.Point Location { get; set; }
-            public System.Drawing.Size Size { get; set; }
-
-            public unsafe void DisplayFrame(FrameReference frameToDisplay)
-            {
-                using (frameToDisplay)
-                {
-                    var f = frameToDisplay.Frame;
-                    long count = (long)f.Info.Width * f.Info.Height * f.Info.ColorPlanes;
-                    double sum = 0;
-                    using (var lease = f.GetBufferLease())
-                        for (long i = 0; i < count; i++)
-                            sum += f.Info.BitDepth > 8 ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
-                    lock (_frames)
-                    {
-                        _frames.Add(Tuple.Create(f.Info.Width, f.Info.Height, f.Info.BitDepth, sum / count));
-                        Monitor.PulseAll(_frames);
-                    }
-                }
-            }
-
-            /// <summary>A frame made after now (the ones already in the pipeline are skipped).</summary>
-            public Tuple<int, int, int, double> Next(int skip = 3)
-            {
-                lock (_frames)
-                {
-                    var target = _frames.Count + skip;
-                    var deadline = DateTime.UtcNow.AddSeconds(20);
-                    while (_frames.Count < target)
-                    {
-                        Assert.True(DateTime.UtcNow < deadline, "No frame arrived from the QHY camera");
-                        Monitor.Wait(_frames, TimeSpan.FromMilliseconds(200));
-                    }
-                    return _frames[_frames.Count - 1];
-                }
-            }
-        }
-
         private static IDeviceEnumerator FindEnumerator()
         {
             return new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
@@ -76,7 +29,7 @@ namespace RenreVia.Tests.Cameras
         /// Opens the camera as the program does, with the device the enumerator lists through the
         /// out-of-process finder (Renrevia.CameraFinder.exe running QHYCameraFinder).
         /// </summary>
-        private static ICaptureProvider Open(MeasuringDisplay display)
+        private static ICaptureProvider Open(CameraTestDisplay display)
         {
             var enumerator = FindEnumerator();
             var provider = enumerator.CreateCaptureProvider();
@@ -108,19 +61,19 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void PreviewDeliversFramesOfTheChosenBitDepth()
         {
-            var display = new MeasuringDisplay();
+            var display = new CameraTestDisplay();
             var provider = Open(display);
             try
             {
                 Exposure(provider).ExposureMs = 20;
                 provider.CaptureControl.GetControls().OfType<ColourSpacePropertyControl>().Single().Value = "MONO8";
                 provider.StartPreview();
-                var mono8 = display.Next();
-                Assert.Equal(Tuple.Create(1280, 960, 8), Tuple.Create(mono8.Item1, mono8.Item2, mono8.Item3));
+                var mono8 = display.Next(3);
+                Assert.Equal(Tuple.Create(1280, 960, 8), Tuple.Create(mono8.Width, mono8.Height, mono8.BitDepth));
 
                 provider.CaptureControl.GetControls().OfType<ColourSpacePropertyControl>().Single().Value = "MONO16";
-                var mono16 = display.Next();
-                Assert.Equal(Tuple.Create(1280, 960, 16), Tuple.Create(mono16.Item1, mono16.Item2, mono16.Item3));
+                var mono16 = display.Next(3);
+                Assert.Equal(Tuple.Create(1280, 960, 16), Tuple.Create(mono16.Width, mono16.Height, mono16.BitDepth));
             }
             finally { Close(provider); }
         }
@@ -128,7 +81,7 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void ExposureGainAndFilterWheelControlTheCamera()
         {
-            var display = new MeasuringDisplay();
+            var display = new CameraTestDisplay();
             var provider = Open(display);
             try
             {
@@ -136,11 +89,11 @@ namespace RenreVia.Tests.Cameras
                 gain.Value = 0;
                 Exposure(provider).ExposureMs = 40;
                 provider.StartPreview();
-                var longer = display.Next(6).Item4;
+                var longer = display.Next(6).Mean;
                 Exposure(provider).ExposureMs = 20;
-                var shorter = display.Next(6).Item4;
+                var shorter = display.Next(6).Mean;
                 gain.Value = 20;
-                var gained = display.Next(6).Item4;
+                var gained = display.Next(6).Mean;
 
                 Assert.InRange(shorter / longer, 0.4, 0.65);
                 Assert.True(gained > shorter * 1.5, $"gain 20 gave {gained}, gain 0 gave {shorter}");
@@ -159,7 +112,7 @@ namespace RenreVia.Tests.Cameras
         public void CaptureWritesTheFramesToAFile()
         {
             var path = Path.Combine(Path.GetTempPath(), "rv-qhy-" + Guid.NewGuid().ToString("N"), "capture.ser");
-            var display = new MeasuringDisplay();
+            var display = new CameraTestDisplay();
             var provider = Open(display);
             try
             {

@@ -16,17 +16,11 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void SimulatedCameraStreamsItsSensorAndFollowsExposure()
         {
-            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
-                .Single(e => e.ProviderDescription == "StarlightXpress Cameras");
-            var dtd = enumerator.GetDevices().Single();
-            Assert.Equal("H694", dtd.DeviceName);
-
             var display = new CameraTestDisplay();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            var provider = display.Open("StarlightXpress Cameras", out var dtd);
             try
             {
+                Assert.Equal("H694", dtd.DeviceName);
                 var exposure = (IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure);
                 exposure.ExposureMs = 5;
                 provider.StartPreview();
@@ -39,12 +33,7 @@ namespace RenreVia.Tests.Cameras
                 var bright = display.Next(skip: 6);
                 Assert.True(bright.Mean > dim.Mean * 4, $"50 ms gave mean {bright.Mean}, 5 ms {dim.Mean}");
             }
-            finally
-            {
-                provider.StopPreview("test over");
-                provider.CloseDevice();
-                provider.Dispose();
-            }
+            finally { CameraTestDisplay.Close(provider); }
         }
     }
 }

@@ -16,17 +16,11 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void SimulatedCameraStreamsItsRegionAndFollowsExposure()
         {
-            var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
-                .Single(e => e.ProviderDescription == "Ximea Cameras");
-            var dtd = enumerator.GetDevices().Single();
-            Assert.Equal("xiSim MQ013MG", dtd.DeviceName);
-
             var display = new CameraTestDisplay();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(dtd);
+            var provider = display.Open("Ximea Cameras", out var dtd);
             try
             {
+                Assert.Equal("xiSim MQ013MG", dtd.DeviceName);
                 var exposure = (IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure);
                 exposure.ExposureMs = 0.25;
                 provider.StartPreview();
@@ -38,12 +32,7 @@ namespace RenreVia.Tests.Cameras
                 var bright = display.Next();
                 Assert.True(bright.Mean > dim.Mean * 2, $"1 ms gave mean {bright.Mean}, 0.25 ms {dim.Mean}");
             }
-            finally
-            {
-                provider.StopPreview("test over");
-                provider.CloseDevice();
-                provider.Dispose();
-            }
+            finally { CameraTestDisplay.Close(provider); }
         }
     }
 }
