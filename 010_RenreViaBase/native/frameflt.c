@@ -120,6 +120,7 @@ EXPORT void Flip(void* buffer, int stride, int height)
 typedef int (*CreateBitmapFn)(int, int, int, int, void*, void**);
 typedef int (*DrawImageRectIFn)(void*, void*, int, int, int, int);
 typedef int (*DisposeImageFn)(void*);
+typedef int (*DcFn)(void*, void*); /* GdipReleaseDC, GdipGetDC */
 
 #define PixelFormat32bppRGB 0x00022009
 
@@ -130,6 +131,7 @@ EXPORT void Draw(void* hdc, const void* pData, int width, int height, int stride
     static CreateBitmapFn createBitmap;
     static DrawImageRectIFn drawImage;
     static DisposeImageFn disposeImage;
+    static DcFn releaseDC, getDC;
     if (!gdiplus) {
         gdiplus = dlopen("libgdiplus.so.0", RTLD_LAZY);
         if (!gdiplus) gdiplus = dlopen("libgdiplus.so", RTLD_LAZY);
@@ -137,8 +139,9 @@ EXPORT void Draw(void* hdc, const void* pData, int width, int height, int stride
         createBitmap = (CreateBitmapFn)dlsym(gdiplus, "GdipCreateBitmapFromScan0");
         drawImage = (DrawImageRectIFn)dlsym(gdiplus, "GdipDrawImageRectI");
         disposeImage = (DisposeImageFn)dlsym(gdiplus, "GdipDisposeImage");
+        releaseDC = (DcFn)dlsym(gdiplus, "GdipReleaseDC"); getDC = (DcFn)dlsym(gdiplus, "GdipGetDC");
     }
-    if (!createBitmap || !drawImage || !disposeImage || !hdc || !pData || width <= 0 || height <= 0)
+    if (!createBitmap || !drawImage || !disposeImage || !releaseDC || !getDC || !hdc || !pData || width <= 0 || height <= 0)
         return;
 
     int bpp = (pixelFormat >> 8) & 0xff;
@@ -163,7 +166,11 @@ EXPORT void Draw(void* hdc, const void* pData, int width, int height, int stride
     }
     void* bitmap = NULL;
     if (createBitmap(width, height, width * 4, PixelFormat32bppRGB, bgra, &bitmap) == 0 && bitmap) {
+        /* libgdiplus refuses to draw (ObjectBusy) while GetHdc has the graphics: hand it back for the draw, then take it again for the caller's ReleaseHdc */
+        void* dc = NULL;
+        releaseDC(hdc, hdc);
         drawImage(hdc, bitmap, dx, dy, dw, dh);
+        getDC(hdc, &dc);
         disposeImage(bitmap);
     }
     free(bgra);

@@ -385,7 +385,7 @@ namespace RenreVia.Base
         /// </summary>
         private FrameReference GetFrameToReturn(bool requireNewFrame)
         {
-            if (requireNewFrame && _latestImage != null)
+            if (_latestImage != null)
             {
                 _previousImage?.Dispose();
                 _previousImage = null;

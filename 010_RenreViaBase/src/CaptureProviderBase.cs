@@ -595,6 +595,7 @@ namespace RenreVia.Base
             if (ImageProvider == null || !HasDevice())
                 return false;
             FrameReference frameRef = null;
+            SuppressImageUpdate(); // else the preview takes each new frame first
             try
             {
                 var timeout = DateTime.UtcNow.AddSeconds(10);
@@ -618,6 +619,7 @@ namespace RenreVia.Base
             finally
             {
                 frameRef?.Dispose();
+                RestoreImageUpdate();
             }
         }
 

@@ -57,6 +57,23 @@ namespace RenreVia.Tests.Base
             }
         }
 
+        /// <summary>
+        /// NativeGammaPictureBox paints the raw frame through frameflt's Draw, level for level.
+        /// </summary>
+        [Fact]
+        public void NativeGammaPictureBoxDrawsTheFrameThroughFrameFlt()
+        {
+            var type = typeof(GammaPictureBox).Assembly.GetType("RenreVia.Base.NativeGammaPictureBox");
+            using (var box = (PictureBox)Activator.CreateInstance(type))
+            using (var bitmap = new Bitmap(4, 1))
+            {
+                box.Size = new Size(4, 1);
+                ((IImageDisplay)box).DisplayFrame(FrameReference.Attach(TestFrames.Make(4, 1, ColourSpaceId.Mono, 1, 8, Samples)));
+                box.DrawToBitmap(bitmap, new Rectangle(0, 0, 4, 1));
+                Assert.Equal(Samples, Row(bitmap));
+            }
+        }
+
         [Fact]
         public async Task DisplayFrameSinkSendsTheStretchedBitmapAndReadsBackTheRawPixel()
         {

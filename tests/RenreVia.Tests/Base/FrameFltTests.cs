@@ -22,8 +22,8 @@ namespace RenreVia.Tests.Base
 
         /// <summary>
         /// A 4x4 mosaic with red sites 200, green 100 and blue 50 debayers to that colour (B, G, R)
-        /// everywhere, through UnmanagedDebayer8 (32 and 24 bpp), UnmanagedDebayer16 (48 bpp) and
-        /// OpenCVDebayer8.
+        /// everywhere, through UnmanagedDebayer8 (32 and 24 bpp), UnmanagedDebayer16 (48 and 64 bpp),
+        /// UnmanagedDebayer16Signed (48 bpp) and OpenCVDebayer8.
         /// </summary>
         [Theory]
         [InlineData(ColourSpaceId.Bayer_RGGB, "RGGB")]
@@ -34,7 +34,8 @@ namespace RenreVia.Tests.Base
         {
             var jobs = new[]
             {
-                ("UnmanagedDebayer8", 8, 4), ("UnmanagedDebayer8", 8, 3), ("UnmanagedDebayer16", 16, 3), ("OpenCVDebayer8", 8, 3)
+                ("UnmanagedDebayer8", 8, 4), ("UnmanagedDebayer8", 8, 3), ("UnmanagedDebayer16", 16, 3), ("OpenCVDebayer8", 8, 3),
+                ("UnmanagedDebayer16", 16, 4), ("UnmanagedDebayer16Signed", 16, 3)
             };
             foreach (var (name, bitDepth, planes) in jobs)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using RenreVia.Base;
 using RenreVia.Base.FileWriters;
 using RenreVia.Base.Interfaces;
@@ -54,6 +55,30 @@ namespace RenreVia.Tests.Base
                 Assert.Equal(new Size(8, 8), bitmap.Size);
                 Assert.InRange(bitmap.GetPixel(4, 4).G, 125, 131);
             }
+        }
+    }
+
+    public class HistogramWriterTests
+    {
+        /// <summary>
+        /// The first frame's histogram goes to the named file: means, peak above 20% of the levels
+        /// and one row per level.
+        /// </summary>
+        [Fact]
+        public void TheFirstFrameHistogramIsWrittenAsCsv()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "rv-histogram-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var writer = new PngFileWriter();
+            writer.Initialize(new ExactFileNameProvider(Path.Combine(folder, "frame.png")), ColourSpaceId.Mono, 2, 2, 1, 8, 1, "Test");
+            writer.WriteFrame(FrameReference.Attach(TestFrames.Make(2, 2, ColourSpaceId.Mono, 1, 8, new byte[] { 100, 100, 200, 250 })));
+            writer.WriteHistogram(Path.Combine(folder, "frame.csv"));
+            writer.Finish();
+            writer.Dispose();
+            var lines = File.ReadAllLines(Path.Combine(folder, "frame.csv"));
+            Assert.Equal(new[] { "Channel:,Lum", "Means:,162.5", "Note: Peaks measured from 20% upward", "Peaks:,2", "PeaksLevels:,100" }, lines.Take(5));
+            Assert.Equal(5 + 256, lines.Length);
+            Assert.Equal(new[] { "0, 0", "100, 2", "200, 1", "250, 1" }, new[] { 0, 100, 200, 250 }.Select(i => lines[5 + i]));
         }
     }
 

@@ -55,7 +55,7 @@ namespace RenreVia.Tests.Main
             public void Show(DockPanel dockPanel1) { }
             public string ActiveProfileName { get; set; }
             public bool ItemsEnabled { get; set; }
-            public void WriteControlState(string filename) { }
+            public void WriteControlState(string filename) => File.WriteAllText(filename, "settings");
             public string Shown;
             public void InitControls(CaptureControl captureControl, string deviceName) => Shown = deviceName;
             public void ClearControls() => Shown = null;
@@ -159,6 +159,65 @@ namespace RenreVia.Tests.Main
                 var frames = r.ReadInt32();
                 Assert.InRange(frames, 6, 7);
                 Assert.Equal(178 + frames * width * height + frames * 8L, r.BaseStream.Length);
+            }
+        }
+
+        [Fact]
+        public void TimeLimitedCaptureSnapshotCancelAndDeleteLastCaptureWriteAndRemoveTheirFiles()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"));
+            string timed = Path.Combine(dir, "timed.ser"), snap = Path.Combine(dir, "snap." + RenreVia.Properties.Settings.Default.PreferredStillFileFormat.Trim('.')), cancelled = Path.Combine(dir, "cancelled.ser");
+            var events = new List<CaptureEvents>();
+            Func<string, string> settingsFile = f => new ExactFileNameProvider(f).GetCaptureSettingsFileName();
+            var wasOn = RenreVia.Properties.Settings.Default.CreateCameraSettingsFile;
+            RenreVia.Properties.Settings.Default.CreateCameraSettingsFile = true;
+            try
+            {
+                using (var model = new RenreVia.Models.Application(new TestWindow()))
+                {
+                    model.Initialize(new TestPreview(), new TestControlForm(), false);
+                    model.OnCaptureEvent += (s, e) => { lock (events) events.Add(e.CaptureEvent); };
+                    var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
+                    model.SelectedCamera = camera;
+                    camera.Controls.Exposure.ExposureMs = 10;
+                    camera.Controls.ColourSpace.Value = "MONO8";
+                    camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
+
+                    camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.TimeLimited, CaptureLimitValue = 1 };
+                    Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(timed)));
+                    var started = DateTime.UtcNow;
+                    camera.RunCapture();
+                    while (camera.Capturing && DateTime.UtcNow < started.AddSeconds(20))
+                    {
+                        ((ICamera)camera).GetProgressInfo(); // stops the capture at the time limit
+                        System.Threading.Thread.Sleep(50);
+                    }
+                    Assert.False(camera.Capturing);
+                    Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 1, 10);
+                    Assert.True(File.Exists(timed) && File.Exists(settingsFile(timed)), "capture and its settings file");
+                    Assert.True(model.CanDeleteLastOutput);
+                    model.DeleteLastOutput(); // Delete last capture removes both
+                    Assert.False(File.Exists(timed) || File.Exists(settingsFile(timed)));
+                    Assert.False(model.CanDeleteLastOutput);
+
+                    Assert.True(camera.CaptureSingleFrameTo(snap));
+                    Assert.True(new FileInfo(snap).Length > 0 && File.Exists(settingsFile(snap))); // a still of the preferred format
+
+                    camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = 100000 };
+                    Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(cancelled)));
+                    camera.RunCapture();
+                    System.Threading.Thread.Sleep(500);
+                    camera.CancelCapture(); // a cancelled capture leaves no files
+                    Assert.False(camera.Capturing);
+                    Assert.False(File.Exists(cancelled) || File.Exists(settingsFile(cancelled)));
+                    var flow = new[] { CaptureEvents.CaptureStarted, CaptureEvents.CaptureStopped, CaptureEvents.Snapshot, CaptureEvents.SnapshotFinished, CaptureEvents.CaptureStarted, CaptureEvents.CaptureCancelled };
+                    Assert.Equal(flow, events.Where(flow.Contains).ToArray());
+                    model.SelectedCamera = null;
+                }
+            }
+            finally
+            {
+                RenreVia.Properties.Settings.Default.CreateCameraSettingsFile = wasOn;
             }
         }
     }
