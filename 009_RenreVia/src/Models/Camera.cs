@@ -611,8 +611,8 @@ namespace RenreVia.Models
 
         private void StartPreviewOnSelectedDeviceLoadingDefaultProfile()
         {
-            // Preview is started here only when no default profile was applied. Loading a profile
-            // is expected to start preview itself, as the IsPreviewing check that follows it
+            // Preview is started here only when no default profile was applied. Applying a profile
+            // starts preview itself, as the IsPreviewing check that follows it
             // shows.
             if (GetImpl().HasDevice() && !ApplyDefaultProfile())
             {
@@ -636,6 +636,8 @@ namespace RenreVia.Models
                             "The default profile for this camera failed to load correctly. Check controls then re-save the profile to fix.",
                             NotificationStatus.Warning));
                 }
+                // The device opens stopped, so the profile's settings are applied before preview starts.
+                try { if (!IsPreviewing) StartPreview(); } catch (Exception ex) { Tracer.TraceException("Starting preview with the default profile", ex); }
 
                 // If loading the profile did not leave the camera previewing, the default entry is
                 // blanked so the next open does not repeat the failure.

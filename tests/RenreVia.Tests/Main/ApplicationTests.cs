@@ -57,7 +57,8 @@ namespace RenreVia.Tests.Main
             public bool ItemsEnabled { get; set; }
             public void WriteControlState(string filename) => File.WriteAllText(filename, "settings");
             public string Shown;
-            public void InitControls(CaptureControl captureControl, string deviceName) => Shown = deviceName;
+            public CaptureControl Control;
+            public void InitControls(CaptureControl captureControl, string deviceName) { Shown = deviceName; Control = captureControl; }
             public void ClearControls() => Shown = null;
         }
 
@@ -218,6 +219,43 @@ namespace RenreVia.Tests.Main
             finally
             {
                 RenreVia.Properties.Settings.Default.CreateCameraSettingsFile = wasOn;
+            }
+        }
+
+        [Fact]
+        public void TheDefaultProfileOfACameraIsAppliedWhenItOpens()
+        {
+            var name = "Default" + Guid.NewGuid().ToString("N");
+            var controlForm = new TestControlForm();
+            using (var model = new RenreVia.Models.Application(new TestWindow()))
+            {
+                model.Initialize(new TestPreview(), controlForm, false);
+                var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
+                var had = model.Settings.DefaultProfilesByCamera.TryGetValue(camera.DeviceName, out var old);
+                try
+                {
+                    model.SelectedCamera = camera;
+                    camera.Controls.Exposure.ExposureMs = 25;
+                    controlForm.Control.SaveCaptureProfile(name); // as the profile panel's Save does
+                    camera.Controls.Exposure.ExposureMs = 10;
+                    model.SelectedCamera = null; // closes with 10 ms saved as its state
+                    CaptureProfilesModel.SetDefaultProfile(camera.DeviceName, name); // as its Set Default does (and saves)
+
+                    model.SelectedCamera = camera;
+                    Assert.True(camera.IsPreviewing);
+                    Assert.Equal(25, camera.Controls.Exposure.ExposureMs, 3);
+                    Assert.Equal(name, controlForm.ActiveProfileName);
+                    Assert.Equal(name, model.Settings.DefaultProfilesByCamera[camera.DeviceName]); // kept, as it loaded and previews
+                    model.SelectedCamera = null;
+                }
+                finally
+                {
+                    if (had)
+                        CaptureProfilesModel.SetDefaultProfile(camera.DeviceName, old);
+                    else if (model.Settings.DefaultProfilesByCamera.Remove(camera.DeviceName))
+                        model.Settings.Save();
+                    CaptureProfilesModel.Delete(name);
+                }
             }
         }
     }
