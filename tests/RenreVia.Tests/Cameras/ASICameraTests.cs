@@ -26,20 +26,12 @@ namespace RenreVia.Tests.Cameras
 
         private static ICaptureProvider Open(CameraTestDisplay display)
         {
-            var enumerator = FindEnumerator();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(enumerator.GetDevices().Single());
+            var provider = display.Open("ZWO ASI Cameras", out _);
             Assert.True(provider.HasDevice());
             return provider;
         }
 
-        private static void Close(ICaptureProvider provider)
-        {
-            provider.StopPreview("test over");
-            provider.CloseDevice();
-            provider.Dispose();
-        }
+        private static void Close(ICaptureProvider provider) => CameraTestDisplay.Close(provider);
 
         private static IExposurePropertyControl Exposure(ICaptureProvider provider) =>
             provider.CaptureControl.GetControls().OfType<IExposurePropertyControl>().First();

@@ -31,20 +31,12 @@ namespace RenreVia.Tests.Cameras
         /// </summary>
         private static ICaptureProvider Open(CameraTestDisplay display)
         {
-            var enumerator = FindEnumerator();
-            var provider = enumerator.CreateCaptureProvider();
-            provider.Initialize(display);
-            provider.OpenDevice(enumerator.GetDevices().Single());
+            var provider = display.Open("QHY Cameras", out _);
             Assert.True(provider.HasDevice());
             return provider;
         }
 
-        private static void Close(ICaptureProvider provider)
-        {
-            provider.StopPreview("test over");
-            provider.CloseDevice();
-            provider.Dispose();
-        }
+        private static void Close(ICaptureProvider provider) => CameraTestDisplay.Close(provider);
 
         private static IExposurePropertyControl Exposure(ICaptureProvider provider) =>
             provider.CaptureControl.GetControls().OfType<IExposurePropertyControl>().First();
