@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using RenreVia.Base;
+using RenreVia.Base.FileWriters;
 using RenreVia.Base.Interfaces;
 using Xunit;
 
@@ -84,6 +86,37 @@ namespace RenreVia.Tests.Cameras
             provider.StopPreview("test over");
             provider.CloseDevice();
             provider.Dispose();
+        }
+
+        /// <summary>
+        /// Captures frames of the previewing camera to a SER file, as the capture button does, and
+        /// reads its header back: width, height, bit depth, frame count. Checks that the file holds
+        /// the header, the frames and one time stamp per frame.
+        /// </summary>
+        public static int[] CaptureSer(ICaptureProvider provider, int frames)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "rv-cam-" + Guid.NewGuid().ToString("N"), "capture.ser");
+            var format = provider.CaptureControl.GetControls().OfType<OutputFormatChooser>().Single();
+            format.Value = format.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
+            string error = null;
+            provider.ErrorEvent += (sender, e) => error = e.Message + " " + e.Exception;
+            Assert.True(provider.PrepareToCapture(new ExactFileNameProvider(path)), error);
+            Assert.True(provider.RunCapture(frames), error);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (provider.CapturedFrameCount < frames && DateTime.UtcNow < deadline)
+                Thread.Sleep(20);
+            Assert.True(provider.StopCapture() || !provider.Capturing);
+            using (var r = new BinaryReader(File.OpenRead(path)))
+            {
+                Assert.Equal("LUCAM-RECORDER", System.Text.Encoding.ASCII.GetString(r.ReadBytes(14)));
+                r.ReadInt32();
+                var planes = r.ReadInt32() >= 100 ? 3 : 1; // RGB and BGR have three planes
+                r.ReadInt32();
+                var header = new[] { r.ReadInt32(), r.ReadInt32(), r.ReadInt32(), r.ReadInt32() };
+                long frameBytes = (long)header[0] * header[1] * planes * (header[2] > 8 ? 2 : 1);
+                Assert.Equal(178 + header[3] * frameBytes + header[3] * 8L, r.BaseStream.Length);
+                return header;
+            }
         }
 
         /// <summary>

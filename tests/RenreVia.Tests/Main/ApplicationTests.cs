@@ -223,6 +223,51 @@ namespace RenreVia.Tests.Main
         }
 
         [Fact]
+        public void ACaptureSequenceWritesAFilePerStepAndReportsCompletionOnlyAfterTheLast()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"));
+            var notices = new List<string>();
+            var files = new List<string>();
+            using (var model = new RenreVia.Models.Application(new TestWindow()))
+            {
+                model.Initialize(new TestPreview(), new TestControlForm(), false);
+                model.Notification += (s, e) => { lock (notices) notices.Add(e.Message.MessageText); };
+                var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
+                model.SelectedCamera = camera;
+                camera.Controls.Exposure.ExposureMs = 10;
+                camera.Controls.ColourSpace.Value = "MONO8";
+                camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
+                camera.Controls.First(c => c.RawControl is FrameRateLimitControl).Value = "Maximum";
+
+                camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = 3, CaptureSequenceCount = 3 };
+                var completedBefore = new List<int>();
+                do
+                {
+                    if (files.Count > 0)
+                        camera.CaptureConfig.CaptureSequenceCount--; // as the main window's sequence step does
+                    files.Add(Path.Combine(dir, $"step{files.Count}.ser"));
+                    Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(files.Last())));
+                    camera.RunCapture();
+                    var deadline = DateTime.UtcNow.AddSeconds(30);
+                    while (camera.Capturing && DateTime.UtcNow < deadline)
+                    {
+                        ((ICamera)camera).GetProgressInfo(); // stops each step at its frame limit
+                        System.Threading.Thread.Sleep(20);
+                    }
+                    Assert.False(camera.Capturing);
+                    lock (notices)
+                        completedBefore.Add(notices.Count(n => n.StartsWith("Capture complete.")));
+                } while (((ICamera)camera).MoreInSequence() && files.Count < 10);
+
+                Assert.Equal(3, files.Count);
+                Assert.True(files.All(File.Exists));
+                Assert.Equal(new[] { 0, 0, 1 }, completedBefore);
+                Assert.Equal(CaptureLimitType.Unlimited, camera.CaptureConfig.CaptureLimitType); // the next manual capture is unlimited
+                model.SelectedCamera = null;
+            }
+        }
+
+        [Fact]
         public void TheDefaultProfileOfACameraIsAppliedWhenItOpens()
         {
             var name = "Default" + Guid.NewGuid().ToString("N");
