@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -503,6 +504,7 @@ namespace RenreVia.Cameras.NewDirectShow
             return true;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)] // a second stop (e.g. the frame limit's) returns once the file is finished
         public virtual bool StopCapture()
         {
             ICaptureFileWriter writer;

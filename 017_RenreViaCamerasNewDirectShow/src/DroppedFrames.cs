@@ -113,7 +113,7 @@ namespace RenreVia.Cameras.NewDirectShow
         public void Dispose()
         {
             if (_droppedFrames == null) return;
-            Marshal.ReleaseComObject(_droppedFrames);
+            if (Marshal.IsComObject(_droppedFrames)) Marshal.ReleaseComObject(_droppedFrames);
             _droppedFrames = null;
         }
 

@@ -945,6 +945,8 @@ namespace RenreVia.Cameras.QHY
             // The stop event is reset again right before capture starts, so a stop requested
             // during setup does not end the first grab.
             _stopGrabEvent.Reset();
+            // TearDownGrabThrad drained the limiter; pan/tilt changes are taken again from here.
+            _limiter.Reset();
             StartCamera();
             
             _trueBitDepth = (int) Math.Round(_camera.GetControl(CONTROL_ID.OutputDataActualBits));

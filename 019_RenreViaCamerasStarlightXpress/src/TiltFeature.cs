@@ -54,6 +54,8 @@ namespace RenreVia.Cameras.StarlightXpress
             Maximum = _camera.CCDSize.Height / _binInfo.BinY - _resolutionPropertyControl.GetSize().Height;
             // Pulls the start back in when a larger area or more binning lowers the maximum.
             Value = System.Math.Min(Value, Maximum);
+            // A start restored before the range was known reached the camera as 0: send it again.
+            _camera.StartY = (short) (System.Math.Max(0, System.Math.Min((int) _value, Maximum - 4)));
             Logger.LogEnd();
         }
     }

@@ -49,6 +49,8 @@ namespace RenreVia.Cameras.User
             Minimum = 0;
             Maximum = _camera.CCDSize.Width / _binInfo.BinX - _resolutionPropertyControl.GetSize().Width;
             Value = System.Math.Min(Value, Maximum);
+            // A start restored before the range was known reached the camera as 0: send it again.
+            _camera.StartX = (short) System.Math.Max(0, System.Math.Min(_value, Maximum));
             Logger.LogEnd();
         }
     }

@@ -1,8 +1,10 @@
 // Stands in for ASCOM.DriverAccess.Camera (ASCOM.DriverAccess.dll): a simulated 16-bit monochrome
 // camera. An exposure lasts its duration and then gives an ImageArray (int[NumX, NumY]) of the
 // region and binning set, made from a fixed star field: signal grows with exposure time and gain,
-// binned pixels add up, with shot and read noise, and dark current that falls as the cooled sensor
-// cools. No hardware, no COM.
+// binned pixels add up, with shot and read noise, a sky brighter toward the bottom right, and dark
+// current that falls as the cooled sensor cools. A camera registered under ListedGainsProgId (by
+// Profile.Register) is another driver, simulated alike, that offers its gain as a list of names.
+// No hardware, no COM.
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -16,7 +18,7 @@ namespace ASCOM.DriverAccess
         private const int Height = 960;
         private const double Ambient = 20.0;          // degrees C
         private const double MaxCooling = 40.0;       // degrees below ambient
-        private const double CoolingTimeConstant = 20.0; // seconds
+        private const double CoolingTimeConstant = 2.0; // seconds
         private const double ReadNoise = 5.0;         // electrons
         private const double SkyFlux = 30.0;          // electrons per second per pixel
 
@@ -24,6 +26,8 @@ namespace ASCOM.DriverAccess
         private readonly Random _random = new Random(1);
         private readonly double[,] _stars;            // x, y, electrons per second
         private readonly Stopwatch _clock = Stopwatch.StartNew();
+        public const string ListedGainsProgId = "ASCOM.StandIn.ListedGainsCamera";
+        private readonly ArrayList _gains;
 
         private bool _connected;
         private short _binX = 1;
@@ -44,6 +48,8 @@ namespace ASCOM.DriverAccess
         public Camera(string progId)
         {
             DriverCheck.Registered("Camera", progId);
+            if (string.Equals(progId, ListedGainsProgId, StringComparison.OrdinalIgnoreCase))
+                _gains = new ArrayList {"Low", "Medium", "High"};
             var field = new Random(42);
             _stars = new double[40, 3];
             for (var i = 0; i < _stars.GetLength(0); i++)
@@ -61,7 +67,7 @@ namespace ASCOM.DriverAccess
         }
 
         public string Description => "Simulated monochrome camera (ASCOM stand-in)";
-        public string DriverInfo => "ASCOM Camera V2 simulator stand-in";
+        public string DriverInfo => _gains == null ? "ASCOM Camera V2 simulator stand-in" : "ASCOM camera stand-in with listed gains";
 
         public void SetupDialog()
         {
@@ -108,15 +114,16 @@ namespace ASCOM.DriverAccess
             get => _gain;
             set
             {
-                if (value < GainMin || value > GainMax)
-                    throw new InvalidValueException($"Gain {value} is outside {GainMin}..{GainMax}");
+                var max = _gains == null ? GainMax : _gains.Count - 1;
+                if (value < 0 || value > max)
+                    throw new InvalidValueException($"Gain {value} is outside 0..{max}");
                 _gain = value;
             }
         }
 
-        public short GainMin => 0;
-        public short GainMax => 100;
-        public ArrayList Gains => throw new PropertyNotImplementedException("Gains: this camera gives its gain as a range (GainMin..GainMax)");
+        public short GainMin => _gains == null ? (short)0 : throw new PropertyNotImplementedException("GainMin: this camera lists its gains (Gains)");
+        public short GainMax => _gains == null ? (short)100 : throw new PropertyNotImplementedException("GainMax: this camera lists its gains (Gains)");
+        public ArrayList Gains => _gains ?? throw new PropertyNotImplementedException("Gains: this camera gives its gain as a range (GainMin..GainMax)");
 
         public double ExposureMin => 0.001;
         public double ExposureMax => 3600;
@@ -284,18 +291,22 @@ namespace ASCOM.DriverAccess
         private int[,] MakeImage()
         {
             UpdateTemperature();
-            // Gain runs from 1x to about 30x (0 to 30 dB); at 1x one electron is one ADU.
-            var aduPerElectron = Math.Pow(10, _gain / 100.0 * 1.5);
+            // Gain runs from 1x to about 30x (0 to 30 dB); at 1x one electron is one ADU. Listed
+            // gains spread over the same span.
+            var gain = _gains == null ? _gain : _gain * 100.0 / (_gains.Count - 1);
+            var aduPerElectron = Math.Pow(10, gain / 100.0 * 1.5);
             // Dark current doubles every 6 degrees, 0.5 e-/s at 20 C.
             var dark = 0.5 * Math.Pow(2, (_ccdTemperature - 20) / 6);
             var t = _exposureDuration;
 
-            // Electrons gathered by each binned pixel.
+            // Electrons gathered by each binned pixel; the sky is three times brighter at the
+            // bottom right corner than at the top left.
             var electrons = new double[NumX, NumY];
-            var perPixel = ((_light ? SkyFlux : 0) + dark) * t * _binX * _binY;
+            var sky = (_light ? SkyFlux : 0) * t * _binX * _binY;
             for (var x = 0; x < NumX; x++)
                 for (var y = 0; y < NumY; y++)
-                    electrons[x, y] = perPixel;
+                    electrons[x, y] = dark * t * _binX * _binY
+                                      + sky * (1 + (double)(StartX + x) * _binX / Width + (double)(StartY + y) * _binY / Height);
 
             if (_light)
             {

@@ -1,6 +1,7 @@
 // Stands in for ASCOM.Utilities.Profile (ASCOM.Utilities.dll): the register of installed drivers.
 // Here the register holds the simulated devices of the stand-in ASCOM.DriverAccess, one of each
-// kind; there is no registry and nothing is stored.
+// kind, and whatever a caller registers for the rest of the process; there is no registry and
+// nothing is stored.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,9 +25,24 @@ namespace ASCOM.Utilities
         /// </summary>
         public List<KeyValuePair> RegisteredDevices(string deviceType)
         {
-            return Registered.TryGetValue(deviceType ?? "", out var devices)
-                ? devices.Select(x => new KeyValuePair(x.Key, x.Value)).ToList()
-                : new List<KeyValuePair>();
+            lock (Registered)
+                return Registered.TryGetValue(deviceType ?? "", out var devices)
+                    ? devices.Select(x => new KeyValuePair(x.Key, x.Value)).ToList()
+                    : new List<KeyValuePair>();
+        }
+
+        /// <summary>Registers a driver of kind DeviceType, as its installer does.</summary>
+        public void Register(string driverId, string descriptiveName)
+        {
+            lock (Registered)
+                Registered[DeviceType] = RegisteredDevices(DeviceType).Where(x => x.Key != driverId)
+                    .Append(new KeyValuePair(driverId, descriptiveName)).ToArray();
+        }
+
+        public void Unregister(string driverId)
+        {
+            lock (Registered)
+                Registered[DeviceType] = RegisteredDevices(DeviceType).Where(x => x.Key != driverId).ToArray();
         }
 
         /// <summary>

@@ -1,16 +1,19 @@
 // Stands in for DirectShowLib (DirectShow for .NET), a wrapper of Windows' DirectShow, which this
 // platform has not: the capture filter of the one simulated webcam (internal). While the graph
 // runs, a worker thread sends frames of the pin's format, at its frame rate, to the connected
-// sample grabber; their level follows the exposure, gain and brightness set on the filter.
+// sample grabber; their level follows the exposure, gain and brightness set on the filter. Frames
+// whose time passes while the grabber still holds the last one are dropped and counted. It lists
+// 30, 15, 10 and 5 fps for each format and has the camera control and proc amp property pages.
 
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace DirectShowLib
 {
-    internal class SimulatedCaptureFilter : IBaseFilter, IAMCameraControl, IAMVideoProcAmp
+    internal class SimulatedCaptureFilter : IBaseFilter, IAMCameraControl, IAMVideoProcAmp, IAMVideoControl, IAMDroppedFrames, ISpecifyPropertyPages
     {
         // Ranges as {min, max, step, default}: exposure in 2^n seconds, as webcams report it.
         private static readonly Dictionary<CameraControlProperty, int[]> CameraRanges = new Dictionary<CameraControlProperty, int[]>
@@ -29,6 +32,10 @@ namespace DirectShowLib
         private readonly object _lock = new object();
         private Thread _worker;
         private volatile bool _running;
+        private int _sent, _dropped, _frameSize;
+
+        // The frame times (100 ns units) offered for every format: 30, 15, 10 and 5 fps.
+        private static readonly long[] FrameTimes = {333333, 666667, 1000000, 2000000};
 
         public SimulatedCaptureFilter()
         {
@@ -103,6 +110,54 @@ namespace DirectShowLib
             return HR.S_OK;
         }
 
+        public int GetMaxAvailableFrameRate(IPin pPin, int iIndex, Size Dimensions, out long MaxAvailableFrameRate)
+        {
+            MaxAvailableFrameRate = FrameTimes[0];
+            return HR.S_OK;
+        }
+
+        /// <summary>The list is task memory, which the caller frees.</summary>
+        public int GetFrameRateList(IPin pPin, int iIndex, Size Dimensions, out int ListSize, out IntPtr FrameRates)
+        {
+            ListSize = FrameTimes.Length;
+            FrameRates = Marshal.AllocCoTaskMem(8 * FrameTimes.Length);
+            Marshal.Copy(FrameTimes, 0, FrameRates, FrameTimes.Length);
+            return HR.S_OK;
+        }
+
+        public int GetNumDropped(out int plDropped)
+        {
+            plDropped = _dropped;
+            return HR.S_OK;
+        }
+
+        public int GetNumNotDropped(out int plNotDropped)
+        {
+            plNotDropped = _sent;
+            return HR.S_OK;
+        }
+
+        public int GetAverageFrameSize(out int plAverageSize)
+        {
+            plAverageSize = _frameSize;
+            return HR.S_OK;
+        }
+
+        /// <summary>The proc amp and camera control pages (CLSID_VideoProcAmpPropertyPage, CLSID_CameraControlPropertyPage).</summary>
+        public int GetPages(out DsCAUUID pPages)
+        {
+            return MakePages(out pPages, new Guid("71F96464-78F3-11d0-A18C-00A0C9118956"), new Guid("71F96465-78F3-11d0-A18C-00A0C9118956"));
+        }
+
+        /// <summary>A page list in task memory, which the caller frees.</summary>
+        internal static int MakePages(out DsCAUUID pages, params Guid[] ids)
+        {
+            pages = new DsCAUUID {cElems = ids.Length, pElems = Marshal.AllocCoTaskMem(16 * ids.Length)};
+            for (int i = 0; i < ids.Length; i++)
+                Marshal.StructureToPtr(ids[i], new IntPtr(pages.pElems.ToInt64() + 16 * i), false);
+            return HR.S_OK;
+        }
+
         /// <summary>Starts sending frames to the connected grabber (the graph runs).</summary>
         public void Run()
         {
@@ -151,12 +206,17 @@ namespace DirectShowLib
                 {
                     Marshal.Copy(pixels, 0, buffer, length);
                     sink?.Deliver((DateTime.UtcNow - start).TotalSeconds, buffer, length);
+                    _sent++;
+                    _frameSize = length;
                 }
                 finally
                 {
                     Marshal.FreeCoTaskMem(buffer);
                 }
-                next = next + frameTime < DateTime.UtcNow ? DateTime.UtcNow : next + frameTime;
+                var late = DateTime.UtcNow - (next + frameTime);
+                if (late > TimeSpan.Zero)
+                    _dropped += (int)(late.Ticks / frameTime.Ticks);
+                next = late > TimeSpan.Zero ? DateTime.UtcNow : next + frameTime;
                 while (_running && DateTime.UtcNow < next)
                     Thread.Sleep(Math.Max(1, Math.Min(20, (int)(next - DateTime.UtcNow).TotalMilliseconds)));
             }

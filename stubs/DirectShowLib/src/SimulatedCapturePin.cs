@@ -1,6 +1,7 @@
 // Stands in for DirectShowLib (DirectShow for .NET), a wrapper of Windows' DirectShow, which this
 // platform has not: the capture pin of the simulated webcam (internal), with its format list
-// (640x480 and 320x240, RGB24 or 8-bit, 30 fps at most) and its connection to a sample grabber.
+// (640x480 and 320x240, RGB24 or 8-bit, 30 fps at most), its connection to a sample grabber and
+// its property page (the stream format page).
 
 using System;
 using System.Runtime.InteropServices;
@@ -8,7 +9,7 @@ using System.Threading;
 
 namespace DirectShowLib
 {
-    internal class SimulatedCapturePin : IPin, IPinCategory, IAMStreamConfig
+    internal class SimulatedCapturePin : IPin, IPinCategory, IAMStreamConfig, ISpecifyPropertyPages
     {
         private const long FastestFrameTime = 333333; // 100 ns units: 30 fps
 
@@ -90,8 +91,14 @@ namespace DirectShowLib
 
         public int EnumMediaTypes(out IEnumMediaTypes ppEnum)
         {
-            ppEnum = null;
-            return HR.E_NOTIMPL;
+            ppEnum = new MediaTypeList(this);
+            return HR.S_OK;
+        }
+
+        /// <summary>The video stream configuration page (CLSID_VideoStreamConfigPropertyPage).</summary>
+        public int GetPages(out DsCAUUID pPages)
+        {
+            return SimulatedCaptureFilter.MakePages(out pPages, new Guid("71F96467-78F3-11d0-A18C-00A0C9118956"));
         }
 
         public int GetNumberOfCapabilities(out int piCount, out int piSize)

@@ -2,7 +2,9 @@
 // simulated camera, a 1280x960 colour sensor with raw (Y800, Y16) and RGB formats, binning 1, 2
 // and 4, a partial-scan offset, and the usual VCD settings. Live mode delivers frames of the set
 // format through ImageAvailable, at the set frame rate or exposure, whichever is slower; their
-// level follows exposure, gain and brightness, and the partial-scan offset moves the pattern.
+// level follows exposure, gain (auto gain picks the gain that fills the range), brightness and the
+// IR cut filter, a few hot pixels show until Denoise is on, and the partial-scan offset moves the
+// pattern.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -235,28 +237,37 @@ namespace TIS.Imaging
         }
 
         /// <summary>
-        /// A diagonal ramp over the sensor, scaled by exposure (1 at 10 ms), by gain (dB/10) and
-        /// raised by brightness, seen through the partial-scan window at the set binning.
+        /// A diagonal ramp over the sensor, from 0 at the top left to full scale at the bottom
+        /// right, scaled by exposure (1 at 10 ms), by gain (dB/10) and by the IR cut filter (0.7),
+        /// raised by brightness, seen through the partial-scan window at the set binning. RGB rows
+        /// are stored bottom up, as in a Windows bitmap.
         /// </summary>
         private unsafe ImageBuffer MakeFrame(VideoFormat format, double exposure)
         {
             var bpp = format.FrameType.BytesPerPixel;
             var buffer = new ImageBuffer(format.Width * bpp, format.Height);
-            var gain = Get<VCDRangeProperty>(VCDGUIDs.VCDID_Gain, VCDGUIDs.VCDElement_Value)?.Value ?? 0;
+            var gainProperty = Get<VCDRangeProperty>(VCDGUIDs.VCDID_Gain, VCDGUIDs.VCDElement_Value);
+            if (gainProperty != null && Get<VCDSwitchProperty>(VCDGUIDs.VCDID_Gain, VCDGUIDs.VCDElement_Auto)?.Switch == true)
+                gainProperty.Value = (int)Math.Max(gainProperty.RangeMin, Math.Min(gainProperty.RangeMax, 200 * Math.Log10(0.01 / exposure)));
+            var gain = gainProperty?.Value ?? 0;
+            var irCut = Get<VCDSwitchProperty>(VCDGUIDs.VCDID_IRCutFilter, VCDGUIDs.VCDElement_Value)?.Switch == true ? 0.7 : 1;
+            var hotPixels = Get<VCDMapStringsProperty>(VCDGUIDs.VCDID_Denoise, VCDGUIDs.VCDElement_Value)?.String == "Off";
             var brightness = Get<VCDRangeProperty>(VCDGUIDs.VCDID_Brightness, VCDGUIDs.VCDElement_Value)?.Value ?? 0;
             var offsetX = Get<VCDRangeProperty>(VCDGUIDs.VCDID_PartialScanOffset, VCDGUIDs.VCDElement_PartialScanOffsetX)?.Value ?? 0;
             var offsetY = Get<VCDRangeProperty>(VCDGUIDs.VCDID_PartialScanOffset, VCDGUIDs.VCDElement_PartialScanOffsetY)?.Value ?? 0;
-            var scale = exposure / 0.01 * Math.Pow(10, gain / 200.0);
+            var scale = exposure / 0.01 * Math.Pow(10, gain / 200.0) * irCut;
             var max = bpp == 2 ? 65535 : 255;
             for (var y = 0; y < format.Height; y++)
             {
-                var row = buffer.Ptr + y * buffer.BytesPerLine;
+                var row = buffer.Ptr + (bpp >= 3 ? format.Height - 1 - y : y) * buffer.BytesPerLine;
                 for (var x = 0; x < format.Width; x++)
                 {
                     var sx = offsetX + x * _binning;
                     var sy = offsetY + y * _binning;
-                    var ramp = ((sx + sy) & 0xFF) * (bpp == 2 ? 256 : 1);
+                    var ramp = (sx + sy) * 255 / (SensorWidth + SensorHeight - 2) * (bpp == 2 ? 256 : 1);
                     var level = (int)Math.Min(max, ramp * scale + brightness * (bpp == 2 ? 256 : 1));
+                    if (hotPixels && (sx * 7 + sy * 13) % 101 == 0)
+                        level = max;
                     switch (bpp)
                     {
                         case 2:

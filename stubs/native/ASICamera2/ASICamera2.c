@@ -94,7 +94,7 @@ static struct {
     double temperature;    /* C */
     double tempTime;
     int pulseOn[4];
-    int pulseCount[4];
+    double pulseStart[4], pulseMs[4]; /* start of the pulse on, total ms of pulses ended */
     unsigned int noise;
 } cam;
 
@@ -377,7 +377,7 @@ int ASIPulseGuideOn(int id, int direction)
 {
     CHECK_OPEN(id);
     if (direction < 0 || direction > 3) return ASI_ERROR_GENERAL_ERROR;
-    if (!cam.pulseOn[direction]) cam.pulseCount[direction]++;
+    if (!cam.pulseOn[direction]) cam.pulseStart[direction] = now();
     cam.pulseOn[direction] = 1;
     return ASI_SUCCESS;
 }
@@ -386,8 +386,16 @@ int ASIPulseGuideOff(int id, int direction)
 {
     CHECK_OPEN(id);
     if (direction < 0 || direction > 3) return ASI_ERROR_GENERAL_ERROR;
+    if (cam.pulseOn[direction]) cam.pulseMs[direction] += (now() - cam.pulseStart[direction]) * 1000;
     cam.pulseOn[direction] = 0;
     return ASI_SUCCESS;
+}
+
+/* Not in the SDK: milliseconds the mount has been guided in a direction (0 N, 1 S, 2 E, 3 W) since
+ * the camera was opened, as the ST4 port drove it; -1 while a pulse is still on. */
+int ASIStubGuidedMs(int direction)
+{
+    return cam.pulseOn[direction & 3] ? -1 : (int)cam.pulseMs[direction & 3];
 }
 
 int ASIStartExposure(int id, int isDark)

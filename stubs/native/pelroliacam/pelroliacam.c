@@ -112,10 +112,10 @@ static void defaults(void)
     cam.temp_time = now_s();
 }
 
-/* Cooler: 0.5 degree per second towards the target when on, back to 20 C when off. */
+/* Cooler: 1 degree per second towards the target when on, back to 20 C when off. */
 static void update_temp(void)
 {
-    double t = now_s(), step = (t - cam.temp_time) * 0.5;
+    double t = now_s(), step = t - cam.temp_time;
     double goal = cam.options[OPT_TEC] ? cam.options[OPT_TECTARGET] / 10.0 : 20.0;
     cam.temp_time = t;
     if (cam.temp_c < goal) cam.temp_c = cam.temp_c + step > goal ? goal : cam.temp_c + step;
@@ -126,10 +126,11 @@ static void update_temp(void)
     if (cam.options[OPT_TEC_VOLTAGE] < 0) cam.options[OPT_TEC_VOLTAGE] = 0;
 }
 
-/* Electrons per microsecond at sensor pixel (x, y): a gentle gradient and a grid of stars. */
+/* Electrons per microsecond at sensor pixel (x, y): a gentle gradient (brighter to the right
+ * and down, so that flips and the ROI's place show) and a grid of stars. */
 static double flux(int x, int y)
 {
-    double v = 0.005 + 0.005 * x / SENSOR_W;
+    double v = 0.005 + 0.005 * x / SENSOR_W + 0.0025 * y / SENSOR_H;
     int dx = x % 80 - 40, dy = y % 80 - 40;
     if (dx * dx + dy * dy < 6) v += 0.05;
     return v;
@@ -468,4 +469,15 @@ int Pelrolia_ST4PlusGuide(void *h, unsigned direction, unsigned duration)
     cam.st4_last_ms = duration;
     pthread_mutex_unlock(&cam.lock);
     return S_OK;
+}
+
+/* For tests: the fan level the camera was set to, and the ST4 pulses given (count; the last
+ * one's direction and length in ms). */
+int PelroliaStubFan(void) { return cam.options[OPT_FAN]; }
+
+unsigned PelroliaStubST4(unsigned *direction, unsigned *ms)
+{
+    *direction = cam.st4_last_dir;
+    *ms = cam.st4_last_ms;
+    return cam.st4_count;
 }

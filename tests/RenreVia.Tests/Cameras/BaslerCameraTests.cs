@@ -11,7 +11,8 @@ namespace RenreVia.Tests.Cameras
     /// The Basler plug-in over the PylonC.NET stand-in's simulated camera: found by its
     /// DeviceEnumeratorClass attribute, listed, opened, previewed at the resolution and pixel format
     /// its controls set (12-bit packed frames unpacked to 16 bits), with digital shift, gain, white
-    /// balance "once" and the hybrid exposure's LX mode past the camera's maximum exposure applied.
+    /// balance "once" and the hybrid exposure's LX mode past the camera's maximum exposure applied;
+    /// black level, gamma, gain auto and the frame rate limit; capture to a SER file.
     /// </summary>
     public class BaslerCameraTests
     {
@@ -73,6 +74,74 @@ namespace RenreVia.Tests.Cameras
                 Assert.True((System.DateTime.UtcNow - start).TotalSeconds >= 1.4, "an LX frame takes its full exposure");
                 Assert.True(lx.Mean > packed.Mean * 4, $"LX frame mean {lx.Mean}, 2 ms frame {packed.Mean}");
                 exposure.ExposureMs = 2;
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
+        [Fact]
+        public void BlackLevelGammaGainAutoAndFrameRateReachTheSimulatedCamera()
+        {
+            var display = new CameraTestDisplay();
+            var provider = display.Open("Basler Cameras", out _);
+            try
+            {
+                var controls = provider.CaptureControl.GetControls().ToList();
+                ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 2;
+                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "640x480";
+                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.ColourSpace)).Value = "BayerRG8";
+                ((IIntPropertyControl)controls.Single(c => c.Name == ControlNames.DigitalGain)).Value = 0;
+                var gain = (IIntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Gain);
+                var black = (IIntPropertyControl)controls.Single(c => c.Name == ControlNames.BlackLevel);
+                var gamma = (IDoublePropertyControl)controls.Single(c => c.Name == ControlNames.Gamma);
+                var fps = (IDoublePropertyControl)controls.Single(c => c.Name == ControlNames.Fps);
+                gain.Automatic = false;
+                gain.Value = gain.Minimum;
+                black.Value = 0;
+                gamma.Automatic = fps.Automatic = true; // gamma and frame rate limit off
+                provider.StartPreview();
+                var plain = display.Next();
+
+                black.Value = 240;
+                var raised = display.Next(5);
+                Assert.True(raised.Mean > plain.Mean + 12, $"black level 240 gave mean {raised.Mean}, 0 gave {plain.Mean}");
+                black.Value = 0;
+
+                gamma.Automatic = false;
+                gamma.Value = 0.5;
+                var lifted = display.Next(5);
+                Assert.True(lifted.Mean > plain.Mean * 2, $"gamma 0.5 gave mean {lifted.Mean}, off gave {plain.Mean}");
+                gamma.Automatic = true;
+
+                gain.Automatic = true;
+                var auto = display.Next(5);
+                Assert.True(auto.Mean > plain.Mean * 3, $"gain auto gave mean {auto.Mean}, minimum gain {plain.Mean}");
+                gain.Automatic = false;
+                gain.Value = gain.Minimum;
+
+                fps.Automatic = false;
+                fps.Value = 5;
+                display.Next(2);
+                var start = System.DateTime.UtcNow;
+                display.Next(3, 10000);
+                Assert.True((System.DateTime.UtcNow - start).TotalSeconds > 0.35, "5 frames/s takes 0.2 s a frame");
+                fps.Automatic = true;
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
+        [Fact]
+        public void CapturesThePreviewToASerFile()
+        {
+            var display = new CameraTestDisplay();
+            var provider = display.Open("Basler Cameras", out _);
+            try
+            {
+                ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 2;
+                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "640x480";
+                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.ColourSpace)).Value = "BayerRG8";
+                provider.StartPreview();
+                display.Next();
+                Assert.Equal(new[] { 640, 480, 8, 3 }, CameraTestDisplay.CaptureSer(provider, 3));
             }
             finally { CameraTestDisplay.Close(provider); }
         }

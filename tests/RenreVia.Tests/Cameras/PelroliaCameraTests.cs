@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
@@ -10,10 +12,152 @@ namespace RenreVia.Tests.Cameras
     /// The Pelrolia plug-in over the pelroliacam.dll stand-in's simulated PELROLIA290M: found by its
     /// DeviceEnumeratorClass attribute, listed, opened and previewed at full sensor size in MONO8,
     /// with the hybrid gain control (conversion gain above x2) and the camera's 2x2 binning
-    /// changing the frames.
+    /// changing the frames; the region with its pan and tilt, flip, black level, cooler, fan and
+    /// ST4 port each changing what the simulated camera does.
     /// </summary>
     public class PelroliaCameraTests
     {
+        // The stand-in (stubs/native/pelroliacam) reports the fan level and the ST4 pulses it was given.
+        [DllImport("libpelroliacam.so")] private static extern int PelroliaStubFan();
+        [DllImport("libpelroliacam.so")] private static extern uint PelroliaStubST4(out uint direction, out uint ms);
+
+        private static T Control<T>(ICaptureProvider provider, PropertyName name) where T : class, IBasePropertyControl =>
+            provider.CaptureControl.GetControls().OfType<T>().First(c => c.Name == name);
+
+        /// <summary>Opens the camera in MONO8 at 640x480 unbinned, 100 ms, gain x1, black level 0, no flip.</summary>
+        private static ICaptureProvider OpenAt640(CameraTestDisplay display)
+        {
+            var provider = display.Open("Pelrolia Cameras", out _);
+            provider.CaptureControl.Refresh();
+            Control<ColourSpacePropertyControl>(provider, ControlNames.ColourSpace).Value = "MONO8";
+            ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "1x1";
+            ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "640x480";
+            ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 100;
+            ((IDoublePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Gain)).Value = 100;
+            Control<IntPropertyControl>(provider, ControlNames.BlackLevel).Value = 0;
+            Control<DiscreteValuePropertyControl>(provider, ControlNames.Flip).Value = "None";
+            // As the control form does: pan and tilt take their ranges from the new region size.
+            provider.CaptureControl.Refresh();
+            return provider;
+        }
+
+        [Fact]
+        public void RegionPanAndTiltChooseThePartOfTheSensorAndCaptureWritesIt()
+        {
+            var display = new CameraTestDisplay();
+            var provider = OpenAt640(display);
+            try
+            {
+                var pan = (IIntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Pan);
+                var tilt = (IIntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Tilt);
+                provider.StartPreview(); // which centres the region
+                pan.Value = 0;
+                tilt.Value = 600; // tilt counts up from the bottom: 600 is the top of the sensor
+                var topLeft = display.Next(skip: 4);
+                pan.Value = 1280;
+                var topRight = display.Next(skip: 4);
+                tilt.Value = 0;
+                var bottomRight = display.Next(skip: 4);
+
+                Assert.Equal(new[] { 640, 480 }, new[] { bottomRight.Width, bottomRight.Height });
+                // The simulated sky brightens to the right and downwards.
+                Assert.True(topRight.Mean > topLeft.Mean * 1.3, $"right {topRight.Mean}, left {topLeft.Mean}");
+                Assert.True(bottomRight.Mean > topRight.Mean * 1.08, $"bottom {bottomRight.Mean}, top {topRight.Mean}");
+                Assert.Equal(new[] { 640, 480, 8, 3 }, CameraTestDisplay.CaptureSer(provider, 3));
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
+        [Fact]
+        public void BlackLevelLiftsTheFrameAndFlipMirrorsIt()
+        {
+            var display = new CameraTestDisplay();
+            var provider = OpenAt640(display);
+            try
+            {
+                var flip = Control<DiscreteValuePropertyControl>(provider, ControlNames.Flip);
+                provider.StartPreview();
+                var plain = display.Next(skip: 4);
+                Control<IntPropertyControl>(provider, ControlNames.BlackLevel).Value = 20;
+                var lifted = display.Next(skip: 4);
+                flip.Value = "Horiz";
+                var horizontal = display.Next(skip: 4);
+                flip.Value = "Vert";
+                var vertical = display.Next(skip: 4);
+
+                // Black level is in 8-bit steps.
+                Assert.InRange(lifted.Mean - plain.Mean, 19, 20.5);
+                Assert.InRange(horizontal.CentroidX + lifted.CentroidX, 638.9, 639.1);
+                Assert.InRange(horizontal.CentroidY - lifted.CentroidY, -0.1, 0.1);
+                Assert.InRange(vertical.CentroidY + lifted.CentroidY, 478.9, 479.1);
+                Assert.InRange(vertical.CentroidX - lifted.CentroidX, -0.1, 0.1);
+                Assert.True(lifted.CentroidX > 322 && lifted.CentroidY > 241, $"centroid {lifted.CentroidX}, {lifted.CentroidY}");
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
+        [Fact]
+        public void CoolerDrivesTheSensorTemperatureAndRunsTheFanFull()
+        {
+            var display = new CameraTestDisplay();
+            var provider = display.Open("Pelrolia Cameras", out _);
+            try
+            {
+                var cooler = Control<DiscreteValuePropertyControl>(provider, ControlNames.Cooler);
+                var target = Control<DoublePropertyControl>(provider, ControlNames.TargetTemperature);
+                var fan = Control<DiscreteValuePropertyControl>(provider, ControlNames.Fan);
+                var temperature = Control<DoubleReadOnlyPropertyControl>(provider, ControlNames.Temperature);
+                double Temperature() { temperature.Refresh(); return temperature.Value; }
+                double After(int ms) { Thread.Sleep(ms); return Temperature(); }
+                ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 100;
+                provider.StartPreview(); // the fan is set on a running camera
+
+                cooler.Value = "Off";
+                fan.Value = "Slow";
+                Assert.Equal(1, PelroliaStubFan());
+                target.Value = 30;
+                cooler.Value = "On";
+                fan.Value = "Off"; // with the cooler on the fan stays at full
+                Assert.Equal(2, PelroliaStubFan());
+
+                // The simulated sensor moves 1 degree a second towards the target, or 20 C when off.
+                var start = Temperature();
+                var heated = After(1000);
+                cooler.Value = "Off";
+                var ambient = After(1000);
+                target.Value = -20;
+                cooler.Value = "On";
+                var cooled = After(1000);
+
+                Assert.True(heated > start + 0.5, $"target 30: {start} -> {heated}");
+                Assert.True(ambient < heated - 0.3, $"cooler off: {heated} -> {ambient}");
+                Assert.True(cooled < ambient - 0.5, $"target -20: {ambient} -> {cooled}");
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
+        [Fact]
+        public void ST4GuidePulsesReachTheCamerasGuidePort()
+        {
+            var display = new CameraTestDisplay();
+            var provider = display.Open("Pelrolia Cameras", out _);
+            try
+            {
+                var st4 = provider.CaptureControl.GetControls().OfType<IST4GuideControl>().Single();
+                var count = PelroliaStubST4(out _, out _);
+                st4.GuideOn(GuideDirection.East, 300);
+                Assert.Equal(count + 1, PelroliaStubST4(out var direction, out var ms));
+                Assert.Equal(new uint[] { 2, 300 }, new[] { direction, ms });
+                st4.GuideOn(GuideDirection.South, 120);
+                PelroliaStubST4(out direction, out ms);
+                Assert.Equal(new uint[] { 1, 120 }, new[] { direction, ms });
+                st4.GuideOff(); // a 1 ms pulse north
+                Assert.Equal(count + 3, PelroliaStubST4(out direction, out ms));
+                Assert.Equal(new uint[] { 0, 1 }, new[] { direction, ms });
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
         [Fact]
         public void SimulatedCameraStreamsTheSetSizeAndFollowsGainAndBinning()
         {
@@ -28,6 +172,7 @@ namespace RenreVia.Tests.Cameras
                 ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "1x1";
                 ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "1920x1080";
                 ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 100;
+                Control<IntPropertyControl>(provider, ControlNames.BlackLevel).Value = 0;
                 var gain = (IDoublePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Gain);
                 gain.Value = 100;
                 provider.StartPreview();

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
 using RenreVia.Base.PropertyControls;
@@ -9,10 +10,92 @@ namespace RenreVia.Tests.Cameras
     /// <summary>
     /// The Starlight Xpress plug-in over the SxUsb.dll stand-in's simulated H694: found by its
     /// DeviceEnumeratorClass attribute, listed by model, opened and previewed at the sensor size
-    /// in 16-bit mono, with the exposure timed by the camera's timer changing the frames.
+    /// in 16-bit mono, with the exposure timed by the camera's timer changing the frames; the
+    /// capture area with its pan and tilt, the interlace handling (the plug-in counts the H694's
+    /// model code as interlaced) and the cooler each changing what the simulated camera does.
     /// </summary>
     public class StarlightXpressCameraTests
     {
+        private static T Control<T>(ICaptureProvider provider, PropertyName name) where T : class, IBasePropertyControl =>
+            provider.CaptureControl.GetControls().OfType<T>().First(c => c.Name == name);
+
+        [Fact]
+        public void AreaPanTiltAndInterlaceHandlingShapeTheFrameAndCaptureWritesIt()
+        {
+            var display = new CameraTestDisplay();
+            var provider = display.Open("StarlightXpress Cameras", out _);
+            try
+            {
+                Control<ColourSpacePropertyControl>(provider, ControlNames.ColourSpace).Value = "MONO16";
+                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "1x1";
+                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "16x16";
+                var interlace = Control<DiscreteValuePropertyControl>(provider, ControlNames.InterlaceHandling);
+                interlace.Value = "CaptureOddThenEven";
+                ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 20;
+                // As the control form does: pan and tilt take their ranges from the area size.
+                provider.CaptureControl.Refresh();
+                var pan = (IIntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Pan);
+                var tilt = (IIntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Tilt);
+                pan.Value = 24;
+                tilt.Value = 24; // the area 24..39 holds the simulated star at (32, 32)
+                provider.StartPreview();
+                var star = display.Next();
+                tilt.Value = 56;
+                var lower = display.Next();
+                tilt.Value = 24;
+                pan.Value = 56;
+                var right = display.Next();
+                pan.Value = 24;
+                interlace.Value = "InterpolateFromOdd";
+                var odd = display.Next();
+                interlace.Value = "InterpolateFromEven";
+                var even = display.Next();
+                interlace.Value = "CaptureOddThenEven";
+
+                Assert.Equal(new[] { 16, 16 }, new[] { star.Width, star.Height });
+                Assert.InRange(star.CentroidX, 7.5, 8.5);
+                Assert.InRange(star.CentroidY, 7.5, 8.5);
+                Assert.True(star.Mean > 2 * lower.Mean && star.Mean > 2 * right.Mean, $"star {star.Mean}, lower {lower.Mean}, right {right.Mean}");
+                // One field read, the other field's rows copied from the row below (odd) or above (even).
+                Assert.True(odd.CentroidY < star.CentroidY - 0.1, $"odd field {odd.CentroidY}, both {star.CentroidY}");
+                Assert.True(even.CentroidY > star.CentroidY + 0.1, $"even field {even.CentroidY}, both {star.CentroidY}");
+                Assert.Equal(new[] { 16, 16, 16, 3 }, CameraTestDisplay.CaptureSer(provider, 3));
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
+        [Fact]
+        public void CoolerDrivesTheSensorTemperature()
+        {
+            var display = new CameraTestDisplay();
+            var provider = display.Open("StarlightXpress Cameras", out _);
+            try
+            {
+                var cooler = Control<DiscreteValuePropertyControl>(provider, ControlNames.Cooler);
+                var target = Control<DoublePropertyControl>(provider, ControlNames.TargetTemperature);
+                var temperature = Control<DoubleReadOnlyPropertyControl>(provider, ControlNames.Temperature);
+                double Temperature() { temperature.Refresh(); return temperature.Value; }
+                double After(int ms) { Thread.Sleep(ms); return Temperature(); }
+
+                cooler.Value = "Off";
+                target.Value = 30;
+                cooler.Value = "On";
+                // The simulated sensor moves 1 degree a second towards the set point, or 20 C when off.
+                var start = Temperature();
+                var heated = After(1000);
+                cooler.Value = "Off";
+                var ambient = After(1000);
+                target.Value = -20;
+                cooler.Value = "On";
+                var cooled = After(1000);
+
+                Assert.True(heated > start + 0.5, $"set point 30: {start} -> {heated}");
+                Assert.True(ambient < heated - 0.3, $"cooler off: {heated} -> {ambient}");
+                Assert.True(cooled < ambient - 0.5, $"set point -20: {ambient} -> {cooled}");
+            }
+            finally { CameraTestDisplay.Close(provider); }
+        }
+
         [Fact]
         public void SimulatedCameraStreamsItsSensorAndFollowsExposure()
         {
@@ -21,6 +104,7 @@ namespace RenreVia.Tests.Cameras
             try
             {
                 Assert.Equal("H694", dtd.DeviceName);
+                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "2750x2200";
                 var exposure = (IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure);
                 exposure.ExposureMs = 5;
                 provider.StartPreview();

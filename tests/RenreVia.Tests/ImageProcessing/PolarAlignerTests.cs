@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Linq;
 using RenreVia.ImageProcessing;
 using Xunit;
 
@@ -8,27 +7,13 @@ namespace RenreVia.Tests.ImageProcessing
 {
     public class PolarAlignerTests
     {
-        /// <summary>
-        /// Draws the shipped northern catalogue as a camera would see it: map units (200 per
-        /// degree around the pole) shrunk by 4, turned, with the pole at the given pixel.
-        /// </summary>
-        private static Bitmap Frame(double turnDegrees, PointF pole)
-        {
-            var a = turnDegrees * Math.PI / 180;
-            var stars = PlateSolverBase.LoadStars(false).Select(s =>
-            {
-                double mx = s.Position.X / 4, my = s.Position.Y / 4;
-                return (X: pole.X + Math.Cos(a) * mx - Math.Sin(a) * my, Y: pole.Y + Math.Sin(a) * mx + Math.Cos(a) * my,
-                    Peak: 230 - 25 * (10 - 2.5 * Math.Log10(s.Brightness) - 2));
-            });
-            return StarField.Draw(800, 800, stars);
-        }
+        private static Bitmap Frame(double turnDegrees, PointF pole) => StarField.Sky(false, 800, 800, 4, turnDegrees, pole);
 
         [Fact]
         public void FirstFrameIsSolvedAgainstTheShippedPolarStars()
         {
-            Assert.True(PlateSolverBase.LoadStars(false).Count >= 5);
-            Assert.True(PlateSolverBase.LoadStars(true).Count >= 5);
+            Assert.True(PlateSolverBase.LoadStars(false).Count >= 100);
+            Assert.True(PlateSolverBase.LoadStars(true).Count >= 100);
 
             var aligner = new PolarAligner(new OpenCVStarDetector(3, 400, 50) { Threshold = 30, Gamma = 1, DigitalGain = 1 }, false, new DateTime(2026, 7, 1));
             using (var bm = Frame(30, new PointF(380, 420)))

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Linq;
 using System.Runtime.InteropServices;
+using RenreVia.ImageProcessing;
 
 namespace RenreVia.Tests.ImageProcessing
 {
@@ -11,6 +13,22 @@ namespace RenreVia.Tests.ImageProcessing
     /// </summary>
     internal static class StarField
     {
+        /// <summary>
+        /// Draws the shipped polar catalogue as a camera would see it: map units (200 per degree
+        /// around the pole) divided by mapUnitsPerPixel, turned, with the pole at the given pixel.
+        /// </summary>
+        public static Bitmap Sky(bool southern, int width, int height, double mapUnitsPerPixel, double turnDegrees, PointF pole)
+        {
+            var a = turnDegrees * Math.PI / 180;
+            var stars = PlateSolverBase.LoadStars(southern).Select(s =>
+            {
+                double mx = s.Position.X / mapUnitsPerPixel, my = s.Position.Y / mapUnitsPerPixel;
+                return (X: pole.X + Math.Cos(a) * mx - Math.Sin(a) * my, Y: pole.Y + Math.Sin(a) * mx + Math.Cos(a) * my,
+                    Peak: 230 - 25 * (10 - 2.5 * Math.Log10(s.Brightness) - 2));
+            });
+            return Draw(width, height, stars);
+        }
+
         public static Bitmap Draw(int width, int height, IEnumerable<(double X, double Y, double Peak)> stars, double sigma = 1.5)
         {
             var values = new double[width, height];
