@@ -23,7 +23,7 @@ typedef struct {
 } t_sxccd_params;
 
 static struct {
-    int open;
+    int open;               /* sxOpen calls not yet closed: each caller holds the camera */
     uint16_t x, y, w, h, xbin, ybin, flags;
     uint32_t exposure_ms;
     double timer_end;
@@ -63,12 +63,12 @@ static void update_temp(void)
 
 int sxOpen(void **handles)
 {
-    cam.open = 1;
+    __sync_fetch_and_add(&cam.open, 1);
     handles[0] = HANDLE;
     return 1;
 }
 
-int sxClose(void *h) { if (h == HANDLE) cam.open = 0; return 1; }
+int sxClose(void *h) { if (h == HANDLE && cam.open > 0) __sync_fetch_and_sub(&cam.open, 1); return 1; }
 uint32_t sxGetFirmwareVersion(void *h) { return valid(h) ? 0x00010010u : 0; }
 uint16_t sxGetBuildNumber(void *h) { return valid(h) ? 1 : 0; }
 int sxReset(void *h) { return valid(h); }
