@@ -70,10 +70,9 @@ namespace LorneLor
             int n = (int)NativeMethods.LORNELOR_InitCamera(sdk, (BRIROBEX_RESOLUTION)resolution);
             if (n == 1)
             {
-                // Dropping the old arrays first lets them be reclaimed before the new ones are
-                // allocated. Callers still holding the old references keep the old arrays.
-                RawData = null;
-                RawData16 = null;
+                // The old arrays stay published until the new ones replace them: the grab thread
+                // reads RawData/RawData16 while a region change re-initialises from another thread.
+                // Callers still holding the old references keep the old arrays.
                 int i;
                 int iSize = NativeMethods.LORNELOR_GetArraySize(sdk);
                 RawData = new byte[iSize];

@@ -212,10 +212,9 @@ namespace RenreVia.Base
 
         protected virtual void Dispose(bool disposing1)
         {
-            // The flag is set first so frames arriving during disposal are dropped rather than
-            // waiting on a disposed semaphore.
+            // Frames arriving from now on are dropped. The semaphore is not disposed: a frame
+            // already on its way to the UI still releases it.
             _disposed = true;
-            _semaphore.Dispose();
             Clear();
             Logger.Info("Display frame sink disposed.");
         }

@@ -172,13 +172,13 @@ namespace RenreVia.Base
 
         protected override void Dispose(bool disposing)
         {
-            // Set first so DisplayFrame stops accepting frames before the semaphore is disposed.
+            // Set first so DisplayFrame stops accepting frames. The semaphore is not disposed: a
+            // frame already on its way to the UI still releases it.
             _disposed = true;
             lock (_lock)
             {
                 _spareBitmap?.Dispose();
             }
-            _semaphore.Dispose();
             base.Dispose(disposing);
         }
 

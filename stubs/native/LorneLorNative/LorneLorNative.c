@@ -245,7 +245,10 @@ int LORNELOR_GrabFrame(LORNELOR *s, uint8_t *data8, uint16_t *data16, int count)
         }
     }
     s->frame_no++;
-    s->next_frame = now_s() + frame_period_s(s);
+    /* The sensor keeps its own pace: the next frame is due one period after this one was, not
+     * after the host has finished filling the buffer (a host that falls behind just gets the next). */
+    double due = s->next_frame + frame_period_s(s), t = now_s();
+    s->next_frame = due > t ? due : t;
     pthread_mutex_unlock(&s->lock);
     return 1;
 }

@@ -120,7 +120,7 @@ namespace RenreVia.Tests.Cameras
 
                 fps.Automatic = false;
                 fps.Value = 5;
-                display.Next(2);
+                display.Next(6, 10000); // frames made before the limit may still be queued
                 var start = System.DateTime.UtcNow;
                 display.Next(3, 10000);
                 Assert.True((System.DateTime.UtcNow - start).TotalSeconds > 0.35, "5 frames/s takes 0.2 s a frame");

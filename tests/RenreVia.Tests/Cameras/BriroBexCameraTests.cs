@@ -121,22 +121,24 @@ namespace RenreVia.Tests.Cameras
                 // With automatic blanking the plug-in tunes the blank itself.
                 hb.Automatic = false;
                 hb.Value = 5000;
-                clock.Value = 20;
+                clock.Value = 40;
                 provider.StartPreview();
                 var temperature = (IDoubleReadOnlyPropertyControl)controls.Find(CommonPropertyIDs.Temperature);
                 var coolest = temperature.Value;
 
                 // A frame takes (rows + vertical blank) x (row width + horizontal blank) pixel clocks.
-                var slowest = FrameMs(display);
-                clock.Value = 40;
                 var slow = FrameMs(display);
+                // The blank is compared at the slowest clock, so even the short blank's frames take
+                // longer than the host needs to handle one.
+                clock.Value = 20;
+                var slowest = FrameMs(display);
                 hb.Value = 200;
                 var fast = FrameMs(display);
-                Assert.True(slowest > slow * 1.6, $"{slowest} ms a frame at 20 MHz, {slow} ms at 40 MHz");
-                Assert.True(slow > fast * 2, $"{slow} ms a frame with blank 5000, {fast} ms with blank 200");
-                Assert.True(temperature.Value > coolest + 0.5, $"sensor at {temperature.Value} C, {coolest} C at start");
-                // The blank is left to the plug-in again for the next session.
+                // The blank is left to the plug-in again for the next session, whatever is asserted.
                 hb.Automatic = true;
+                Assert.True(slowest > slow * 1.6, $"{slowest} ms a frame at 20 MHz, {slow} ms at 40 MHz");
+                Assert.True(slowest > fast * 2, $"{slowest} ms a frame with blank 5000, {fast} ms with blank 200");
+                Assert.True(temperature.Value > coolest + 0.5, $"sensor at {temperature.Value} C, {coolest} C at start");
             }
             finally { CameraTestDisplay.Close(provider); }
         }

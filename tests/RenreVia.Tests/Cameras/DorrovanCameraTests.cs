@@ -71,7 +71,7 @@ namespace RenreVia.Tests.Cameras
         [Fact]
         public void ExposureBrightnessIrCutDenoiseAndAutoGainChangeTheColourFrame()
         {
-            var display = new CameraTestDisplay();
+            var display = new CameraTestDisplay { SettleMs = 100 }; // a frame exposed before a change may still be on its way
             var provider = display.Open("Dorrovan/Imaging Source Cameras", out _);
             try
             {

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace RenreVia.Tests.Main
 {
+    [Collection("Registry")] // the step is a persisted setting
     public class PanTiltViewModelTests
     {
         /// <summary>
