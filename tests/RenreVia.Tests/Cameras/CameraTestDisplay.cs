@@ -7,6 +7,7 @@ using System.Threading;
 using RenreVia.Base;
 using RenreVia.Base.FileWriters;
 using RenreVia.Base.Interfaces;
+using RenreVia.Base.PropertyControls;
 using Xunit;
 
 namespace RenreVia.Tests.Cameras
@@ -117,6 +118,37 @@ namespace RenreVia.Tests.Cameras
                 Assert.Equal(178 + header[3] * frameBytes + header[3] * 8L, r.BaseStream.Length);
                 return header;
             }
+        }
+
+        /// <summary>
+        /// Runs the camera's cooler as the control panel does, on a simulated sensor that moves 1
+        /// degree a second towards the target, or to 20 C when off: target 30 warms it, off brings
+        /// it back, target -20 cools it.
+        /// </summary>
+        public static void AssertCoolerDrivesTemperature(ICaptureProvider provider)
+        {
+            T Control<T>(PropertyName name) where T : class, IBasePropertyControl =>
+                provider.CaptureControl.GetControls().OfType<T>().First(c => c.Name == name);
+            var cooler = Control<DiscreteValuePropertyControl>(ControlNames.Cooler);
+            var target = Control<DoublePropertyControl>(ControlNames.TargetTemperature);
+            var temperature = Control<DoubleReadOnlyPropertyControl>(ControlNames.Temperature);
+            double Temperature() { temperature.Refresh(); return temperature.Value; }
+            double After(int ms) { Thread.Sleep(ms); return Temperature(); }
+
+            cooler.Value = "Off";
+            target.Value = 30;
+            cooler.Value = "On";
+            var start = Temperature();
+            var heated = After(1000);
+            cooler.Value = "Off";
+            var ambient = After(1000);
+            target.Value = -20;
+            cooler.Value = "On";
+            var cooled = After(1000);
+
+            Assert.True(heated > start + 0.5, $"target 30: {start} -> {heated}");
+            Assert.True(ambient < heated - 0.3, $"cooler off: {heated} -> {ambient}");
+            Assert.True(cooled < ambient - 0.5, $"target -20: {ambient} -> {cooled}");
         }
 
         /// <summary>

@@ -106,9 +106,6 @@ namespace RenreVia.Tests.Cameras
                 var cooler = Control<DiscreteValuePropertyControl>(provider, ControlNames.Cooler);
                 var target = Control<DoublePropertyControl>(provider, ControlNames.TargetTemperature);
                 var fan = Control<DiscreteValuePropertyControl>(provider, ControlNames.Fan);
-                var temperature = Control<DoubleReadOnlyPropertyControl>(provider, ControlNames.Temperature);
-                double Temperature() { temperature.Refresh(); return temperature.Value; }
-                double After(int ms) { Thread.Sleep(ms); return Temperature(); }
                 ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 100;
                 provider.StartPreview(); // the fan is set on a running camera
 
@@ -120,18 +117,7 @@ namespace RenreVia.Tests.Cameras
                 fan.Value = "Off"; // with the cooler on the fan stays at full
                 Assert.Equal(2, PelroliaStubFan());
 
-                // The simulated sensor moves 1 degree a second towards the target, or 20 C when off.
-                var start = Temperature();
-                var heated = After(1000);
-                cooler.Value = "Off";
-                var ambient = After(1000);
-                target.Value = -20;
-                cooler.Value = "On";
-                var cooled = After(1000);
-
-                Assert.True(heated > start + 0.5, $"target 30: {start} -> {heated}");
-                Assert.True(ambient < heated - 0.3, $"cooler off: {heated} -> {ambient}");
-                Assert.True(cooled < ambient - 0.5, $"target -20: {ambient} -> {cooled}");
+                CameraTestDisplay.AssertCoolerDrivesTemperature(provider);
             }
             finally { CameraTestDisplay.Close(provider); }
         }

@@ -71,27 +71,7 @@ namespace RenreVia.Tests.Cameras
             var provider = display.Open("StarlightXpress Cameras", out _);
             try
             {
-                var cooler = Control<DiscreteValuePropertyControl>(provider, ControlNames.Cooler);
-                var target = Control<DoublePropertyControl>(provider, ControlNames.TargetTemperature);
-                var temperature = Control<DoubleReadOnlyPropertyControl>(provider, ControlNames.Temperature);
-                double Temperature() { temperature.Refresh(); return temperature.Value; }
-                double After(int ms) { Thread.Sleep(ms); return Temperature(); }
-
-                cooler.Value = "Off";
-                target.Value = 30;
-                cooler.Value = "On";
-                // The simulated sensor moves 1 degree a second towards the set point, or 20 C when off.
-                var start = Temperature();
-                var heated = After(1000);
-                cooler.Value = "Off";
-                var ambient = After(1000);
-                target.Value = -20;
-                cooler.Value = "On";
-                var cooled = After(1000);
-
-                Assert.True(heated > start + 0.5, $"set point 30: {start} -> {heated}");
-                Assert.True(ambient < heated - 0.3, $"cooler off: {heated} -> {ambient}");
-                Assert.True(cooled < ambient - 0.5, $"set point -20: {ambient} -> {cooled}");
+                CameraTestDisplay.AssertCoolerDrivesTemperature(provider);
             }
             finally { CameraTestDisplay.Close(provider); }
         }
