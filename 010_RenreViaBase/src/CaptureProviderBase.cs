@@ -29,6 +29,7 @@ namespace RenreVia.Base
         private IImageDisplay _display;
         private IFileNameProvider _fileNameProvider;
         private DateTime _captureStart;
+        private DateTime _captureStop;
         private int _suppressImageUpdate;
         private Size? _lastFrameSize;
         private CaptureControl _captureControl;
@@ -547,6 +548,7 @@ namespace RenreVia.Base
                 writer = ImageProvider.CaptureWriter;
                 ImageProvider.CaptureWriter = null;
                 Capturing = false;
+                _captureStop = DateTime.UtcNow;
             }
 
             try
@@ -690,11 +692,12 @@ namespace RenreVia.Base
                 status.AdditionalInfo = additional.Info;
                 status.ThermalStats = additional.ThermalStatus;
             }
-            if (Capturing)
+            // After a capture the full status gives the frames and time of the capture that ended.
+            if (Capturing || (updateAll && _captureStop > _captureStart))
             {
                 status.CapturedFrames = imageProvider.CapturedFrameCount;
                 status.DroppedFrames = imageProvider.BadFrameCount;
-                status.Elapsed = DateTime.UtcNow - _captureStart;
+                status.Elapsed = (Capturing ? DateTime.UtcNow : _captureStop) - _captureStart;
             }
             return status;
         }

@@ -47,6 +47,7 @@ namespace RenreVia.Cameras.NewDirectShow
         private TaskCompletionSource<BufferFrame> _stillFrame;
         private Size? _lastFrameSize;
         private DateTime _captureStart;
+        private DateTime _captureStop;
         private int? _frameCountLimit;
         private int _capturedFrames;
         private int _suppressImageUpdate;
@@ -473,14 +474,25 @@ namespace RenreVia.Cameras.NewDirectShow
         }
 
         /// <summary>
-        /// Keeps the file name provider; the writer is made from the first captured frame, which
-        /// gives its size and colour space.
+        /// Keeps the file name provider and makes the writer for the current video size and colour
+        /// space, which names the capture file; without a known size the first captured frame
+        /// makes it.
         /// </summary>
         public virtual bool PrepareToCapture(IFileNameProvider fnp)
         {
             if (!HasDevice())
                 return false;
             _fileNameProvider = fnp;
+            var size = GetVideoSize();
+            var chooser = _captureControl?.GetControls().OfType<OutputFormatChooser>().FirstOrDefault();
+            if (size.HasValue && chooser != null)
+                lock (_lock)
+                {
+                    _captureWriter?.Dispose();
+                    var planes = ColourSpaceValue == "MONO8" ? 1 : 3;
+                    _captureWriter = chooser.GetWriter();
+                    _captureWriter.Initialize(fnp, planes == 1 ? ColourSpaceId.Mono : ColourSpaceId.RGB, size.Value.Width, size.Value.Height, 1, 8, planes, DeviceName);
+                }
             return true;
         }
 
@@ -513,6 +525,7 @@ namespace RenreVia.Cameras.NewDirectShow
                 if (!_capturing)
                     return false;
                 _capturing = false;
+                _captureStop = DateTime.UtcNow;
                 writer = _captureWriter;
                 _captureWriter = null;
             }
@@ -537,7 +550,9 @@ namespace RenreVia.Cameras.NewDirectShow
         {
             lock (_lock)
             {
-                if (!_capturing)
+                // Past the frame limit frames are no longer written; the capture stops as the
+                // program stops it.
+                if (!_capturing || _capturedFrames >= (_frameCountLimit ?? int.MaxValue))
                     return;
                 var info = frame.Info;
                 if (_captureWriter == null)
@@ -551,8 +566,6 @@ namespace RenreVia.Cameras.NewDirectShow
                 _captureWriter.WriteFrame(FrameReference.Attach(copy));
                 _capturedFrames++;
             }
-            if (_frameCountLimit.HasValue && _capturedFrames >= _frameCountLimit.Value)
-                ThreadPool.QueueUserWorkItem(_ => StopCapture());
         }
 
         /// <summary>
@@ -636,10 +649,11 @@ namespace RenreVia.Cameras.NewDirectShow
                 status.Message = Resources.CaptureProvider_GetStatus__estimated_;
             status.DroppedFrames = dropped.NumDropped;
             status.AverageFrameSize = dropped.AverageFrameSize;
-            if (Capturing)
+            // After a capture the full status gives the frames and time of the capture that ended.
+            if (Capturing || (allStats && _captureStop > _captureStart))
             {
                 status.CapturedFrames = CapturedFrameCount;
-                status.Elapsed = DateTime.UtcNow - _captureStart;
+                status.Elapsed = (Capturing ? DateTime.UtcNow : _captureStop) - _captureStart;
             }
             return status;
         }

@@ -180,7 +180,7 @@ namespace RenreVia.Models
                     buffer.AppendFormat(Resources.RenreViaModel_GetStatus_, ds.TargetFrameRate.Value.ToString("F1"));
                 if (ds.AverageFrameSize != null && ds.Elapsed != null)
                     buffer.AppendFormat(Resources.RenreViaModel_GetStatus__0__MB_sec_,
-                                        ((ds.AverageFrameSize.Value * ds.CapturedFrames)/ds.Elapsed.Value.TotalSeconds).ToString
+                                        ((ds.AverageFrameSize.Value / 1048576.0 * ds.CapturedFrames)/ds.Elapsed.Value.TotalSeconds).ToString
                                             ("F2"));
                 if (ds.Message != null)
                     buffer.AppendFormat("{0} ", ds.Message);
@@ -447,6 +447,8 @@ namespace RenreVia.Models
                 CaptureSingleFrame();
                 if (CaptureConfig.CaptureSequenceCount <= 1)
                     CaptureConfig.Reset();
+                // As at the end of any capture, the main window then steps a sequence on or ends it.
+                _parent.SendCaptureEvent(this, CaptureEvents.CaptureStopped);
                 return;
             }
             // A limit of zero means no limit, whatever type was chosen.
@@ -694,7 +696,7 @@ namespace RenreVia.Models
         {
             //Retain a reference for writing the capturesettings
             var cfnp = CurrentFileNameProvider;
-            GetImpl().RunCapture();
+            GetImpl().RunCapture(CaptureConfig.CaptureLimitType == CaptureLimitType.FrameLimited ? CaptureConfig.CaptureLimitValue : (int?)null);
             CreateCaptureSettingsFileIfWanted(cfnp);
         }
 
@@ -764,7 +766,8 @@ namespace RenreVia.Models
             if (!System.IO.Path.IsPathRooted(folder))
                 return true;
             // Folders under Program Files are rejected even when they can be written to.
-            if (folder.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)))
+            var programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            if (programFiles.Length > 0 && folder.StartsWith(programFiles))
                 return true;
 
             //Test for write

@@ -155,9 +155,9 @@ namespace RenreVia.Models
 
         public bool PrepareToCapture(IFileNameProvider fileNameProvider) => Provider().PrepareToCapture(fileNameProvider);
 
-        public void RunCapture()
+        public void RunCapture(int? frameCountLimit)
         {
-            if (Provider().RunCapture(null))
+            if (Provider().RunCapture(frameCountLimit))
                 Send(CaptureEvents.CaptureStarted);
         }
 

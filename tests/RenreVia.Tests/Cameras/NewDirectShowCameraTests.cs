@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using RenreVia.Base;
@@ -164,6 +165,32 @@ namespace RenreVia.Tests.Cameras
                 Assert.Equal(new[] { 320, 240, 8, 6 }, CameraTestDisplay.CaptureSer(provider, 6));
             }
             finally { CameraTestDisplay.Close(provider); }
+        }
+
+        [Fact]
+        public void TheCaptureMenuNamesTheCaptureFileAndItsSettingsFileBeforeTheFirstFrame()
+        {
+            using (var model = Main.ApplicationTests.OpenModel(new Main.ApplicationTests.TestControlForm(), out _))
+            {
+                var camera = model.Cameras.First(c => c.CaptureProviderDescription == Description);
+                model.SelectedCamera = camera;
+                camera.Controls.ColourSpace.Value = "MONO8";
+                camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
+                camera.CaptureConfig = new UI.CaptureLimitConfiguration { CaptureLimitType = UI.CaptureLimitType.FrameLimited, CaptureLimitValue = 5 };
+                Assert.True(camera.PrepareToCapture());
+                camera.RunCapture(); // writes the capture settings file (on by default) beside the capture
+                var deadline = DateTime.UtcNow.AddSeconds(30);
+                while (camera.Capturing && DateTime.UtcNow < deadline)
+                {
+                    ((RenreVia.Models.ICamera)camera).GetProgressInfo();
+                    Thread.Sleep(20);
+                }
+                Assert.True(File.Exists(model.LastFileNameProvider.GetCaptureSettingsFileName()));
+                Assert.Equal(178 + 5 * (640 * 480 + 8), new FileInfo(model.GetLastCaptureFilename()).Length); // exactly the 5 frames
+                var rate = System.Text.RegularExpressions.Regex.Match(camera.CaptureStatus.StatusText, @"([\d.]+) MB/sec").Groups[1].Value;
+                Assert.InRange(double.Parse(rate, System.Globalization.CultureInfo.InvariantCulture), 0.01, 1000); // frame sizes are counted in bytes
+                model.SelectedCamera = null;
+            }
         }
     }
 }

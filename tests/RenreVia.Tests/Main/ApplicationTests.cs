@@ -46,7 +46,7 @@ namespace RenreVia.Tests.Main
             public Size Size { get; set; } = new Size(640, 480);
         }
 
-        private class TestControlForm : IControlForm
+        internal class TestControlForm : IControlForm
         {
             public int Width { get; set; }
             public double AutoHidePortion { get; set; }
@@ -60,6 +60,20 @@ namespace RenreVia.Tests.Main
             public CaptureControl Control;
             public void InitControls(CaptureControl captureControl, string deviceName) { Shown = deviceName; Control = captureControl; }
             public void ClearControls() => Shown = null;
+        }
+
+        /// <summary>
+        /// The model as the main window builds it, with the real preview panel and a new capture
+        /// folder, so that the Capture menu's own PrepareToCapture() (with its folder check) names
+        /// the files.
+        /// </summary>
+        internal static RenreVia.Models.Application OpenModel(TestControlForm controlForm, out string captureFolder)
+        {
+            var model = new RenreVia.Models.Application(new TestWindow());
+            model.Initialize(new PreviewPanel(model, new ViewModels.ToolbarComboViewModel(() => true)), controlForm, false);
+            captureFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"))).FullName;
+            model.CaptureFolder = captureFolder;
+            return model;
         }
 
         [Fact]
@@ -110,11 +124,10 @@ namespace RenreVia.Tests.Main
         [Fact]
         public void FrameLimitedCaptureAtALimitedRateWritesASerFileAndCountsPausedFramesAsDropped()
         {
-            var path = Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"), "capture.ser");
+            string path;
             var events = new List<CaptureEvents>();
-            using (var model = new RenreVia.Models.Application(new TestWindow()))
+            using (var model = OpenModel(new TestControlForm(), out _))
             {
-                model.Initialize(new TestPreview(), new TestControlForm(), false);
                 model.OnCaptureEvent += (s, e) => { lock (events) events.Add(e.CaptureEvent); };
                 var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
                 model.SelectedCamera = camera;
@@ -124,7 +137,7 @@ namespace RenreVia.Tests.Main
                 camera.Controls.First(c => c.RawControl is FrameRateLimitControl).Value = "2 fps";
 
                 camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = 6 };
-                Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(path)));
+                Assert.True(camera.PrepareToCapture());
                 camera.RunCapture();
                 camera.Paused = true; // frames made while paused are dropped, and counted
                 var pausedAt = camera.GetStatus(false);
@@ -147,6 +160,9 @@ namespace RenreVia.Tests.Main
                 Assert.True(DateTime.UtcNow - resumed > TimeSpan.FromSeconds(1.9), $"{DateTime.UtcNow - resumed}");
                 var flow = new[] { CaptureEvents.CaptureStarted, CaptureEvents.CapturePaused, CaptureEvents.CaptureResumed, CaptureEvents.CaptureStopped };
                 Assert.Equal(flow, events.Where(flow.Contains).ToArray());
+                Assert.Equal(6, camera.CaptureStatus.CapturedFrames); // the status after the capture gives its frames
+                Assert.StartsWith("Captured : 6 frames", camera.CaptureStatus.StatusText);
+                path = model.GetLastCaptureFilename();
                 model.SelectedCamera = null;
                 Assert.False(camera.IsOpen);
             }
@@ -158,7 +174,7 @@ namespace RenreVia.Tests.Main
                 long width = r.ReadInt32(), height = r.ReadInt32();
                 Assert.Equal(8, r.ReadInt32());
                 var frames = r.ReadInt32();
-                Assert.InRange(frames, 6, 7);
+                Assert.Equal(6, frames);
                 Assert.Equal(178 + frames * width * height + frames * 8L, r.BaseStream.Length);
             }
         }
@@ -166,17 +182,15 @@ namespace RenreVia.Tests.Main
         [Fact]
         public void TimeLimitedCaptureSnapshotCancelAndDeleteLastCaptureWriteAndRemoveTheirFiles()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"));
-            string timed = Path.Combine(dir, "timed.ser"), snap = Path.Combine(dir, "snap." + RenreVia.Properties.Settings.Default.PreferredStillFileFormat.Trim('.')), cancelled = Path.Combine(dir, "cancelled.ser");
             var events = new List<CaptureEvents>();
             Func<string, string> settingsFile = f => new ExactFileNameProvider(f).GetCaptureSettingsFileName();
             var wasOn = RenreVia.Properties.Settings.Default.CreateCameraSettingsFile;
             RenreVia.Properties.Settings.Default.CreateCameraSettingsFile = true;
             try
             {
-                using (var model = new RenreVia.Models.Application(new TestWindow()))
+                using (var model = OpenModel(new TestControlForm(), out var dir))
                 {
-                    model.Initialize(new TestPreview(), new TestControlForm(), false);
+                    var snap = Path.Combine(dir, "snap." + RenreVia.Properties.Settings.Default.PreferredStillFileFormat.Trim('.'));
                     model.OnCaptureEvent += (s, e) => { lock (events) events.Add(e.CaptureEvent); };
                     var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
                     model.SelectedCamera = camera;
@@ -185,7 +199,7 @@ namespace RenreVia.Tests.Main
                     camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
 
                     camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.TimeLimited, CaptureLimitValue = 1 };
-                    Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(timed)));
+                    Assert.True(camera.PrepareToCapture());
                     var started = DateTime.UtcNow;
                     camera.RunCapture();
                     while (camera.Capturing && DateTime.UtcNow < started.AddSeconds(20))
@@ -195,22 +209,23 @@ namespace RenreVia.Tests.Main
                     }
                     Assert.False(camera.Capturing);
                     Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 1, 10);
-                    Assert.True(File.Exists(timed) && File.Exists(settingsFile(timed)), "capture and its settings file");
+                    string timed = model.GetLastCaptureFilename(), timedSettings = model.LastFileNameProvider.GetCaptureSettingsFileName();
+                    Assert.True(File.Exists(timed) && File.Exists(timedSettings), "capture and its settings file");
                     Assert.True(model.CanDeleteLastOutput);
                     model.DeleteLastOutput(); // Delete last capture removes both
-                    Assert.False(File.Exists(timed) || File.Exists(settingsFile(timed)));
+                    Assert.False(File.Exists(timed) || File.Exists(timedSettings));
                     Assert.False(model.CanDeleteLastOutput);
 
                     Assert.True(camera.CaptureSingleFrameTo(snap));
                     Assert.True(new FileInfo(snap).Length > 0 && File.Exists(settingsFile(snap))); // a still of the preferred format
 
                     camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = 100000 };
-                    Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(cancelled)));
+                    Assert.True(camera.PrepareToCapture());
                     camera.RunCapture();
                     System.Threading.Thread.Sleep(500);
                     camera.CancelCapture(); // a cancelled capture leaves no files
                     Assert.False(camera.Capturing);
-                    Assert.False(File.Exists(cancelled) || File.Exists(settingsFile(cancelled)));
+                    Assert.Equal(new[] { snap, settingsFile(snap) }.OrderBy(f => f), Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f));
                     var flow = new[] { CaptureEvents.CaptureStarted, CaptureEvents.CaptureStopped, CaptureEvents.Snapshot, CaptureEvents.SnapshotFinished, CaptureEvents.CaptureStarted, CaptureEvents.CaptureCancelled };
                     Assert.Equal(flow, events.Where(flow.Contains).ToArray());
                     model.SelectedCamera = null;
@@ -222,16 +237,17 @@ namespace RenreVia.Tests.Main
             }
         }
 
-        [Fact]
-        public void ACaptureSequenceWritesAFilePerStepAndReportsCompletionOnlyAfterTheLast()
+        [Theory]
+        [InlineData(CaptureLimitType.FrameLimited, 3)]
+        [InlineData(CaptureLimitType.SingleFrame, 1)] // each step a snapshot
+        public void ACaptureSequenceWritesAFilePerStepAndReportsCompletionOnlyAfterTheLast(CaptureLimitType limitType, int frames)
         {
-            var dir = Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"));
             var notices = new List<string>();
-            var files = new List<string>();
-            using (var model = new RenreVia.Models.Application(new TestWindow()))
+            var stops = 0;
+            using (var model = OpenModel(new TestControlForm(), out var dir))
             {
-                model.Initialize(new TestPreview(), new TestControlForm(), false);
                 model.Notification += (s, e) => { lock (notices) notices.Add(e.Message.MessageText); };
+                model.OnCaptureEvent += (s, e) => { if (e.CaptureEvent == CaptureEvents.CaptureStopped) System.Threading.Interlocked.Increment(ref stops); };
                 var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
                 model.SelectedCamera = camera;
                 camera.Controls.Exposure.ExposureMs = 10;
@@ -239,29 +255,33 @@ namespace RenreVia.Tests.Main
                 camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
                 camera.Controls.First(c => c.RawControl is FrameRateLimitControl).Value = "Maximum";
 
-                camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = 3, CaptureSequenceCount = 3 };
+                camera.CaptureConfig = new CaptureLimitConfiguration { CaptureLimitType = limitType, CaptureLimitValue = frames, CaptureSequenceCount = 3 };
                 var completedBefore = new List<int>();
+                var steps = 0;
                 do
                 {
-                    if (files.Count > 0)
+                    if (steps++ > 0)
+                    {
+                        System.Threading.Thread.Sleep(1100); // the sequence interval: capture names go by the second
                         camera.CaptureConfig.CaptureSequenceCount--; // as the main window's sequence step does
-                    files.Add(Path.Combine(dir, $"step{files.Count}.ser"));
-                    Assert.True(camera.PrepareToCapture(new ExactFileNameProvider(files.Last())));
+                    }
+                    Assert.True(camera.PrepareToCapture());
                     camera.RunCapture();
                     var deadline = DateTime.UtcNow.AddSeconds(30);
-                    while (camera.Capturing && DateTime.UtcNow < deadline)
+                    while (stops < steps && DateTime.UtcNow < deadline)
                     {
                         ((ICamera)camera).GetProgressInfo(); // stops each step at its frame limit
                         System.Threading.Thread.Sleep(20);
                     }
-                    Assert.False(camera.Capturing);
+                    Assert.Equal(steps, stops); // the main window steps the sequence on when the capture stops
                     lock (notices)
                         completedBefore.Add(notices.Count(n => n.StartsWith("Capture complete.")));
-                } while (((ICamera)camera).MoreInSequence() && files.Count < 10);
+                } while (((ICamera)camera).MoreInSequence() && steps < 10);
 
-                Assert.Equal(3, files.Count);
-                Assert.True(files.All(File.Exists));
-                Assert.Equal(new[] { 0, 0, 1 }, completedBefore);
+                Assert.Equal(3, steps);
+                Assert.Equal(3, Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Count(f => !f.Contains("CameraSettings")));
+                if (limitType == CaptureLimitType.FrameLimited)
+                    Assert.Equal(new[] { 0, 0, 1 }, completedBefore);
                 Assert.Equal(CaptureLimitType.Unlimited, camera.CaptureConfig.CaptureLimitType); // the next manual capture is unlimited
                 model.SelectedCamera = null;
             }
