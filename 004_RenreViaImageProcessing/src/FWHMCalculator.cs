@@ -54,12 +54,13 @@ namespace RenreVia.ImageProcessing
                 for (int y = 0; y < _ymax; y++)
                 {
                     double distance = Distance(centreOfMass, new PointF(x, y));
-                    numerator = numerator + _values[x, y] * distance;
+                    numerator = numerator + _values[x, y] * distance * distance;
                     denominator = denominator + _values[x, y];
                 }
             }
 
-            double rms = Math.Sqrt((numerator / (denominator - 1)));
+            // The RMS radius of a round star spans two axes, so sigma is that radius over √2.
+            double rms = Math.Sqrt((numerator / (denominator - 1)) / 2);
             // 2√(2 ln 2) ≈ 2.3548 converts a Gaussian sigma to full width at half maximum.
             return new FocusResult { Score = rms * 2 * Math.Sqrt(2 * Math.Log(2)) };
         }

@@ -1,11 +1,12 @@
 /* Stand-in for inpout32.dll (the InpOut32 port I/O driver that RenreVia.LXControl.Parallel calls to
  * drive the parallel port's data lines). No hardware is touched: each port address has a latch byte
  * that Out32 sets and Inp32 reads back, the "driver" always reports open, and every write is
- * recorded (port, value) so a test can read back the bit sequence through InpOutStubWriteCount and
+ * recorded (port, value, time) so a test can read back the bit sequence through InpOutStubWriteCount and
  * InpOutStubWrite. Built into bin/ as libinpout32.so; RenreVia.LXControl.Parallel.dll.config maps
  * inpout32.dll to it for Mono. */
 
 #include <stdint.h>
+#include <time.h>
 
 #define PORTS 65536
 #define MAX_WRITES 4096
@@ -13,6 +14,7 @@
 static uint16_t latch[PORTS];
 static int32_t written_port[MAX_WRITES];
 static uint32_t written_value[MAX_WRITES];
+static double written_seconds[MAX_WRITES];
 static int write_count;
 
 static void record(int32_t port, uint32_t value)
@@ -21,6 +23,9 @@ static void record(int32_t port, uint32_t value)
     {
         written_port[write_count] = port;
         written_value[write_count] = value;
+        struct timespec now;
+        clock_gettime(CLOCK_MONOTONIC, &now);
+        written_seconds[write_count] = now.tv_sec + now.tv_nsec / 1e9;
     }
     write_count++;
 }
@@ -51,7 +56,8 @@ void DlPortWritePortUlong(int port, unsigned int data)
 
 unsigned int DlPortReadPortUlong(int port) { return latch[(uint16_t)port]; }
 
-/* Test seam: the number of writes so far, and the value of write i (-1 when out of range). */
+/* Test seam: the number of writes so far, and the value, port and time (monotonic seconds) of
+ * write i (-1 when out of range). */
 int InpOutStubWriteCount(void) { return write_count; }
 
 int InpOutStubWrite(int i)
@@ -62,4 +68,9 @@ int InpOutStubWrite(int i)
 int InpOutStubWritePort(int i)
 {
     return i >= 0 && i < write_count && i < MAX_WRITES ? written_port[i] : -1;
+}
+
+double InpOutStubWriteSeconds(int i)
+{
+    return i >= 0 && i < write_count && i < MAX_WRITES ? written_seconds[i] : -1;
 }

@@ -17,12 +17,11 @@ namespace RenreVia.Tests.ImageProcessing
         }
 
         [Fact]
-        public void WiderStarScoresHigherAndSaturatedOrLargeAreasAreRefused()
+        public void AGaussianStarScoresItsFullWidthAtHalfMaximumAndSaturatedOrLargeAreasAreRefused()
         {
-            var sharp = new FWHMCalculator(Star(41, 1.5, 150)).CalculateFWHM(255);
-            var soft = new FWHMCalculator(Star(41, 4.0, 150)).CalculateFWHM(255);
-            Assert.True(sharp.Score.HasValue && soft.Score.HasValue);
-            Assert.True(soft.Score > sharp.Score);
+            // FWHM = 2√(2 ln 2) sigma
+            Assert.Equal(2.3548 * 1.5, new FWHMCalculator(Star(41, 1.5, 150)).CalculateFWHM(255).Score.Value, 1);
+            Assert.Equal(2.3548 * 4.0, new FWHMCalculator(Star(41, 4.0, 150)).CalculateFWHM(255).Score.Value, 1);
 
             var saturated = new FWHMCalculator(Star(41, 2.0, 250)).CalculateFWHM(255);
             Assert.Null(saturated.Score);

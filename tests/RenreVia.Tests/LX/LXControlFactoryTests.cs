@@ -11,8 +11,7 @@ namespace RenreVia.Tests.LX
         {
             var types = LXControlFactory.GetAvailableControls().Select(c => c.TypeID).ToList();
 
-            Assert.Contains("ParallelLXControl", types);
-            Assert.Contains("SerialLXControl", types);
+            Assert.Equal(new[] { "ParallelLXControl", "SerialLXControl" }, types.OrderBy(t => t)); // the program's controls only
         }
     }
 }

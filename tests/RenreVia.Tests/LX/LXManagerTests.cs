@@ -18,18 +18,19 @@ namespace RenreVia.Tests.LX
     /// capture transform, which times each exposure on the LX control and keeps only the frame
     /// read out after it.
     /// </summary>
+    [Collection("Registry")] // the parallel port's writes are read back
     public class LXManagerTests
     {
         [Fact]
         public void LongExposureIsTimedOnTheLXControlAndOnlyReadOutFramesAreSaved()
         {
-            var savedType = Settings.Default.LXControlType;
+            string savedType = Settings.Default.LXControlType, savedConfig = Settings.Default.LXControlConfig;
             var folder = Path.Combine(Path.GetTempPath(), "rv-lx-" + Guid.NewGuid().ToString("N"));
             var pixels = new byte[8 * 6 * 3];
             var handle = GCHandle.Alloc(pixels, GCHandleType.Pinned);
             try
             {
-                Settings.Default.LXControlType = RecordingLXControl.Id;
+                RecordingLXControl.Select();
                 var cap = new SPCLXCapture();
                 using (var manager = new LXManager(cap, null))
                 {
@@ -39,7 +40,7 @@ namespace RenreVia.Tests.LX
 
                     var fnp = new TemplatedFilenameProvider(folder, new TemplateSet { SequenceTemplate = "lx_{Index:3}" }, new FilenameParameters());
                     fnp.Initialize(FileNameProviderModes.Sequence, ".png");
-                    while (RecordingLXControl.Calls.TryDequeue(out _)) { }
+                    RecordingLXControl.Clear(idle: true);
                     Assert.True(manager.StartCapturing(fnp, new Size(8, 6)));
 
                     // 10 frames a second, the fastest the LX capture allows, for 1 s.
@@ -56,7 +57,7 @@ namespace RenreVia.Tests.LX
                     }
                     manager.StopCapturing();
 
-                    var calls = RecordingLXControl.Calls.ToList();
+                    var calls = RecordingLXControl.Calls();
                     var starts = calls.Where(c => c.Call == "Start").Select(c => c.Seconds).ToList();
                     var stops = calls.Where(c => c.Call == "Stop").Select(c => c.Seconds).ToList();
                     Assert.Equal(2, starts.Count);
@@ -74,6 +75,7 @@ namespace RenreVia.Tests.LX
             {
                 handle.Free();
                 Settings.Default.LXControlType = savedType;
+                Settings.Default.LXControlConfig = savedConfig;
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
             }

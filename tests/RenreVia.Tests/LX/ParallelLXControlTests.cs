@@ -7,6 +7,7 @@ using Xunit;
 
 namespace RenreVia.Tests.LX
 {
+    [Collection("Registry")] // the LX tests read the port's writes back too
     public class ParallelLXControlTests
     {
         // The inpout32 stand-in (stubs/native/inpout32) records every port write.

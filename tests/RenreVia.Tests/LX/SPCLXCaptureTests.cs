@@ -23,7 +23,7 @@ namespace RenreVia.Tests.LX
         [Fact]
         public void LXModeWebcamKeepsTheFrameReadOutAfterEachExposure()
         {
-            var savedType = Settings.Default.LXControlType;
+            string savedType = Settings.Default.LXControlType, savedConfig = Settings.Default.LXControlConfig;
             var folder = Path.Combine(Path.GetTempPath(), "rv-lxcam-" + Guid.NewGuid().ToString("N"));
             CaptureProvider.SetLXEnabled("Simulated Webcam", true);
             ICaptureProvider provider = null;
@@ -32,7 +32,7 @@ namespace RenreVia.Tests.LX
                 var enumerator = new InterfaceFactory<IDeviceEnumerator, DeviceEnumeratorClassAttribute>().Execute()
                     .Single(e => e.ProviderDescription == "LX Modified DirectShow Cameras");
                 var dtd = enumerator.GetDevices().Single();
-                Settings.Default.LXControlType = RecordingLXControl.Id;
+                RecordingLXControl.Select();
                 var display = new Cameras.CameraTestDisplay();
                 provider = enumerator.CreateCaptureProvider();
                 provider.Initialize(display);
@@ -43,13 +43,13 @@ namespace RenreVia.Tests.LX
                 Assert.Equal(320, display.Next().Width);
 
                 var fnp = new TemplatedFilenameProvider(folder, new TemplateSet { SequenceTemplate = "lx_{Index:3}" }, new FilenameParameters());
-                while (RecordingLXControl.Calls.TryDequeue(out _)) { }
+                RecordingLXControl.Clear();
                 Assert.True(provider.PrepareToCapture(fnp));
                 Assert.True(provider.RunCapture(null));
                 Thread.Sleep(1300);
                 provider.StopCapture();
 
-                Assert.Contains(RecordingLXControl.Calls, c => c.Call == "Stop");
+                Assert.Contains(RecordingLXControl.Calls(), c => c.Call == "Stop");
                 var saved = Directory.GetFiles(folder, "*.png", SearchOption.AllDirectories).Length;
                 Assert.InRange(saved, 1, 2); // 30 frames a second arrive; one per 0.5 s exposure is kept
             }
@@ -61,6 +61,7 @@ namespace RenreVia.Tests.LX
                     provider.CloseDevice();
                 }
                 Settings.Default.LXControlType = savedType;
+                Settings.Default.LXControlConfig = savedConfig;
                 CaptureProvider.SetLXEnabled("Simulated Webcam", false);
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
