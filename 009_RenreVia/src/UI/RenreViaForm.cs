@@ -180,6 +180,7 @@ namespace RenreVia.UI
             liveStackToolStripMenuItem.Tag = _viewModel.LiveStackButton;
             polarAlignToolStripMenuItem.Tag = _viewModel.PolarAlignButton;
             captureDarkToolStripMenuItem.Tag = _viewModel.CaptureDarkButton;
+            _viewModel.AskDarkFrameCount = AskDarkFrameCount;
             toolStripComboPreviewFilter.Tag = _viewModel.TransformsDropDown;
             _viewModel.TransformsDropDown.ItemsCollectionChanged += ToolbarItemCollectionChanged;
             stopCaptureToolStripMenuItem.Tag = _viewModel.StopCaptureButton;
@@ -323,6 +324,23 @@ namespace RenreVia.UI
             ShowNotification(new Base.NotificationMessage(
                 $"Quick Capture started for {value} {unit}. Use the Quick Capture drop down to choose from different quick capture options.",
                 Base.NotificationStatus.Information, true,30));
+        }
+
+        /// <summary>
+        /// Capture > Capture Dark asks through the message box and then the capture-length dialog;
+        /// only a frame-limited choice gives a number of frames.
+        /// </summary>
+        private int? AskDarkFrameCount()
+        {
+            if (Model.ShowMessageBox("Cover the telescope so that no light reaches the camera, then choose how many dark frames to take.",
+                    null, MessageBoxButtons.OKCancel, MessageBoxIcon.Information) != DialogResult.OK)
+                return null;
+            using (var scf = new StartCaptureForm(Camera as Models.Camera))
+            {
+                if (scf.ShowDialog(this) != DialogResult.OK || scf.Configuration.CaptureLimitType != CaptureLimitType.FrameLimited)
+                    return null;
+                return scf.Configuration.CaptureLimitValue;
+            }
         }
 
         private void LogFormOnFormClosing(object sender, FormClosingEventArgs formClosingEventArgs)

@@ -1,10 +1,16 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Windows;
+using RenreVia.Base;
+using RenreVia.Base.FileWriters;
 using RenreVia.Base.Interfaces;
+using RenreVia.Base.PropertyControls;
 using RenreVia.FrameTransforms;
 using RenreVia.FrameTransforms.LiveStacking;
 using RenreVia.FrameTransforms.PolarAlignment;
 using RenreVia.Models;
+using RenreVia.UI;
 using Application = RenreVia.Models.Application;
 
 namespace RenreVia.ViewModels
@@ -52,8 +58,7 @@ namespace RenreVia.ViewModels
             SnapshotButton = new ToolbarButtonViewModel(() => Previewing && !Capturing && _app.SelectedCamera.CanStillCapture);
             SelectionAreaButton = new ToolbarButtonViewModel(() => Previewing,
                 b => _app.Transforms.AreaSelection = b.Checked);
-            // The dark-capture flow (capture, then UI.DarkFrameCreator) is not in the tree yet.
-            CaptureDarkButton = new ToolbarButtonViewModel(() => false);
+            CaptureDarkButton = new ToolbarButtonViewModel(() => _app.IsCameraSelected && !Capturing, b => CaptureDark());
 
             HistogramButton = TransformButton(HistogramTransformControl.TransformName);
             LiveStackButton = TransformButton(LiveStackTransform.TransformName);
@@ -108,9 +113,64 @@ namespace RenreVia.ViewModels
         public ToolbarComboViewModel PresetTargets { get; }
         public ToolbarComboViewModel Zooms { get; }
 
+        /// <summary>
+        /// Set by the main window: asks the user to cover the telescope and how many dark frames to
+        /// take (its message and capture-length dialogs); null when cancelled.
+        /// </summary>
+        public Func<int?> AskDarkFrameCount { get; set; }
+
         private bool Previewing => _app.IsCameraSelected && _app.SelectedCamera.IsPreviewing;
 
         private bool Capturing => _app.IsCameraSelected && _app.SelectedCamera.Capturing;
+
+        /// <summary>
+        /// Capture > Capture Dark: captures the asked number of frames with the camera's settings as
+        /// files that FrameLoader reads (the output format is put back afterwards), then stacks them
+        /// into a master dark in the dark library (UI.DarkFrameCreator) and says where it went.
+        /// </summary>
+        private void CaptureDark()
+        {
+            var camera = _app.SelectedCamera;
+            var frames = AskDarkFrameCount?.Invoke();
+            if (camera == null || frames == null)
+                return;
+            var format = camera.Controls.OutputFormat;
+            var oldFormat = format.Value;
+            format.Value = OutputFormatChooser.GetAvailableOutputFormats().Where(x => x.CanReadExtension(x.Extension))
+                .Select(x => x.Description).First(x => format.AvailableValues.Contains(x));
+            var fileNameProvider = Camera.CreateFileNameProvider(_app.CaptureFolder, _app.TargetName);
+            camera.CaptureConfig = new CaptureLimitConfiguration
+            {
+                CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = frames.Value, SuppressCompletionNotification = true
+            };
+            if (!camera.PrepareToCapture(fileNameProvider))
+            {
+                format.Value = oldFormat;
+                return;
+            }
+            EventHandler<CaptureEventArgs> onStopped = null;
+            onStopped = (s, e) =>
+            {
+                if (e.CaptureEvent != CaptureEvents.CaptureStopped && e.CaptureEvent != CaptureEvents.CaptureCancelled)
+                    return;
+                _app.OnCaptureEvent -= onStopped;
+                format.Value = oldFormat;
+                if (e.CaptureEvent == CaptureEvents.CaptureCancelled)
+                    return;
+                // The capture's frames are the newest files of its folder.
+                var files = new FileInfo(fileNameProvider.GetLastOutputFilename()).Directory
+                    .GetFiles("*." + fileNameProvider.Extension).OrderByDescending(x => x.LastWriteTimeUtc);
+                var gain = camera.Controls.Gain;
+                var creator = new DarkFrameCreator(files, _app);
+                creator.ProcessDarkFrames(frames.Value, camera.Controls.Exposure?.ExposureMs,
+                    gain == null || gain.Type == ControlType.MultipleChoice ? null : (double?)gain.Value,
+                    (double?)camera.GetControl(CommonPropertyIDs.Temperature)?.Value, camera.DeviceName,
+                    (string)camera.Controls.ColourSpace?.Value?.ToString(), (string)camera.Controls.Resolution?.Value?.ToString(), false);
+                _app.ShowNotification(new NotificationMessage($"Dark frame saved to {creator.DarkFrame}"));
+            };
+            _app.OnCaptureEvent += onStopped;
+            camera.RunCapture();
+        }
 
         private TransformToolbarButtonViewModel TransformButton(string name)
         {
