@@ -166,7 +166,10 @@ namespace RenreVia.ViewModels
                     gain == null || gain.Type == ControlType.MultipleChoice ? null : (double?)gain.Value,
                     (double?)camera.GetControl(CommonPropertyIDs.Temperature)?.Value, camera.DeviceName,
                     (string)camera.Controls.ColourSpace?.Value?.ToString(), (string)camera.Controls.Resolution?.Value?.ToString(), false);
-                _app.ShowNotification(new NotificationMessage($"Dark frame saved to {creator.DarkFrame}"));
+                // DarkFrame holds the planned name even when no frame could be read and nothing was saved.
+                _app.ShowNotification(File.Exists(creator.DarkFrame)
+                    ? new NotificationMessage($"Dark frame saved to {creator.DarkFrame}")
+                    : new NotificationMessage("No dark frame was saved: the captured frames could not be read.", NotificationStatus.Error));
             };
             _app.OnCaptureEvent += onStopped;
             camera.RunCapture();
