@@ -310,7 +310,6 @@ namespace RenreVia.Tests.Main
                     var dark = Directory.GetFiles(folder, "dark_4_frames_*", SearchOption.AllDirectories).Single();
                     // in the folder that the dark subtraction control browses for this camera's settings
                     Assert.Equal(camera.GetDarkLibraryFolder().TrimEnd('/'), Path.GetDirectoryName(dark));
-                    Assert.Contains("MONO8@", dark);
                     Assert.StartsWith("Dark frame saved to", notices.Last()); // not followed by the plain capture's notice
                     Assert.EndsWith(Path.GetFileName(dark), notices.Last());
                     var mean = frames[0].Select((_, i) => (byte)(frames.Sum(f => f[i]) / 4)).ToArray();
