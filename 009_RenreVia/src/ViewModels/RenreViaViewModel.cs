@@ -138,16 +138,16 @@ namespace RenreVia.ViewModels
             var oldFormat = format.Value;
             format.Value = OutputFormatChooser.GetAvailableOutputFormats().Where(x => x.CanReadExtension(x.Extension))
                 .Select(x => x.Description).First(x => format.AvailableValues.Contains(x));
-            var fileNameProvider = Camera.CreateFileNameProvider(_app.CaptureFolder, _app.TargetName);
             camera.CaptureConfig = new CaptureLimitConfiguration
             {
                 CaptureLimitType = CaptureLimitType.FrameLimited, CaptureLimitValue = frames.Value, SuppressCompletionNotification = true
             };
-            if (!camera.PrepareToCapture(fileNameProvider))
+            if (!camera.PrepareToCapture())
             {
                 format.Value = oldFormat;
                 return;
             }
+            var fileNameProvider = camera.CurrentFileNameProvider;
             EventHandler<CaptureEventArgs> onStopped = null;
             onStopped = (s, e) =>
             {
@@ -165,7 +165,7 @@ namespace RenreVia.ViewModels
                 creator.ProcessDarkFrames(frames.Value, camera.Controls.Exposure?.ExposureMs,
                     gain == null || gain.Type == ControlType.MultipleChoice ? null : (double?)gain.Value,
                     (double?)camera.GetControl(CommonPropertyIDs.Temperature)?.Value, camera.DeviceName,
-                    (string)camera.Controls.ColourSpace?.Value?.ToString(), (string)camera.Controls.Resolution?.Value?.ToString(), false);
+                    camera.Controls.ColourSpace?.Value?.ToString(), camera.Controls.Resolution?.Value?.ToString(), false);
                 // DarkFrame holds the planned name even when no frame could be read and nothing was saved.
                 _app.ShowNotification(File.Exists(creator.DarkFrame)
                     ? new NotificationMessage($"Dark frame saved to {creator.DarkFrame}")

@@ -18,6 +18,7 @@ namespace RenreVia.Tests.Cameras
     /// previews it through the sample grabber in the chosen format, with its exposure and gain,
     /// frame rate, dropped frame count, property pages and capture to a file.
     /// </summary>
+    [Collection("FakeCameras")] // its capture menu test sets the program's capture folder, as ApplicationTests do
     public class NewDirectShowCameraTests
     {
         private const string Description = "DirectShow Cameras (New Code)";

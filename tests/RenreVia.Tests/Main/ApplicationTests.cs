@@ -290,59 +290,44 @@ namespace RenreVia.Tests.Main
         [Fact]
         public void CaptureDarkStacksTheAskedFramesIntoADarkInTheDarkLibrary()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
             var notices = new List<string>();
-            var settings = RenreVia.Properties.Settings.Default;
-            var oldFolder = settings.CaptureFolder;
-            try
+            using (var model = OpenModel(new TestControlForm(), out var folder))
             {
-                using (var model = new RenreVia.Models.Application(new TestWindow()))
+                model.Notification += (s, e) => { lock (notices) notices.Add(e.Message.MessageText); };
+                var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
+                model.SelectedCamera = camera;
+                camera.Controls.Exposure.ExposureMs = 10;
+                camera.Controls.ColourSpace.Value = "MONO8";
+                camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
+                var noise = camera.Controls.First(c => c.DisplayName == "Random Noise");
+                noise.Value = 20; // so that the frames differ
+                // Capture > Capture Dark as the main window joins it, its dialogs answering 4 frames
+                var viewModel = new RenreVia.ViewModels.RenreViaViewModel(model) { AskDarkFrameCount = () => 4 };
+                Assert.True(viewModel.CaptureDarkButton.Enabled);
+                viewModel.CaptureDarkButton.Action();
+                Assert.False(viewModel.CaptureDarkButton.Enabled);
+                var deadline = DateTime.UtcNow.AddSeconds(30);
+                while (camera.Capturing && DateTime.UtcNow < deadline)
                 {
-                    model.Initialize(new TestPreview(), new TestControlForm(), false);
-                    model.Notification += (s, e) => { lock (notices) notices.Add(e.Message.MessageText); };
-                    var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
-                    model.SelectedCamera = camera;
-                    model.CaptureFolder = folder; // as the settings window does, once the plug-ins have (re)loaded the settings
-                    camera.Controls.Exposure.ExposureMs = 10;
-                    camera.Controls.ColourSpace.Value = "MONO8";
-                    camera.Controls.OutputFormat.Value = camera.Controls.OutputFormat.AvailableValues.First(v => v.ToUpperInvariant().Contains("SER"));
-                    camera.Controls.First(c => c.RawControl is FrameRateLimitControl).Value = "4 fps"; // frames 250 ms apart: the polls below stop the capture at 4
-                    var noise = camera.Controls.First(c => c.DisplayName == "Random Noise");
-                    noise.Value = 20; // so that the frames differ
-                    // Capture > Capture Dark as the main window joins it, its dialogs answering 4 frames
-                    var viewModel = new RenreVia.ViewModels.RenreViaViewModel(model) { AskDarkFrameCount = () => 4 };
-                    Assert.True(viewModel.CaptureDarkButton.Enabled);
-                    viewModel.CaptureDarkButton.Action();
-                    Assert.False(viewModel.CaptureDarkButton.Enabled);
-                    var deadline = DateTime.UtcNow.AddSeconds(30);
-                    while (camera.Capturing && DateTime.UtcNow < deadline)
-                    {
-                        ((ICamera)camera).GetProgressInfo(); // the main window's timer stops the capture at the limit
-                        System.Threading.Thread.Sleep(20);
-                    }
-                    Assert.False(camera.Capturing);
-                    Assert.Contains("SER", ((string)camera.Controls.OutputFormat.Value).ToUpperInvariant()); // put back
-
-                    var frames = new FileInfo(model.LastFileNameProvider.GetLastOutputFilename()).Directory.GetFiles("*.png")
-                        .Select(f => FrameLoader.Load(f.FullName).ToBytes()).ToList();
-                    Assert.Equal(4, frames.Count);
-                    var dark = Directory.GetFiles(folder, "dark_4_frames_*", SearchOption.AllDirectories).Single();
-                    // in the folder that the dark subtraction control browses for this camera's settings
-                    Assert.Equal(camera.GetDarkLibraryFolder().TrimEnd('/'), Path.GetDirectoryName(dark));
-                    Assert.StartsWith("Dark frame saved to", notices.Last()); // not followed by the plain capture's notice
-                    Assert.EndsWith(Path.GetFileName(dark), notices.Last());
-                    var mean = frames[0].Select((_, i) => (byte)(frames.Sum(f => f[i]) / 4)).ToArray();
-                    Assert.Equal(mean, FrameLoader.Load(dark).ToBytes());
-                    Assert.NotEqual(frames[0], mean);
-                    noise.Value = 0;
-                    model.SelectedCamera = null;
+                    ((ICamera)camera).GetProgressInfo(); // the main window's timer stops the capture at the limit
+                    System.Threading.Thread.Sleep(20);
                 }
-            }
-            finally
-            {
-                settings.CaptureFolder = oldFolder;
-                settings.Save();
+                Assert.False(camera.Capturing);
+                Assert.Contains("SER", ((string)camera.Controls.OutputFormat.Value).ToUpperInvariant()); // put back
+
+                var frames = new FileInfo(model.LastFileNameProvider.GetLastOutputFilename()).Directory.GetFiles("*.png")
+                    .Select(f => FrameLoader.Load(f.FullName).ToBytes()).ToList();
+                Assert.Equal(4, frames.Count);
+                var dark = Directory.GetFiles(folder, "dark_4_frames_*", SearchOption.AllDirectories).Single();
+                // in the folder that the dark subtraction control browses for this camera's settings
+                Assert.Equal(camera.GetDarkLibraryFolder().TrimEnd('/'), Path.GetDirectoryName(dark));
+                Assert.StartsWith("Dark frame saved to", notices.Last()); // not followed by the plain capture's notice
+                Assert.EndsWith(Path.GetFileName(dark), notices.Last());
+                var mean = frames[0].Select((_, i) => (byte)(frames.Sum(f => f[i]) / 4)).ToArray();
+                Assert.Equal(mean, FrameLoader.Load(dark).ToBytes());
+                Assert.NotEqual(frames[0], mean);
+                noise.Value = 0;
+                model.SelectedCamera = null;
             }
         }
 
