@@ -15,7 +15,7 @@ namespace RenreVia.UI
     /// moves it, right drag turns it) and, while area selection is on, the selection rectangle
     /// (left drag draws it; the rectangle in frame pixels goes to Model.Transforms.SelectionRect).
     /// </summary>
-    public class PreviewPanel : DockContent, IPreviewWindow, IImageDisplay
+    public class PreviewPanel : DockContent, IPreviewWindow, IImageDisplay, Base.Interfaces.IPreviewHost
     {
         private readonly Models.Application _model;
         private readonly ToolbarComboViewModel _zooms;
@@ -97,6 +97,16 @@ namespace RenreVia.UI
         {
             return _pictureBox.Bounds;
         }
+
+        #endregion
+
+        #region IPreviewHost
+
+        /// <summary>
+        /// The window that owns the camera's own windows (QHY's GPS window, DirectShow's property
+        /// pages and messages).
+        /// </summary>
+        public IWin32Window Window => this;
 
         #endregion
 

@@ -15,20 +15,22 @@ namespace RenreVia.Tests.Cameras
     /// <summary>What one displayed frame looked like.</summary>
     public class CameraFrameStats
     {
-        public int Width, Height, Planes, BitDepth;
+        public int Width, Height, Planes, BitDepth, XBinning;
         public double Mean, CentroidX, CentroidY;
     }
 
     /// <summary>
-    /// Stands in for the preview window of the camera plug-in tests (display and host of the
-    /// camera's own windows, here with no parent window): measures each frame shown and lets it go.
+    /// The program's preview panel for the camera plug-in tests (display and host of the camera's
+    /// own windows), measuring each frame before the panel shows it.
     /// </summary>
-    public class CameraTestDisplay : IImageDisplay, IPreviewHost
+    public class CameraTestDisplay : UI.PreviewPanel, IImageDisplay
     {
-        public System.Windows.Forms.IWin32Window Window => null;
+        private static readonly RenreVia.Models.Application Model = new RenreVia.Models.Application(null);
         private readonly List<CameraFrameStats> _frames = new List<CameraFrameStats>();
-        public Point Location { get; set; }
-        public Size Size { get; set; }
+
+        public CameraTestDisplay(RenreVia.Models.Application model = null) : base(model ?? Model, new RenreVia.ViewModels.ToolbarComboViewModel(() => true))
+        {
+        }
 
         /// <summary>
         /// Time Next gives the camera to make frames with new settings before it counts frames
@@ -36,35 +38,33 @@ namespace RenreVia.Tests.Cameras
         /// </summary>
         public int SettleMs { get; set; }
 
-        public unsafe void DisplayFrame(FrameReference frameToDisplay)
+        public new unsafe void DisplayFrame(FrameReference frameToDisplay)
         {
-            using (frameToDisplay)
+            var f = frameToDisplay.Frame;
+            var s = new CameraFrameStats { Width = f.Info.Width, Height = f.Info.Height, Planes = f.Info.ColorPlanes, BitDepth = f.Info.BitDepth, XBinning = f.Info.XBinning };
+            using (var lease = f.GetBufferLease())
             {
-                var f = frameToDisplay.Frame;
-                var s = new CameraFrameStats { Width = f.Info.Width, Height = f.Info.Height, Planes = f.Info.ColorPlanes, BitDepth = f.Info.BitDepth };
-                using (var lease = f.GetBufferLease())
+                var wide = f.Info.BytesPerPixel / Math.Max(1, s.Planes) > 1;
+                long count = (long)s.Width * s.Height * s.Planes;
+                double sum = 0, sx = 0, sy = 0;
+                for (long i = 0; i < count; i++)
                 {
-                    var wide = f.Info.BytesPerPixel / Math.Max(1, s.Planes) > 1;
-                    long count = (long)s.Width * s.Height * s.Planes;
-                    double sum = 0, sx = 0, sy = 0;
-                    for (long i = 0; i < count; i++)
-                    {
-                        double v = wide ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
-                        long pixel = i / s.Planes;
-                        sum += v;
-                        sx += v * (pixel % s.Width);
-                        sy += v * (pixel / s.Width);
-                    }
-                    s.Mean = sum / count;
-                    s.CentroidX = sum > 0 ? sx / sum : 0;
-                    s.CentroidY = sum > 0 ? sy / sum : 0;
+                    double v = wide ? ((ushort*)lease.Buffer)[i] : ((byte*)lease.Buffer)[i];
+                    long pixel = i / s.Planes;
+                    sum += v;
+                    sx += v * (pixel % s.Width);
+                    sy += v * (pixel / s.Width);
                 }
-                lock (_frames)
-                {
-                    _frames.Add(s);
-                    Monitor.PulseAll(_frames);
-                }
+                s.Mean = sum / count;
+                s.CentroidX = sum > 0 ? sx / sum : 0;
+                s.CentroidY = sum > 0 ? sy / sum : 0;
             }
+            lock (_frames)
+            {
+                _frames.Add(s);
+                Monitor.PulseAll(_frames);
+            }
+            base.DisplayFrame(frameToDisplay);
         }
 
         /// <summary>
@@ -142,6 +142,7 @@ namespace RenreVia.Tests.Cameras
             var heated = After(1000);
             cooler.Value = "Off";
             var ambient = After(1000);
+            var offPower = provider.GetStatus(true).ThermalStats.CoolerPower;
             target.Value = -20;
             cooler.Value = "On";
             var cooled = After(1000);
@@ -149,6 +150,7 @@ namespace RenreVia.Tests.Cameras
             Assert.True(heated > start + 0.5, $"target 30: {start} -> {heated}");
             Assert.True(ambient < heated - 0.3, $"cooler off: {heated} -> {ambient}");
             Assert.True(cooled < ambient - 0.5, $"target -20: {ambient} -> {cooled}");
+            Assert.Equal(0, offPower); // the status text reads "Cooler at 0%"
         }
 
         /// <summary>

@@ -26,17 +26,6 @@ namespace RenreVia.Tests.Transforms
             public bool Enabled { get; set; } = true;
         }
 
-        private class TestPreview : IPreviewWindow, IImageDisplay
-        {
-            public readonly CameraTestDisplay Display = new CameraTestDisplay { SettleMs = 700 };
-            public IWin32Window VideoHWND => null;
-            public void Initialize(MultiCaptureProvider captureProvider) { }
-            public Rectangle GetVideoRectangle() => new Rectangle(0, 0, 640, 480);
-            public void DisplayFrame(FrameReference frameToDisplay) => Display.DisplayFrame(frameToDisplay);
-            public Point Location { get; set; }
-            public Size Size { get; set; } = new Size(640, 480);
-        }
-
         private class TestControlForm : IControlForm
         {
             public int Width { get; set; }
@@ -68,9 +57,9 @@ namespace RenreVia.Tests.Transforms
                     g.Clear(Color.FromArgb(100, 100, 100));
                 bm.Save(image, System.Drawing.Imaging.ImageFormat.Png);
             }
-            var preview = new TestPreview();
             using (var model = new RenreVia.Models.Application(new TestWindow()))
             {
+                var preview = new CameraTestDisplay(model) { SettleMs = 700 };
                 model.Initialize(preview, new TestControlForm(), false);
                 var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
                 model.SelectedCamera = camera;
@@ -82,7 +71,7 @@ namespace RenreVia.Tests.Transforms
                     ((IntPropertyControl)capture.Find(CommonPropertyIDs.Gain)).Value = 500;
                     controls.OfType<ColourSpacePropertyControl>().First().Value = "MONO8";
                     controls.OfType<FileSelectionControlBase>().First(c => c.Name?.CanonicalName == "Image").Value = image;
-                    check(model, preview.Display);
+                    check(model, preview);
                 }
                 finally
                 {
