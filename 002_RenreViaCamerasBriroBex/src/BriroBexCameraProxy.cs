@@ -249,7 +249,7 @@ namespace RenreVia.Cameras.BriroBex
             _pendingFrame = null;
             var time = HighResolutionDateTime.UtcNow;
 
-            var frame = CreateFrame();
+            var frame = CreateFrame(binning: _binning.Bin);
             frame.Info.EndTimeStamp = time;
             // A buffer whose size does not match the current format yields null instead of a
             // frame.

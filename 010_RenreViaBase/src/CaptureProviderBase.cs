@@ -217,6 +217,9 @@ namespace RenreVia.Base
             if (_colourSpaceControl != null)
                 _colourSpaceControl.Changed += (sender, args) => InitializeOutputFormats();
             _captureControl = captureControl;
+            // As the control panel does before it shows them: features read their ranges and
+            // values from the camera before the saved values are set.
+            captureControl.Refresh();
 
             if (PersistCaptureControls)
             {
@@ -300,27 +303,40 @@ namespace RenreVia.Base
 
         private void RestoreControlState()
         {
+            _reapplyAtStart = false;
             try
             {
                 var fileName = ControlStateFileName;
                 if (!File.Exists(fileName))
                     return;
-                var values = new Dictionary<string, string>();
-                foreach (var line in File.ReadAllLines(fileName))
-                {
-                    var eq = line.IndexOf('=');
-                    if (eq <= 0 || line.TrimStart().StartsWith("["))
-                        continue;
-                    values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
-                }
+                var values = ReadControlValues(File.ReadAllLines(fileName));
                 _captureControl.SetStopPreviewProperties(values);
                 _captureControl.SetNotStopPreviewProperties(values);
+                _reapplyAtStart = true;
             }
             catch (Exception ex)
             {
                 Logger.Warn(ex, "Restoring camera control values");
             }
         }
+
+        private static Dictionary<string, string> ReadControlValues(IEnumerable<string> lines)
+        {
+            var values = new Dictionary<string, string>();
+            foreach (var line in lines)
+            {
+                var eq = line.IndexOf('=');
+                if (eq <= 0 || line.TrimStart().StartsWith("["))
+                    continue;
+                values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
+            }
+            return values;
+        }
+
+        /// <summary>
+        /// Set by a restore at open, until the preview first runs.
+        /// </summary>
+        private bool _reapplyAtStart;
 
         public virtual bool IsVirtual => false;
 
@@ -348,8 +364,14 @@ namespace RenreVia.Base
             if (Previewing || ImageProvider == null || !HasDevice())
                 return;
             Logger.LogStart();
+            // A camera may set its own defaults as it starts (BriroBex: gain and black level), for
+            // the controls to override: after a restore, the values they hold go again once it runs.
+            var held = _reapplyAtStart ? ReadControlValues(GetCameraSettings().Split('\r', '\n')) : null;
+            _reapplyAtStart = false;
             ImageProvider.Start();
             Previewing = true;
+            if (held != null)
+                _captureControl.SetNotStopPreviewProperties(held);
             SendCaptureEvent(CaptureEvents.StartPreview);
             Logger.LogEnd();
         }

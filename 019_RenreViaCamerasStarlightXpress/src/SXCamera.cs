@@ -17,7 +17,7 @@ namespace RenreVia.Cameras.StarlightXpress
     {
         private IntPtr _handle;
         private readonly sxInfoPack _info;
-        private ResolutionPropertyControl _resolution;
+        private BinCapableResolutionPropertyControl _resolution;
         private IBinInformation _binInfo;
         private volatile bool _cancel;
         private bool _coolerOn;
@@ -99,15 +99,15 @@ namespace RenreVia.Cameras.StarlightXpress
         }
 
         /// <summary>
-        /// Width and height controls in binned pixels, up to the unbinned sensor size; pan and
-        /// tilt keep the area on the sensor.
+        /// The area on the sensor, up to the unbinned sensor size; its size (GetSize) is in binned
+        /// pixels and follows the binning. Pan and tilt keep the area on the sensor.
         /// </summary>
-        public ResolutionPropertyControl CreateResolutionControl(IPreviewControl previewControl, IBinInformation binInfo)
+        public BinCapableResolutionPropertyControl CreateResolutionControl(IPreviewControl previewControl, IBinInformation binInfo)
         {
             _binInfo = binInfo;
             var width = new IntFeature(ControlNames.Dummy) { Minimum = 16, Maximum = CCDSize.Width, Value = CCDSize.Width };
             var height = new IntFeature(ControlNames.Dummy) { Minimum = 16, Maximum = CCDSize.Height, Value = CCDSize.Height };
-            _resolution = new ResolutionPropertyControl(width, height, null, null, previewControl);
+            _resolution = new BinCapableResolutionPropertyControl(width, height, null, null, previewControl, binInfo);
             return _resolution;
         }
 

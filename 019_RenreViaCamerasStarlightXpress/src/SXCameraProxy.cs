@@ -287,6 +287,8 @@ namespace RenreVia.Cameras.StarlightXpress
             var toReturn = ApplyGain(frameData);
             toReturn.Info.EndTimeStamp = HighResolutionDateTime.UtcNow;
             toReturn.Info.PixelSize = _camera.PixelSize;
+            toReturn.Info.XBinning = _camera.BinX;
+            toReturn.Info.YBinning = _camera.BinY;
             // With interlaced cameras the pixel height is halved unless both fields are captured.
             if (_camera.IsInterlaced() && _camera.InterpolationMode != InterpolationMode.CaptureBothFields)
             {
@@ -354,7 +356,10 @@ namespace RenreVia.Cameras.StarlightXpress
                             ThermalStatus = new ThermalStatus()
                             {
                                 Temperature = _tempControl.Value,
-                                TargetTemperature = _targetTempControl.Value
+                                TargetTemperature = _targetTempControl.Value,
+                                // The camera's cooler is switched on or off, with no power reading.
+                                CoolerOn = _camera.CoolerOn,
+                                CoolerPower = _camera.CoolerOn ? 100 : 0
                             }
                         };
                     }

@@ -11,10 +11,10 @@ namespace RenreVia.Cameras.StarlightXpress
     internal class TiltFeature : FeatureBase, IIntFeature
     {
         private readonly SXCamera _camera;
-        private readonly ResolutionPropertyControl _resolutionPropertyControl;
+        private readonly BinCapableResolutionPropertyControl _resolutionPropertyControl;
         private readonly IBinInformation _binInfo;
         private long _value;
-        public TiltFeature(SXCamera camera, ResolutionPropertyControl resolutionPropertyControl, IBinInformation binInfo) : base(ControlNames.Tilt)
+        public TiltFeature(SXCamera camera, BinCapableResolutionPropertyControl resolutionPropertyControl, IBinInformation binInfo) : base(ControlNames.Tilt)
         {
             _camera = camera;
             _resolutionPropertyControl = resolutionPropertyControl;

@@ -12,11 +12,11 @@ namespace RenreVia.Cameras.User
     internal class PanFeature : FeatureBase, IIntFeature
     {
         private readonly SXCamera _camera;
-        private readonly ResolutionPropertyControl _resolutionPropertyControl;
+        private readonly BinCapableResolutionPropertyControl _resolutionPropertyControl;
         private readonly IBinInformation _binInfo;
         private long _value;
 
-        public PanFeature(SXCamera camera, ResolutionPropertyControl resolutionPropertyControl, IBinInformation binInfo) : base(ControlNames.Pan)
+        public PanFeature(SXCamera camera, BinCapableResolutionPropertyControl resolutionPropertyControl, IBinInformation binInfo) : base(ControlNames.Pan)
         {
             _camera = camera;
             _resolutionPropertyControl = resolutionPropertyControl;

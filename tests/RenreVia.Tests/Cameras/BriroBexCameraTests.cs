@@ -17,7 +17,7 @@ namespace RenreVia.Tests.Cameras
     public class BriroBexCameraTests
     {
         [Fact]
-        public void SimulatedCameraStreamsTheSetFormatAndFollowsGainAndBinning()
+        public void SimulatedCameraStreamsTheSetFormatFollowsGainAndBinningAndReopensWithItsGain()
         {
             var display = new CameraTestDisplay();
             var provider = display.Open("briroBex Cameras", out var dtd);
@@ -35,6 +35,7 @@ namespace RenreVia.Tests.Cameras
                 provider.StartPreview();
                 // Starting sets the camera's default gain, so the control's value is applied after.
                 gain.Value = 100;
+                ((IIntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.BlackLevel)).Value = 0;
                 var dim = display.Next(10);
                 Assert.Equal(1280, dim.Width);
                 Assert.Equal(960, dim.Height);
@@ -50,10 +51,15 @@ namespace RenreVia.Tests.Cameras
                 binning.Value = "2x2";
                 provider.StartPreview();
                 var binned = display.Next();
-                Assert.Equal(640, binned.Width);
-                Assert.Equal(480, binned.Height);
-                Assert.Equal(16, binned.BitDepth);
+                Assert.Equal(new[] { 640, 480, 16, 2 }, new[] { binned.Width, binned.Height, binned.BitDepth, binned.XBinning });
                 Assert.True(binned.Mean > bright.Mean * 100, $"16-bit mean {binned.Mean}, 8-bit {bright.Mean}");
+
+                // The camera reopens with the gain it was closed with, once it runs.
+                gain.Value = 768;
+                CameraTestDisplay.Close(provider);
+                provider = new CameraTestDisplay().Open("briroBex Cameras", out _);
+                provider.StartPreview();
+                Assert.Equal(768, ((IIntPropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Gain)).Value);
             }
             finally { CameraTestDisplay.Close(provider); }
         }

@@ -28,7 +28,6 @@ namespace RenreVia.Tests.Cameras
         private static ICaptureProvider OpenAt640(CameraTestDisplay display)
         {
             var provider = display.Open("Pelrolia Cameras", out _);
-            provider.CaptureControl.Refresh();
             Control<ColourSpacePropertyControl>(provider, ControlNames.ColourSpace).Value = "MONO8";
             ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "1x1";
             ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "640x480";
@@ -145,17 +144,16 @@ namespace RenreVia.Tests.Cameras
         }
 
         [Fact]
-        public void SimulatedCameraStreamsTheSetSizeAndFollowsGainAndBinning()
+        public void SimulatedCameraStreamsTheSetSizeFollowsGainAndBinningAndReopensWithItsGain()
         {
             var display = new CameraTestDisplay();
             var provider = display.Open("Pelrolia Cameras", out var dtd);
             try
             {
                 Assert.Equal("PELROLIA290M", dtd.DeviceName);
-                // As the control form does when it shows the controls: reads ranges from the camera.
-                provider.CaptureControl.Refresh();
                 // The last session's settings come back from the saved profile: start from full frame.
-                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "1x1";
+                var binning = (IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning);
+                binning.Value = "1x1";
                 ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "1920x1080";
                 ((IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure)).ExposureMs = 100;
                 Control<IntPropertyControl>(provider, ControlNames.BlackLevel).Value = 0;
@@ -163,20 +161,23 @@ namespace RenreVia.Tests.Cameras
                 gain.Value = 100;
                 provider.StartPreview();
                 var dim = display.Next(skip: 6);
-                Assert.Equal(1920, dim.Width);
-                Assert.Equal(1080, dim.Height);
-                Assert.Equal(8, dim.BitDepth);
+                Assert.Equal(new[] { 1920, 1080, 8, 1 }, new[] { dim.Width, dim.Height, dim.BitDepth, dim.XBinning });
 
                 gain.Value = 400;
                 var bright = display.Next(skip: 6);
                 Assert.True(bright.Mean > dim.Mean * 3, $"gain 400 gave mean {bright.Mean}, gain 100 {dim.Mean}");
 
-                provider.StopPreview("binning");
-                ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning)).Value = "2x2";
-                provider.StartPreview();
+                binning.Value = "2x2";
                 var binned = display.Next();
-                Assert.Equal(960, binned.Width);
-                Assert.Equal(540, binned.Height);
+                Assert.Equal(new[] { 960, 540, 2 }, new[] { binned.Width, binned.Height, binned.XBinning });
+                binning.Value = "1x1";
+                var unbinned = display.Next();
+                Assert.Equal(new[] { 1920, 1080 }, new[] { unbinned.Width, unbinned.Height });
+
+                // The camera reopens with the gain it was closed with.
+                CameraTestDisplay.Close(provider);
+                provider = new CameraTestDisplay().Open("Pelrolia Cameras", out _);
+                Assert.Equal(400, ((IDoublePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Gain)).Value);
             }
             finally { CameraTestDisplay.Close(provider); }
         }

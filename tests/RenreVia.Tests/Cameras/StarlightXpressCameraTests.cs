@@ -77,13 +77,15 @@ namespace RenreVia.Tests.Cameras
         }
 
         [Fact]
-        public void SimulatedCameraStreamsItsSensorAndFollowsExposure()
+        public void SimulatedCameraStreamsItsSensorAndFollowsExposureAndBinning()
         {
             var display = new CameraTestDisplay();
             var provider = display.Open("StarlightXpress Cameras", out var dtd);
             try
             {
                 Assert.Equal("H694", dtd.DeviceName);
+                var binning = (IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Binning);
+                binning.Value = "1x1";
                 ((IDiscreteValuePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Resolution)).Value = "2750x2200";
                 var exposure = (IExposurePropertyControl)provider.CaptureControl.Find(CommonPropertyIDs.Exposure);
                 exposure.ExposureMs = 5;
@@ -96,6 +98,10 @@ namespace RenreVia.Tests.Cameras
                 exposure.ExposureMs = 50;
                 var bright = display.Next(skip: 6);
                 Assert.True(bright.Mean > dim.Mean * 4, $"50 ms gave mean {bright.Mean}, 5 ms {dim.Mean}");
+
+                binning.Value = "2x2";
+                var binned = display.Next();
+                Assert.Equal(new[] { 1375, 1100, 2 }, new[] { binned.Width, binned.Height, binned.XBinning });
             }
             finally { CameraTestDisplay.Close(provider); }
         }

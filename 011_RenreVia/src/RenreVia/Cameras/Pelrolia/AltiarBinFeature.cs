@@ -99,7 +99,7 @@ namespace RenreVia.Cameras.Pelrolia
         public bool CanAsymmetricBin { get; }
         public int BinX => Bin;
         public int BinY => Bin;
-        public int Bin { get; set; }
+        public int Bin { get; set; } = 1;
 
         public void ApplyValue()
         {

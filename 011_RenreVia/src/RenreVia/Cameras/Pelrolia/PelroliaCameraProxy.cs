@@ -181,7 +181,8 @@ namespace RenreVia.Cameras.Pelrolia
                 if (_cam.ResolutionNumber > 1)
                 {
                     _altiarBinFeature = new AltiarBinFeature(_cam);
-                    _altiarBinFeature.BinningChanged += (sender, args) => res.Refresh();
+                    // The camera clears its ROI with the new resolution: the area goes to its full size.
+                    _altiarBinFeature.BinningChanged += (sender, args) => { res.Refresh(); res.Value = res.AvailableValues.First(); };
                     result.Add(new BinPropertyControl(_altiarBinFeature, previewControl));
                 }
                 result.Add(new IntPropertyControl(new PelroliaPanFeature(_PelroliaResolutionPanTiltControl), previewControl){Id = CommonPropertyIDs.Pan});
@@ -891,7 +892,7 @@ namespace RenreVia.Cameras.Pelrolia
                     {
                         var on = _coolerOnOffFeature?.BoolValue ?? false;
 
-                        int? power = null;
+                        int? power = 0;
                         var t = _sensorTemp?.GetValue() ?? 0;
                         var target = _coolerTargetFeature.Value;
                         if (on)
