@@ -19,7 +19,8 @@ namespace RenreVia.Tests.Main
 {
     /// <summary>
     /// The program's model built as the main window builds it (RenreViaForm's constructor), with
-    /// test doubles for the main window, the preview panel and the camera settings panel.
+    /// the program's preview panel (measuring its frames) and test doubles for the main window and
+    /// the camera settings panel, which is WPF.
     /// </summary>
     [Collection("FakeCameras")] // opens the fake cameras, whose saved state FakeCameraTests clears
     public class ApplicationTests
@@ -28,22 +29,6 @@ namespace RenreVia.Tests.Main
         {
             public IntPtr Handle => IntPtr.Zero;
             public bool Enabled { get; set; } = true;
-        }
-
-        private class TestPreview : IPreviewWindow, IImageDisplay
-        {
-            public MultiCaptureProvider CaptureProvider;
-            public IWin32Window VideoHWND => null;
-            public void Initialize(MultiCaptureProvider captureProvider) => CaptureProvider = captureProvider;
-            public Rectangle GetVideoRectangle() => new Rectangle(0, 0, 640, 480);
-            public int Frames;
-            public void DisplayFrame(FrameReference frameToDisplay)
-            {
-                System.Threading.Interlocked.Increment(ref Frames);
-                frameToDisplay?.Dispose();
-            }
-            public Point Location { get; set; }
-            public Size Size { get; set; } = new Size(640, 480);
         }
 
         internal class TestControlForm : IControlForm
@@ -63,14 +48,14 @@ namespace RenreVia.Tests.Main
         }
 
         /// <summary>
-        /// The model as the main window builds it, with the real preview panel and a new capture
+        /// The model as the main window builds it, with the program's preview panel and a new capture
         /// folder, so that the Capture menu's own PrepareToCapture() (with its folder check) names
         /// the files.
         /// </summary>
         internal static RenreVia.Models.Application OpenModel(TestControlForm controlForm, out string captureFolder)
         {
             var model = new RenreVia.Models.Application(new TestWindow());
-            model.Initialize(new PreviewPanel(model, new ViewModels.ToolbarComboViewModel(() => true)), controlForm, false);
+            model.Initialize(new Cameras.CameraTestDisplay(model), controlForm, false);
             captureFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"))).FullName;
             model.CaptureFolder = captureFolder;
             return model;
@@ -79,12 +64,8 @@ namespace RenreVia.Tests.Main
         [Fact]
         public void CamerasListsTheDevicesOfThePlugInsInTheProgramFolder()
         {
-            var preview = new TestPreview();
-            using (var model = new RenreVia.Models.Application(new TestWindow()))
+            using (var model = OpenModel(new TestControlForm(), out _))
             {
-                model.Initialize(preview, new TestControlForm(), false);
-                Assert.NotNull(preview.CaptureProvider);
-
                 var cameras = model.Cameras;
 
                 // 016's fake cameras carry [assembly: DeviceEnumeratorClass(...)] and sit in bin/
@@ -98,10 +79,10 @@ namespace RenreVia.Tests.Main
         [Fact]
         public void SelectingACameraOpensItsPreviewAndShowsItsControls()
         {
-            var preview = new TestPreview();
             var controlForm = new TestControlForm();
             using (var model = new RenreVia.Models.Application(new TestWindow()))
             {
+                var preview = new Cameras.CameraTestDisplay(model);
                 model.Initialize(preview, controlForm, false);
                 var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
 
@@ -110,10 +91,7 @@ namespace RenreVia.Tests.Main
                 Assert.True(camera.IsPreviewing);
                 Assert.Equal(camera.DeviceName, controlForm.Shown);
                 Assert.NotEmpty(camera.Controls);
-                var deadline = DateTime.UtcNow.AddSeconds(20);
-                while (preview.Frames < 2 && DateTime.UtcNow < deadline)
-                    System.Threading.Thread.Sleep(50);
-                Assert.True(preview.Frames >= 2);
+                Assert.True(preview.Next().Width > 0); // frames reach the preview panel
 
                 model.SelectedCamera = null;
                 Assert.False(camera.IsOpen);
@@ -336,9 +314,8 @@ namespace RenreVia.Tests.Main
         {
             var name = "Default" + Guid.NewGuid().ToString("N");
             var controlForm = new TestControlForm();
-            using (var model = new RenreVia.Models.Application(new TestWindow()))
+            using (var model = OpenModel(controlForm, out _))
             {
-                model.Initialize(new TestPreview(), controlForm, false);
                 var camera = model.Cameras.First(c => c.DeviceName == "Test Camera 1 (Deep Sky)");
                 var had = model.Settings.DefaultProfilesByCamera.TryGetValue(camera.DeviceName, out var old);
                 try

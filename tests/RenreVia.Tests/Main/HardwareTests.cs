@@ -26,20 +26,10 @@ namespace RenreVia.Tests.Main
             public bool Enabled { get; set; } = true;
         }
 
-        private class TestPreview : IPreviewWindow, IImageDisplay
-        {
-            public IWin32Window VideoHWND => null;
-            public void Initialize(MultiCaptureProvider captureProvider) { }
-            public Rectangle GetVideoRectangle() => new Rectangle(0, 0, 640, 480);
-            public void DisplayFrame(FrameReference frameToDisplay) => frameToDisplay?.Dispose();
-            public Point Location { get; set; }
-            public Size Size { get; set; } = new Size(640, 480);
-        }
-
         private static RenreVia.Models.Application NewModel()
         {
             var model = new RenreVia.Models.Application(new TestWindow());
-            model.Initialize(new TestPreview(), null, false);
+            model.Initialize(new Cameras.CameraTestDisplay(model), null, false);
             return model;
         }
 
