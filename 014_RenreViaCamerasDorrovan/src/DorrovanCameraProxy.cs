@@ -618,7 +618,7 @@ namespace RenreVia.Cameras.Dorrovan
         /// </summary>
         private unsafe void CameraOnImageAvailable(object sender, ICImagingControl.ImageAvailableEventArgs imageAvailableEventArgs)
         {
-            var frame = CreateFrame();
+            var frame = CreateFrame(binning: _binning?.Bin);
             frame.CopyFrom(new IntPtr(imageAvailableEventArgs.ImageBuffer.Ptr), imageAvailableEventArgs.ImageBuffer.BytesPerLine * imageAvailableEventArgs.ImageBuffer.Lines);
             lock (_frameLock)
             {

@@ -64,6 +64,7 @@ namespace RenreVia.Tests.Cameras
                 var binned = display.Next();
                 Assert.Equal(640, binned.Width);
                 Assert.Equal(480, binned.Height);
+                Assert.Equal(2, binned.XBinning); // frames carry their binning
             }
             finally { CameraTestDisplay.Close(provider); }
         }
