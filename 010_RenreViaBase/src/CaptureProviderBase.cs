@@ -304,7 +304,6 @@ namespace RenreVia.Base
 
         private void RestoreControlState()
         {
-            _reapplyAtStart = false;
             try
             {
                 var fileName = ControlStateFileName;
@@ -313,7 +312,6 @@ namespace RenreVia.Base
                 var values = ReadControlValues(File.ReadAllLines(fileName));
                 _captureControl.SetStopPreviewProperties(values);
                 _captureControl.SetNotStopPreviewProperties(values);
-                _reapplyAtStart = true;
             }
             catch (Exception ex)
             {
@@ -333,11 +331,6 @@ namespace RenreVia.Base
             }
             return values;
         }
-
-        /// <summary>
-        /// Set by a restore at open, until the preview first runs.
-        /// </summary>
-        private bool _reapplyAtStart;
 
         public virtual bool IsVirtual => false;
 
@@ -366,13 +359,11 @@ namespace RenreVia.Base
                 return;
             Logger.LogStart();
             // A camera may set its own defaults as it starts (BriroBex: gain and black level), for
-            // the controls to override: after a restore, the values they hold go again once it runs.
-            var held = _reapplyAtStart ? ReadControlValues(GetCameraSettings().Split('\r', '\n')) : null;
-            _reapplyAtStart = false;
+            // the controls to override: the values they hold go again once it runs.
+            var held = ReadControlValues(GetCameraSettings().Split('\r', '\n'));
             ImageProvider.Start();
             Previewing = true;
-            if (held != null)
-                _captureControl.SetNotStopPreviewProperties(held);
+            _captureControl.SetNotStopPreviewProperties(held);
             SendCaptureEvent(CaptureEvents.StartPreview);
             Logger.LogEnd();
         }

@@ -53,6 +53,7 @@ namespace RenreVia.Tests.Cameras
                 var binned = display.Next();
                 Assert.Equal(new[] { 640, 480, 16, 2 }, new[] { binned.Width, binned.Height, binned.BitDepth, binned.XBinning });
                 Assert.True(binned.Mean > bright.Mean * 100, $"16-bit mean {binned.Mean}, 8-bit {bright.Mean}");
+                Assert.Equal(800, gain.Value); // kept across the restart, though the camera sets its default as it starts
 
                 // The camera reopens with the gain it was closed with, once it runs.
                 gain.Value = 768;
