@@ -309,7 +309,7 @@ namespace RenreVia.Base
                 var fileName = ControlStateFileName;
                 if (!File.Exists(fileName))
                     return;
-                var values = ReadControlValues(File.ReadAllLines(fileName));
+                var values = CaptureControl.ReadValues(File.ReadAllLines(fileName));
                 _captureControl.SetStopPreviewProperties(values);
                 _captureControl.SetNotStopPreviewProperties(values);
             }
@@ -317,19 +317,6 @@ namespace RenreVia.Base
             {
                 Logger.Warn(ex, "Restoring camera control values");
             }
-        }
-
-        private static Dictionary<string, string> ReadControlValues(IEnumerable<string> lines)
-        {
-            var values = new Dictionary<string, string>();
-            foreach (var line in lines)
-            {
-                var eq = line.IndexOf('=');
-                if (eq <= 0 || line.TrimStart().StartsWith("["))
-                    continue;
-                values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
-            }
-            return values;
         }
 
         public virtual bool IsVirtual => false;
@@ -360,7 +347,7 @@ namespace RenreVia.Base
             Logger.LogStart();
             // A camera may set its own defaults as it starts (BriroBex: gain and black level), for
             // the controls to override: the values they hold go again once it runs.
-            var held = ReadControlValues(GetCameraSettings().Split('\r', '\n'));
+            var held = CaptureControl.ReadValues(GetCameraSettings().Split('\r', '\n'));
             ImageProvider.Start();
             Previewing = true;
             _captureControl.SetNotStopPreviewProperties(held);

@@ -146,6 +146,8 @@ namespace RenreVia.Cameras.NewDirectShow
             return ColourSpaceValue == "MONO8" ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
         }
 
+        private OutputFormatChooser OutputFormat => _captureControl?.GetControls().OfType<OutputFormatChooser>().FirstOrDefault();
+
         private string ColourSpaceValue => (_captureControl?.Find(CommonPropertyIDs.ColourSpace) as IDiscreteValuePropertyControl)?.Value;
 
         public virtual bool GetCapability(DeviceCapability capability)
@@ -484,7 +486,7 @@ namespace RenreVia.Cameras.NewDirectShow
                 return false;
             _fileNameProvider = fnp;
             var size = GetVideoSize();
-            var chooser = _captureControl?.GetControls().OfType<OutputFormatChooser>().FirstOrDefault();
+            var chooser = OutputFormat;
             if (size.HasValue && chooser != null)
                 lock (_lock)
                 {
@@ -557,7 +559,7 @@ namespace RenreVia.Cameras.NewDirectShow
                 var info = frame.Info;
                 if (_captureWriter == null)
                 {
-                    var chooser = _captureControl?.GetControls().OfType<OutputFormatChooser>().FirstOrDefault();
+                    var chooser = OutputFormat;
                     _captureWriter = chooser != null ? chooser.GetWriter() : OutputFormatChooser.GetWriter(info);
                     _captureWriter.Initialize(_fileNameProvider, info.ColourSpaceId, info.Width, info.Height, info.BytesPerPixelElement, info.EffectiveBitDepth, info.ColorPlanes, DeviceName);
                 }

@@ -215,8 +215,22 @@ namespace RenreVia.Base.PropertyControls
                 return false;
             }
 
+            var values = ReadValues(File.ReadAllLines(fileName));
+
+            Logger.Info($"Loading capture profile '{profileName}' ({values.Count} settings)");
+            var ok = SetStopPreviewProperties(values);
+            ok &= SetNotStopPreviewProperties(values);
+            return ok;
+        }
+
+        /// <summary>
+        /// The settings of "Name=value" lines, as SaveState writes them (profiles and saved camera
+        /// state).
+        /// </summary>
+        internal static Dictionary<string, string> ReadValues(IEnumerable<string> lines)
+        {
             var values = new Dictionary<string, string>();
-            foreach (var line in File.ReadAllLines(fileName))
+            foreach (var line in lines)
             {
                 // Blank lines, comments and "[section]" headers carry no setting.
                 var trimmed = line.Trim();
@@ -228,11 +242,7 @@ namespace RenreVia.Base.PropertyControls
                 // A later line for the same setting wins.
                 values[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
             }
-
-            Logger.Info($"Loading capture profile '{profileName}' ({values.Count} settings)");
-            var ok = SetStopPreviewProperties(values);
-            ok &= SetNotStopPreviewProperties(values);
-            return ok;
+            return values;
         }
 
         private IBasePropertyControl Find(string key)
