@@ -18,7 +18,7 @@ namespace RenreVia.Tests.Cameras
     /// previews it through the sample grabber in the chosen format, with its exposure and gain,
     /// frame rate, dropped frame count, property pages and capture to a file.
     /// </summary>
-    [Collection("FakeCameras")] // its capture menu test sets the program's capture folder, as ApplicationTests do
+    [Collection("Registry")] // its capture menu test sets the program's capture folder, a persisted setting
     public class NewDirectShowCameraTests
     {
         private const string Description = "DirectShow Cameras (New Code)";
@@ -180,12 +180,7 @@ namespace RenreVia.Tests.Cameras
                 camera.CaptureConfig = new UI.CaptureLimitConfiguration { CaptureLimitType = UI.CaptureLimitType.FrameLimited, CaptureLimitValue = 5 };
                 Assert.True(camera.PrepareToCapture());
                 camera.RunCapture(); // writes the capture settings file (on by default) beside the capture
-                var deadline = DateTime.UtcNow.AddSeconds(30);
-                while (camera.Capturing && DateTime.UtcNow < deadline)
-                {
-                    ((RenreVia.Models.ICamera)camera).GetProgressInfo();
-                    Thread.Sleep(20);
-                }
+                Main.ApplicationTests.RunToItsLimit(camera);
                 Assert.True(File.Exists(model.LastFileNameProvider.GetCaptureSettingsFileName()));
                 Assert.Equal(178 + 5 * (640 * 480 + 8), new FileInfo(model.GetLastCaptureFilename()).Length); // exactly the 5 frames
                 var rate = System.Text.RegularExpressions.Regex.Match(camera.CaptureStatus.StatusText, @"([\d.]+) MB/sec").Groups[1].Value;

@@ -22,7 +22,7 @@ namespace RenreVia.Tests.Main
     /// the program's preview panel (measuring its frames) and test doubles for the main window and
     /// the camera settings panel, which is WPF.
     /// </summary>
-    [Collection("FakeCameras")] // opens the fake cameras, whose saved state FakeCameraTests clears
+    [Collection("Registry")] // the capture folder is a persisted setting; runs alone, so also apart from FakeCameraTests, which clears the fake cameras' saved state
     public class ApplicationTests
     {
         private class TestWindow : IEnablableWindow
@@ -59,6 +59,20 @@ namespace RenreVia.Tests.Main
             captureFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rv-app-" + Guid.NewGuid().ToString("N"))).FullName;
             model.CaptureFolder = captureFolder;
             return model;
+        }
+
+        /// <summary>
+        /// Runs the capture to its frame or time limit, where the main window's timer stops it
+        /// (30 s at most).
+        /// </summary>
+        internal static void RunToItsLimit(Camera camera)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (camera.Capturing && DateTime.UtcNow < deadline)
+            {
+                ((ICamera)camera).GetProgressInfo();
+                System.Threading.Thread.Sleep(20);
+            }
         }
 
         [Fact]
@@ -123,12 +137,7 @@ namespace RenreVia.Tests.Main
                 var paused = camera.GetStatus(false);
                 camera.Paused = false;
                 var resumed = DateTime.UtcNow;
-                var deadline = resumed.AddSeconds(30);
-                while (camera.Capturing && DateTime.UtcNow < deadline)
-                {
-                    ((ICamera)camera).GetProgressInfo(); // the main window's timer stops the capture at the limit
-                    System.Threading.Thread.Sleep(50);
-                }
+                RunToItsLimit(camera);
 
                 Assert.False(camera.Capturing);
                 Assert.Equal(pausedAt.CapturedFrames, paused.CapturedFrames);
@@ -180,11 +189,7 @@ namespace RenreVia.Tests.Main
                     Assert.True(camera.PrepareToCapture());
                     var started = DateTime.UtcNow;
                     camera.RunCapture();
-                    while (camera.Capturing && DateTime.UtcNow < started.AddSeconds(20))
-                    {
-                        ((ICamera)camera).GetProgressInfo(); // stops the capture at the time limit
-                        System.Threading.Thread.Sleep(50);
-                    }
+                    RunToItsLimit(camera);
                     Assert.False(camera.Capturing);
                     Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 1, 10);
                     string timed = model.GetLastCaptureFilename(), timedSettings = model.LastFileNameProvider.GetCaptureSettingsFileName();
@@ -284,12 +289,7 @@ namespace RenreVia.Tests.Main
                 Assert.True(viewModel.CaptureDarkButton.Enabled);
                 viewModel.CaptureDarkButton.Action();
                 Assert.False(viewModel.CaptureDarkButton.Enabled);
-                var deadline = DateTime.UtcNow.AddSeconds(30);
-                while (camera.Capturing && DateTime.UtcNow < deadline)
-                {
-                    ((ICamera)camera).GetProgressInfo(); // the main window's timer stops the capture at the limit
-                    System.Threading.Thread.Sleep(20);
-                }
+                RunToItsLimit(camera);
                 Assert.False(camera.Capturing);
                 Assert.Contains("SER", ((string)camera.Controls.OutputFormat.Value).ToUpperInvariant()); // put back
 
