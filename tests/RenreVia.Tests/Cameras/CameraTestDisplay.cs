@@ -26,22 +26,14 @@ namespace RenreVia.Tests.Cameras
     public class CameraTestDisplay : UI.PreviewPanel, IImageDisplay
     {
         private static readonly RenreVia.Models.Application Model = new RenreVia.Models.Application(null);
-        private static readonly object Constructing = new object();
         private readonly List<CameraFrameStats> _frames = new List<CameraFrameStats>();
 
         /// <summary>
-        /// One panel at a time: a new form measures text, which Mono's GDI+ does not do on two
-        /// threads at once (the tests of different classes run in parallel).
+        /// The tests run one at a time (xunit.runner.json): Mono's GDI+ does not measure and draw
+        /// on two threads at once, and every panel is a form that does.
         /// </summary>
-        public CameraTestDisplay(RenreVia.Models.Application model = null) : base(Enter(model), new RenreVia.ViewModels.ToolbarComboViewModel(() => true))
+        public CameraTestDisplay(RenreVia.Models.Application model = null) : base(model ?? Model, new RenreVia.ViewModels.ToolbarComboViewModel(() => true))
         {
-            Monitor.Exit(Constructing);
-        }
-
-        private static RenreVia.Models.Application Enter(RenreVia.Models.Application model)
-        {
-            Monitor.Enter(Constructing);
-            return model ?? Model;
         }
 
         /// <summary>
