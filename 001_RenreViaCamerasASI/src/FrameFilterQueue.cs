@@ -40,6 +40,7 @@ namespace RenreVia.Cameras.ASI
             {
                 // Stale image.
                 DropPendingFrame();
+                newFrame?.Release();
                 return null;
             }
 
