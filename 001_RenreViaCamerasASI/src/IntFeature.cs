@@ -63,7 +63,7 @@ namespace RenreVia.Cameras.ASI
 
         bool IBoolSwitch.Value
         {
-            get { return _control.IsAuto; }
+            get { return _control != null && _control.IsAuto; }
             set
             {
                 // Ignored when there is no control or it has no auto mode.
