@@ -243,7 +243,9 @@ namespace RenreVia.Cameras.BriroBex
 
         protected override BufferFrame GrabFrame(CancellationToken token)
         {
-            SpinWait.SpinUntil(() => _pendingFrame != null);
+            SpinWait.SpinUntil(() => _pendingFrame != null || token.IsCancellationRequested);
+            if (token.IsCancellationRequested)
+                return null;
 
             var data = _pendingFrame;
             _pendingFrame = null;
