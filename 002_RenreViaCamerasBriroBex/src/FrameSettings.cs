@@ -134,11 +134,11 @@ namespace RenreVia.Cameras.BriroBex
             // value the last call left. Before any call it is 1.
             _factor = factor;
             Exposure = msExposure;
-            msExposure /= factor;
+            int usExposure = 1000 * msExposure / factor;
             
             // Milliseconds are converted to microseconds and divided by the row time. For example,
             // 50 ms at RowTime 37 gives 1351 lines, and with DIV_2 it gives 25 ms and 675 lines.
-            int lines = (int) (1000 * msExposure / RowTime);
+            int lines = (int) (usExposure / RowTime);
             // Lines is written to the camera as a ushort. Longer exposures are reached by
             // lengthening each row instead.
             if (lines > 65534)
@@ -146,7 +146,7 @@ namespace RenreVia.Cameras.BriroBex
                 lines = 60000;
                 // Integer division is used here. For example, 5000 ms over 60000 lines gives a row
                 // time of 83 us.
-                int newRowTime = 1000 * msExposure / lines;
+                int newRowTime = usExposure / lines;
                 // This is the Hb that gives the new row time at the current clock. For example, 83
                 // * 40 - 1280 = 2040.
                 int newHb = newRowTime * PixClock - Width;
