@@ -244,6 +244,8 @@ namespace RenreVia.Cameras.BriroBex
         private void CalculateFrameRates()
         {
             var times = _frameTimes.ToArray().ToList();
+            if (times.Count <= 5)
+                return;
             var firstTime = times.First();
             _observedFrameRate = (times.Count - 1) * 1.0 / (DateTime.UtcNow - firstTime).TotalSeconds;
         }
