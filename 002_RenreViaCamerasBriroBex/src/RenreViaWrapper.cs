@@ -97,6 +97,7 @@ namespace RenreVia.Cameras.BriroBex
 
         private int _lastvOff;
         private int _lasthOff;
+        private readonly object _roiLock = new object();
 
 
         public BriroBexResolutionControl(SDKWrapper.MyBriroBexCamera camera, BinPropertyControl binning, IPreviewControl previewControl) : base(
@@ -144,21 +145,24 @@ namespace RenreVia.Cameras.BriroBex
             var task = new Task(
                 () =>
                 {
-                    int newOff = (int)_pan.Value;
-                    int newOff1 = (int)_tilt.Value;
-                    // Only a real change of either offset reaches the camera, so a pan and tilt
-                    // event carrying the same values cause just one SetROI and reinitialisation.
-                    if (newOff != _lasthOff || newOff1 != _lastvOff)
+                    lock (_roiLock)
                     {
-                        _lasthOff = newOff;
-                        _lastvOff = newOff1;
-                        // SetROI receives the offsets together with the binned size from GetSize,
-                        // so with binning on the region width and height are half the
-                        // sensor-limited size.
-                        _camera.SetROI(newOff, newOff1, this.GetSize().Width, GetSize().Height);
-                        // InitCamera is called after SetROI on every offset change; the new region
-                        // is applied only once the camera is reinitialised.
-                        _camera.InitCamera(ENUM_RESOLUTION.Ultra_High);
+                        int newOff = (int)_pan.Value;
+                        int newOff1 = (int)_tilt.Value;
+                        // Only a real change of either offset reaches the camera, so a pan and tilt
+                        // event carrying the same values cause just one SetROI and reinitialisation.
+                        if (newOff != _lasthOff || newOff1 != _lastvOff)
+                        {
+                            _lasthOff = newOff;
+                            _lastvOff = newOff1;
+                            // SetROI receives the offsets together with the binned size from GetSize,
+                            // so with binning on the region width and height are half the
+                            // sensor-limited size.
+                            _camera.SetROI(newOff, newOff1, this.GetSize().Width, GetSize().Height);
+                            // InitCamera is called after SetROI on every offset change; the new region
+                            // is applied only once the camera is reinitialised.
+                            _camera.InitCamera(ENUM_RESOLUTION.Ultra_High);
+                        }
                     }
                     
                 });
