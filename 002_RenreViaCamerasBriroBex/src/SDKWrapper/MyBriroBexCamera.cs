@@ -13,6 +13,7 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 	{
 		private Thread _readThread = null;
 		private bool _reading = false;
+		private readonly object _grabLock = new object();
 		private byte[] _rawData = null;
 		private ushort[] _rawData16 = null;
 		private int _imgCount;
@@ -178,7 +179,11 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 			// Reading is switched off before the SDK is re-initialised and the buffers are
 			// replaced, so the grab loop does not run against a half-set-up camera.
 			_reading = false;
-			var bRet = _camera.InitCamera((byte) resolution) == 1;
+			bool bRet;
+			lock (_grabLock)
+			{
+				bRet = _camera.InitCamera((byte) resolution) == 1;
+			}
 			if (bRet)
 			{
 				_rawData = new byte[GetArraySize()];
@@ -225,7 +230,7 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 						// Each poll resets bRet and gives up as soon as reading or the thread is
 						// stopped, so the loop only ends on a real frame or a stop request. A stop
 						// leaves bRet false and no event is raised.
-						SpinWait.SpinUntil(() => { bRet = false; if(!_threadActive || !_reading) return true; bRet = _camera.GrabFrame() == 1; return bRet; });
+						SpinWait.SpinUntil(() => { bRet = false; if(!_threadActive || !_reading) return true; lock (_grabLock) { bRet = _camera.GrabFrame() == 1; } return bRet; });
 						if (bRet)
 						{
 							// The frame speed is read again for every frame. V2 hands out 8-bit
