@@ -48,6 +48,7 @@ namespace RenreVia.ImageProcessing
                 if (stat.PixelsCountWithoutBlack > 150000)
                 {
                     // Too many pixels above the threshold
+                    if (bm != _bm) bm.Dispose();
                     return false;
                 }
 
@@ -61,6 +62,7 @@ namespace RenreVia.ImageProcessing
                 LineWidth = LineWidth
             };
             bmHough.ProcessImage(bm);
+            if (bm != _bm) bm.Dispose();
             // Keeps lines with at least 10% of the strongest line's intensity, strongest first.
             Lines = bmHough.GetLinesByRelativeIntensity(0.1).Select(x => new LineInfo(x)).OrderByDescending(x => x.Intensity).ToList();
             return true;
