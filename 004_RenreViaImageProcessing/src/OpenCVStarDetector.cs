@@ -231,7 +231,7 @@ namespace RenreVia.ImageProcessing
 			var width = right - left + 1;
 			var height = bottom - top + 1;
 			// Returning null makes the caller mark the star Dodgy rather than measure it.
-			if (width == 0 || height == 0)
+			if (width <= 0 || height <= 0)
 			{
 				// Can happen with centroid estimation sometimes.
 				return null;
