@@ -152,6 +152,7 @@ namespace RenreVia.ImageProcessing.QuadAlignment
         public bool Solve(Bitmap frameBitmap)
         {
             int takeStars = 20;
+            _result = null;
             Stars = DetectStars(_starDetector, frameBitmap, takeStars);
 
             // Fewer than five stars is treated as too few to solve.
