@@ -51,7 +51,7 @@ namespace RenreVia.ImageProcessing
         {
             using (var grayImage = ConvertToGrayscale(image))
             {
-                var blackLevel = EstimateBlackLevel(grayImage);
+                var blackLevel = System.Math.Min(255, EstimateBlackLevel(grayImage));
 
 
                 var blobCounter = new BlobCounter();
