@@ -209,7 +209,13 @@ namespace RenreVia.Cameras.PointGrey
             try
             {
                 // Check the settings
-                return camera.ValidateFormat7Settings(settings, ref valid);
+                Format7PacketInfo packetInfo = camera.ValidateFormat7Settings(settings, ref valid);
+                if (!valid)
+                {
+                    TraceFormat7Settings(settings);
+                    throw new InvalidOperationException("The Format7 parameters that were generated were invalid");
+                }
+                return packetInfo;
             }
             catch (FC2Exception fc2Exception3)
             {
