@@ -68,7 +68,7 @@ namespace RenreVia.Cameras.PointGrey
                 // mode, a second attempt is made in relative mode. That fallback only covers the
                 // property write; limits are still read from the absolute fields.
                 prop.absControl = typeof(T) == typeof(double);
-                // Switching to manual mode here matches _isAuto, which starts false.
+                // Switching to manual mode here; _isAuto is reset to match once the write succeeds.
                 prop.autoManualMode = false;
 
                 try
@@ -89,6 +89,8 @@ namespace RenreVia.Cameras.PointGrey
                         throw;
                     }
                 }
+
+                _isAuto = false;
 
                 CameraPropertyInfo info = _camera.GetPropertyInfo(_propType);
                 _autoAvailable = info.autoSupported;
