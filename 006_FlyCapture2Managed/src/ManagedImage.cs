@@ -65,7 +65,7 @@ namespace FlyCapture2Managed
 
       internal bool IsNativeImageValid()
       {
-         return ( m_pImage == null );
+         return ( m_pImage != null );
       }
 
       public BitmapSource bitmapsource
