@@ -1077,18 +1077,15 @@ namespace FlyCapture2Managed
 
             // Calculate the length of the string currently in the buffer
             int bufferSize;
-            // The limit passed to strcpy_s is the length of the text already in the destination,
-            // counted up to its first zero byte, not the size of the field. A new string is
-            // accepted only if it fits within that old length. If the destination starts empty,
-            // the limit is zero.
+            // The limit passed to strcpy_s is the size of the destination field, not the length
+            // of the text already in it, so a new string is accepted whenever it fits the field.
             sbyte* ptr = fixedPUnits;
             while (*ptr != 0)
             {
                 ++ptr;
             }
-            // Pointer subtraction gives the count of non-zero bytes before the terminator. For
-            // example, a buffer holding "ms" followed by a zero gives 2.
-            bufferSize = (int)(ptr - fixedPUnits);
+            // The limit is the unmanaged size of the inline units field.
+            bufferSize = Marshal.SizeOf(pNative->pUnits);
             Module1.strcpy_s(fixedPUnits, (uint)bufferSize, pUnitsTemp);
             // The abbreviation is measured the same way from its own field, so its limit is
             // independent of the units string.
@@ -1097,7 +1094,7 @@ namespace FlyCapture2Managed
             {
                 ++ptr;
             }
-            bufferSize = (int)(ptr - pAbbrLength);
+            bufferSize = Marshal.SizeOf(pNative->pUnitAbbr);
             Module1.strcpy_s(pAbbrLength, (uint)bufferSize, pAbbrLengthTemp);
             // Both temporary copies are released only after both strcpy_s calls have run; freeing
             // either one earlier would leave strcpy_s reading released memory.
