@@ -35,9 +35,8 @@ namespace LorneLor {
             {
                 ImgCount = 0;
                 System.Reflection.Assembly ass = null;
-                // Driver DLLs are looked up in the current working directory, not the executable's
-                // folder, so launching from another directory fails to load them.
-                string path = System.Environment.CurrentDirectory;
+                // Driver DLLs are looked up in the application's base directory.
+                string path = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
                 // The choice follows process pointer size rather than the OS, so a 32-bit process
                 // on a 64-bit OS loads the x86 driver.
                 if (Is64BitOperatingSystem())
@@ -161,6 +160,8 @@ namespace LorneLor {
             // Polling is paused while the driver reinitialises so GrabFrame does not read from it
             // mid-change.
             Reading = false;
+            lock (driverLock)
+            {
 			System.Reflection.MethodInfo mi = t.GetMethod("InitCamera", new Type[] { typeof(byte) });
             bool bRet = (int)mi.Invoke(o, new object[] { resolution }) == 1 ? true : false;
             if (bRet)
@@ -180,6 +181,7 @@ namespace LorneLor {
                 Reading = true;
             }        
             return bRet;
+            }
 		}
 
 		public void OpenVideo()
@@ -222,30 +224,37 @@ namespace LorneLor {
                         // is stopped; bRet is reset each pass so a stop exits with bRet false.
                         System.Threading.SpinWait.SpinUntil(() =>
                         {
-                            bRet = false;
-                            if (!ThreadActive || !Reading)
-                                return true;
-                            bRet = ((int)m.Invoke(o, null) == 1) ? true : false;
-                            return bRet;
+                            lock (driverLock)
+                            {
+                                bRet = false;
+                                if (!ThreadActive || !Reading)
+                                    return true;
+                                bRet = ((int)m.Invoke(o, null) == 1) ? true : false;
+                                return bRet;
+                            }
                         });
                         if (bRet) // we got a frame
                         {
                             // High frame speed delivers the 8-bit buffer; every other speed
                             // delivers the 16-bit buffer.
-                            if (GetFrameSpeed() == ENUM_FRAME_SPEED.FRAME_SPEED_HIGH)
+                            Array frame;
+                            lock (driverLock)
                             {
-                                fi = t.GetField("RawData");
-                                RawData = (byte[])fi.GetValue(o);
-                                if (FrameReady != null)
-                                    FrameReady(this, new FrameReadyEventArgs(RawData, ImgCount));
+                                if (GetFrameSpeed() == ENUM_FRAME_SPEED.FRAME_SPEED_HIGH)
+                                {
+                                    fi = t.GetField("RawData");
+                                    RawData = (byte[])fi.GetValue(o);
+                                    frame = RawData;
+                                }
+                                else
+                                {
+                                    fi = t.GetField("RawData16");
+                                    RawData16 = (UInt16[])fi.GetValue(o);
+                                    frame = RawData16;
+                                }
                             }
-                            else
-                            {
-                                fi = t.GetField("RawData16");
-                                RawData16 = (UInt16[])fi.GetValue(o);
-                                if (FrameReady != null)
-                                    FrameReady(this, new FrameReadyEventArgs(RawData16, ImgCount));
-                            }
+                            if (FrameReady != null)
+                                FrameReady(this, new FrameReadyEventArgs(frame, ImgCount));
                             // Counts delivered frames; the event receives the value before the
                             // increment, so the first frame carries 0.
                             ImgCount++;
@@ -447,8 +456,9 @@ namespace LorneLor {
 		}
 
         private System.Threading.Thread ReadThread = null;
-        bool Reading = false;
-        bool ThreadActive = true;
+        volatile bool Reading = false;
+        volatile bool ThreadActive = true;
+        private readonly object driverLock = new object();
         private bool b;
         /// <summary>
         /// A public field, not an event, so outside code can also assign or invoke it directly.
