@@ -75,7 +75,7 @@ public class FocusHistory
     {
         lock (_lock)
         {
-            var firstTimePoint = GetStartPoint(iLength);
+            var firstTimePoint = TimePoint - _scoreHistory.Count + GetStartPoint(iLength);
             return _segments.SkipWhile(x => x.EndTime < firstTimePoint).ToList();
         }
     }
@@ -84,7 +84,7 @@ public class FocusHistory
     {
         lock (_lock)
         {
-            var firstTimePoint = GetStartPoint(iLength);
+            var firstTimePoint = TimePoint - _scoreHistory.Count + GetStartPoint(iLength);
             return _positionHistory.SkipWhile(x => x.Time < firstTimePoint).ToList();
         }
     }
@@ -140,7 +140,7 @@ public class FocusHistory
                     // samples.
                     if (_scores.Count <= 2) return 0.0;
                     var mean = AverageScore;
-                    return Math.Sqrt(_scores.Select(x => Math.Pow(x - mean, 2)).Average() / (_scores.Count - 1));
+                    return Math.Sqrt(_scores.Select(x => Math.Pow(x - mean, 2)).Sum() / (_scores.Count - 1));
                 }
             }
         }
