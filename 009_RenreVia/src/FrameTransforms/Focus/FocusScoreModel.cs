@@ -62,9 +62,9 @@ public class FocusScoreModel
             ErrorMessage = null;
             _scores.Add(e.Value);
             var elapsed = (DateTime.UtcNow - this._startCollectingTime).TotalSeconds;
-            // After a 30 second gap the interval clock restarts, so a stale start time cannot
-            // swallow new frames in one huge interval.
-            if (elapsed > 30)
+            // After a 30 second gap (30 seconds past the averaging interval when that is longer)
+            // the interval clock restarts, so a stale start time cannot swallow new frames in one huge interval.
+            if (elapsed > (SecondsToAverage < 30 ? 30 : SecondsToAverage + 30))
             {
                 _startCollectingTime = DateTime.UtcNow;
                 elapsed = 0;
