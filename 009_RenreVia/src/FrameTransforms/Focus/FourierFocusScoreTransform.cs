@@ -42,10 +42,10 @@ namespace RenreVia.FrameTransforms.Focus
             // Generate fourier space result for each
             var spectra = FourierUtil.Transform(samples);
 
-            // Take just the first quarter of frequencies in each
-            var topQuarter = spectra.Select(spectrum => spectrum.Take(spectrum.Length / 4).Average());
+            // Take just the second quarter of frequencies in each, skipping the zero-frequency term
+            var topQuarter = spectra.Select(spectrum => spectrum.Skip(spectrum.Length / 4).Take(spectrum.Length / 4).Average());
 
-            // The score is the mean over all strips of each strip's average low-frequency
+            // The score is the mean over all strips of each strip's average high-frequency
             // magnitude.
             var result = topQuarter.Average();
 
