@@ -177,6 +177,10 @@ namespace RenreVia.Models
                             throw;
                         }
                     }
+                    else if (!_proxy.Connected)
+                    {
+                        _proxy.Connected = true;
+                    }
                 }
                 else
                 {
