@@ -70,8 +70,17 @@ namespace RenreVia.Models
             {
                 if (value && _proxy == null)
                 {
-                    _proxy = CreateProxy();
-                    _proxy.Connected = true;
+                    var proxy = CreateProxy();
+                    try
+                    {
+                        proxy.Connected = true;
+                    }
+                    catch
+                    {
+                        proxy.Dispose();
+                        throw;
+                    }
+                    _proxy = proxy;
                     ConnectedChanged?.Invoke(this, EventArgs.Empty);
                 }
                 else if (!value && _proxy != null)
