@@ -85,7 +85,7 @@ namespace RenreVia.UI
             var outputBitDepth = bitsPerChannel;
             // Example: 16-bit mono gives 16 * 1 / 8 = 2 bytes per pixel; 8-bit with three planes
             // gives 3.
-            var outputBytesPerPixel = bitsPerChannel * sourceFrameInfo.ColorPlanes / 8;
+            var outputBytesPerPixel = (bitsPerChannel + 7) / 8 * sourceFrameInfo.ColorPlanes;
             var nChannels = sourceFrameInfo.ColorPlanes;
             {
                 destFrame = new BufferFrame(width, height,
