@@ -134,10 +134,10 @@ namespace RenreVia.UI {
             Settings.Default.CaptureLimitFrames = (int)txtNumFrames.Value;
             Settings.Default.CaptureLimitTime = (int) dtpTimeLimit.Value.TimeOfDay.TotalSeconds;
             Settings.Default.SequenceEnabled = checkBoxLimit.Checked;
-            // For a single frame, the sequence count and interval settings are not saved, and the
+            // For an unlimited capture, the sequence count and interval settings are not saved, and the
             // count control is reset to 1. Configuration is read after this, so it carries a count
             // of 1.
-            if (CaptureLimitType == CaptureLimitType.SingleFrame) {
+            if (CaptureLimitType == CaptureLimitType.Unlimited) {
                 nudCaptureCount.Value = 1;
             } else {
                 Settings.Default.SequenceCount = (int)nudCaptureCount.Value;
