@@ -27,7 +27,9 @@ namespace RenreVia.UI {
 
         private void WpfControlOnSizeChanged(object sender, SizeChangedEventArgs sizeChangedEventArgs) {
             if (TrackHeight) {
-                int NewHeight = (int) sizeChangedEventArgs.NewSize.Height;
+                PresentationSource source = PresentationSource.FromVisual(_wpfControl);
+                double scaleY = source?.CompositionTarget?.TransformToDevice.M22 ?? 1.0;
+                int NewHeight = (int) (sizeChangedEventArgs.NewSize.Height * scaleY);
                 Height = NewHeight;
                 elementHost1.Height = Height;
             }
