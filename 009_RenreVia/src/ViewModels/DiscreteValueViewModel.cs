@@ -195,6 +195,7 @@ namespace RenreVia.ViewModels
                     ToolTip = "This control cannot currently be changed,\r\nperhaps due to the value of other controls.";
                     Warning = true;
                     _value = oldValue;
+                    OnPropertyChanged("Value");
                 }
                 else
                 {
