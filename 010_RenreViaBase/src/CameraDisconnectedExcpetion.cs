@@ -8,6 +8,7 @@ namespace RenreVia.Base
     /// Camera error raised when the device goes away; each constructor passes straight through to
     /// CameraException.
     /// </summary>
+    [Serializable]
     public class CameraDisconnectedExcpetion : CameraException
     {
         public CameraDisconnectedExcpetion(SerializationInfo info, StreamingContext context) : base(info, context)
