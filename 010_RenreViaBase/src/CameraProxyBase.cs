@@ -689,6 +689,7 @@ namespace RenreVia.Base
                 }
 
                 f?.Release();
+                f = null;
             }
 
             return f;
