@@ -116,11 +116,20 @@ namespace RenreVia.Base
                     Task.Run(async () =>
                     {
 
-                        await SinkFrameToUI(frameBitmap, imageSize);
-
-                        // The permit is released only after the UI has taken the bitmap, which is
-                        // what limits display to one frame at a time.
-                        _semaphore.Release();
+                        try
+                        {
+                            await SinkFrameToUI(frameBitmap, imageSize);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Info("Display frame sink could not show a frame: " + ex.Message);
+                        }
+                        finally
+                        {
+                            // The permit is released only after the UI call has finished, which is
+                            // what limits display to one frame at a time.
+                            _semaphore.Release();
+                        }
 
                     });
                 }
