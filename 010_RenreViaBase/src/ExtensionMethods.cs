@@ -610,6 +610,8 @@ namespace RenreVia.Base
 
         public static string ToRealDMS(this double value)
         {
+            if (value < 0.0)
+                return "-" + (-value).ToRealDMS();
             var deg = (int)Math.Floor(value);
             var min = (int)Math.Floor((value - deg) * 60.0);
             var sec = (int)((value - deg - min / 60.0) * 3600.0);
