@@ -298,7 +298,8 @@ namespace RenreVia.Base.FileWriters
 					{
 						tagName += "_comment";
 						var index = _extraTagNames.IndexOf(tagName);
-						info.AdditionalStatusTags[index] = entry.Value.Item2;
+						if (index >= 0)
+							info.AdditionalStatusTags[index] = entry.Value.Item2;
 					}
 				}
 
