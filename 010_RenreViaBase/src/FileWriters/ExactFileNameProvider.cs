@@ -90,6 +90,6 @@ namespace RenreVia.Base.FileWriters
         /// Extension here holds FileInfo's form with a leading dot until Initialize stores it
         /// without the dot.
         /// </summary>
-        public override bool IsNull => Extension == ".nul";
+        public override bool IsNull => Extension?.Trim('.') == "nul";
     }
 }
