@@ -236,9 +236,9 @@ namespace RenreVia.Base.FileWriters
 
         public void WriteFrame(nint pFrameData, int iDataSize, FrameInfo info)
         {
-            // This check increments the received count, and WriteFrame increments it again, so one
-            // frame here counts twice against LimitFrameCount.
-            if (!CapturedEnoughFames())
+            // This check reads the received count without incrementing it; WriteFrame counts the
+            // frame once against LimitFrameCount.
+            if (LimitFrameCount == 0 || _captured < LimitFrameCount)
                 WriteFrame(FrameReference.Attach(new BufferFrame(info, pFrameData, (uint)iDataSize)));
         }
 
