@@ -45,13 +45,13 @@ namespace RenreVia.Base.FileWriters
                     }
                     if (value == null)
                         continue;
-                    // Attributed properties become one header each; the rest are searched
-                    // recursively, and a reference cycle would recurse without end.
+                    // Attributed properties become one header each; the rest, other than text and
+                    // date/time values, are searched recursively, and a reference cycle would recurse without end.
                     if (attr != null)
                     {
                         yield return new KeyValuePair<string, (object value, string comment)>(attr.HeaderName, (GetValueFor(value), attr.Comment));
                     }
-                    else
+                    else if (!(value is string || value is DateTime || value is DateTimeOffset))
                     {
                         foreach (var child in ExtractHeadersFrom(value))
                             yield return child;
