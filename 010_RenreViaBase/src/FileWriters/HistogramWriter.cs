@@ -116,7 +116,7 @@ namespace RenreVia.Base.FileWriters
             for (int i = 0; i < values.Count; i++)
             {
                 sum += values[i];
-                meanVal += i * values[i];
+                meanVal += (float)i * values[i];
             }
             // Count-weighted mean level, e.g. bins {0:2, 1:0, 2:2} give 4/4 = 1; an all-zero
             // histogram divides 0 by 0 and gives NaN.
