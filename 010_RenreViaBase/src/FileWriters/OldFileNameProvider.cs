@@ -96,7 +96,7 @@ namespace RenreVia.Base.FileWriters
                 // as the first token of the foldername - eg where capturing to SESSION_1_20200520T215336Z\M51\M51_0001.fit
                 // The previous behaviour was SESSION_1_20200520T215336Z\M51\M51_M51_0001.fit
                 var addTargetToFilename = !(baseDirPath.Split('\\').Last().Contains(Sanitize(TargetObjectName)) && !_settings.SubFolderForSequences);
-                var preString = addTargetToFilename ? TargetObjectName + "_" : "";
+                var preString = addTargetToFilename ? Sanitize(TargetObjectName) + "_" : "";
                 
                 // include the time along with the FrameCount if the settings ask for it
                 if (_settings.IncludeTimeInSequenceFilename)
