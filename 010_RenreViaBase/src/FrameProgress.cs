@@ -9,10 +9,9 @@ namespace RenreVia.Base
         public double ExposureElapsedSeconds { get; set; }
 
         /// <summary>
-        /// Values are capped at 100. An exposure time of zero with zero elapsed divides 0 by 0,
-        /// giving NaN before the cast.
+        /// Values are capped at 100. An exposure time of zero with zero elapsed reports 100.
         /// </summary>
-        public int PercentComplete => ExposureElapsedSeconds > ExposureTimeSeconds ? 100 : (int) (100 * ExposureElapsedSeconds / ExposureTimeSeconds);
+        public int PercentComplete => ExposureElapsedSeconds >= ExposureTimeSeconds ? 100 : (int) (100 * ExposureElapsedSeconds / ExposureTimeSeconds);
 
         public string ProgressText
         {
