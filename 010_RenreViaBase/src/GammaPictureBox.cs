@@ -109,12 +109,13 @@ namespace RenreVia.Base
                         var c = pe.ClipRectangle;
                         c.Intersect(imgRect);
                         var imgScale = (imgRect.Width * 1f / image.Width);
+                        var imgScaleY = (imgRect.Height * 1f / image.Height);
                         // Bilinear is used only when shrinking and only for long exposures (100 ms
                         // or more, set per frame in DisplayFrame); otherwise nearest neighbour
                         // keeps individual pixels sharp.
                         g.InterpolationMode = (_useBilinear && imgScale < 1) ? InterpolationMode.Bilinear : InterpolationMode.NearestNeighbor;
-                        RectangleF srcRect = new RectangleF(c.X / imgScale, c.Y / imgScale,
-                            c.Width / imgScale, c.Height / imgScale);
+                        RectangleF srcRect = new RectangleF((c.X - imgRect.X) / imgScale, (c.Y - imgRect.Y) / imgScaleY,
+                            c.Width / imgScale, c.Height / imgScaleY);
                         // The GDI+ stretch runs only when the levels are off their defaults and
                         // ReduceBitDepth did not already bake them into the pixels, so the stretch
                         // is never applied twice.
