@@ -24,6 +24,8 @@ namespace RenreVia.Base.Guiding
 
         private string _reply;
         private readonly byte[] _buffer = new byte[8192];
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+        private readonly StringBuilder _pending = new StringBuilder();
 
         public PortMessageTransfer(string hostname, int portNum)
         {
@@ -48,9 +50,16 @@ namespace RenreVia.Base.Guiding
                 var bytesReceived = _socket.EndReceive(ar);
                 if (bytesReceived > 0)
                 {
-                    // Each read is split on CR and LF independently, so a line cut across two
-                    // 8192-byte reads reaches the handlers as two separate fragments.
-                    var strings = Encoding.UTF8.GetString(_buffer, 0, bytesReceived)
+                    // Each read is decoded statefully and appended to the pending text; only
+                    // complete lines are handled, and a trailing partial line waits for more data.
+                    var chars = new char[_decoder.GetCharCount(_buffer, 0, bytesReceived)];
+                    _decoder.GetChars(_buffer, 0, bytesReceived, chars, 0);
+                    _pending.Append(chars);
+                    var text = _pending.ToString();
+                    var lastBreak = text.LastIndexOfAny(new[] {'\r', '\n'});
+                    _pending.Clear();
+                    _pending.Append(text.Substring(lastBreak + 1));
+                    var strings = text.Substring(0, lastBreak + 1)
                         .Split(new[] {'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var thisString in strings)
                     {
@@ -78,9 +87,10 @@ namespace RenreVia.Base.Guiding
                         _expectConnected = false;
                         OnConnectionLost();
                     }
+                    return;
                 }
-                // Re-arms the receive so the read loop carries on; every handled read must reach
-                // this or notifications stop.
+                // Re-arms the receive so the read loop carries on; every read that returned data
+                // must reach this or notifications stop.
                 Receive();
             }
             catch (Exception x)
@@ -105,6 +115,8 @@ namespace RenreVia.Base.Guiding
                 // Set before the first Receive so a close noticed by that read raises
                 // ConnectionLost.
                 _expectConnected = true;
+                _pending.Clear();
+                _decoder.Reset();
                 Receive();
                 Connected = true;
                 return true;
