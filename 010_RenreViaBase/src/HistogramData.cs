@@ -21,7 +21,7 @@ namespace RenreVia.Base
             var search = Values[0];
             // With no brightness counts, the channel counts are summed into them; this writes into
             // Values[0] itself.
-            if (search.All(x => x == 0))
+            if (Values.Length > 3 && search.All(x => x == 0))
             {
                 for (int i = 0; i < search.Length; i++)
                 {
