@@ -14,6 +14,7 @@ namespace RenreVia.Base.Interfaces
         private byte[] _cache8;
         private int _cachedInputLevels;
         private int _cachedOutputLevels;
+        private int _cached8InputLevels;
 
         protected abstract ushort[] CalculateLookupTable(int inputLevels, int outputLevels);
 
@@ -31,19 +32,18 @@ namespace RenreVia.Base.Interfaces
         }
 
         /// <summary>
-        /// The 8-bit and 16-bit caches share the same cached-level fields.
+        /// The 8-bit cache keeps its own cached input level field.
         /// </summary>
         public byte[] GetLookupTable8(int inputLevels)
         {
-            if (_cache8 != null && inputLevels == _cachedInputLevels && 256 == _cachedOutputLevels)
+            if (_cache8 != null && inputLevels == _cached8InputLevels)
             {
                 return _cache8;
             }
 
             // Values are truncated to byte. With 256 output levels the top value is 255.
             _cache8 = CalculateLookupTable(inputLevels, 256).Select(x => (byte)x).ToArray();
-            _cachedInputLevels = inputLevels;
-            _cachedOutputLevels = 256;
+            _cached8InputLevels = inputLevels;
             return _cache8;
         }
     }
