@@ -49,8 +49,8 @@ namespace RenreVia.Base
             }).ToList();
 
             _rowHeights = leftColumnSizes.Select(x => x.Height).ToList();
-            // Max throws if there are no children.
-            _leftColumnWidth = leftColumnSizes.Max(x => x.Width);
+            // An empty left column has zero width.
+            _leftColumnWidth = leftColumnSizes.Select(x => x.Width).DefaultIfEmpty(0.0).Max();
 
             var rightSpace = new Size(
                 Math.Max(0, availableSize.Width - _leftColumnWidth - HorizontalPadding),
@@ -67,8 +67,8 @@ namespace RenreVia.Base
             _rowHeights = _rowHeights.Zip(rightColumnSizes.Select(x => x.Height), (a, b) => Math.Max(a, b)).ToList();
 
             return new Size(
-                _leftColumnWidth + HorizontalPadding + rightColumnSizes.Max(x => x.Width),
-                _rowHeights.Sum(x => x + VerticalPadding) - VerticalPadding
+                _leftColumnWidth + HorizontalPadding + rightColumnSizes.Select(x => x.Width).DefaultIfEmpty(0.0).Max(),
+                Math.Max(0, _rowHeights.Sum(x => x + VerticalPadding) - VerticalPadding)
                 );
         }
 
