@@ -175,9 +175,9 @@ namespace RenreVia.Base.Memory
             {
                 Logger.Info("Allocator is using paged memory");
                 Logger.Info("Pooled Buffer Store:");
-                _mappedPoolAllocator.Value.DumpStatus();
+                _mappedPoolAllocator.Value?.DumpStatus();
                 Logger.Info("UnPooled Buffer Store:");
-                _mappedNonPoolAllocator.Value.DumpStatus();
+                _mappedNonPoolAllocator.Value?.DumpStatus();
             }
             else
             {
@@ -209,7 +209,7 @@ namespace RenreVia.Base.Memory
             if (poolBufferSize == 0)
                 return 1;
             // For example a 1 GB pool with 24 MB frames holds 42 buffers; the division truncates.
-            return (int)(_poolSize / poolBufferSize);
+            return (int)(PoolSize / poolBufferSize);
         }
     }
 }
