@@ -80,8 +80,11 @@ namespace RenreVia.Base.Memory
         /// </summary>
         public static List<long> GetSummaryStats()
         {
-            return new[] { BufferCategory.Pooled, BufferCategory.Unpooled, BufferCategory.External }.Select(x => GetStats(x).Sum(y => y.Key * y.Value))
-                .ToList();
+            lock (_lock)
+            {
+                return new[] { BufferCategory.Pooled, BufferCategory.Unpooled, BufferCategory.External }.Select(x => GetStats(x).Sum(y => y.Key * y.Value))
+                    .ToList();
+            }
 
         }
 
