@@ -129,7 +129,7 @@ namespace RenreVia.Base.PropertyControls
 
         public override void Refresh()
         {
-            MainFeature.Refresh();
+            MainFeature?.Refresh();
             if (MainFeature != null)
             {
                 var newValue = MainFeature.Value;
