@@ -185,9 +185,9 @@ namespace RenreVia.Base.PropertyControls
                 return ParseSString(text);
             }
 
-            // Text with no unit follows the current display. With the exposure above 1500 ms, "2"
+            // Text with no unit follows the current display. With the exposure above 2500 ms, "2"
             // means 2 s; otherwise it means 2 ms.
-            return ExposureMs > 1500 ? ParseSString(text) : ParseMsString(text);
+            return ExposureMs > 2500 ? ParseSString(text) : ParseMsString(text);
         }
 
         private double? ParseSString(string text)
