@@ -116,9 +116,8 @@ namespace RenreVia.Base.PropertyControls
                 
             if (frame != null)
             {
-                // The old frame is released before the size check, so a size mismatch leaves no
-                // frame loaded.
-                ReleaseFrame();
+                // The old frame is kept until the size check passes, so a size mismatch leaves it
+                // loaded.
                 if (EnforceSizeMatch)
                 {
                     var resSize = _resolutionControl.GetSize();
@@ -139,6 +138,7 @@ namespace RenreVia.Base.PropertyControls
                 // new one, never a half-set state.
                 lock (_lock)
                 {
+                    _frame?.Release();
                     _frame = frame;
                 }
                 // Called after assignment so subclasses can inspect the frame or release it.
