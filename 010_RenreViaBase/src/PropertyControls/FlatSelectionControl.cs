@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using RenreVia.Base.FileWriters;
@@ -94,7 +95,7 @@ namespace RenreVia.Base.PropertyControls
             // 0.125; with no match the offset stays 0.
             var regex = new Regex(@".*offset=([0-9\.]+)%\..*");
             var match = regex.Match(selectedFile);
-            if (match.Success && float.TryParse(match.Groups[1].Captures[0].Value, out var offset))
+            if (match.Success && float.TryParse(match.Groups[1].Captures[0].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var offset))
                 _fractionalOffset = offset / 100;
         }
     }
