@@ -76,10 +76,10 @@ namespace RenreVia.Base.PropertyControls
         {
             get
             {
-                // True only when both pan and tilt exist, are implemented, and report neither
-                // available nor writable.
-                return _pan != null && !_pan.IsAvailable && _pan.IsImplemented && !_pan.IsWritable &&
-                       _tilt != null && !_tilt.IsAvailable && _tilt.IsImplemented && !_tilt.IsWritable;
+                // True only when both pan and tilt exist and are available, implemented
+                // and writable.
+                return _pan != null && _pan.IsAvailable && _pan.IsImplemented && _pan.IsWritable &&
+                       _tilt != null && _tilt.IsAvailable && _tilt.IsImplemented && _tilt.IsWritable;
             }
         }
 
