@@ -74,6 +74,7 @@ namespace RenreVia.ViewModels
                 // between would call SendUpdate with a null reader.
                 target.PropertyChanged += TargetOnPropertyChanged;
                 _reader = property.Compile();
+                SendUpdate();
             }
 
             private PropertyInfo GetPropertyInfo<TSource, TProperty>(Expression<Func<TSource, TProperty>> propertyLambda)
