@@ -89,6 +89,7 @@ namespace RenreVia.Base
 
         public void Stop()
         {
+            _guideDirection = GuideDirection.None;
             _control.GuideOff();
         }
 
