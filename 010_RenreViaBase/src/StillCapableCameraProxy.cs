@@ -120,6 +120,8 @@ namespace RenreVia.Base
             {
                 lock (theLock)
                 {
+                    if (complete)
+                        return;
                     frame = genericEventArgs.EventData;
                     if (frame == null)
                     {
