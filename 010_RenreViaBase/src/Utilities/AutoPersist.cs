@@ -67,11 +67,11 @@ namespace RenreVia.Base.Utilities
 
                         case PersistenceType.Int:
                             // Short, ushort and byte values are widened to int for storage; on
-                            // load the boxed int goes straight to SetValue, which is expected to
-                            // reject it for any property not declared as int.
+                            // load the int is converted back to the property's declared type
+                            // before it is passed to SetValue.
                             int ival = Convert.ToInt32(prop.GetValue(target));
                             var persistedInt = new PersistedInt(prefix + "." + prop.Name, ival);
-                            _fetchers.Add(() => prop.SetValue(target, persistedInt.Value));
+                            _fetchers.Add(() => prop.SetValue(target, Convert.ChangeType(persistedInt.Value, prop.PropertyType)));
                             _storers.Add(() => persistedInt.Value = Convert.ToInt32(prop.GetValue(target)));
                             break;
 
