@@ -523,7 +523,7 @@ namespace RenreVia.Cameras.Pelrolia
             // while a long exposure is still running.
             do
             {
-                if (_disposed || _frameReadEvent.WaitOne(100)) break;
+                if (!_disposed && _frameReadEvent.WaitOne(100) && !_disposed) break;
                 if (_disposed || _stopGrabbingEvent.WaitOne(0)) return null;
                 if (token.IsCancellationRequested) return null;
                 // On a stall or a scheduled reset the capture is restarted and the wait goes on.
