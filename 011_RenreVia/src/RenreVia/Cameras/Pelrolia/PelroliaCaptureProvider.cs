@@ -25,9 +25,10 @@ namespace RenreVia.Cameras.Pelrolia
 
         protected override void Dispose(bool bDisposing)
         {
-            // Cleared on dispose so the enumerator never locks or queries a provider that has been
-            // torn down.
-            Instance = null;
+            // Cleared on dispose of the current instance so the enumerator never locks or queries a
+            // provider that has been torn down.
+            if (ReferenceEquals(Instance, this))
+                Instance = null;
             base.Dispose(bDisposing);
         }
 
