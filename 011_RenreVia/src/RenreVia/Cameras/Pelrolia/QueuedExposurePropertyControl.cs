@@ -44,8 +44,8 @@ namespace RenreVia.Cameras.Pelrolia
         {
             _doubleExposurePropertyImplementation.Initialize();
 
-            // Reads the cached value, so the wrapped value is not picked up here.
-            _value = Value;
+            // Reads the wrapped value, so the cache starts in line with the camera.
+            _value = _doubleExposurePropertyImplementation.Value;
         }
 
         public void WriteValue(TextWriter tw)
