@@ -32,7 +32,10 @@ namespace RenreVia.Cameras.Pelrolia
 			get { return _availableResolutions[(int)_cam.ESize]; }
 			set {
 				Contract.Requires(value != null);
-				_cam.ESize = (uint)_availableResolutions.IndexOf(value);
+				var index = _availableResolutions.IndexOf(value);
+				if (index < 0)
+					throw new ArgumentOutOfRangeException("value");
+				_cam.ESize = (uint)index;
 			}
 		}
 
