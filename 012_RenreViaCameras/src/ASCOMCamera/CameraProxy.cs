@@ -402,7 +402,8 @@ namespace RenreVia.Cameras.ASCOMCamera
                     {
                         lock (_lock)
                         {
-                            SaveImage(buffer);
+                            if (_isCapturing)
+                                SaveImage(buffer);
                         }
                     }
                     ProcessImage(buffer);
@@ -784,6 +785,12 @@ namespace RenreVia.Cameras.ASCOMCamera
                 return false;
             while (_writer.WrittenFrameCount == 0)
             {
+                var thread = previewThread;
+                if (thread == null || !thread.IsAlive)
+                {
+                    StopCapture();
+                    return false;
+                }
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(1);
             }
