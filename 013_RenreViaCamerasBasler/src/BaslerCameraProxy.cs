@@ -55,7 +55,7 @@ namespace RenreVia.Cameras.Basler
 
         protected override void Dispose(bool disposing)
         {
-            _hybridExposureControl.Dispose();
+            _hybridExposureControl?.Dispose();
             ImageProvider.Close();
             base.Dispose(disposing);
         }
