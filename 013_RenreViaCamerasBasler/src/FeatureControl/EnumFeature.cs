@@ -50,9 +50,12 @@ namespace RenreVia.Cameras.Basler.FeatureControl
                                          "Description:  " + description + ", \n" +
                                          "Available:    " + (avail ? "yes" : "no") + ", \n" +
                                          "--------------");
-                    // Keeps the text after the last underscore, so "EnumEntry_GainAuto_Once"
+                    // Keeps the text after the "EnumEntry_<feature>_" prefix, so "EnumEntry_GainAuto_Once"
                     // becomes "Once". IsEnumValAvailable rebuilds the full name from it.
-                    var val = fname.Substring(fname.LastIndexOf("_") + 1);
+                    var prefix = "EnumEntry_" + id + "_";
+                    var val = fname.StartsWith(prefix, StringComparison.Ordinal)
+                        ? fname.Substring(prefix.Length)
+                        : fname.Substring(fname.LastIndexOf("_") + 1);
                     _allPossibleValues.Add(val);
                 }
             }
