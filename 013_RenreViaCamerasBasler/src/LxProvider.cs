@@ -59,14 +59,14 @@ namespace RenreVia.Cameras.Basler
 
         public override void StopPreview(string reason)
         {
-            ImageProvider.ManualFrameControl.StopFrames();
+            ImageProvider.ManualFrameControl?.StopFrames();
             base.StopPreview(reason);
         }
 
         public override void StartPreview()
         {
             base.StartPreview();
-            ImageProvider.ManualFrameControl.StartFrames();
+            ImageProvider.ManualFrameControl?.StartFrames();
         }
 
         public override bool StopCapture()
@@ -74,14 +74,14 @@ namespace RenreVia.Cameras.Basler
             var res = base.StopCapture();
             // A new frame starts right after capture stops so preview does not wait on an exposure
             // that began during capture.
-            ImageProvider.ManualFrameControl.StartNewFrameNow();
+            ImageProvider.ManualFrameControl?.StartNewFrameNow();
             return res;
         }
 
         public override bool RunCapture(int? frameCountLimit)
         {
             // A new frame starts before capture so the first captured frame has a full exposure.
-            ImageProvider.ManualFrameControl.StartNewFrameNow();
+            ImageProvider.ManualFrameControl?.StartNewFrameNow();
             return base.RunCapture(frameCountLimit);
         }
 
