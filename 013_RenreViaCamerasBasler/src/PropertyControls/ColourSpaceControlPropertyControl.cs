@@ -87,14 +87,13 @@ namespace RenreVia.Cameras.Basler.PropertyControls
         }
 
         /// <summary>
-        /// Bytes per pixel is the bit count divided by 8 with integer division, e.g. 12-bit gives
-        /// 1, which is not the same as the BytesPerPixel property's 2.
+        /// Bytes per pixel matches the BytesPerPixel property: 1 up to 8 bits, otherwise 2.
         /// </summary>
         public IColourSpace GetColourSpaceFor(string value)
         {
             return new ColourSpace(GetColourSpaceId(value), 
                                    value,
-                                   GetBitsPerPixel(value)/8, 
+                                   GetBitsPerPixel(value) <= 8 ? 1 : 2, 
                                    1, 
                                    GetIsPacked(value), 
                                    GetBitsPerPixel(value));
