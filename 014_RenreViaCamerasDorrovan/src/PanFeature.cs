@@ -26,6 +26,7 @@ namespace RenreVia.Cameras.Dorrovan
 
         public override void Refresh()
         {
+            base.Refresh();
             // Clamps the pan after a resolution or binning change narrows the allowed range.
             Value = Math.Min(Value, Maximum);
         }
