@@ -23,7 +23,8 @@ namespace RenreVia.Cameras.Dorrovan
             // construction.
             var videoFormat = _camera.VideoFormatCurrent;
             Refresh();
-            _value = $"{videoFormat.Width}x{videoFormat.Height}";
+            var factor = int.Parse(_binning?.Value ?? "1");
+            _value = $"{videoFormat.Width * factor}x{videoFormat.Height * factor}";
         }
 
         public string Value
