@@ -43,7 +43,7 @@ namespace RenreVia.Cameras.Dorrovan
             get
             {
                 // With no binning information, the factor is 1.
-                return _bin?.BinX ?? 1;
+                return _bin?.BinY ?? 1;
             }
         }
     }
