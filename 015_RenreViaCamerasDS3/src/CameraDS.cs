@@ -344,7 +344,7 @@ namespace RenreVia.Cameras.DS3
             // that owns the device.
             _impl = new IntPropertyControlThreadProxy(impl);
             // Seeds the cache with one marshalled read at construction. Changes made by the device
-            // or through Refresh or ReadValue afterwards do not update the cache.
+            // afterwards do not update the cache until Refresh or ReadValue is called.
             _value = _impl.Value;
         }
 
@@ -362,9 +362,9 @@ namespace RenreVia.Cameras.DS3
 
         public void WriteValue(TextWriter tw) { _impl.WriteValue(tw); }
 
-        public void ReadValue(string value) { _impl.ReadValue(value); }
+        public void ReadValue(string value) { _impl.ReadValue(value); _value = _impl.Value; }
 
-        public void Refresh() { _impl.Refresh(); }
+        public void Refresh() { _impl.Refresh(); _value = _impl.Value; }
 
         public void ApplyValue() { _impl.ApplyValue(); }
 
