@@ -123,9 +123,8 @@ namespace RenreVia.Cameras.NewDirectShow
                 {
                     _value = val;
                     // The driver's auto flag only turns auto on when auto is also available; a
-                    // manual reading leaves _auto unchanged.
-                    if ((capFlags & CameraControlFlags.Auto) == CameraControlFlags.Auto)
-                        _auto = AutoAvailable;
+                    // manual reading turns _auto off.
+                    _auto = (capFlags & CameraControlFlags.Auto) == CameraControlFlags.Auto && AutoAvailable;
                 }
             }
         }
