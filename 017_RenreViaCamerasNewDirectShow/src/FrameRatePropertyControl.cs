@@ -218,11 +218,11 @@ namespace RenreVia.Cameras.NewDirectShow
             if (_values.Count == 0 || _videoControl == null)
                 return;
 
-            cutOff = Math.Max(cutOff, double.Parse(_values[0], NumberStyles.Any, CultureInfo.InvariantCulture));
+            cutOff = Math.Max(cutOff, ParseRate(_values[0]));
 
             for (var i = 0; i < _values.Count; i++)
             {
-                if (double.Parse(_values[i], NumberStyles.Any, CultureInfo.InvariantCulture) > cutOff)
+                if (ParseRate(_values[i]) > cutOff)
                 {
                     // i is stepped back after each removal, so the element that slides into this
                     // slot is still checked.
@@ -232,9 +232,16 @@ namespace RenreVia.Cameras.NewDirectShow
             }
 
             // If the current rate is above the new highest entry, it is lowered to that entry.
-            if (double.Parse(Value, NumberStyles.Any, CultureInfo.InvariantCulture) >
-                double.Parse(_values[_values.Count - 1], NumberStyles.Any, CultureInfo.InvariantCulture))
+            if (ParseRate(Value) >
+                ParseRate(_values[_values.Count - 1]))
                 Value = _values[_values.Count - 1];
+        }
+
+        private static double ParseRate(string rate)
+        {
+            return rate == "Maximum"
+                       ? double.PositiveInfinity
+                       : double.Parse(rate, NumberStyles.Any, CultureInfo.CurrentCulture);
         }
     }
 }
