@@ -127,7 +127,7 @@ namespace RenreVia.Cameras.NewDirectShow
 		public const int VFW_S_NOPREVIEWPIN = 262782;
 
 		/// <summary>A severe, unrecoverable failure has occurred.</summary>
-		public const uint E_FAIL = 0x80040005;
+		public const uint E_FAIL = 0x80004005;
 
 		/// <summary>Windows message that indicates a change in the graph.</summary>
 		public const int WM_FGNOTIFY = 0x0401;
