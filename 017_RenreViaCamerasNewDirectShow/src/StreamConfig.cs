@@ -137,6 +137,11 @@ namespace RenreVia.Cameras.NewDirectShow
         private AMMediaType GetMediaType(int index)
         {
             AMMediaType mt;
+            if (this._bufSize == 0)
+            {
+                int count;
+                this._streamConfig.GetNumberOfCapabilities(out count, out this._bufSize);
+            }
             var ptr = Marshal.AllocCoTaskMem(this._bufSize);
             var hr = this._streamConfig.GetStreamCaps(index, out mt, ptr);
             Logger.LogIfFailed(hr);
