@@ -58,9 +58,10 @@ namespace RenreVia.Cameras.QHY
             get
             {
                 var pos = GetRawPosition();
-                // An unrecognised or empty position gives IndexOf -1, which makes this indexer
-                // throw.
-                return _availableValues[_rawValues.IndexOf(pos)];
+                // An unrecognised or empty position gives IndexOf -1, in which case the raw
+                // position is returned as is.
+                var idx = _rawValues.IndexOf(pos);
+                return idx >= 0 ? _availableValues[idx] : pos;
             }
             set { SetRawPosition(_rawValues[_availableValues.IndexOf(value)]); }
         }
