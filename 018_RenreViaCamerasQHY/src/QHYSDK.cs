@@ -580,8 +580,8 @@ namespace RenreVia.Cameras.QHY
                 {
                     // A value of 1 to 31 casts to a non-negative code, which CheckResult lets
                     // through, so the constructor carries on with that value as the handle. A
-                    // value of 0 becomes QHYCCD_SUCCESS and passes the same way.
-                    CheckResult((ErrorCodes)(int)h, MethodBase.GetCurrentMethod(), id);
+                    // value of 0 is a null handle and is reported as QHYCCD_ERROR_OPENCAM.
+                    CheckResult(h == 0 ? ErrorCodes.QHYCCD_ERROR_OPENCAM : (ErrorCodes)(int)h, MethodBase.GetCurrentMethod(), id);
                 }
 
                 // This runs right after opening, so every new Camera logs one line for each
