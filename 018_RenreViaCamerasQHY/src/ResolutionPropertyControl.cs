@@ -112,9 +112,9 @@ namespace RenreVia.Cameras.QHY
             W = Math.Min(Math.Max(min.Width, W), max.Width);
             H = Math.Min(Math.Max(min.Height, H), max.Height);
 
-            // Height is rounded up after clamping, so an odd maximum height can be exceeded by
-            // one.
-            if (H % 2 == 1) H++;
+            // Height is rounded up after clamping, or down when rounding up would exceed the
+            // maximum.
+            if (H % 2 == 1) H = H + 1 > max.Height ? H - 1 : H + 1;
 
             var szFixed = new Size(W, H);
             // The message is empty only when no change was needed.
