@@ -558,7 +558,7 @@ namespace RenreVia.Cameras.StarlightXpress.SDK
             ushort scaleY = (ushort)(exposureInfo.yOffset / scale);
 
             // Integer division. With an odd width the last column of each row is never reordered.
-            halfWidth = scaledWidth / 2;
+            halfWidth = (scaledWidth / exposureInfo.xBin) / 2;
 
 
             // Clear Pixels
@@ -606,10 +606,10 @@ namespace RenreVia.Cameras.StarlightXpress.SDK
                         // M25C rows arrive with the two half-rows interleaved. Even-indexed
                         // samples go to the left half and odd-indexed samples to the right. For
                         // example, a width-4 row a b c d becomes a c b d. The loop uses the
-                        // unbinned scaledWidth, so it assumes no binning.
-                        for (j = 0; j < scaledHeight; j++)
+                        // binned row width and row count.
+                        for (j = 0; j < scaledHeight / exposureInfo.yBin; j++)
                         {
-                            temp = j * scaledWidth;
+                            temp = j * (scaledWidth / exposureInfo.xBin);
                             i = temp;
                             for (nowV = 0; nowV < halfWidth; nowV++)
                             {
@@ -666,7 +666,7 @@ namespace RenreVia.Cameras.StarlightXpress.SDK
             ushort scaledHeight = (ushort)(exposureInfo.imageHeight / scale);
             ushort scaleX = (ushort)(exposureInfo.xOffset * scale);
             ushort scaleY = (ushort)(exposureInfo.yOffset / scale);
-            halfWidth = scaledWidth / 2;
+            halfWidth = (scaledWidth / exposureInfo.xBin) / 2;
 
             
             ret = SxSDKAccess.SxClearPixels(exposureInfo.camHandle, SxSDKAccess.CCD_FLAGS_NOWIPE_FRAME,
@@ -696,9 +696,9 @@ namespace RenreVia.Cameras.StarlightXpress.SDK
                         pxBufferIntMod[k] = pixelBuffer[k];
                     }
 
-                    for (j = 0; j < scaledHeight; j++)
+                    for (j = 0; j < scaledHeight / exposureInfo.yBin; j++)
                     {
-                        temp = j * scaledWidth;
+                        temp = j * (scaledWidth / exposureInfo.xBin);
                         i = temp;
                         for (nowV = 0; nowV < halfWidth; nowV++)
                         {
