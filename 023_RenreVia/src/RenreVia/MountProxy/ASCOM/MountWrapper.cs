@@ -133,11 +133,14 @@ namespace RenreVia.MountProxy.ASCOM
 
         public void Stop()
         {
-            // Restores the tracking state and rate saved by the last non-zero MoveAxis. Before any
-            // such move, these hold their default values.
+            // Restores the tracking state and rate saved by the last non-zero MoveAxis, only when
+            // that move found tracking on. Before any such move, nothing is restored.
             ConnectedMount.AbortSlew();
-            ConnectedMount.Tracking = _wasTracking;
-            ConnectedMount.TrackingRate = _trackingRate;
+            if (_wasTracking)
+            {
+                ConnectedMount.Tracking = _wasTracking;
+                ConnectedMount.TrackingRate = _trackingRate;
+            }
         }
 
         public bool CanSetTracking => ConnectedMount.CanSetTracking;
