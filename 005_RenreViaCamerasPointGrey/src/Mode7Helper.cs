@@ -179,7 +179,7 @@ namespace RenreVia.Cameras.PointGrey
 		}
 
 		/// <summary>
-		/// The valid flag is ignored; only an FC2Exception counts as failure, and that is logged,
+		/// Settings the camera reports as not valid are refused; an FC2Exception is logged,
 		/// reported and rethrown as a plain Exception.
 		/// </summary>
 		private Format7PacketInfo GetPacketInfoForSettings(ManagedCamera camera, Format7ImageSettings settings)
@@ -187,7 +187,13 @@ namespace RenreVia.Cameras.PointGrey
 			bool valid = false;
 			try
 			{
-				return camera.ValidateFormat7Settings(settings, ref valid);
+				var packetInfo = camera.ValidateFormat7Settings(settings, ref valid);
+				if (!valid)
+				{
+					TraceFormat7Settings(settings);
+					throw new InvalidOperationException("The Mode7 parameters that were generated were invalid");
+				}
+				return packetInfo;
 			}
 			catch (FC2Exception ex)
 			{
