@@ -6,6 +6,7 @@ namespace RenreVia.Base
     /// Wraps a hardware failure and reuses the inner exception's message, so innerException must
     /// not be null.
     /// </summary>
+    [Serializable]
     public class ExternalHardwareException : Exception
     {
         public ExternalHardwareException(Exception innerException) : base(innerException.Message, innerException)

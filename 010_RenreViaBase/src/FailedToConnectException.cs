@@ -2,6 +2,7 @@ using System;
 
 namespace RenreVia.Base
 {
+    [Serializable]
     public class FailedToConnectException : Exception
     {
         public string DeviceName { get; }

@@ -2,6 +2,7 @@ using System;
 
 namespace RenreVia.Base
 {
+    [Serializable]
     public class NotRegisteredException : Exception
     {
         public NotRegisteredException(string message) : base(message)
