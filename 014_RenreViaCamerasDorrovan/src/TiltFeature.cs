@@ -24,6 +24,7 @@ namespace RenreVia.Cameras.Dorrovan
 
         public override void Refresh()
         {
+            base.Refresh();
             // Clamps the tilt after a resolution or binning change shrinks Maximum.
             Value = Math.Min(Value, Maximum);
         }
