@@ -1054,8 +1054,8 @@ namespace RenreVia.Cameras.QHY
         {
             // The pan/tilt handlers are detached before the camera is disposed, so no ROI change
             // can reach a disposed camera.
-            _pan.Changed -= PanTiltOnChanged;
-            _tilt.Changed -= PanTiltOnChanged;
+            if (_pan != null) _pan.Changed -= PanTiltOnChanged;
+            if (_tilt != null) _tilt.Changed -= PanTiltOnChanged;
             _camera?.Dispose();
             _camera = null;
             // ReallyClose is used because the GPS form is kept alive, not closed, while the camera
