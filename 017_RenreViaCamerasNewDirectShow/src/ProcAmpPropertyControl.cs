@@ -102,8 +102,7 @@ namespace RenreVia.Cameras.NewDirectShow
             if (_procAmp.Get(_property, out val, out flags) == 0)
             {
                 _value = val;
-                if ((flags & VideoProcAmpFlags.Auto) == VideoProcAmpFlags.Auto)
-                    _auto = AutoAvailable;
+                _auto = (flags & VideoProcAmpFlags.Auto) == VideoProcAmpFlags.Auto && AutoAvailable;
             }
         }
 
