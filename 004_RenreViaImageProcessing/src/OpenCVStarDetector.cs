@@ -177,6 +177,11 @@ namespace RenreVia.ImageProcessing
 			var left = Math.Max(0, r.Left);
 			var bottom = Math.Min(r.Bottom, srcImage.Height - 1);
 			var right = Math.Min(r.Right, srcImage.Width - 1);
+			// Returning null makes the caller mark the star Dodgy rather than measure it.
+			if (right < left || bottom < top)
+			{
+				return null;
+			}
 
 			var newImage = new float[right - left + 1, bottom - top + 1];
 			// The whole bitmap is locked, so the caller must not already hold a lock on it.
