@@ -18,16 +18,19 @@ namespace RenreVia.Tests.Base
         private static readonly byte[] Samples = { 0, 51, 153, 255 };
 
         /// <summary>
-        /// A bitmap display that keeps what it is shown.
+        /// A bitmap display that keeps what it is shown, after refusing the first Failures frames.
         /// </summary>
         private class BitmapDisplay : IBitmapFrameDisplay
         {
             public readonly TaskCompletionSource<Bitmap> Shown = new TaskCompletionSource<Bitmap>();
+            public int Failures;
             public IWin32Window Window { get; set; }
             public void Clear() { }
             public event EventHandler<EventArgs> Invalidate { add { } remove { } }
             public Task<Bitmap> DisplayBitmap(Bitmap image, Size imageSize, bool useBilinear)
             {
+                if (Failures-- > 0)
+                    throw new InvalidOperationException("The display is closed");
                 Shown.TrySetResult(image);
                 return Task.FromResult<Bitmap>(null);
             }
@@ -42,6 +45,15 @@ namespace RenreVia.Tests.Base
             for (var x = 0; x < row.Length; x++)
                 row[x] = bitmap.GetPixel(x, 0).R;
             return row;
+        }
+
+        [Fact]
+        public void LookupTablesForOtherLevelCountsAreNotTakenFromTheOtherCache()
+        {
+            var stretch = new GammaLevelStretch(0, 0.5, 1);
+            stretch.GetLookupTable(256, 256);
+            stretch.GetLookupTable8(4096);
+            Assert.Equal(4096, stretch.GetLookupTable(4096, 256).Length);
         }
 
         [Fact]
@@ -90,6 +102,23 @@ namespace RenreVia.Tests.Base
                 IPixelValueProvider pixels = sink;
                 Assert.Contains("LUM: 153", pixels.GetPixelValue(2, 0).ToString());
                 Assert.Null(pixels.GetPixelValue(4, 0));
+            }
+        }
+
+        [Fact]
+        public async Task DisplayFrameSinkShowsLaterFramesAfterTheDisplayFailedOnce()
+        {
+            var display = new BitmapDisplay { Failures = 1 };
+            using (var sink = new DisplayFrameSink())
+            {
+                sink.AttachToUI(display);
+                var until = DateTime.UtcNow.AddSeconds(5);
+                while (!display.Shown.Task.IsCompleted && DateTime.UtcNow < until)
+                {
+                    sink.DisplayFrame(FrameReference.Attach(TestFrames.Make(4, 1, ColourSpaceId.Mono, 1, 8, Samples)));
+                    await Task.Delay(50);
+                }
+                Assert.True(display.Shown.Task.IsCompleted);
             }
         }
     }

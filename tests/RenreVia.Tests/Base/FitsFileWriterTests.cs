@@ -43,6 +43,7 @@ namespace RenreVia.Tests.Base
             var frame = TestFrames.Make(3, 2, ColourSpaceId.Mono, 1, 8, new byte[] { 0, 1, 2, 3, 4, 255 });
             frame.Info.ExposureMs = 250;
             frame.Info.ExtendedFrameData.Target = "Jupiter"; // [FitsHeader("OBJECT")]
+            frame.Info.ExtendedFrameData.LiveStackPauseReason = "Paused"; // text with no header of its own
             var file = Write(frame);
             Assert.Equal("0.25", Card(file, "EXPTIME"));
             Assert.Equal("'Jupiter '", Card(file, "OBJECT"));

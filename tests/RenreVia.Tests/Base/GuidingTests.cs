@@ -48,7 +48,10 @@ namespace RenreVia.Tests.Base
                     writer.WriteLine("{\"Event\":\"Version\",\"PHDVersion\":\"2.6\",\"MsgVersion\":1}");
                     // The state comes a little after the connection: until then the client's state is Unknown.
                     await Task.Delay(300);
-                    writer.WriteLine("{\"Event\":\"AppState\",\"State\":\"Stopped\"}");
+                    // The state line comes in two pieces, as a line cut between two reads.
+                    writer.Write("{\"Event\":\"AppState\",");
+                    await Task.Delay(100);
+                    writer.WriteLine("\"State\":\"Stopped\"}");
                     string line;
                     while ((line = await reader.ReadLineAsync()) != null)
                     {
@@ -152,6 +155,11 @@ namespace RenreVia.Tests.Base
                 Assert.True(WaitFor(() => port.Calls.Count(c => c == "GuideOn East 100") >= 2));
                 mount.MoveAxis(0, 0);
                 Assert.True(WaitFor(() => port.Calls.Last() == "GuideOff"));
+                mount.MoveAxis(0, -1.5);
+                Assert.True(WaitFor(() => port.Calls.Last() == "GuideOn East 100"));
+                mount.Stop();
+                Thread.Sleep(300);
+                Assert.Equal("GuideOff", port.Calls.Last());
             }
         }
     }

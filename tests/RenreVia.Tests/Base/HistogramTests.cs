@@ -24,6 +24,7 @@ namespace RenreVia.Tests.Base
             Assert.Equal(1 << effectiveBitDepth, histogram.Values[0].Length);
             Assert.Equal(new[] { 2, 1, 1 }, new[] { histogram.Values[0][10], histogram.Values[0][20], histogram.Values[0][30] });
             Assert.Equal(17.5, histogram.GetStats().Mean, 3);
+            Assert.True(double.IsNaN(new HistogramData(new[] { new int[1 << effectiveBitDepth] }).GetStats().Mean)); // nothing counted
         }
 
         /// <summary>

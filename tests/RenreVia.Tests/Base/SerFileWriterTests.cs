@@ -46,6 +46,21 @@ namespace RenreVia.Tests.Base
         }
 
         [Fact]
+        public void ALimitOfTwoWritesTwoFramesFromRawBuffers()
+        {
+            var writer = Start(NewPath(), 2);
+            writer.LimitFrameCount = 2;
+            for (var i = 0; i < 3; i++)
+            {
+                var frame = TestFrames.Make(2, 1, ColourSpaceId.Bayer_RGGB, 1, 16, new ushort[] { 1, 2 }, 12);
+                writer.WriteFrame(frame.Buffer, (int)frame.BufferSize, frame.Info);
+            }
+            Assert.Equal(2, writer.WrittenFrameCount);
+            writer.Finish();
+            writer.Dispose();
+        }
+
+        [Fact]
         public void AFrameOfAnotherSizeIsRefused()
         {
             var writer = Start(NewPath(), 4);

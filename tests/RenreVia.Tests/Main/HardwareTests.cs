@@ -79,6 +79,9 @@ namespace RenreVia.Tests.Main
                 try
                 {
                     mount.Connected = true; // as the camera's hardware controls connect it
+                    mount.Tracking = true;
+                    mount.Stop(); // Stop pressed before any move
+                    Assert.True(mount.Tracking);
                     var rate = mount.GetSlewRates().Max(); // the mount panel's default choice
                     var dec = mount.Dec;
                     mount.MoveAxis(1, rate); // "N" held ...

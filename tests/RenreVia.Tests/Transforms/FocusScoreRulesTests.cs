@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Runtime.InteropServices;
 using RenreVia.Base;
 using RenreVia.Base.Interfaces;
@@ -96,6 +97,9 @@ namespace RenreVia.Tests.Transforms
                 Assert.True(sharp == c.Item1.ScoreDefinition.SelectBestFrom(new List<double> { blurred, sharp }),
                     $"{c.Item1.TransformName}: sharp {sharp}, blurred {blurred}");
             }
+            // The Fourier score follows sharpness, not brightness.
+            var fourier = new FourierFocusScoreTransform(null);
+            Assert.True(Score(fourier, Surface(0)) > Score(fourier, Surface(4).Select(p => (byte)(p + 30)).ToArray()));
 
             // FWHM: smaller is better. Averaging over one frame, each score goes into the history.
             var model = new FocusScoreModel(fwhm);
@@ -114,6 +118,22 @@ namespace RenreVia.Tests.Transforms
             Score(fwhm, Stars(1.5));
             Assert.Equal(best, model.CurrentScore);
             Assert.Equal(3, model.History.GetScoreHistory().Count);
+        }
+
+        /// <summary>
+        /// Three scores at one focuser position give their sample spread; once the score history is
+        /// trimmed, a window of the newest ten entries holds ten positions.
+        /// </summary>
+        [Fact]
+        public void FocusHistoryGivesTheSampleSpreadAndTheRecentWindow()
+        {
+            var history = new FocusHistory();
+            foreach (var s in new[] { 1.0, 2.0, 3.0 })
+                history.AddData(s, new List<double> { 0.5 }, new List<double?> { 100 });
+            Assert.Equal(1.0, history.GetAverageSegments(int.MaxValue).Single().StandardDeviation, 9);
+            for (var i = 0; i < 600; i++)
+                history.AddData(1, new List<double> { 0.5 }, new List<double?> { i });
+            Assert.Equal(10, history.GetPositionHistory(10).Count());
         }
     }
 }
