@@ -54,7 +54,7 @@ namespace RenreVia.Base
             return null;
         }
 
-        protected override Bitmap FrameToBitmap(FrameReference frameref3)
+        protected override Bitmap FrameToBitmap(FrameReference frameRef)
         {
             Bitmap dispBitmap = null;
             lock (_lock)
@@ -68,9 +68,9 @@ namespace RenreVia.Base
             {
                 // A spare of a different size or pixel format cannot be refilled in place, so it
                 // is discarded and a new bitmap is made.
-                if( dispBitmap.Width != frameref3.Frame.Info.Width ||
-                    dispBitmap.Height != frameref3.Frame.Info.Height ||
-                    dispBitmap.PixelFormat != frameref3.Frame.GetDisplayPixelFormat())
+                if( dispBitmap.Width != frameRef.Frame.Info.Width ||
+                    dispBitmap.Height != frameRef.Frame.Info.Height ||
+                    dispBitmap.PixelFormat != frameRef.Frame.GetDisplayPixelFormat())
                 {
                     dispBitmap.Dispose();
                     dispBitmap = null;
@@ -79,10 +79,10 @@ namespace RenreVia.Base
 
             if (dispBitmap != null)
             {
-                frameref3.Frame.UpdateBitmap(dispBitmap);
+                frameRef.Frame.UpdateBitmap(dispBitmap);
             }
             else 
-                dispBitmap = frameref3.Frame.GetFrameBitmap();
+                dispBitmap = frameRef.Frame.GetFrameBitmap();
 
             return dispBitmap;
         }

@@ -30,7 +30,7 @@ namespace RenreVia.Base
         protected string _cameraName;
         protected abstract ICapturedFrame GetDisplayedFrameImpl();
         protected abstract Task SinkFrameToUI(T frameBitmap, Size imageSize);
-        protected abstract T FrameToBitmap(FrameReference frameref3);
+        protected abstract T FrameToBitmap(FrameReference frameRef);
 
         public void AttachToUI(IFrameDisplay target)
         {
@@ -219,7 +219,7 @@ namespace RenreVia.Base
             Dispose(true);
         }
 
-        protected virtual void Dispose(bool disposing1)
+        protected virtual void Dispose(bool disposing)
         {
             // Frames arriving from now on are dropped. The semaphore is not disposed: a frame
             // already on its way to the UI still releases it.

@@ -21,7 +21,7 @@ namespace RenreVia.Base
 		//Contract fulfilments
 		#region ICaptureFileWriter Members
 
-		public abstract void WriteFrame(IntPtr pFrameDate, int iDataSize);
+		public abstract void WriteFrame(IntPtr pFrameData, int iDataSize);
 
         public abstract void WriteFrame(IRawFrame frame);
 

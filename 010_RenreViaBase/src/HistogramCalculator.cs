@@ -60,11 +60,11 @@ namespace RenreVia.Base
         [SecurityCritical]
         [HandleProcessCorruptedStateExceptions]
         // ReSharper disable once InconsistentNaming
-        public  HistogramData Calculate(IntPtr pBuffer, int width, int height, int bytesPerPixel, int bufferlen,Rectangle rect, bool upsideDown, ColourSpaceId colorSpaceId, bool treatRawAsMono)
+        public  HistogramData Calculate(IntPtr pBuffer, int width, int height, int bytesPerPixel, int bufferlen,Rectangle rect, bool upsideDown, ColourSpaceId colorSpaceId, bool debayer)
         {
             try
             {
-                return CalculateImpl(pBuffer, width, height, bytesPerPixel, bufferlen, rect, upsideDown, treatRawAsMono, colorSpaceId);
+                return CalculateImpl(pBuffer, width, height, bytesPerPixel, bufferlen, rect, upsideDown, debayer, colorSpaceId);
             }
             catch (Exception e)
             {
@@ -79,7 +79,7 @@ namespace RenreVia.Base
             }
         }
 
-        private  HistogramData CalculateImpl(IntPtr pBuffer, int width, int height, int bytesPerPixel, int bufferlen,Rectangle rect, bool upsideDown, bool debatreatRawAsMonoyer, ColourSpaceId colourSpaceId)
+        private  HistogramData CalculateImpl(IntPtr pBuffer, int width, int height, int bytesPerPixel, int bufferlen,Rectangle rect, bool upsideDown, bool debayer, ColourSpaceId colourSpaceId)
         {
 
             var totalScanArea = new Rectangle(0, 0, width, height);
@@ -125,7 +125,7 @@ namespace RenreVia.Base
             switch (bytesPerPixel)
             {
                 case 1:
-                    if (debatreatRawAsMonoyer)
+                    if (debayer)
                     {
                         ScanRaw8(pBuffer, totalPixelWidth, xoffs, yoffs, width, height, colourSpaceId);
                     }
@@ -135,7 +135,7 @@ namespace RenreVia.Base
                     }
                     break;
                 case 2:
-                    if (debatreatRawAsMonoyer)
+                    if (debayer)
                     {
                         ScanRaw16(pBuffer, totalPixelWidth, xoffs, yoffs, width, height, colourSpaceId);
                     }

@@ -11,7 +11,7 @@ namespace RenreVia.Base
 		string Extension { get; }
 		int WrittenFrameCount { get; }
 		void Initialize(FileNameProvider fnp, ColourSpaceId colourSpaceId, int width, int height, int bytesPerPixel, int significantBitDepth, int colourPlanes, string DeviceName);
-		void WriteFrame(IntPtr pFrameDate, int iDataSize);
+		void WriteFrame(IntPtr pFrameData, int iDataSize);
 		void WriteFrame(IRawFrame frame);
 		void Finish();
 		/// <summary>

@@ -24,7 +24,7 @@ namespace RenreVia.Base
             FileNameProvider = fnp;
         }
 
-        public void WriteFrame(IntPtr pFrameDate, int iDataSize, FrameInfo info)
+        public void WriteFrame(IntPtr pFrameData, int iDataSize, FrameInfo info)
         {
             WrittenFrameCount++;
         }

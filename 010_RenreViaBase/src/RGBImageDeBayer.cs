@@ -125,7 +125,7 @@ namespace RenreVia.Base
             }
         }
 
-        protected abstract void ExecuteImpl(IBufferAccessLease bufferAccessLease, ITargetBuffer lease);
+        protected abstract void ExecuteImpl(IBufferAccessLease bufferAccessLease, ITargetBuffer target);
 
         protected virtual void FixBorders(ITargetBuffer target)
         {

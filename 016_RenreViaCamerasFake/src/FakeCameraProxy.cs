@@ -396,14 +396,14 @@ namespace RenreVia.Cameras.Fake
                     }
                     return;
                 }
-                byte* man = (byte*)buffData.Buffer.ToPointer();
+                byte* pixel = (byte*)buffData.Buffer.ToPointer();
                 var elementCount = bufferFrame.BufferSize;
                 for (var i = 0; i < elementCount; i++)
                 {
-                    var rnd = *man + random.RandomGauss(0, middle);
-                    if (rnd < 0)
-                        rnd = 0;
-                    *man++ = rnd > byte.MaxValue ? byte.MaxValue : (byte)rnd;
+                    var sum = *pixel + random.RandomGauss(0, middle);
+                    if (sum < 0)
+                        sum = 0;
+                    *pixel++ = sum > byte.MaxValue ? byte.MaxValue : (byte)sum;
                 }
             }
         }
@@ -434,13 +434,13 @@ namespace RenreVia.Cameras.Fake
                     return;
                 }
 
-                byte* man = (byte*)buffData.Buffer.ToPointer();
-                byte* man2 = (byte*)darkData.Buffer.ToPointer();
+                byte* pixel = (byte*)buffData.Buffer.ToPointer();
+                byte* darkPixel = (byte*)darkData.Buffer.ToPointer();
                 var elementCount = bufferFrame.BufferSize;
                 for (var i = 0; i < elementCount; i++)
                 {
-                    var rnd = *man + *man2++;
-                    *man++ = rnd > byte.MaxValue ? byte.MaxValue : (byte)rnd;
+                    var sum = *pixel + *darkPixel++;
+                    *pixel++ = sum > byte.MaxValue ? byte.MaxValue : (byte)sum;
                 }
             }
         }

@@ -98,7 +98,7 @@ namespace RenreVia.Cameras.NewDirectShow
 
         private static bool AlreadyGot(ModeInfo mi, IEnumerable<ModeInfo> uniqueResolutionModes)
         {
-            return uniqueResolutionModes.Any(migot => migot.Description == mi.Description);
+            return uniqueResolutionModes.Any(existing => existing.Description == mi.Description);
         }
 
         public bool FindBinnedModes { get; set; }

@@ -47,12 +47,12 @@ namespace RenreVia.Cameras.Ximea
     protected override ControlMap GetControlsImpl(IPreviewControl previewControl)
     {
       Logger.LogStart();
-      var tmp = new ControlMap
+      var controlMap = new ControlMap
       {
         { CategoryNames.CameraControls, GetCameraControls(previewControl) },
       };
       Logger.LogEnd();
-      return tmp;
+      return controlMap;
     }
 
     private List<IBasePropertyControl> GetCameraControls(IPreviewControl previewControl)
@@ -78,13 +78,13 @@ namespace RenreVia.Cameras.Ximea
       controls.Add(res);
       controls.Add(_colourPropertyControl);
 
-      DoublePropertyControl tmp = new DoublePropertyControl(exposureFeature, null, previewControl)
+      DoublePropertyControl exposureControl = new DoublePropertyControl(exposureFeature, null, previewControl)
       {
         Id = CommonPropertyIDs.Exposure,
         Logarithmic = true,
         DisplayScaling = 1e-3
       };
-      controls.Add(new ExposureDoublePropertyControl(tmp, RawExposureValueType.RawMicroSeconds, 0.001));
+      controls.Add(new ExposureDoublePropertyControl(exposureControl, RawExposureValueType.RawMicroSeconds, 0.001));
 
       controls.Add(new DoublePropertyControl(gainFeature, null, previewControl) { Id = CommonPropertyIDs.Gain });
 

@@ -34,7 +34,7 @@ namespace RenreVia.Cameras.Ximea
 
     protected override ControlMap GetControlsImpl(IPreviewControl previewControl)
     {
-      var tmp = new ControlMap();
+      var controlMap = new ControlMap();
 
       // various colour spaces
       var colourSpaces = CameraProxy.GetColourSpaces();
@@ -83,13 +83,13 @@ namespace RenreVia.Cameras.Ximea
       var serChooser = new OutputFormatChooser("ser");
       controls.Add(serChooser);
 
-      tmp.Add(CategoryNames.CameraControls, controls);
+      controlMap.Add(CategoryNames.CameraControls, controls);
 
       // This is set after the controls exist. GrabFrame sleeps for this long, so by default each
       // frame takes about one second.
       _exposureControl.ExposureMs = 1000;
 
-      return tmp;
+      return controlMap;
     }
 
     protected override void TearDownGrabThrad()

@@ -19,7 +19,7 @@ namespace RenreVia.Cameras.Ximea
     public override IEnumerable<DeviceTagData> GetDevices()
     {
       Logger.LogStart();
-      var tmp = new List<DeviceTagData>();
+      var devices = new List<DeviceTagData>();
       try
       {
         var dev = new xiCam();
@@ -31,7 +31,7 @@ namespace RenreVia.Cameras.Ximea
           dev.OpenDevice(i);
 
           var devName = dev.GetParamString("device_name:info");
-          tmp.Add(new DeviceTagData
+          devices.Add(new DeviceTagData
           {
             DeviceEnumerator = this,
             DeviceName = devName,
@@ -48,7 +48,7 @@ namespace RenreVia.Cameras.Ximea
         // A failure partway through still returns the devices found before it.
         Logger.Error(ex, "Enumerating Ximea devices");
       }
-      return tmp;
+      return devices;
     }
 
     public override ICaptureProvider CreateCaptureProvider()

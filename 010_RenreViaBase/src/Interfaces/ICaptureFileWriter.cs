@@ -19,7 +19,7 @@ namespace RenreVia.Base.Interfaces
         /// provider and the device name.
         /// </summary>
         void Initialize(IFileNameProvider fnp, ColourSpaceId colourSpaceId, int width, int height, int bytesPerPixelElement, int significantBitDepth, int colourPlanes, string DeviceName);
-        void WriteFrame(IntPtr pFrameDate, int iDataSize, FrameInfo info);
+        void WriteFrame(IntPtr pFrameData, int iDataSize, FrameInfo info);
         void WriteFrame(FrameReference frame);
         void Finish();
         ColourSpaceSupportLevel CanSupportFormat(ColourSpaceId colourSpaceId, Int32 bytesPerPixelElement, Int32 significantBitDepth, Int32 colourPlanes);

@@ -140,9 +140,9 @@ namespace RenreVia.Base.Memory
             {
                 if (_disposed)
                 {
-                    if (freedBuffer is PooledMemoryBuffer poole)
+                    if (freedBuffer is PooledMemoryBuffer pooledBuffer)
                     {
-                        poole.Release();
+                        pooledBuffer.Release();
                     }
                 }
                 else

@@ -51,8 +51,8 @@ namespace RenreVia.Cameras.ASCOM
             var vf = CreateSizeVerifier();
             // The chosen size is checked against a 2x2 minimum and the full sensor; Item2 holds
             // the size to use.
-            var chkedd = vf.Verify(new Size(_width, _height), new Size(2, 2), new Size(_maxWidth, _maxHeight));
-            var sz = chkedd.Item2;
+            var verified = vf.Verify(new Size(_width, _height), new Size(2, 2), new Size(_maxWidth, _maxHeight));
+            var sz = verified.Item2;
 
             // Sizes are in binned pixels, e.g. 3000x2000 at bin 2 gives 1500x1000; asymmetric
             // cameras divide each axis by its own factor.
