@@ -36,7 +36,7 @@ namespace LorneLor
 
         public unsafe int SensorID()
         {
-            return (int)NativeMethods.LORNELOR_SensorID(sdk);
+            return NativeMethods.LORNELOR_SensorID(sdk);
         }
 
         public unsafe string SerialNumber()
@@ -67,7 +67,7 @@ namespace LorneLor
         /// </summary>
         public unsafe int InitCamera(byte resolution)
         {
-            int n = (int)NativeMethods.LORNELOR_InitCamera(sdk, (BRIROBEX_RESOLUTION)resolution);
+            int n = NativeMethods.LORNELOR_InitCamera(sdk, (BRIROBEX_RESOLUTION)resolution);
             if (n == 1)
             {
                 // The old arrays stay published until the new ones replace them: the grab thread

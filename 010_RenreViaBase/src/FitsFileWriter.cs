@@ -238,7 +238,7 @@ namespace RenreVia.Base
                         result[c][y] = new Int32[_size.Width];
                         for (var x = 0; x < _size.Width; x++)
                         {
-                            result[c][y][x] = (Int32)((rawData[i]) << leftShift);
+                            result[c][y][x] = (rawData[i]) << leftShift;
                             i += _colourPlanes;
                         }
                     }
@@ -253,7 +253,7 @@ namespace RenreVia.Base
                 output[y] = new Int32[_size.Width];
                 for (var x = 0; x < _size.Width; x++)
                 {
-                    output[y][x] = (Int32)((rawData[ir]) << leftShift);
+                    output[y][x] = (rawData[ir]) << leftShift;
                     ir++;
                 }
             }

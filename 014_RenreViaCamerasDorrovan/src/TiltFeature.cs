@@ -20,7 +20,7 @@ namespace RenreVia.Cameras.Dorrovan
         /// The tilt can move no further than the spare height between the largest binned size and
         /// the current size. For example, 1200 - 1000 gives at most 200.
         /// </summary>
-        public override long Maximum => Math.Min(base.Maximum, (long)(_resolutionControl.GetMaxBinnedSize().Height - _resolutionControl.GetSize().Height));
+        public override long Maximum => Math.Min(base.Maximum, _resolutionControl.GetMaxBinnedSize().Height - _resolutionControl.GetSize().Height);
 
         public override void Refresh()
         {

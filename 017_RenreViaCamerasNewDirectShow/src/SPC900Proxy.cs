@@ -184,7 +184,7 @@ namespace RenreVia.Cameras.NewDirectShow
                 return GetRange(ref pMin, ref pMax, ref pSteppingDelta, ref pDefault, ref pCapsFlags, Property, PROPSETID_VIDCAP_VIDEOPROCAMP);
             }
 
-            return (int) GetPropertyRange(ref pMin, ref pMax, ref pSteppingDelta, ref pDefault, ref pCapsFlags, id);
+            return GetPropertyRange(ref pMin, ref pMax, ref pSteppingDelta, ref pDefault, ref pCapsFlags, id);
 
         }
 
@@ -238,8 +238,8 @@ namespace RenreVia.Cameras.NewDirectShow
             try
             {
                 var res = SendDriverMessage(propSet, KSPropertyActions.KSPROPERTY_TYPE_BASICSUPPORT, (uint)Property, 0);
-                pMin = (int)res[16];
-                pMax = (int)res[17];
+                pMin = res[16];
+                pMax = res[17];
                 pDefault = pMin;
                 pSteppingDelta = 1;
                 // A property whose max doesn't exceed its min keeps no caps flags, so it reports
@@ -286,7 +286,7 @@ namespace RenreVia.Cameras.NewDirectShow
             try
             {
                 var res = SendDriverMessage(PROPSETID_SPC900_DRIVERCONTROL, KSPropertyActions.KSPROPERTY_TYPE_BASICSUPPORT, (uint) propId, 0);
-                pMax = (int)res[17];// maximum
+                pMax = res[17];// maximum
                 // The driver's minimum is not read; the range always starts at 0 with default 0.
                 pMin = 0;
                 pSteppingDelta = 1;

@@ -190,7 +190,7 @@ namespace RenreVia.Cameras.QHY
             RAWLatitude = i;
             bool N = i > 1000000000;
             // Same scheme with one more fractional digit, e.g. 512345000 gives 51 + 23.45/60.
-            var i1 = (i % 1000000000) / (uint) 10000000;
+            var i1 = (i % 1000000000) / 10000000;
             var j1 = (i % 10000000) / 100000;
             var j1o = (i % 100000) / 100000.0;
 
@@ -209,7 +209,7 @@ namespace RenreVia.Cameras.QHY
 
         private int ReadInt24(BinaryReader br)
         {
-            return (int) (br.ReadByte() * 65536 + br.ReadByte() * 256 + br.ReadByte());
+            return br.ReadByte() * 65536 + br.ReadByte() * 256 + br.ReadByte();
         }
 
         public int PPSCounter { get; private set; }

@@ -773,7 +773,7 @@ namespace RenreVia.Cameras.QHY
             {
                 // The driver returns the byte count a frame buffer must hold. Buffers passed to
                 // the live and still readout calls are expected to be at least this large.
-                return (int)NativeMethods.GetQHYCCDMemLength(Handle);
+                return NativeMethods.GetQHYCCDMemLength(Handle);
             }
 
             public DeviceTypes DeviceType

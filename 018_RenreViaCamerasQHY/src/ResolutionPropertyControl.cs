@@ -78,13 +78,13 @@ namespace RenreVia.Cameras.QHY
 
         public override Size GetSensorSize()
         {
-            return new Size((int)_maxWidth, (int)_maxHeight);
+            return new Size(_maxWidth, _maxHeight);
         }
 
         public override Size GetMaxBinnedSize()
         {
             var bin = _bin.Bin;
-            return new Size((int)(_maxWidth / bin), (int)(_maxHeight / bin));
+            return new Size(_maxWidth / bin, _maxHeight / bin);
         }
 
         public void ResetSize(Size sensorsize)

@@ -215,7 +215,7 @@ namespace RenreVia.Cameras.Pelrolia
             result.Add(new DiscreteValuePropertyControl(new FlipFeature( this._cam, () => !_raw), previewControl));
 
             result.Add(CreateIntProperty(ControlNames.USBSpeed, i => _cam.Speed = (ushort) i, () => _cam.Speed, 0,
-                (int) _cam.MaxSpeed, (int) _cam.MaxSpeed, () => true, previewControl));
+                _cam.MaxSpeed, _cam.MaxSpeed, () => true, previewControl));
             result.Add(CreateIntProperty(ControlNames.AutoExpTarget, i => _cam.AutoExpoTarget = (ushort) i,
                 () => _cam.AutoExpoTarget, 10, 230, 120, () => true, previewControl));
             result.Add(MakeGainControl(previewControl));

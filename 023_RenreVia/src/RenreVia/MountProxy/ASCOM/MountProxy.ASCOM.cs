@@ -864,7 +864,7 @@ namespace RenreVia.MountProxy.ASCOM
         /// </summary>
         public int Count
         {
-            get { return (int)_trackingRatesImplementation.Count; }
+            get { return _trackingRatesImplementation.Count; }
         }
 
         /// <summary>
