@@ -32,8 +32,7 @@ namespace RenreVia.ImageProcessing
 
             // Only the date is used, so the result is the JD of 0h UT; 1 January 2000 gives
             // 2451544.5.
-            var jd = B + C + D + F2 - 1524.5;
-            return jd;
+            return B + C + D + F2 - 1524.5;
         }
 
         

@@ -54,8 +54,7 @@ namespace RenreVia.ImageProcessing
             var summed = onlyMedianAngles.Aggregate(sum, (current, trans) => current + trans);
             // An element-wise mean of the matrices; this is only meaningful because the rotations
             // have already been narrowed to a small range.
-            var mean = summed*(1f/onlyMedianAngles.Count());
-            return mean;
+            return summed*(1f/onlyMedianAngles.Count());
         }
 
         public int TransformsUsed { get; set; }

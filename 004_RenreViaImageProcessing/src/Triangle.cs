@@ -142,8 +142,7 @@ namespace RenreVia.ImageProcessing
             // test strict.
             if (pos.X >= _maxX || pos.X <= _minX || pos.Y >= _maxY || pos.Y <= _minY)
                 return false;
-            bool isw = PointInTriangleParametric(pos.X, pos.Y);
-            return isw;
+            return PointInTriangleParametric(pos.X, pos.Y);
         }
 
         public float LargestAngle { get; set; }

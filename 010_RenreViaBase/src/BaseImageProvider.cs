@@ -592,8 +592,7 @@ namespace RenreVia.Base
         {
             if (LiveView) { throw new InvalidOperationException("Cannot capture single frames in live view mode"); }
             //Can't use "using" here, as we don't free the BufferFrame - the caller is responsible for that
-            var res = await CurrentDevice.CaptureStillFrame(token);
-            return res;
+            return await CurrentDevice.CaptureStillFrame(token);
         }
 
         public bool IsPaused { get; set; }

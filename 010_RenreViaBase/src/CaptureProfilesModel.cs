@@ -18,8 +18,7 @@ namespace RenreVia.Base
             FileInfo[] files = di.GetFiles("*.ini");
             // Passing null as the extension strips ".ini", so "Default (ASI120MC).ini" becomes
             // "Default (ASI120MC)". Only the top folder is searched.
-            List<string> results = (from fi in files select Path.ChangeExtension(fi.Name, null)).ToList();
-            return results;
+            return (from fi in files select Path.ChangeExtension(fi.Name, null)).ToList();
         }
 
         /// <summary>

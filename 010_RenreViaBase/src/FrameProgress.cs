@@ -21,13 +21,11 @@ namespace RenreVia.Base
                 // for example "3.2/1.8".
                 if (ExposureTimeSeconds >= 10)
                 {
-                    var txt = FormatSeconds(ExposureElapsedSeconds) + "/" + FormatSeconds(ExposureTimeSeconds - ExposureElapsedSeconds);
-                    return txt;
+                    return FormatSeconds(ExposureElapsedSeconds) + "/" + FormatSeconds(ExposureTimeSeconds - ExposureElapsedSeconds);
                 }
                 else
                 {
-                    var txt = FormatFractionalSeconds(ExposureElapsedSeconds) + "/" + FormatFractionalSeconds(ExposureTimeSeconds - ExposureElapsedSeconds);
-                    return txt;
+                    return FormatFractionalSeconds(ExposureElapsedSeconds) + "/" + FormatFractionalSeconds(ExposureTimeSeconds - ExposureElapsedSeconds);
                 }
             }
         }

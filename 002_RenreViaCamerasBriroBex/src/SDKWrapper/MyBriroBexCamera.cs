@@ -31,8 +31,7 @@ namespace RenreVia.Cameras.BriroBex.SDKWrapper
 				var codeBase = Assembly.GetExecutingAssembly().CodeBase;
 				var uri = new UriBuilder(codeBase);
 				var path = Uri.UnescapeDataString(uri.Path);
-				var asm = Path.GetDirectoryName(path);
-				return asm;
+				return Path.GetDirectoryName(path);
 			}
 		}
 		public MyBriroBexCamera()

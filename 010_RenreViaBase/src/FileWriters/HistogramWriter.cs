@@ -120,8 +120,7 @@ namespace RenreVia.Base.FileWriters
             }
             // Count-weighted mean level, e.g. bins {0:2, 1:0, 2:2} give 4/4 = 1; an all-zero
             // histogram divides 0 by 0 and gives NaN.
-            var mean = meanVal / sum;
-            return mean;
+            return meanVal / sum;
         }
     }
 }

@@ -432,8 +432,7 @@ namespace RenreVia.Base.FileWriters
                         FrameCount = 0;
                         // Removes "_0001" from the predicted first frame name so the settings file
                         // is not named like a frame.
-                        var res= Path.ChangeExtension(file, Resource.FileNameProvider_GetCaptureSettingsFileName_CameraSettings_txt).Replace(@"_0001", @"");
-                        return res;
+                        return Path.ChangeExtension(file, Resource.FileNameProvider_GetCaptureSettingsFileName_CameraSettings_txt).Replace(@"_0001", @"");
                     }
                     return (Path.Combine(GetTargetFolderPath(), Resource.FileNameProvider_GetCaptureSettingsFileName_CameraSettings_txt));
                 }

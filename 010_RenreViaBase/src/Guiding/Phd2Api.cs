@@ -555,9 +555,7 @@ namespace RenreVia.Base.Guiding
 
             // Also counts as started if a GuideStep notification has already set Guiding while the
             // request was in flight.
-            var guideResult = response.result == 0 || State == GuideState.Guiding;
-
-            return guideResult;
+            return response.result == 0 || State == GuideState.Guiding;
         }
 
         private bool FindStar()

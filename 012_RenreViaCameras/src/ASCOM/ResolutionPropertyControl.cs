@@ -64,8 +64,7 @@ namespace RenreVia.Cameras.ASCOM
 
         public override Size GetSensorSize()
         {
-            var sz = new Size(_maxWidth, _maxHeight);
-            return new Size(sz.Width, sz.Height);
+            return new Size(_maxWidth, _maxHeight);
         }
 
         public override Size GetMaxBinnedSize()
