@@ -156,7 +156,7 @@ namespace RenreVia.ImageProcessing
 			var aligner = new Aligner(atlasStars, _starDetector, true)
 			{
 				StarCountForAlignment = starCountForAlignment,
-				TargetMinPerimeter = (float)(scale * 200 / 3.0)
+				TargetMinPerimeter = (float)(scale * PixelsPerDegree / 3.0)
 			};
 
 			try
@@ -184,7 +184,7 @@ namespace RenreVia.ImageProcessing
 
 		private static bool ShouldIncludeStar(Vector2 position, double xStart, double yStart, double scale)
 		{
-			return position.X >= xStart * 200 && position.X <= (xStart + scale) * 200 && position.Y >= yStart * 200 && position.Y <= (yStart + scale) * 200;
+			return position.X >= xStart * PixelsPerDegree && position.X <= (xStart + scale) * PixelsPerDegree && position.Y >= yStart * PixelsPerDegree && position.Y <= (yStart + scale) * PixelsPerDegree;
 		}
 
 		public string Status { get; set; }

@@ -69,7 +69,7 @@ namespace RenreVia.ImageProcessing
             // The table holds RA in degrees, and StarRADecMag takes hours, hence the division by
             // 15.
             var polarStar = new StarRADecMag(polarPositions.RaDeg / 15, polarPositions.Dec, 0);
-            var polarStarXY = polarStar.ToXyValue(200, 10);
+            var polarStarXY = polarStar.ToXyValue(PlateSolverBase.PixelsPerDegree, 10);
             _currentPolePos = new Vector3((float)polarStarXY.X, (float)polarStarXY.Y, 1);
         }
 
@@ -458,7 +458,7 @@ namespace RenreVia.ImageProcessing
                 // image centre from the pole.
                 var point = transform * center - new Vector3(0,0,1);
 
-                var totalDeg = Math.Sqrt(point.Square) / 200;
+                var totalDeg = Math.Sqrt(point.Square) / PlateSolverBase.PixelsPerDegree;
                 // The atan2 angle in radians times 24/2π gives hours of RA.
                 var angleH = Math.Atan2(point.Y, point.X) * 24 / (2 * Math.PI);
                 var angleV = 90 - totalDeg;
@@ -508,7 +508,7 @@ namespace RenreVia.ImageProcessing
         {
             // Drops the homogeneous 1 so the vector length is the planar distance from the pole.
             skyPos = skyPos - new Vector3(0, 0, 1);
-            var totalDeg = Math.Sqrt(skyPos.Square) / 200;
+            var totalDeg = Math.Sqrt(skyPos.Square) / PlateSolverBase.PixelsPerDegree;
             var angleH = Math.Atan2(skyPos.Y, skyPos.X) * 24 / (2 * Math.PI);
             var angleV = 90 - totalDeg;
             // Declination is measured from the pole in use, so it is negative in the south.

@@ -467,7 +467,7 @@ namespace RenreVia.Cameras.StarlightXpress.SDK
 
             // Interlaced means the 0x40 (MxBit) model bit is set, or the model is MX5C, which
             // lacks that bit (132 = 0x84). M25C and LX1 both carry 0x40 but are excluded.
-            if ((info.cameraModel & 0x40) > 0 || info.cameraModel == sxModels.MX5C)
+            if ((info.cameraModel & sxModels.MxBit) > 0 || info.cameraModel == sxModels.MX5C)
             {
                 if ((info.cameraModel != sxModels.M25C) && (info.cameraModel != sxModels.LX1))
                 {

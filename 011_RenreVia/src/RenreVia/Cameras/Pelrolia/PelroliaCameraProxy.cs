@@ -240,7 +240,7 @@ namespace RenreVia.Cameras.Pelrolia
             _cam.AutoExpoEnable = b;
             // The auto-exposure limit is 60 s in microseconds, and gain may rise to the top of the
             // camera's gain range.
-            _cam.SetMaxAutoExpoTimeAGain(60 * 1000 * 1000, (ushort)_cam.GetExpoAGainRange().Max);
+            _cam.SetMaxAutoExpoTimeAGain(maxAutoExposureLength * 1000 * 1000, (ushort)_cam.GetExpoAGainRange().Max);
         }
 
         private void AddFanAndTemperature(IPreviewControl previewControl, List<IBasePropertyControl> result)
@@ -810,7 +810,7 @@ namespace RenreVia.Cameras.Pelrolia
             Logger.Info($"Got max resolution of {sensorSize}, allocating {_tempBufferSize} for temp buffer");
             _tempBuffer = Marshal.AllocHGlobal(_tempBufferSize);
 
-            _cam.SetMaxAutoExpoTimeAGain(60 * 1000 * 1000, (ushort) _cam.GetExpoAGainRange().Max);
+            _cam.SetMaxAutoExpoTimeAGain(maxAutoExposureLength * 1000 * 1000, (ushort) _cam.GetExpoAGainRange().Max);
             
             // The analogue gain option is written as 0 before capture starts.
             _cam.SetOption(PelroliaCam.eOPTION.PELROLIA_OPTION_AGAIN, 0);
