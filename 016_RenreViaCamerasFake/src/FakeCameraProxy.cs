@@ -387,12 +387,12 @@ namespace RenreVia.Cameras.Fake
                     uint elements = bufferFrame.BufferSize / sizeof(ushort);
                     for (var i = 0; i < elements; i++)
                     {
-                        var rnd = *p + random.RandomGauss(0, middle);
+                        var sum = *p + random.RandomGauss(0, middle);
                         // Values are clamped to the sample range both below and above, so strong
                         // noise saturates instead of wrapping.
-                        if (rnd < 0)
-                            rnd = 0;
-                        *p++ = rnd > ushort.MaxValue ? ushort.MaxValue : (ushort)rnd;
+                        if (sum < 0)
+                            sum = 0;
+                        *p++ = sum > ushort.MaxValue ? ushort.MaxValue : (ushort)sum;
                     }
                     return;
                 }
@@ -427,8 +427,8 @@ namespace RenreVia.Cameras.Fake
                     {
                         // Dark and frame values are summed in int and then clamped to the sample
                         // maximum.
-                        var p2d = *p + *p2++;
-                        *p++ = p2d > ushort.MaxValue ? ushort.MaxValue : (ushort)p2d;
+                        var sum = *p + *p2++;
+                        *p++ = sum > ushort.MaxValue ? ushort.MaxValue : (ushort)sum;
                     }
 
                     return;
