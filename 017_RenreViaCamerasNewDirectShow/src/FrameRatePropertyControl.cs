@@ -74,8 +74,8 @@ namespace RenreVia.Cameras.NewDirectShow
                 if (string.IsNullOrEmpty(value))
                     return;
 
-                // float.Parse uses the current culture, while LockOutFastRates parses with the
-                // invariant culture.
+                // float.Parse uses the current culture, as the values are formatted and as
+                // LockOutFastRates parses them.
                 var newFrameRate = float.Parse(value.Replace("Maximum", "Infinity"));
 
                 var mode = GetCurrentMode();
