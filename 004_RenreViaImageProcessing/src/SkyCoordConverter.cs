@@ -113,14 +113,15 @@ namespace RenreVia.ImageProcessing
         }
 
         /// <summary>
-        /// Wraps only one period. Exactly 0 and 24 are returned unchanged.
+        /// Wraps into 0 to 24 hours, as many periods as needed. Exactly 0 and 24 are returned
+        /// unchanged.
         /// </summary>
         private static double FixRA(double p)
         {
-            if (p < 0)
-                return (p + 24);
-            if (p > 24)
-                return (p - 24);
+            while (p < 0)
+                p += 24;
+            while (p > 24)
+                p -= 24;
             return p;
         }
 

@@ -918,6 +918,9 @@ namespace RenreVia.Base
         protected virtual void Dispose(bool disposing)
         {
             Logger.LogStart();
+            // Close stops the preview thread and disposes the device before the events and queue
+            // it uses are disposed.
+            Close();
             lock (_lock)
             {
                 _latestImage?.Dispose();
@@ -931,10 +934,6 @@ namespace RenreVia.Base
             _flatSelectionControl?.Dispose();
             _darkSelectionControl?.Dispose();
             _shutdownProcessEvent?.Dispose();
-            // Close stops the preview thread and disposes the device, after the events and queue
-            // have already been disposed. The wait helpers treat ObjectDisposedException as a
-            // request to shut down.
-            Close();
             Logger.LogEnd();
         }
 

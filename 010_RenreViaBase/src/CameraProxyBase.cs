@@ -757,7 +757,10 @@ namespace RenreVia.Base
                 }
                 catch (Exception e)
                 {
+                    // The stop event stays set, so a thread that is still running ends when it
+                    // wakes, and the caller hears that the camera stopped responding.
                     SetExceptionData(e);
+                    throw;
                 }
             }
 

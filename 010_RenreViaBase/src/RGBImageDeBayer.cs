@@ -155,6 +155,11 @@ namespace RenreVia.Base
 
         protected CSharpDebayerBase(ICapturedFrame frame, IDebayerTarget target) : base(frame, target)
         {
+            // ProcessRow writes each pixel as one packed 4-byte value, so only 32bpp targets fit.
+            if (TargetPixelFormat != PixelFormat.Format32bppRgb)
+            {
+                throw new ArgumentOutOfRangeException(nameof(target), "Only 32bpp RGB target bitmaps supported for this Debayer");
+            }
             SetupMatrices();
         }
 

@@ -88,8 +88,8 @@ namespace RenreVia.Base
         }
 
         /// <summary>
-        /// Writes one 32-bit pixel per source pixel, so the target must be 4 bytes per pixel. A 24
-        /// or 48 bpp target would be overrun.
+        /// Writes one 32-bit pixel per source pixel, so the target must be 4 bytes per pixel;
+        /// CSharpDebayerBase refuses any other target.
         /// </summary>
         protected override void ProcessRow(int y)
         {

@@ -154,9 +154,9 @@ namespace RenreVia.Cameras.DS3
                 case "Y800":
                     return new ColourSpace(ColourSpaceId.Bayer_Unknown, "MONO8", 1, 1, false, 8);
                 case "RGB24":
-                    return new ColourSpace(ColourSpaceId.Bayer_Unknown, "RGB24", 3, 3, false, 8);
+                    return new ColourSpace(ColourSpaceId.RGB, "RGB24", 3, 3, false, 8);
                 default:
-                    return new ColourSpace(ColourSpaceId.Bayer_Unknown, "RGB24", 3, 3, false, 8);
+                    return new ColourSpace(ColourSpaceId.RGB, "RGB24", 3, 3, false, 8);
             }
         }
 

@@ -82,8 +82,8 @@ namespace RenreVia.Cameras.NewDirectShow
         }
 
         /// <summary>
-        /// Index is not compared here, yet GetHashCode includes it, so equal modes at different
-        /// indexes can hash differently.
+        /// Index is not compared here, nor hashed in GetHashCode, so equal modes at different
+        /// indexes hash alike.
         /// </summary>
         public bool Equals(ModeInfo other)
         {
@@ -103,7 +103,6 @@ namespace RenreVia.Cameras.NewDirectShow
                 int result = (Compression != null ? Compression.GetHashCode() : 0);
                 result = (result * 397) ^ FrameRate.GetHashCode();
                 result = (result * 397) ^ Height;
-                result = (result * 397) ^ Index;
                 result = (result * 397) ^ Width;
                 result = (result * 397) ^ XBin;
                 result = (result * 397) ^ YBin;

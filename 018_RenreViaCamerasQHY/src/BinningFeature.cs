@@ -30,7 +30,7 @@ namespace RenreVia.Cameras.QHY
         {
             _availableValues = new List<string>();
             _availableValues.Add("1x1");
-            // In RAW16 only 1x1 is offered, and the current value is left untouched.
+            // In RAW16 only 1x1 is offered.
             if (_colourPropertyControl.Value != "RAW16")
             {
                 if (_camera.IsControlAvailable(QHYSDK.CONTROL_ID.CAM_BIN2X2MODE))
@@ -47,13 +47,13 @@ namespace RenreVia.Cameras.QHY
                 {
                     _availableValues.Add("4x4");
                 }
+            }
 
-                // If the previous choice is no longer supported, for example after a colour space
-                // change, it falls back to 1x1.
-                if (!_availableValues.Contains(Value))
-                {
-                    Value = _availableValues.First();
-                }
+            // If the previous choice is no longer supported, for example after a colour space
+            // change, it falls back to 1x1.
+            if (!_availableValues.Contains(Value))
+            {
+                Value = _availableValues.First();
             }
         }
 

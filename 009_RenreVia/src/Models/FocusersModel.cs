@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using RenreVia.Base;
 using RenreVia.Interfaces;
@@ -22,22 +23,23 @@ namespace RenreVia.Models
         /// </summary>
         public IFocuserProxy GetFocuser(IUIProvider uiProvider)
         {
-            string focuserId = Settings.Default.FocuserDevice;
+            // The setting holds the focuser's display name, as Focusers saves it.
+            string focuserName = Settings.Default.FocuserDevice;
             try
             {
-                if (string.IsNullOrEmpty(focuserId))
+                if (string.IsNullOrEmpty(focuserName))
                 {
                     return null;
                 }
 
-                return _focuserFinder.GetFocuser(focuserId);
+                return _focuserFinder.GetFocuser(GetAvailableFocuserIds().First(id => GetFocuserDisplayName(id) == focuserName));
             }
             catch (Exception ex)
             {
-                Tracer.TraceException("Creating focuser " + focuserId, ex);
-                uiProvider.ShowMessageBox(string.Format(Resources.RenreViaModel_GetFocuser_, focuserId, ex.Message));
+                Tracer.TraceException("Creating focuser " + focuserName, ex);
+                uiProvider.ShowMessageBox(string.Format(Resources.RenreViaModel_GetFocuser_, focuserName, ex.Message));
                 // Clearing and saving the setting makes later calls return null at once instead of
-                // failing again on the same id.
+                // failing again on the same focuser.
                 Settings.Default.FocuserDevice = "";
                 Settings.Default.Save();
                 return null;

@@ -40,6 +40,7 @@ namespace RenreVia.Base.FileWriters
         private bool _automatic;
         private string _cameraPreferredFormat;
         private string _userPreferredVideoFormat;
+        private string _firstLosslessFormat;
 
         public bool NeedsAttention => false;
 
@@ -171,6 +172,7 @@ namespace RenreVia.Base.FileWriters
             }
             _userPreferredVideoFormat = null;
             _cameraPreferredFormat = null;
+            _firstLosslessFormat = null;
 
             var writers = GetAvailableOutputFormats();
             foreach (var cfw in writers)
@@ -182,7 +184,7 @@ namespace RenreVia.Base.FileWriters
             // the first lossless writer noted while scanning, then any available key at all.
             if (_selectedFormat == null)
             {
-                _selectedFormat = _userPreferredVideoFormat ?? _cameraPreferredFormat;
+                _selectedFormat = _userPreferredVideoFormat ?? _cameraPreferredFormat ?? _firstLosslessFormat;
             }
 
             // A kept or preferred format that this frame layout cannot write is discarded.
@@ -234,8 +236,8 @@ namespace RenreVia.Base.FileWriters
                 case ColourSpaceSupportLevel.Optimal:
                     // The first Inefficient or Optimal writer in list order becomes the fallback
                     // default.
-                    if (string.IsNullOrEmpty(_selectedFormat))
-                        _selectedFormat = cfw.Description;
+                    if (_firstLosslessFormat == null)
+                        _firstLosslessFormat = cfw.Description;
                     _availableFormats.Add(cfw.Description, cfw.GetWriterType());
                     break;
             }
@@ -393,14 +395,14 @@ namespace RenreVia.Base.FileWriters
                     return;
                 }
 
-                // Runs before _automatic is set, so it changes nothing here because Value is only
-                // assigned when Automatic is already true.
+                // Set first, because SetAppropriateFormat only assigns Value when Automatic is
+                // already true.
+                _automatic = value;
+
                 if (value)
                 {
                     SetAppropriateFormat(_autoForLongExposure);
                 }
-
-                _automatic = value;
 
                 AutoChanged?.Invoke(this, null);
             }

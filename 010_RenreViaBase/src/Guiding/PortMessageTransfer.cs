@@ -23,6 +23,12 @@ namespace RenreVia.Base.Guiding
         private bool _expectReply;
 
         private string _reply;
+        /// <summary>
+        /// Replies still due for requests that timed out; replies come in request order, so these
+        /// are the next ones to arrive.
+        /// </summary>
+        private int _lateReplies;
+        private readonly object _replyLock = new object();
         private readonly byte[] _buffer = new byte[8192];
         private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
         private readonly StringBuilder _pending = new StringBuilder();
@@ -65,12 +71,19 @@ namespace RenreVia.Base.Guiding
                     {
                         // Only the first non-event line after a request counts as the reply; any
                         // further lines in the same read are dropped.
-                        if (_expectReply && !thisString.Contains("\"Event\":"))
+                        if (!thisString.Contains("\"Event\":"))
                         {
-                            _reply = thisString;
-                            // So we don't handle replies to requests that we know
-                            // have already timed out
-                            _expectReply = false;
+                            lock (_replyLock)
+                            {
+                                // A reply to a request that already timed out is dropped.
+                                if (_lateReplies > 0)
+                                    _lateReplies--;
+                                else if (_expectReply)
+                                {
+                                    _reply = thisString;
+                                    _expectReply = false;
+                                }
+                            }
                         }
                         else if (thisString.Contains("\"Event\":"))
                         {
@@ -117,6 +130,7 @@ namespace RenreVia.Base.Guiding
                 _expectConnected = true;
                 _pending.Clear();
                 _decoder.Reset();
+                _lateReplies = 0;
                 Receive();
                 Connected = true;
                 return true;
@@ -170,10 +184,17 @@ namespace RenreVia.Base.Guiding
             // default, at most 2000 ms.
             if (!SpinWait.SpinUntil(() => _reply != null, timeoutMs))
             {
-                // Cleared on timeout so a late reply is not taken as the answer to the next
-                // request.
-                _expectReply = false;
-                return null;
+                lock (_replyLock)
+                {
+                    // On timeout the reply still due is counted, so when it comes late it is not
+                    // taken as the answer to the next request.
+                    if (_reply == null)
+                    {
+                        _expectReply = false;
+                        _lateReplies++;
+                        return null;
+                    }
+                }
             }
 
             return _reply;

@@ -422,15 +422,13 @@ namespace RenreVia.Base.Memory
             private readonly Dictionary<IMemoryBuffer, IBufferAccessLease> _leases = new Dictionary<IMemoryBuffer, IBufferAccessLease>();
             public void HandleDisposedBuffer(IMemoryBuffer buffer)
             {
-                // This check runs outside the lock, so it can race with a concurrent lock or
-                // unlock.
-                if (_currentlyLockedInMemory.ContainsKey(buffer))
-                {
-                    throw new InvalidOperationException("disposing of locked buffer");
-                }
-
                 lock (_lock)
                 {
+                    if (_currentlyLockedInMemory.ContainsKey(buffer))
+                    {
+                        throw new InvalidOperationException("disposing of locked buffer");
+                    }
+
                     // if it's still shown as in memory, we can stash it for later
                     if (_currentlyCachedInMemory.Contains(buffer))
                     {

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Threading;
 using RenreVia.Base.PropertyControls;
 using RenreVia.Cameras.Basler.FeatureControl;
@@ -11,6 +12,7 @@ namespace RenreVia.Cameras.Basler.PropertyControls
     internal class OnceEnumerationCommandProperty : ICommandControl
     {
         private readonly EnumFeature _mainFeature;
+        private const int OnceTimeoutMs = 5000;
 
 
         public OnceEnumerationCommandProperty(PropertyName name, EnumFeature mainFeature)
@@ -44,7 +46,10 @@ namespace RenreVia.Cameras.Basler.PropertyControls
         public override void Execute(System.IntPtr parentWindowHandle)
         {
             _mainFeature.Value = "Once";
-            while (_mainFeature.Value == "Once") Thread.Sleep(1);
+            // The camera sets the feature back from Once when the adjustment is done, which needs
+            // frames; without them the wait ends after a few seconds.
+            var waited = Stopwatch.StartNew();
+            while (_mainFeature.Value == "Once" && waited.ElapsedMilliseconds < OnceTimeoutMs) Thread.Sleep(1);
             FireExecuted();
         }
     }

@@ -31,5 +31,16 @@ namespace RenreVia.Tests.Base
             for (var p = 0; p < 16; p++)
                 Assert.Equal(new byte[] { 50, 100, 200 }, new[] { rgb[p * 4], rgb[p * 4 + 1], rgb[p * 4 + 2] });
         }
+
+        /// <summary>
+        /// The C# debayers write 4-byte pixels, so a 24bpp target, which the base accepts, is refused.
+        /// </summary>
+        [Fact]
+        public void TheCSharpDebayersRefuseATargetWithoutFourBytesAPixel()
+        {
+            var target = new FrameDebayerTarget(TestFrames.Make(4, 4, ColourSpaceId.RGB, 3, 8));
+            Assert.Throws<System.ArgumentOutOfRangeException>(() => new RGBDeBayer16(TestFrames.Make(4, 4, ColourSpaceId.Bayer_RGGB, 1, 16), target));
+            Assert.Throws<System.ArgumentOutOfRangeException>(() => new RGBDeBayer8(TestFrames.Make(4, 4, ColourSpaceId.Bayer_RGGB, 1, 8), target));
+        }
     }
 }

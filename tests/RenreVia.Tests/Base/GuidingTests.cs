@@ -124,6 +124,37 @@ namespace RenreVia.Tests.Base
             }
         }
 
+        [Fact]
+        public void AReplyThatComesAfterItsRequestTimedOutIsNotTakenForTheNextRequest()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                // The first request is answered only once the second has come.
+                Task.Run(async () =>
+                {
+                    using (var client = await listener.AcceptTcpClientAsync())
+                    using (var reader = new StreamReader(client.GetStream()))
+                    using (var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
+                    {
+                        var first = await reader.ReadLineAsync();
+                        var second = await reader.ReadLineAsync();
+                        writer.WriteLine("reply to " + first);
+                        writer.WriteLine("reply to " + second);
+                        await reader.ReadLineAsync();
+                    }
+                });
+                using (var transfer = new PortMessageTransfer("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+                {
+                    Assert.True(transfer.Connect());
+                    Assert.Null(transfer.SendMessage("first", 200));
+                    Assert.Equal("reply to second", transfer.SendMessage("second"));
+                }
+            }
+            finally { listener.Stop(); }
+        }
+
         /// <summary>
         /// The camera's guide port: records GuideOn and GuideOff.
         /// </summary>

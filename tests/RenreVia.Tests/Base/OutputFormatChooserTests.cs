@@ -69,5 +69,28 @@ namespace RenreVia.Tests.Base
                     Assert.Equal("png", writer.Extension.Trim('.'));
             });
         }
+
+        [Fact]
+        public void ManualModeStartsWithThePreferredFormatAndTurningAutomaticOnChoosesAgain()
+        {
+            WithPreferences("png", "avi", () =>
+            {
+                // Not the first lossless writer (SER): the user's video format, then the camera's.
+                var chooser = new OutputFormatChooser("ser");
+                chooser.Initialize(ColourSpaceId.Mono, 1, 8, 1);
+                using (var writer = chooser.GetWriter())
+                    Assert.Equal("avi", writer.Extension.Trim('.'));
+                chooser = new OutputFormatChooser("fits");
+                chooser.UpdateForLiveView(false);
+                chooser.Initialize(ColourSpaceId.Mono, 1, 8, 1);
+                using (var writer = chooser.GetWriter())
+                    Assert.Equal("fits", writer.Extension.Trim('.'));
+
+                chooser.SetAppropriateFormat(true);
+                chooser.Automatic = true;
+                using (var writer = chooser.GetWriter())
+                    Assert.Equal("png", writer.Extension.Trim('.'));
+            });
+        }
     }
 }

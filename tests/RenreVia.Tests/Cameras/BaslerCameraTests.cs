@@ -57,6 +57,8 @@ namespace RenreVia.Tests.Cameras
                 Assert.True(red.Value < 64 && green.Value == 64 && blue.Value > 64, $"white balance once left R {red.Value}, G {green.Value}, B {blue.Value}");
 
                 provider.StopPreview("12-bit packed");
+                // Without frames the camera never finishes "once", and the command gives up.
+                ((ICommandControl)controls.Single(c => c.Name == ControlNames.AutoWhiteBalance)).Execute(System.IntPtr.Zero);
                 format.Value = "BayerRG12Packed";
                 provider.StartPreview();
                 var packed = display.Next(5);

@@ -147,6 +147,8 @@ namespace RenreVia.Tests.Cameras
                 Assert.Equal("RGB24", mode.Compression);
                 Assert.Equal(2, mode.XBin);
                 Assert.Equal(2, mode.YBin);
+                // The current mode is read without an index and matches the listed one in a hash set.
+                Assert.Single(new HashSet<ModeInfo> { mode, StreamConfigPropertyControl.BuildModeInfoFromMediaType(mediaType, -1) });
             }
             finally
             {

@@ -220,6 +220,32 @@ namespace RenreVia.Tests.Cameras
         }
 
         [Fact]
+        public void Raw16FallsBackToUnbinnedFrames()
+        {
+            Environment.SetEnvironmentVariable("QHYCCD_SIM_COLOR", "1");
+            var display = new CameraTestDisplay();
+            ICaptureProvider provider = null;
+            try
+            {
+                provider = Open(display);
+                var bin = Named<BinPropertyControl>(provider, ControlNames.Binning);
+                bin.Value = "2x2";
+                provider.CaptureControl.GetControls().OfType<ColourSpacePropertyControl>().Single().Value = "RAW16";
+                provider.CaptureControl.Refresh();
+                provider.StartPreview();
+
+                Assert.Equal(new[] { "1x1" }, bin.AvailableValues);
+                Assert.Equal("1x1", bin.Value);
+                Assert.Equal(1280, display.Next(2).Width);
+            }
+            finally
+            {
+                if (provider != null) Close(provider);
+                Environment.SetEnvironmentVariable("QHYCCD_SIM_COLOR", null);
+            }
+        }
+
+        [Fact]
         public void CoolerDrivesTheSensorTemperature()
         {
             var display = new CameraTestDisplay();

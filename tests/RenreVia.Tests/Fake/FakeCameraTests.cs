@@ -133,6 +133,25 @@ namespace RenreVia.Tests.Fake
         }
 
         [Fact]
+        public void DisposingTheImageProviderWhilePreviewingStopsAndDisposesTheCamera()
+        {
+            var display = NewDisplay();
+            var provider = Open(1, display);
+            try
+            {
+                var imageProvider = (BaseImageProvider)provider.GetType().GetProperty("ImageProvider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(provider);
+                // A slow frame keeps the process thread busy while the provider is disposed.
+                var processing = new ManualResetEventSlim();
+                imageProvider.FrameCaptured += (s, e) => { processing.Set(); Thread.Sleep(1000); };
+                provider.StartPreview();
+                Assert.True(processing.Wait(10000));
+                imageProvider.Dispose();
+                Assert.Null(imageProvider.CurrentDevice);
+            }
+            finally { Close(provider); }
+        }
+
+        [Fact]
         public void PlanetaryCameraShowsThePlanet()
         {
             var display = NewDisplay();

@@ -37,6 +37,13 @@ namespace RenreVia.Tests.ImageProcessing
             var back = converter.ConvertAltAzToRADec(west, J2000);
             Assert.Equal(12.697374558, back.RightAscension, 4);
             Assert.Equal(20, back.Declination, 4);
+
+            // Far west, where local sidereal time is below zero hours, a star 4 h east of the
+            // meridian still converts back into 0-24 h.
+            var west170 = new SkyCoordConverter(52, -170);
+            var when = J2000.AddHours(6);
+            var east = west170.ConvertRADecToAltAz(new RADecPosition(17.38, 20), when);
+            Assert.Equal(17.38, west170.ConvertAltAzToRADec(east, when).RightAscension, 4);
         }
 
         [Fact]
