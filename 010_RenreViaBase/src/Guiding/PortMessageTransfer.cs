@@ -85,7 +85,7 @@ namespace RenreVia.Base.Guiding
                                 }
                             }
                         }
-                        else if (thisString.Contains("\"Event\":"))
+                        else
                         {
                             OnNotificationReceived(new GenericEventArgs<string>(thisString));
                         }
